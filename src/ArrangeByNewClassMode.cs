@@ -1,0 +1,117 @@
+using BELDARIO.Exam.Model;
+using BELDARIO.Exam.Model.AI;
+using BELDARIO.Exam.Model.BizModel.BigExam;
+using BELDARIO.Exam.Model.Entity;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace BELDARIO.Exam.BLL
+{
+    public class ArrangeByNewClassMode : AutoArrangeBase, IAutoArrangement
+    {
+        public int AutoArrange(ExamCenter examCenter, Exams exam, IList<ExamBLLBase.PaperScoreAndId> paperScoreAndIds, List<BigExamSessionsTime> examSessionTime, ref List<AnswerSheet> answerSheets, ref int examSessionCount, AsyncResult asyncResult)
+        {
+            var studentList = GetStudentsFromBigExamCenter(exam.Id.Value, examCenter);
+            // The students are grouped per room first, then one session per room is created with
+            // session index 0.
+            var arrangedStudents = ArrangeStudentsToEachExamRoom(studentList, examCenter.ExamRooms);
+            var answerSheet = CreateSessionForArrangedStudents(exam, examCenter, examSessionTime, paperScoreAndIds, arrangedStudents, ref examSessionCount);
+            answerSheets.AddRange(answerSheet);
+
+            //创建考点管理员
+            CreateExamCenterAdmin(exam.Id.Value, examCenter.ID);
+            return studentList.Count();
+        }
+
+        private List<AnswerSheet> CreateSessionForArrangedStudents(Exams exam, ExamCenter examCenter, List<BigExamSessionsTime> examSessionTime, IList<ExamBLLBase.PaperScoreAndId> paperScoreAndIds, ArrangedStudentsInExam arrangedStudentsInExam, ref int examSessionCount)
+        {
+            List<AnswerSheet> answerSheets = new List<AnswerSheet>();
+            List<ExamStudent> subStudents = new List<ExamStudent>();
+            int studentCount = 0;
+
+            for (int i = 0, count = arrangedStudentsInExam.ArrangedStudentsInExamRoom.Count; i < count; i++)
+            {
+                var examStudents = arrangedStudentsInExam.ArrangedStudentsInExamRoom[i].Students;
+                var curCount = examStudents.Count;
+                ExamRoom er = arrangedStudentsInExam.ArrangedStudentsInExamRoom[i].ExamRoom;
+                ExamSession session = CreateExamSession(exam, er.Id.Value, er.RoomName, 0, examSessionTime, curCount);
+                examSessionCount++;
+                ArrangeRandomInviligator(exam.Id.Value, examCenter.ID, session.Id.Value, session.ExamRoomId.Value);
+                answerSheets.AddRange(GetAnswerSheetByStudents(exam.Id.Value, session.Id.Value, examCenter.ID, er.Id.Value, examStudents, paperScoreAndIds,exam.ArrangeMentMode??0));
+
+                // An admin is created once per room here, because each room appears only once in
+                // the arranged list.
+                CreateExamRoomAdmin(exam.Id.Value, examCenter.ID, er.Id.Value);
+                studentCount += curCount;
+            }
+
+            return answerSheets;
+        }
+
+        private ArrangedStudentsInExam ArrangeStudentsToEachExamRoom(IEnumerable<ExamStudent> students, IList<ExamRoom> examRooms)
+        {
+            ArrangedStudentsInExam arrangedStudentsInExam = new ArrangedStudentsInExam();
+            int totalCount = examRooms.Sum(item => item.ComputerCount.Value);
+            int count, index;
+            int examRoomCount = examRooms.Count;
+            var studentGroups = students.GroupBy(item => item.ClassID.Value);
+            // The room entries are created only during the first class; later classes append to
+            // the same entries by index.
+            bool flag = false;
+            foreach (var d in studentGroups)
+            {
+                var students_subject = d.ToList();
+                index = 0;
+                for (int i = 0; i < examRoomCount; i++)
+                {
+                    if (!flag)
+                    {
+                        arrangedStudentsInExam.ArrangedStudentsInExamRoom.Add(new ArrangedStudentsInExamRoom() { ExamRoom = examRooms[i] });
+                    }
+                    var ArrangedStuInExamRoom = arrangedStudentsInExam.ArrangedStudentsInExamRoom[i];
+                    count = examRooms[i].ComputerCount.Value;
+                    // Each class is split across the rooms in proportion to computer count,
+                    // rounded up, so a room's total is the sum of the per-class shares.
+                    int computerCountInCurrentSessionTime = (int)Math.Ceiling(students_subject.Count * 1.0 * ((count * 1.0) / totalCount));//算出应该分配的学生数
+                    // Because i never reaches examRooms.Count inside this loop, the remainder
+                    // branch never runs and each room keeps its rounded-up share.
+                    if (i == examRooms.Count)
+                    {
+                        computerCountInCurrentSessionTime = students_subject.Count - index;
+                    }
+
+                    List<ExamStudent> subStudents = students_subject.GetSubList(index, index + computerCountInCurrentSessionTime - 1);
+                    arrangedStudentsInExam.ArrangedStudentsInExamRoom[i].Students.AddRange(subStudents);
+                    index += computerCountInCurrentSessionTime;
+                }
+
+                flag = true;
+            }
+
+            return arrangedStudentsInExam;
+        }
+
+        class ArrangedStudentsInExamRoom
+        {
+            public ExamRoom ExamRoom { get; set; }
+
+            public List<ExamStudent> Students { get; set; }
+
+            public ArrangedStudentsInExamRoom()
+            {
+                Students = new List<ExamStudent>();
+            }
+        }
+
+        class ArrangedStudentsInExam
+        {
+            public List<ArrangedStudentsInExamRoom> ArrangedStudentsInExamRoom { get; set; }
+
+            public ArrangedStudentsInExam()
+            {
+                ArrangedStudentsInExamRoom = new List<ArrangedStudentsInExamRoom>();
+            }
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using BELDARIO.Exam.Model.Entity;
+using BELDARIO.Exam.Model.BizModel.BigExam;
+using BELDARIO.Exam.Model;
+
+namespace BELDARIO.Exam.BLL
+{
+    /// <summary>
+    /// Arranges an exam at one centre. Answer sheets and the session count are returned through
+    /// ref.
+    /// </summary>
+    public interface IAutoArrangement
+    {
+        int AutoArrange(ExamCenter examCenter,
+           Exams exam,
+             IList<ExamBLLBase.PaperScoreAndId> paperScoreAndIds,
+         List<BigExamSessionsTime> examSessionTime, ref List<AnswerSheet> answerSheets,
+            ref int examSessionCount, AsyncResult asyncResult);
+    }
+}
