@@ -1,0 +1,2 @@
+-- PostgreSQL schema of the examination system (stands in for the SQL Server database).
+-- All names in lower case, so that ExamId, ExamID and examid meet.
