@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BELDARIO.Exam.SQLServerDAL;
 using BELDARIO.Exam.Model.Entity;
-using DataAdapter.Exceptions;
 using Framework.Model;
 using BELDARIO.Exam.Model.Filter;
 using Framework.SQL;

@@ -271,7 +271,7 @@ namespace BELDARIO.Exam.BLL
 
                         if (details != null && details.Count > 0)
                             details.ToList().ForEach(x =>
-                            BulkJudgeObject.CalculateObjectieveScore(x, MultiNotAllRightScore, out DetailScore, UpdateSheetScore)
+                            CalculateObjectieveScore(x, MultiNotAllRightScore, out DetailScore, UpdateSheetScore)
                             );
                     }
 

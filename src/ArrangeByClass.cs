@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BELDARIO.Exam.Model.Entity;
-using BELDARIO.Exam.Model.BizModel.BigExam;
+using ExamCenter = BELDARIO.Exam.Model.BizModel.BigExam.ExamCenter;
+using BigExamSessionsTime = BELDARIO.Exam.Model.BizModel.BigExam.BigExamSessionsTime;
 using BELDARIO.Exam.Model;
 
 namespace BELDARIO.Exam.BLL

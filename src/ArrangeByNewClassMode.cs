@@ -1,6 +1,6 @@
 using BELDARIO.Exam.Model;
-using BELDARIO.Exam.Model.AI;
-using BELDARIO.Exam.Model.BizModel.BigExam;
+using ExamCenter = BELDARIO.Exam.Model.BizModel.BigExam.ExamCenter;
+using BigExamSessionsTime = BELDARIO.Exam.Model.BizModel.BigExam.BigExamSessionsTime;
 using BELDARIO.Exam.Model.Entity;
 using System;
 using System.Collections.Generic;

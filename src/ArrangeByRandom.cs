@@ -1,7 +1,7 @@
 using BELDARIO.Exam.Enum;
-using BELDARIO.Exam.Model.BizModel.BigExam;
+using ExamCenter = BELDARIO.Exam.Model.BizModel.BigExam.ExamCenter;
+using BigExamSessionsTime = BELDARIO.Exam.Model.BizModel.BigExam.BigExamSessionsTime;
 using BELDARIO.Exam.Model.Entity;
-using BELDARIO.Exam.Model.Entity.CustomEntity;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.SQLServerDAL;
 using System;

@@ -1,9 +1,8 @@
 using BELDARIO.Exam.BLL.Security;
 using BELDARIO.Exam.Enum;
-using BELDARIO.Exam.Enum.CustomEnums;
-using BELDARIO.Exam.Model.BizModel.BigExam;
+using ExamCenter = BELDARIO.Exam.Model.BizModel.BigExam.ExamCenter;
+using BigExamSessionsTime = BELDARIO.Exam.Model.BizModel.BigExam.BigExamSessionsTime;
 using BELDARIO.Exam.Model.Entity;
-using BELDARIO.Exam.Model.Entity.CustomEntity;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.SQLServerDAL;
 using System;

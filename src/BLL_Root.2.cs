@@ -1,5 +1,4 @@
 using System.Runtime.Serialization.Formatters.Binary;
-using BELDARIO.Exam.Model.DataValid;
 using System.Transactions;
 using System.Xml.Serialization;
 using BELDARIO.Exam.Common;

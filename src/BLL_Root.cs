@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BELDARIO.Exam.SQLServerDAL;
-using BELDARIO.Exam.Model.DataValid;
 using BELDARIO.Exam.Model.Entity;
 using System.Timers;
 using System.Threading;
@@ -71,7 +70,7 @@ namespace BELDARIO.Exam.BLL
         {
             get
             {
-                string version = SystemInfo.Version;
+                var version = SystemInfo.Version;
                 return false;
             }
             set

@@ -1,7 +1,5 @@
 using DataAdapter;
 using Framework.Model;
-using BELDARIO.Exam.BLL.Treasure;
-using BELDARIO.Exam.BLL.Zyck;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;

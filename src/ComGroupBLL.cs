@@ -9,7 +9,6 @@ using Framework.Model;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.SQLServerDAL;
-using BELDARIO.Exam.BLL.Framework.Helper;
 using BELDARIO.Exam.BLL.Security;
 using BELDARIO.Exam.Enum;
 using DataAdapter;
@@ -308,7 +307,7 @@ namespace BELDARIO.Exam.BLL
                     break;
                 case Enum_GetDescendantWay.ParentID:
                 default:
-                    InitFilterByParentID(ref f_group, OnlyDirectlyUnder);
+                    InitFilterByParentID(f_group, OnlyDirectlyUnder);
                     break;
             }
 
@@ -378,7 +377,7 @@ namespace BELDARIO.Exam.BLL
             }
         }
 
-        private void InitFilterByParentID(ref Filter_ComGroup f_group, bool OnlyDirectlyUnder)
+        private void InitFilterByParentID(Filter_ComGroup f_group, bool OnlyDirectlyUnder)
         {
             string Path_LfMh = ">0";
             string Path = "";
@@ -915,7 +914,7 @@ namespace BELDARIO.Exam.BLL
         public Enum_Result RetrieveSchoolName(out string Schoolname)
         {
             #region 检查是学校版调用
-            if (BELDARIO.Exam.SystemInfo.Version != SystemInfo.VersionType.School)
+            if (BELDARIO.Exam.BLL.SystemInfo.Version != SystemInfo.VersionType.School)
             {
                 throw new PropertyException("仅限学校版调用此方法");
             }
@@ -938,7 +937,7 @@ namespace BELDARIO.Exam.BLL
         public Enum_Result UpdateSchoolName(string Schoolname)
         {
             #region 检查是学校版调用
-            if (BELDARIO.Exam.SystemInfo.Version != SystemInfo.VersionType.School)
+            if (BELDARIO.Exam.BLL.SystemInfo.Version != SystemInfo.VersionType.School)
             {
                 throw new PropertyException("仅限学校版调用此方法");
             }
@@ -974,5 +973,31 @@ namespace BELDARIO.Exam.BLL
             ParentID = 1,
             ParentAreaCode = 2
         }
+
+        #region 操作历史
+        private enum Action_ComGroup { Retrieve }
+        private Action_ComGroup his_Action;
+        private Model.Enum.Enum_OperateType? his_OperateType;
+        private string his_OperateDescription, his_DataSource, his_DataObject;
+        private Enum_Result his_Result;
+
+        /// <summary>
+        /// 记下本次要做的操作
+        /// </summary>
+        private void BLLAssert(Action_ComGroup action)
+        {
+            his_Action = action;
+        }
+
+        /// <summary>
+        /// 操作结束：把操作历史写入系统日志并清空
+        /// </summary>
+        private void BLLHandle(Exception ex)
+        {
+            WriteSystemLog(his_Action + " " + his_OperateType + " " + his_OperateDescription + " " + his_DataSource + " " + his_DataObject + " " + his_Result + (ex == null ? "" : " " + ex.Message), currentClientIP);
+            his_OperateType = null;
+            his_OperateDescription = his_DataSource = his_DataObject = null;
+        }
+        #endregion
     }
 }

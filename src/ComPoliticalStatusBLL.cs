@@ -6,7 +6,6 @@ using BELDARIO.Exam.Model;
 using Framework.Model;
 using Framework.SQL;
 using BELDARIO.Exam.SQLServerDAL;
-using Framework.Log;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>

@@ -1,6 +1,4 @@
 using BELDARIO.Exam.Common;
-using BELDARIO.Exam.Model.Exception;
-using VarietyKit;
 
 namespace BELDARIO.Exam.BLL
 {

@@ -29,24 +29,6 @@ namespace BELDARIO.Exam.BLL
             }
         }
 
-        /// <summary>
-        /// 自动编排线程参数
-        /// </summary>
-        private class AutoArrangeParams
-        {
-            public BELDARIO.Exam.Model.AsyncResult Result
-            {
-                set;
-                get;
-            }
-
-            public int ExamId
-            {
-                set;
-                get;
-            }
-        }
-
         public void UpdateExamState(List<BELDARIO.Exam.Model.Entity.Exams> exams)
         {
             DateTime now = DateTime.Now;

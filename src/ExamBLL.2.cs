@@ -10,9 +10,6 @@ using BELDARIO.Exam.Enum;
 using System.IO;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.Model.Entity;
-using BELDARIO.Exam.Model.BizModel.Package;
-using BELDARIO.Exam.Model.BizModel.BigExam;
-using BELDARIO.Exam.Model.BizModel.Sign;
 using DataAdapter;
 using ExamCenter = BELDARIO.Exam.Model.Entity.ExamCenter;
 
@@ -294,6 +291,16 @@ namespace BELDARIO.Exam.BLL
             // the caller can page.
             packageList.count = total;
             return Enum_Result.success;
+        }
+
+        /// <summary>
+        /// 考场中本次考试的场次数
+        /// </summary>
+        private int GetSessionsCount(int examId, int roomId, int? examCenterSchoolId)
+        {
+            DataList<ExamSession> examSessions;
+            RetrieveExamSessionsByExamIdAndRoomID(examId, roomId, out examSessions);
+            return examSessions.count;
         }
 
         /// <summary>

@@ -1,8 +1,4 @@
-using BELDARIO.Exam.BLL.BizLogic;
-using BELDARIO.Exam.BLL.BizLogic.BigExam;
-using BELDARIO.Exam.BLL.IBLL;
 using BELDARIO.Exam.Enum;
-using BELDARIO.Exam.Model.BizModel.SystemSetting;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.SQLServerDAL;

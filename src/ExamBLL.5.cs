@@ -1,14 +1,11 @@
 using DataAdapter;
 using Framework.Model;
 using Framework.SQL;
-using BELDARIO.Exam.BLL.ScoreStaticsHandler;
-using BELDARIO.Exam.DataAdapter;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model;
 using BELDARIO.Exam.Model.BizModel;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
-using BELDARIO.Exam.Model.ViewModel;
 using BELDARIO.Exam.SQLServerDAL;
 using NPOI.SS.UserModel;
 using System;

@@ -11,9 +11,7 @@ using BELDARIO.Exam.BLL.Security;
 using BELDARIO.Exam.BLL.OtherComponents;
 
 using Framework.SQL;
-using Framework.BLL;
 using System.Threading;
-using Framework.Library;
 using Framework.Model;
 using SevenZip;
 using System.Data;

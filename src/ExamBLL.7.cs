@@ -8,17 +8,14 @@ using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.SQLServerDAL;
 
-using Framework.Data;
 using Framework.Model;
 using BELDARIO.Exam.Model.Filter;
 using System.Collections;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using System.IO;
-using BELDARIO.Exam.DAL;
 using DataAdapter;
 using NPOI.POIFS.FileSystem;
-using Framework.Serialization;
 using NPOI.HPSF;
 
 namespace BELDARIO.Exam.BLL

@@ -89,7 +89,7 @@ namespace BELDARIO.Exam.BLL
             bigExam.UseExistRoom = true;
         }
 
-        private Enum_Result Create(Exams exam, IEnumerable<int> classIds, ExamSession[] examSessions)
+        private Enum_Result Create(Exams exam, IEnumerable<int> classIds, params ExamSession[] examSessions)
         {
             CreateExam(exam, classIds, examSessions); 
             return Enum_Result.Success; 
@@ -274,7 +274,7 @@ namespace BELDARIO.Exam.BLL
                     if (exam.PaperType == Enum_PaperType.SimplePaper)
                     {
                         paperGnerating = new PaperGenerating(paperParamDAL.FindBy(exam.PaperSolution.Value));
-                        papersInAnswerSheet = ExamBLL.CreatePapers(exam.PaperSolution.Value, pageCount, paperGnerating);  
+                        papersInAnswerSheet = CreatePapers(exam.PaperSolution.Value, pageCount, paperGnerating);  
                     }
                     else
                     {
@@ -282,7 +282,7 @@ namespace BELDARIO.Exam.BLL
                         UniPaper uniPaper;
                         uniPaperSolutionBLL.RetrieveDetails(exam.PaperSolution.Value, out uniPaper);
                         exam.UniPaper = uniPaper;
-                        papersInAnswerSheet = ExamBLL.CreatePapers(exam.UniPaper, pageCount); 
+                        papersInAnswerSheet = CreatePapers(exam.UniPaper, pageCount); 
                         // For the unified paper type, the problem ids come from the
                         // comma-separated collection. They are used after the loop to update the
                         // exam paper, the problems and the knowledge points.

@@ -1,12 +1,6 @@
-using BELDARIO.Exam.BLL.ProblemBLL;
-using BELDARIO.Exam.BLL.TDBModelMergeServices.Export;
-using BELDARIO.Exam.BLL.TDBModelMergeServices.Import;
-using BELDARIO.Exam.BLL.XHHP;
-using BELDARIO.Exam.CacheDependency;
 using BELDARIO.Exam.Common;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model;
-using BELDARIO.Exam.Model.Component;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.SQLServerDAL;
@@ -177,7 +171,7 @@ namespace BELDARIO.Exam.BLL
                     answerSheetDetail.KPId = detail.KPId;
                     answerSheetDetail.ProbID = detail.ProblemID;
                     answerSheetDetail.ProblemTypeID = detail.ProblemTypeId;
-                    answerSheetDetail.IsObject = detail.DefaultJudgeType == Enum_JudgeType.Manual;
+                    answerSheetDetail.IsObject = detail.DefaultJudgeType == Enum_JudgeType.Objective;
 
                     answerSheetDetail.ProblemScore = detail.Score;
                     answerSheetDetail.InnerIndex = innerIndex++;//抽取的序号和序号样式改变了排序

@@ -1,13 +1,11 @@
 namespace BELDARIO.Exam.BLL
 {
     using DataAdapter;
-    using Model.BizModel.BigExam;
     using BELDARIO.Exam.Common;
     using Model.Entity;
     using BELDARIO.Exam.Enum;
     using Model.Filter;
     using BELDARIO.Exam.SQLServerDAL;
-    using BELDARIO.Exam.SQLServerDAL.BigExam;
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -16,8 +14,6 @@ namespace BELDARIO.Exam.BLL
     using System.Security.Cryptography;
     using System.Linq.Expressions;
     using BELDARIO.Exam.Model.Filter;
-    using BELDARIO.Exam.SQLServerDAL.Common;
-    using BELDARIO.Exam.BLL.Common;
 
     public partial class ExamBLL : ExamBLLBase
     {

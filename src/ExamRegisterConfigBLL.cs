@@ -1,7 +1,5 @@
 using System.Linq;
 using System.Collections.Generic;
-using SQLServerDAL;
-using Model;
 using Framework.SQL;
 
 using BELDARIO.Exam.Model.Entity;

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using SQLServerDAL;
-using Model;
 using Framework.SQL;
 
 using BELDARIO.Exam.Model.Entity;

@@ -5,11 +5,9 @@ using Framework.Model;
 using Framework.SQL;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
-using BELDARIO.Exam.Model.ViewEntity;
 using BELDARIO.Exam.SQLServerDAL;
 using BELDARIO.Exam.Enum;
 using System.Transactions;
-using Framework.ToolKit;
 
 namespace BELDARIO.Exam.BLL
 {
@@ -54,7 +52,7 @@ namespace BELDARIO.Exam.BLL
             };
             // In the school version running in user mode, the value passed as a ticket number is
             // matched against the student number instead.
-            if (SystemInfo.Version== SystemInfo.VersionType.School && SystemInfo.SchoolMode == SystemInfo.SchoolModeKind.UserMode)
+            if (SystemInfo.Version== SystemInfo.VersionType.School && SystemInfo.SchoolMode == SystemInfo.SchoolExamMode.SchoolMode)
             {
                 f.StudentNum = testCardNum;
             }
@@ -79,7 +77,7 @@ namespace BELDARIO.Exam.BLL
             Filter_ExamStudent f = new Filter_ExamStudent();
             // Same switch as the exam-scoped lookup. Without an exam id, the first match across
             // all exams is returned.
-            if (SystemInfo.Version == SystemInfo.VersionType.School && SystemInfo.SchoolMode == SystemInfo.SchoolModeKind.UserMode)
+            if (SystemInfo.Version == SystemInfo.VersionType.School && SystemInfo.SchoolMode == SystemInfo.SchoolExamMode.SchoolMode)
             {
                 f.StudentNum = testCardNum;
             }
@@ -162,7 +160,7 @@ namespace BELDARIO.Exam.BLL
         /// </summary>
         /// <param name="filter"></param>
         /// <returns></returns>
-        public List<ExamStudent> Retrieve(Filter_ExamStudent f_student, int RowsPerPage, int CurrentPageNo, out int total, string[] props = null)
+        public List<ExamStudent> Retrieve(Filter_ExamStudent f_student, int RowsPerPage, int CurrentPageNo, out int total, params string[] props)
         {
             total = 0;
             // Converts a 1-based page number to a 1-based start row: with 20 rows per page, page 3
@@ -350,7 +348,7 @@ namespace BELDARIO.Exam.BLL
             // used, so any effect comes only from what the call itself does, such as throwing.
             foreach (int classId in ClassIDs.Distinct())
             {
-                var result = studentUserAndClassBindinfoBLL.TheClassIsInCurrentAcademicYear(classId);
+                studentUserAndClassBindinfoBLL.TheClassIsInCurrentAcademicYear(classId);
             }
 
             // Only students still enrolled in the listed classes are taken. The retrieval pages

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using BELDARIO.Exam.Model.Entity;
-using BELDARIO.Exam.Model.BizModel.BigExam;
+using ExamCenter = BELDARIO.Exam.Model.BizModel.BigExam.ExamCenter;
+using BigExamSessionsTime = BELDARIO.Exam.Model.BizModel.BigExam.BigExamSessionsTime;
 using BELDARIO.Exam.Model;
 
 namespace BELDARIO.Exam.BLL

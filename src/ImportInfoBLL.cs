@@ -3,7 +3,6 @@ using BELDARIO.Exam.Model;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.SQLServerDAL;
-using Framework.Extension;
 using Framework.Model;
 using Framework.SQL;
 using System.Runtime.Serialization;

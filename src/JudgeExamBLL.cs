@@ -5,7 +5,6 @@ using System.Transactions;
 using DataAdapter;
 using Framework.Model;
 using BELDARIO.Exam.BLL.Judge.Controller;
-using BELDARIO.Exam.BLL.Judge.Controller.QueueTask;
 using BELDARIO.Exam.BLL.OtherComponents;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model;
@@ -344,7 +343,7 @@ namespace BELDARIO.Exam.BLL
             {
                 // Only exams whose end time has passed relative to now are listed.
                 f_exam.ExamEndTime = currentTime;
-                bll.RetrieveBrief(f_exam, rowsPerPage, pageNum, sortOrder, out result, needExam_type_rangeName: true, needpmid:false);
+                bll.RetrieveBrief(f_exam, rowsPerPage, pageNum, sortOrder, out result, forJudge: true);
                 if (result.data.rows.Count > 0)
                 {
                     this.AlterItemExtendProperty(ref result);
@@ -376,7 +375,7 @@ namespace BELDARIO.Exam.BLL
                 //根据考卷查询对应的考试
                 f_exam.IDs = examIds;
                 f_exam.ExamEndTime = currentTime;
-                bll.RetrieveBrief(f_exam, rowsPerPage, pageNum, sortOrder, out result, needExam_type_rangeName: true, needpmid: false);
+                bll.RetrieveBrief(f_exam, rowsPerPage, pageNum, sortOrder, out result, forJudge: true);
             }
             #endregion 按考号查询的条件下
             return Enum_Result.Succeed;

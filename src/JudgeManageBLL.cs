@@ -895,7 +895,7 @@ namespace BELDARIO.Exam.BLL
             return answerSheetDetailDAL.Count(filter.ConvertToQuery());
         }
 
-        public int CountTotalNeedManualJudge(int ExamID, List<int> KpIds = null)
+        public int CountTotalNeedManualJudge(int ExamID, List<int> KpIds)
         {
             Filter_AnswerSheetDetail filter = new Filter_AnswerSheetDetail()
             {
@@ -1725,7 +1725,7 @@ namespace BELDARIO.Exam.BLL
             for (int index = 0; index < exams.Count; index++)
             {
                 exams[index].DetailNeedJudgeCount = ambiBLL.CountTotalForProficient(exams.ElementAt(index).Id.Value);
-                exams[index].DetailJudgedCount = ambiBLL.CountJudgedForProficient(exams.ElementAt(index).Id.Value, specialist: CurrentUserID);
+                exams[index].DetailJudgedCount = ambiBLL.CountJudgedForProficient(exams.ElementAt(index).Id.Value, ProficientUserID: CurrentUserID);
                 exams[index].DetailWaitJudgeCount = exams[index].DetailNeedJudgeCount - exams[index].DetailJudgedCount;
             }
             return exams;

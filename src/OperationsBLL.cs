@@ -12,7 +12,7 @@ namespace BELDARIO.Exam.BLL
         /// <summary>
         /// 叶子节点
         /// </summary>
-        public static List<Operations> Operations
+        public static List<Model.Entity.Operations> Operations
         {
             get
             {
@@ -30,7 +30,7 @@ namespace BELDARIO.Exam.BLL
         /// <summary>
         /// 所有节点,但是没有用户组的信息，没有ParentName
         /// </summary>
-        public static List<Operations> AllOperations
+        public static List<Model.Entity.Operations> AllOperations
         {
             get
             {
@@ -45,8 +45,8 @@ namespace BELDARIO.Exam.BLL
         }
 
         private static SQLServerDAL.OperationsDAL operationsDAL = new SQLServerDAL.OperationsDAL();
-        private static List< Operations> _operations=null;
-        private static List<Operations> _allOperations = null;
+        private static List<Model.Entity.Operations> _operations=null;
+        private static List<Model.Entity.Operations> _allOperations = null;
 
         /// <summary>
         /// 权限中部分是叶子点部分不是叶子节点

@@ -292,7 +292,7 @@ namespace BELDARIO.Exam.BLL
             var dbStudentsAudit = dal.FindBy(filter.ConvertToQuery());
 
             // Only audits whose parent office has a submission record are exported.
-            var sumitOrgs = new OrgSumitInfoBLL().Retrieve(examId, null, null);
+            var sumitOrgs = new OrgSumitInfoBLL().Retrieve(examId);
 
             var submitOrgIds = sumitOrgs.Select(item => item.OrgId.Value);
 

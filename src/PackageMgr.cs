@@ -12,7 +12,6 @@ using System.Threading;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.BLL.Security;
 using System.Collections;
-using BELDARIO.Exam.Utility;
 using Framework.Model;
 using SevenZip;
 

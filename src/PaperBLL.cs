@@ -983,7 +983,7 @@ namespace BELDARIO.Exam.BLL
                 bll.RetrieveDetail(problemIds.ToArray(), out problems);
                 problems.data.rows.ForEach(delegate(Problem prob)
                 {
-                    prob.DifficultyText = prob.Difficulty.Value.GetDegreeEnum().ToDescription();
+                    prob.DifficultyText = SystemSettingsBLL.GetDegreeEnum(prob.Difficulty.Value).ToDescription();
                 });
             }
             else

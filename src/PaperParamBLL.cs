@@ -1,7 +1,6 @@
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.Enum;
-using BELDARIO.Exam.DALFactory;
 using BELDARIO.Exam.SQLServerDAL;
 using BELDARIO.Exam.Model;
 using Framework.Model;
@@ -10,7 +9,6 @@ using DataAdapter;
 using System.Collections.Generic;
 using System;
 using Framework;
-using DataAdapter.HtmlParser;
 
 namespace BELDARIO.Exam.BLL
 {

@@ -1,5 +1,4 @@
 using Framework.Model;
-using BELDARIO.Exam.DALFactory;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model;
 using BELDARIO.Exam.Model.Entity;

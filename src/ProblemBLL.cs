@@ -340,7 +340,7 @@ namespace BELDARIO.Exam.BLL
             //试题审核者（若无审核者则为null）
             tmpProblem.Auditor = string.IsNullOrEmpty(wordProblem.Auditor) ? null : wordProblem.Auditor;
             //试题状态为“未审核”
-            tmpProblem.State = (int)Enum_State.NotAudited;
+            tmpProblem.State = Enum_State.NotAudited;
             //试题附件的文件名称
             tmpProblem.AttachFileName = wordProblem.AttachFileName;
             //扩展信息解析

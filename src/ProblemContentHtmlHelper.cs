@@ -11,6 +11,11 @@ namespace BELDARIO.Exam.BLL
     public class ProblemContentHtmlHelper
     {
         /// <summary>
+        /// 纯文本中代表一张图片的字符
+        /// </summary>
+        public const char imageChar = '\uFFFC';
+
+        /// <summary>
         /// 清理中文wore文档转换成HTML文件内容
         /// </summary>
         /// <param name="content">带清理的内容</param>

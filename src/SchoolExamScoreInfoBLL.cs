@@ -5,8 +5,6 @@ using System.Linq;
 using BELDARIO.Exam.SQLServerDAL;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
-using Framework.DataAdapter;
-using Framework.Tool;
 using Framework.Model;
 using Framework.SQL;
 

@@ -1,12 +1,9 @@
 using BELDARIO.Exam.Common;
 using BELDARIO.Exam.Enum;
-using BELDARIO.Exam.ConvertEntity;
-using BELDARIO.Exam.IBLL;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.SQLServerDAL;
 using Framework.Model;
-using Framework.Model.Common;
 using Framework.SQL;
 using System;
 using System.Collections;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using BELDARIO.Exam.Enum;
-using BELDARIO.Exam.BLL.Barcode;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
 

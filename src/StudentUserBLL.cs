@@ -8,7 +8,6 @@ using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.Enum;
 using Framework.Model;
 using DataAdapter;
-using Framework.Common;
 using BELDARIO.Exam.Model;
 using System.Transactions;
 using NPOI.HSSF.UserModel;
@@ -18,14 +17,9 @@ using System.Data;
 using System.IO;
 
 using System.Threading;
-using Exceptions;
 using BELDARIO.Exam.SQLServerDAL;
-using BELDARIO.Exam.Model.Sys;
-using BELDARIO.Exam.Model.Biz;
-using BELDARIO.Exam.Enum.Biz;
 
 using BELDARIO.Exam.BLL.OtherComponents;
-using BELDARIO.Exam.BLL.Configuration;
 namespace BELDARIO.Exam.BLL
 {
     public class StudentUserBLL : UserBLL
@@ -86,7 +80,7 @@ namespace BELDARIO.Exam.BLL
         }
         private void createAcademicYearInEarly()
         {
-            if (SystemInfo.Version == SystemInfo.VersionType.Center || SystemInfo.SchoolMode == SchoolMode.StudentNumber)
+            if (SystemInfo.Version == SystemInfo.VersionType.Center || SystemInfo.SchoolMode == SystemInfo.SchoolExamMode.SchoolMode)
             {
 
                 // An academic year is looked up or created only in the centre edition or in

@@ -117,7 +117,7 @@ namespace BELDARIO.Exam.BLL
 
                 // The stored mode goes through an int before Enum.Parse, so a non-numeric value
                 // throws. A number outside the enum still parses without error.
-                SystemInfo.SchoolMode = (SystemInfo.SchoolExamMode)Enum.Parse(typeof(SystemInfo.SchoolExamMode), Convert.ToInt32(SystemSettingsBLL.GetVolatileValue( SystemSettingsBLL.Enum_Key.SystemModeKey, false).ToString()).ToString());
+                SystemInfo.SchoolMode = (SystemInfo.SchoolExamMode)System.Enum.Parse(typeof(SystemInfo.SchoolExamMode), Convert.ToInt32(SystemSettingsBLL.GetVolatileValue( SystemSettingsBLL.Enum_Key.SystemModeKey, false).ToString()).ToString());
                 var ip = SystemSettingsBLL.GetVolatileValue( SystemSettingsBLL.Enum_Key.CenterIPKey, true).ToString();
                 var port = SystemSettingsBLL.GetVolatileValue( SystemSettingsBLL.Enum_Key.CenterPortKey, true).ToString();
                 SystemInfo.SetCenterServerIPAddress("http://" + ip + ":" + port + "/centerservice.asmx");

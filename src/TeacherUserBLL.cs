@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using DataAdapter;
-using BELDARIO.Exam.DAL_Interface;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.Enum;
@@ -14,7 +13,6 @@ using System.IO;
 using System.Transactions;
 using NPOI.SS.UserModel;
 using BELDARIO.Exam.Model;
-using ExportExcel;
 using Framework.Model;
 using BELDARIO.Exam.SQLServerDAL;
 using Framework.SQL;
@@ -446,7 +444,7 @@ namespace BELDARIO.Exam.BLL
         public Enum_Result ExportInvigilationAndAdminTeacher(Filter_BigAdmin f_admin, 
             string path, 
             out List<string> FullFilePath,
-            FileExtensionName FileExtensionName = FileExtensionName._xml)
+            ExportExcel.FileExtensionName FileExtensionName = ExportExcel.FileExtensionName._xml)
         {
             FullFilePath = new List<string>();
 
@@ -469,7 +467,7 @@ namespace BELDARIO.Exam.BLL
             {
                 foreach (var examAdmins_group in group)
                 {
-                    ExportExcel.ExportExcel excel = new ExportExcel.ExportExcel();
+                    ExportExcel excel = new ExportExcel();
 
 
                     string temp = (from x in examAdmins
@@ -544,7 +542,7 @@ namespace BELDARIO.Exam.BLL
             }
             else
             {
-                ExportExcel.ExportExcel excel = new ExportExcel.ExportExcel();
+                ExportExcel excel = new ExportExcel();
 
                 string temp2 = examAdmins.First().ExamName;
                 if (temp2.IsNullOrEmpty())
@@ -583,7 +581,7 @@ namespace BELDARIO.Exam.BLL
 
             return Enum_Result.成功;
         }
-        private void WriteRow(ExportExcel.ExportExcel excel, string[] Cells)
+        private void WriteRow(ExportExcel excel, string[] Cells)
         {
             excel.WriteStartRow();
             foreach (string item in Cells)

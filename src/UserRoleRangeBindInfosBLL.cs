@@ -213,7 +213,7 @@ namespace BELDARIO.Exam.BLL
             UserInfo user = null;
             new UserBLL().Retrieve(UserID, out user);
             #region 如果是平台版或者是考点版且为考点考务，拥有全部权限
-            if ((SystemInfo.Version == SystemInfo.VersionType.School && SystemInfo.SchoolMode != SystemInfo.SchoolModeType.School) || (SystemInfo.Version == SystemInfo.VersionType.Center && user.Type.Value == Enum_UserType.ExamSite))
+            if ((SystemInfo.Version == SystemInfo.VersionType.School && SystemInfo.SchoolMode != SystemInfo.SchoolExamMode.SchoolMode) || (SystemInfo.Version == SystemInfo.VersionType.Center && user.Type.Value == Enum_UserType.ExamSite))
             {
                 for (int i = 0; i < 29; i++)
                 {

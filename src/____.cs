@@ -4,7 +4,6 @@ using System.Linq;
 using System.Transactions;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.SQLServerDAL;
-using Framework.Web.EasyUI;
 using Framework.Model;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.Enum;

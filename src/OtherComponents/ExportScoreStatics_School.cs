@@ -4,9 +4,6 @@ using System.Linq;
 using BELDARIO.Exam.Model.Entity;
 using Novacode;
 using System.Drawing;
-using MemoexNet.Utils;
-using Framework.Utilities;
-using BELDARIO.Exam.BLL.SQLServerDAL;
 
 namespace BELDARIO.Exam.BLL.OtherComponents
 {

@@ -16,7 +16,6 @@ using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
 using BELDARIO.Exam.Enum;
 using System.Security.Cryptography;
-using BELDARIO.Exam.Enum.Log;
 
 
 namespace BELDARIO.Exam.BLL.OtherComponents
@@ -428,7 +427,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
                 e.SchoolID = schoolID;
                 e.ClassID = classId;
                 // A new ExamStudent row is written directly through the DAL.
-                this.examStudentDAL.Add(e, true);
+                examStudentDAL.Add(e, true);
                 Inserted = true;
             }
         }
@@ -497,7 +496,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
                     studentUserEntity = new StudentUser();
                     studentUserEntity.Id = UserId;
                     studentUserEntity.Group_ID = SchoolID;
-                    this.studentUserDAL.Save(studentUserEntity);
+                    studentUserDAL.Save(studentUserEntity);
                 }
             }
             else//如果「用户-all」中 不存在该用户
@@ -632,7 +631,7 @@ ExportExcel.FileExtensionName FileExtensionName = ExportExcel.FileExtensionName.
                     studentUserEntity = new StudentUser();
                     studentUserEntity.Id = UserId;
                     studentUserEntity.Group_ID = student.SchoolID;
-                    this.studentUserDAL.Save(studentUserEntity);
+                    studentUserDAL.Save(studentUserEntity);
                 }
             }
             else//如果「用户-all」中 不存在该用户

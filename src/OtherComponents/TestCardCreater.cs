@@ -65,7 +65,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             url += "&address=" + school.Detail.Address;
 
             var answerSheetBLL = new AnswerSheetBLL();
-            var answerSheet = answerSheetBLL.RetrieveByExamSessionId(session.Id.Value, Exam.Enum.EnumDistributedMode.FixationDistribute);
+            var answerSheet = answerSheetBLL.RetrieveByExamSessionId(session.Id.Value, (int)Exam.Enum.EnumDistributedMode.FixationDistribute);
             var studentSheet = answerSheetBLL.RetrieveByStudentIdAndExamId(examStudent.UserID.Value, examStudent.ExamID.Value);
             // The seat number is the offset of the student's sheet from the session's first
             // fixed-distribution sheet: sheet ids 1040 and 1043 give seat 4. This needs the sheets
@@ -128,7 +128,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             url += "&address=" + school.Detail.Address;
 
             var answerSheetBLL = new AnswerSheetBLL();
-            var answerSheet = answerSheetBLL.RetrieveByExamSessionId(session.Id.Value, Exam.Enum.EnumDistributedMode.FixationDistribute);
+            var answerSheet = answerSheetBLL.RetrieveByExamSessionId(session.Id.Value, (int)Exam.Enum.EnumDistributedMode.FixationDistribute);
             var studentSheet = answerSheetBLL.RetrieveByStudentIdAndExamId(examStudent.UserID.Value, examStudent.ExamID.Value);
             url += "&seatNo=" + (studentSheet.Id.Value - answerSheet.Id.Value + 1);
 

@@ -76,7 +76,7 @@ namespace BELDARIO.Exam.BLL.Security
         /// <param name="ignorCase">是否忽略大小写，忽略时只使用大写字母和数字</param>
         /// <param name="encyptByMd5">是否进行MD5进行加密</param>
         /// <returns>返回随机密码</returns>
-        public static string GetRandomPassWord(int length, bool ignorCase, bool encyptByMd5)
+        public static string GetRandomPassWord(int length, bool ignorCase, bool encyptByMd5 = false)
         {
             StringBuilder pswStr = new StringBuilder();
             //当忽略大小写时为马上用户可用，需要移除容易引起分不清大小写的字符"lL0ioOI1oO"

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BELDARIO.Exam.Model;
 using System.Transactions;
-using BELDARIO.Exam.BLL.JudgeExamServer;
-using BELDARIO.Exam.BLL.JudgeExamClient;
-using BELDARIO.Exam.BLL.PWAdmin;
 namespace BELDARIO.Exam.BLL.Judge.Controller
 {
     /// <summary>
@@ -327,7 +324,7 @@ namespace BELDARIO.Exam.BLL.Judge.Controller
                         if (result.Count < Rows)
                         {
                             int counted = Rows - result.Count;
-                            var firstTimePreparedTasks = _dataSources.Where(x => x.First_JudgeState == Enum_AnswerDetailJudgeState.Prepare);
+                            firstTimePreparedTasks = _dataSources.Where(x => x.First_JudgeState == Enum_AnswerDetailJudgeState.Prepare);
                             firstTimePreparedTasks = firstTimePreparedTasks.Where(x => x.Second_JudgeState == Enum_AnswerDetailJudgeState.Prepare ||
                                                                     (x.Second_JudgeState == Enum_AnswerDetailJudgeState.Judging && x.Second_Judger != CurrentUserID) ||
                                                                     (x.Second_JudgeState == Enum_AnswerDetailJudgeState.Judged && x.Second_Judger != CurrentUserID)); 

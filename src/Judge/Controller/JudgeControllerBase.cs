@@ -1,14 +1,6 @@
-using BELDARIO.Exam.BLL.Judge.Strategy;
-using BELDARIO.Exam.BLL.KaoShi_New;
-using BELDARIO.Exam.BLL.ProblemProvider;
-using BELDARIO.Exam.BLL.ProblemProvider.ResultFormatter;
-using BELDARIO.Exam.BLL.ProblemProvider.SingleProblem;
-using BELDARIO.Exam.Common.Helper;
-using BELDARIO.Exam.DBUtility;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model;
 using BELDARIO.Exam.Model.Entity;
-using BELDARIO.Exam.Model.Help;
 using BELDARIO.Exam.SQLServerDAL;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;

@@ -1,0 +1,8 @@
+namespace BELDARIO.Exam.Enum
+{
+    public enum Enum_ImportType
+    {
+        Problem,
+        Paper
+    }
+}

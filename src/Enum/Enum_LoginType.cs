@@ -1,0 +1,6 @@
+namespace BELDARIO.Exam.Enum
+{
+    public enum Enum_LoginType
+    {
+    }
+}

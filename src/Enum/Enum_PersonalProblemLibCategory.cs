@@ -1,0 +1,7 @@
+namespace BELDARIO.Exam.Enum
+{
+    public enum Enum_PersonalProblemLibCategory
+    {
+        试题栏
+    }
+}

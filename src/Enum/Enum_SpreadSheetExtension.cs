@@ -1,0 +1,12 @@
+namespace BELDARIO.Exam.Enum
+{
+    public enum Enum_SpreadSheetExtension
+    {
+        CSV,
+        XLS,
+        xls = XLS,
+        XLSX,
+        xlsx = XLSX,
+        txt
+    }
+}

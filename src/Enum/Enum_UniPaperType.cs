@@ -1,0 +1,9 @@
+namespace BELDARIO.Exam.Enum
+{
+    public enum Enum_UniPaperType
+    {
+        Fixed,
+        GeneratedPaper,
+        PreparedByTeacher
+    }
+}

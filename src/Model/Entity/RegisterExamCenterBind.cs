@@ -1,0 +1,18 @@
+using System;
+
+namespace BELDARIO.Exam.Model.Entity
+{
+    /// <summary>
+    /// 报名单位与考点、场次的对应
+    /// </summary>
+    [Serializable]
+    public class RegisterExamCenterBind
+    {
+        public int? Id { get; set; }
+        public int? ExamCenterId { get; set; }
+        public int? ExamId { get; set; }
+        public int? SchoolId { get; set; }
+        public int? SessionTimeId { get; set; }
+        public int? StudentsCount { get; set; }
+    }
+}

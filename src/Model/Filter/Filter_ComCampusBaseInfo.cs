@@ -1,0 +1,6 @@
+namespace BELDARIO.Exam.Model.Filter
+{
+    public class Filter_ComCampusBaseInfo : Framework.Model.Filter
+    {
+    }
+}
