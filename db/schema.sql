@@ -1,2 +1,1218 @@
 -- PostgreSQL schema of the examination system (stands in for the SQL Server database).
 -- All names in lower case, so that ExamId, ExamID and examid meet.
+
+-- AcademicYearDAL -> AcademicYear
+CREATE TABLE academicyear (
+    id serial PRIMARY KEY,
+    iscurrent integer,
+    name text,
+    startyear integer
+);
+
+-- AmbiguousDetailsDAL -> AmbiguousDetails
+CREATE TABLE ambiguousdetails (
+    id serial PRIMARY KEY,
+    adoptedcause integer,
+    adopteddiff double precision,
+    adopteddiffsource text,
+    adoptedfinalscorecause integer,
+    asdid integer,
+    diffs_rounded1 text,
+    diffs_rounded2 text,
+    disposed integer,
+    examid integer,
+    finalscore double precision,
+    firstreviewscore double precision,
+    generatedtime timestamp,
+    groupleadername text,
+    groupleaderuserid integer,
+    isinexpertpool integer,
+    judgegroupid integer,
+    judger_1 integer,
+    judger_2 integer,
+    judger_3 integer,
+    noambiguous integer,
+    probid integer,
+    processedtime timestamp,
+    processphase integer,
+    proficientname text,
+    score double precision,
+    score_1 double precision,
+    score_2 double precision,
+    score_3 double precision,
+    specialist integer,
+    specialisticscore double precision,
+    thresholdvalue double precision,
+    username_1 text,
+    username_2 text,
+    username_3 text
+);
+
+-- AnswerSheetDAL -> AnswerSheet
+CREATE TABLE answersheet (
+    id serial PRIMARY KEY,
+    centerstudentstate integer,
+    classid integer,
+    classname text,
+    delaytimes integer,
+    examendtime timestamp,
+    examid integer,
+    examname text,
+    examsessionid integer,
+    examstarttime timestamp,
+    examstate integer,
+    handintime timestamp,
+    idcardnumber text,
+    ipaddress text,
+    ismanulsubmit integer,
+    isonline integer,
+    lastcontact timestamp,
+    objectivescore double precision,
+    paperid integer,
+    paperjudgestate integer,
+    papername text,
+    paperscore double precision,
+    personnumber text,
+    ranking integer,
+    schoolid integer,
+    schoolname text,
+    scorelevel integer,
+    sex integer,
+    studentname text,
+    studentstate integer,
+    subjectivescore double precision,
+    subpassed integer,
+    testcardnum text,
+    timedelay integer,
+    totalscore double precision,
+    userid integer
+);
+
+-- AnswerSheetDetailDAL -> AnswerSheetDetail
+CREATE TABLE answersheetdetail (
+    id serial PRIMARY KEY,
+    answersheetid integer,
+    difficulty double precision,
+    difficultylevel integer,
+    examid integer,
+    hascounted integer,
+    hassubmit integer,
+    innerindex integer,
+    inputtype integer,
+    isobject integer,
+    isprocessingjudge integer,
+    judgestandardcount integer,
+    judgestate integer,
+    kpid integer,
+    kpids text,
+    objectprobanswer text,
+    paperid integer,
+    probid integer,
+    problemscore double precision,
+    problemtypeid integer,
+    schoolid integer,
+    score double precision,
+    studentobjectanswer text,
+    studentsubjectanswer bytea,
+    studentsubjectfilename text,
+    studentsubjectfiletype text
+);
+
+-- AnswerSheetDetailWithKpIdDAL -> AnswerSheetDetailWithKpId
+CREATE TABLE answersheetdetailwithkpid (
+    hassubmit integer,
+    kpid integer,
+    problemscore double precision,
+    proid integer,
+    score double precision
+);
+
+-- AnswerSheetDetailWithSheetAndExamInfoDAL -> AnswerSheetDetailWithSheetAndExamInfo
+CREATE TABLE answersheetdetailwithsheetandexaminfo (
+    id serial PRIMARY KEY,
+    detailjudgestate integer,
+    examid integer,
+    judger integer,
+    probid integer,
+    score double precision,
+    sheetid integer
+);
+
+-- AnswerSheetWithUserInfoDAL -> AnswerSheetWithUserInfo
+CREATE TABLE answersheetwithuserinfo (
+    examstate integer,
+    ismanulsubmit integer,
+    objscore double precision,
+    paperscore integer,
+    studentid integer,
+    subscore double precision
+);
+
+-- BaseCodeDAL -> BaseCode
+CREATE TABLE basecode (
+    id serial PRIMARY KEY,
+    code text,
+    code_type text,
+    name text
+);
+
+-- BigExamAdminDAL -> BigExamAdmin
+CREATE TABLE bigexamadmin (
+    id serial PRIMARY KEY,
+    admintype integer,
+    admintypename text,
+    email text,
+    examcenterid integer,
+    examcentername text,
+    examid integer,
+    examname text,
+    examroomid integer,
+    examsessionid integer,
+    examsessionname text,
+    password text,
+    qq text,
+    roomname text,
+    sessionendtime text,
+    sessionstarttime text,
+    userid integer,
+    username text
+);
+
+-- CenterExamLogDAL -> CenterExamLog
+CREATE TABLE centerexamlog (
+    id serial PRIMARY KEY,
+    examid integer,
+    examroomid integer,
+    examsessionid integer,
+    operatetime timestamp,
+    operationinfo text,
+    operationtype integer,
+    operatorid integer,
+    receiverid integer
+);
+
+-- ClasseDAL -> Classe
+CREATE TABLE classe (
+    id serial PRIMARY KEY,
+    academicstartyear integer,
+    academicyearid integer,
+    canredividedcount integer,
+    canupgrated integer,
+    classname text,
+    classnumber integer,
+    createdate text,
+    gradecode integer,
+    gradeid integer,
+    gradename text,
+    hasdividedcount integer,
+    hasupgrated integer,
+    nonedividedcount integer,
+    normalstatusstudentcount integer,
+    schoolid integer,
+    schoolname text,
+    studentcount integer
+);
+
+-- ClassRoomDAL -> ClassRoom
+CREATE TABLE classroom (
+    id serial PRIMARY KEY,
+    computercount integer,
+    iprange text,
+    location text,
+    roomname text,
+    schoolid integer
+);
+
+-- ComBaseRoleDAL -> ComBaseRole
+CREATE TABLE combaserole (
+    id serial PRIMARY KEY,
+    group_id integer,
+    realname text,
+    user_id integer,
+    username text
+);
+
+-- ComCampusBaseInfoDAL -> ComCampusBaseInfo
+CREATE TABLE comcampusbaseinfo (
+    id serial PRIMARY KEY,
+    schoolid integer
+);
+
+-- ComDepartureDataDAL -> ComDepartureData
+CREATE TABLE comdeparturedata (
+    id serial PRIMARY KEY,
+    userid integer
+);
+
+-- ComDimissionDataDAL -> ComDimissionData
+CREATE TABLE comdimissiondata (
+    id serial PRIMARY KEY,
+    userid integer
+);
+
+-- ComGroupDAL -> ComGroup
+CREATE TABLE comgroup (
+    id serial PRIMARY KEY,
+    admindepartment text,
+    adminrealname text,
+    adminusername text,
+    areacode text,
+    code text,
+    contact text,
+    email text,
+    governareacode text,
+    group_flag integer,
+    mobile text,
+    name text,
+    parent_id integer,
+    password text,
+    path text,
+    phone text,
+    qq text,
+    status integer
+);
+
+-- ComInterDepartmentalDAL -> ComInterDepartmental
+CREATE TABLE cominterdepartmental (
+    id serial PRIMARY KEY,
+    userid integer
+);
+
+-- ComOrganizationDAL -> ComOrganization
+CREATE TABLE comorganization (
+    id serial PRIMARY KEY,
+    address text,
+    englishname text,
+    holdtypecode text,
+    name text,
+    responsiblepersonname text,
+    shortname text,
+    superiorno integer
+);
+
+-- ComPersonnelChangeDAL -> ComPersonnelChange
+CREATE TABLE compersonnelchange (
+    id serial PRIMARY KEY,
+    userid integer
+);
+
+-- ComSourceDataDAL -> ComSourceData
+CREATE TABLE comsourcedata (
+    id serial PRIMARY KEY,
+    userid integer
+);
+
+-- ComStudentInfoChangeDAL -> ComStudentInfoChange
+CREATE TABLE comstudentinfochange (
+    id serial PRIMARY KEY
+);
+
+-- ComStudyResumeDAL -> ComStudyResume
+CREATE TABLE comstudyresume (
+    id serial PRIMARY KEY,
+    userid integer
+);
+
+-- ComWorkResumeDAL -> ComWorkResume
+CREATE TABLE comworkresume (
+    id serial PRIMARY KEY,
+    userid integer
+);
+
+-- CustomIpBaseDAL -> CustomIpBase
+CREATE TABLE customipbase (
+    id serial PRIMARY KEY,
+    ip text,
+    permision integer
+);
+
+-- DBBackUpDAL -> DBBackUp
+CREATE TABLE dbbackup (
+    id serial PRIMARY KEY,
+    backupfilepath text,
+    backupstate integer,
+    backuptime timestamp,
+    backuptype integer,
+    fullbackupfilepath text,
+    name text,
+    remarks text
+);
+
+-- ExamCentersDAL -> ExamCenter
+CREATE TABLE examcenter (
+    id serial PRIMARY KEY,
+    code text,
+    examid integer,
+    name text,
+    schoolid integer,
+    schoolparentid integer,
+    studentcount integer
+);
+
+-- ExamFeeDAL -> ExamFee
+CREATE TABLE examfee (
+    id serial PRIMARY KEY,
+    companyid integer,
+    examid integer,
+    orgid integer,
+    payed integer
+);
+
+-- ExamIdentityUserBindInfosDAL -> ExamIdentityUserBindInfos
+CREATE TABLE examidentityuserbindinfos (
+    id serial PRIMARY KEY,
+    examid integer,
+    identitytype integer,
+    userid integer
+);
+
+-- ExamDAL -> Exams
+CREATE TABLE examinfo (
+    id serial PRIMARY KEY,
+    actualstudentcount integer,
+    allowsubmitendtime timestamp,
+    answeredsheetcount integer,
+    answeredsheetwhichhasansweredsubjectdetailcount integer,
+    arrangementmode integer,
+    completedcount integer,
+    createdpapercount integer,
+    createdtime timestamp,
+    createrid integer,
+    creatername text,
+    descriptionfile bytea,
+    descriptionfilename text,
+    detailjudgedcount integer,
+    detailneedjudgecount integer,
+    detailwaitjudgecount integer,
+    errorlogid integer,
+    examclasses text,
+    examendtime timestamp,
+    exammode integer,
+    examname text,
+    examnote text,
+    exampassword text,
+    examsessioncount integer,
+    examstarttime timestamp,
+    examstate integer,
+    examtime integer,
+    judgedsheetcount integer,
+    judgehasopened integer,
+    judgemode integer,
+    judgestate integer,
+    judgetype integer,
+    latestentertime integer,
+    leastnumberofjudgersperasd integer,
+    logintype integer,
+    mintime integer,
+    multinotallrightscore double precision,
+    packagedownloadclosetime timestamp,
+    packagedownloadopentime timestamp,
+    packageuploadclosetime timestamp,
+    packageuploadopentime timestamp,
+    papersolution integer,
+    papertype integer,
+    passscore double precision,
+    proficientisarbiter integer,
+    randomarrange integer,
+    solutionname text,
+    state integer,
+    stdentinfodesc text,
+    studentcount integer,
+    thresholdrate double precision,
+    useexistroom integer
+);
+
+-- ExamKPDAL -> ExamKP
+CREATE TABLE examkp (
+    id serial PRIMARY KEY,
+    examid integer,
+    kpavaragescore double precision,
+    kpid integer,
+    kpname text,
+    kpscorerate double precision,
+    kptotoalscore double precision,
+    schoolid integer
+);
+
+-- ExamOpenInfoDAL -> ExamOpenInfo
+CREATE TABLE examopeninfo (
+    id serial PRIMARY KEY,
+    examroomid integer,
+    machinecode text,
+    opentime timestamp
+);
+
+-- ExamPaperDAL -> ExamPaper
+CREATE TABLE exampaper (
+    id serial PRIMARY KEY,
+    examid integer,
+    examname text,
+    expecteddifficulty double precision,
+    paperid integer
+);
+
+-- ExamProblemsDAL -> ExamProblems
+CREATE TABLE examproblems (
+    id serial PRIMARY KEY,
+    actualdifficulty double precision,
+    examid integer,
+    expecteddifficulty double precision,
+    innerindex integer,
+    kpid integer,
+    paperid integer,
+    problemid integer,
+    score double precision
+);
+
+-- ExamRegisterConfigDAL -> ExamRegisterConfig
+CREATE TABLE examregisterconfig (
+    id serial PRIMARY KEY,
+    examid integer,
+    examname text,
+    registerisopen integer
+);
+
+-- ExamRoomDAL -> ExamRoom
+CREATE TABLE examroom (
+    id serial PRIMARY KEY,
+    adminname text,
+    code text,
+    computercount integer,
+    computersforexamingcount integer,
+    email text,
+    examcenterid integer,
+    examid integer,
+    iprange text,
+    location text,
+    phone text,
+    qq text,
+    roomid integer,
+    roomname text,
+    schoolid integer
+);
+
+-- ExamSessionDAL -> ExamSession
+CREATE TABLE examsession (
+    id serial PRIMARY KEY,
+    actualstudentcount integer,
+    completecount integer,
+    endtime timestamp,
+    examclasslist text,
+    examid integer,
+    examname text,
+    examroomid integer,
+    name text,
+    roomname text,
+    starttime timestamp,
+    state integer,
+    studentcount integer
+);
+
+-- ExamStudentDAL -> ExamStudent
+CREATE TABLE examstudent (
+    id serial PRIMARY KEY,
+    addressdetail text,
+    classid integer,
+    classname text,
+    companyname text,
+    departname text,
+    duty text,
+    email text,
+    examcenterid integer,
+    examid integer,
+    exampassword text,
+    examroomid integer,
+    examsessionid integer,
+    gender integer,
+    phone text,
+    postcode text,
+    realname text,
+    roomid integer,
+    schoolid integer,
+    schoolname text,
+    schoolparentid integer,
+    studentnum text,
+    testcardnum text,
+    userid integer
+);
+
+-- ExamStudentDetailInfoDAL -> ExamStudentDetailInfo
+CREATE TABLE examstudentdetailinfo (
+    endtime timestamp,
+    examcenterid integer,
+    examcentername text,
+    examname text,
+    exampassword text,
+    examroomid integer,
+    examroomname text,
+    examsessionid integer,
+    examsessionname text,
+    realname text,
+    schoolid integer,
+    starttime timestamp,
+    studentnum text,
+    testcardnum text
+);
+
+-- GradeDAL -> Grade
+CREATE TABLE grade (
+    id serial PRIMARY KEY,
+    gradecode integer,
+    gradename text,
+    schoolid integer
+);
+
+-- ImportInfoDAL -> ImportInfo
+CREATE TABLE importinfo (
+    id serial PRIMARY KEY,
+    importerid integer,
+    importtype integer,
+    info text,
+    isclosed integer,
+    result integer,
+    submittime timestamp
+);
+
+-- ImportPaperDAL -> ImportPaper
+CREATE TABLE importpaper (
+    id serial PRIMARY KEY,
+    importinfoid integer,
+    paperid integer
+);
+
+-- ImportProblemsDAL -> ImportProblem
+CREATE TABLE importproblem (
+    id serial PRIMARY KEY,
+    changetype integer,
+    importinfoid integer,
+    problemid integer
+);
+
+-- InvigilationDAL -> Invigilator
+CREATE TABLE invigilator (
+    id serial PRIMARY KEY,
+    examsessionid integer,
+    invigilatorid integer
+);
+
+-- IP_BaseDAL -> IP_Base
+CREATE TABLE ip_base (
+    id serial PRIMARY KEY,
+    ip_end text,
+    ip_start text
+);
+
+-- JudgeDetailDAL -> JudgeDetail
+CREATE TABLE judgedetails (
+    id serial PRIMARY KEY,
+    answersheetdetailid integer,
+    answersheetid integer,
+    disposed integer,
+    examid integer,
+    finalscore double precision,
+    jgroupid integer,
+    judgemode integer,
+    judger integer,
+    judgetime timestamp,
+    judgetimes integer,
+    kpid integer,
+    probid integer,
+    score double precision,
+    starttime timestamp
+);
+
+-- JudgeGroupDAL -> JudgeGroup
+CREATE TABLE judgegroup (
+    id serial PRIMARY KEY,
+    examid integer,
+    groupleaderuserid integer,
+    groupleaderusernameandrealname text,
+    name text
+);
+
+-- JudgeGroupAndKpBindinfosDAL -> JudgeGroupAndKpBindinfos
+CREATE TABLE judgegroupandkpbindinfos (
+    id serial PRIMARY KEY,
+    examid integer,
+    judgegroupid integer,
+    kpid integer,
+    totalasdofkp integer
+);
+
+-- JudgeGroupAndUserBindinfosDAL -> JudgeGroupAndUserBindinfos
+CREATE TABLE judgegroupanduserbindinfos (
+    id serial PRIMARY KEY,
+    allocatedtotalasd integer,
+    comgroupname text,
+    doneasd integer,
+    donepercent integer,
+    examid integer,
+    isonline integer,
+    judgegroupid integer,
+    realname text,
+    remainderpercent integer,
+    userid integer,
+    username text
+);
+
+-- JudgerAllocateDAL -> JudgerAllocate
+CREATE TABLE judgerallocate (
+    id serial PRIMARY KEY,
+    donesize integer,
+    examid integer,
+    judgertype integer,
+    realname text,
+    tasksize integer,
+    userid integer,
+    username text
+);
+
+-- JudgerAndASDBindInfoDAL -> JudgerAndASDBindInfo
+CREATE TABLE judgerandasdbindinfo (
+    id serial PRIMARY KEY,
+    asdid integer,
+    examid integer,
+    judgestate integer,
+    judgetimes integer,
+    userid integer
+);
+
+-- KPDAL -> KP
+CREATE TABLE kp (
+    id serial PRIMARY KEY,
+    fullpath text,
+    fullpathwithname text,
+    kpcode text,
+    kpname text,
+    parentkpid integer,
+    state integer
+);
+
+-- UserLogDAL -> Log
+CREATE TABLE log (
+    id serial PRIMARY KEY,
+    clientip text,
+    loginfo text,
+    logtime timestamp,
+    operation integer,
+    userid text,
+    usertype integer
+);
+
+-- NoticeDAL -> Notice
+CREATE TABLE notice (
+    id serial PRIMARY KEY,
+    createtime timestamp,
+    displayindex timestamp
+);
+
+-- OperationDAL -> Operation
+CREATE TABLE operation (
+    id serial PRIMARY KEY
+);
+
+-- OperationsDAL -> Operations
+CREATE TABLE operations (
+    id serial PRIMARY KEY,
+    isleaf integer,
+    ispartial integer,
+    operationcode text,
+    operationname text
+);
+
+-- OrgStudentsAuditDAL -> OrgStudentsAudit
+CREATE TABLE orgstudentsaudit (
+    id serial PRIMARY KEY,
+    auditstate integer,
+    examid integer,
+    parentid integer,
+    schoolid integer
+);
+
+-- OrgSumitInfoDAL -> OrgSubmitInfo
+CREATE TABLE orgsubmitinfo (
+    id serial PRIMARY KEY,
+    centeraudit integer,
+    examid integer,
+    orgid integer,
+    submitstate integer
+);
+
+-- PackageDAL -> Package
+CREATE TABLE package (
+    id serial PRIMARY KEY,
+    desiv bytea,
+    deskey text,
+    downloadstate integer,
+    downloadtime timestamp,
+    examid integer,
+    exampackagehashcode text,
+    exampackagename text,
+    exampackagesize integer,
+    exampassword text,
+    examresultpackagehashcode text,
+    examresultpackagename text,
+    examroomid integer,
+    generatestate integer,
+    importstate integer,
+    isopen integer,
+    localprikey text,
+    localpubkey text,
+    remotepubkey text,
+    resultpackagesize bigint,
+    uploadstate integer,
+    uploadtime timestamp,
+    userid integer,
+    userpassword text
+);
+
+-- PaperDAL -> Paper
+CREATE TABLE paper (
+    id serial PRIMARY KEY,
+    auditorname text,
+    audittime timestamp,
+    author text,
+    createdtime timestamp,
+    createrid integer,
+    difficulty double precision,
+    discrimination double precision,
+    lasteditorid integer,
+    lasteditorname text,
+    lastedittime timestamp,
+    metaid integer,
+    papername text,
+    paperparamid integer,
+    paperscore double precision,
+    papertype integer,
+    state integer,
+    usedtimes integer
+);
+
+-- PaperDetailsDAL -> PaperDetails
+CREATE TABLE paperdetails (
+    id serial PRIMARY KEY,
+    difficulty double precision,
+    innerindex integer,
+    isobject integer,
+    objectprobanswer text,
+    problemid integer,
+    problemscore double precision,
+    probtypeid integer
+);
+
+-- PaperParamDAL -> PaperParamBasic
+CREATE TABLE paperparambasic (
+    id serial PRIMARY KEY,
+    authorid integer,
+    createdtime timestamp,
+    guid text,
+    isvague integer,
+    name text,
+    paperparamsolution text,
+    paperscore integer,
+    paramtype integer,
+    state integer,
+    useageid integer,
+    usedtimes integer
+);
+
+-- PaperProblemDAL -> PaperProblem
+CREATE TABLE paperproblem (
+    id serial PRIMARY KEY,
+    defaultjudgetype integer,
+    difficulty double precision,
+    kpid integer,
+    objectanswer text,
+    problemid integer,
+    problemtypeid integer,
+    score double precision
+);
+
+-- PaperStandardPropertyDAL -> PaperStandardProperty
+CREATE TABLE paperstandardproperty (
+    id serial PRIMARY KEY,
+    author text,
+    paperid integer
+);
+
+-- PersonalProblemLibDAL -> PersonalProblemLib
+CREATE TABLE personalproblemlib (
+    id serial PRIMARY KEY,
+    category integer,
+    createdtime timestamp,
+    problemid integer,
+    state integer,
+    userid integer
+);
+
+-- Prob_KPDAL -> Prob_KP
+CREATE TABLE prob_kp (
+    id serial PRIMARY KEY,
+    difficulty double precision,
+    kpid integer,
+    problemtypeid integer
+);
+
+-- ProblemDAL -> Problem
+CREATE TABLE problem (
+    id serial PRIMARY KEY,
+    answer text,
+    answerbin bytea,
+    attachdata bytea,
+    attachfilename text,
+    auditadvice text,
+    auditor text,
+    audittime timestamp,
+    author text,
+    category text,
+    classicallevel text,
+    createdtime timestamp,
+    createrid integer,
+    difficulty double precision,
+    difficultytext text,
+    discrimination integer,
+    donetime integer,
+    downloadfileextensionname text,
+    edustage text,
+    exposaldate timestamp,
+    filedcount integer,
+    fingerprintcode text,
+    fixpapername text,
+    generatetimes integer,
+    guid text,
+    hasbeenaddedtolib integer,
+    isuploadfilesamewithdownloadfile integer,
+    itemcategory text,
+    judgestandard bytea,
+    judgestandardcount integer,
+    judgestandardfilename text,
+    kpids text,
+    lastmodifyname text,
+    lastmodifytime timestamp,
+    modifieddifficulty double precision,
+    modifieddiscrimination integer,
+    paperid integer,
+    problemfilename text,
+    probtypeid integer,
+    probtypename text,
+    procontent bytea,
+    procontenttext text,
+    prodetail bytea,
+    prodetailfilename text,
+    rightcount integer,
+    score integer,
+    secrecy text,
+    source text,
+    state integer,
+    teachdemand text,
+    testrequirement text,
+    uploadfileextensionname text,
+    usageid integer,
+    usedcount integer,
+    wrongcount integer
+);
+
+-- ProblemAttachDAL -> ProblemAttach
+CREATE TABLE problemattach (
+    id serial PRIMARY KEY,
+    filepath text,
+    problemattachment bytea,
+    problemid integer
+);
+
+-- ProblemContentDAL -> ProblemContent
+CREATE TABLE problemcontent (
+    id serial PRIMARY KEY,
+    content bytea,
+    downloadfileextensionname text,
+    isuploadfilesamewithdownloadfile integer,
+    problemid integer,
+    uploadfileextensionname text
+);
+
+-- ProblemExtendPropertiesDAL -> ProblemExtendProperties
+CREATE TABLE problemextendproperties (
+    id serial PRIMARY KEY
+);
+
+-- ProblemExtendPropertyTypeDAL -> ProblemExtendPropertyType
+CREATE TABLE problemextendpropertytype (
+    id serial PRIMARY KEY,
+    extendpropertyname text
+);
+
+-- ProblemTypeDAL -> ProblemType
+CREATE TABLE problemtype (
+    id serial PRIMARY KEY,
+    defaultjudgetype integer,
+    inputtype integer,
+    name text,
+    rateofproblemtype double precision
+);
+
+-- RegisterDAL -> Register
+CREATE TABLE register (
+    id serial PRIMARY KEY,
+    email text,
+    examid integer,
+    firstaudit integer,
+    idcard text,
+    image text,
+    name text,
+    orgcode text,
+    parentorgid integer,
+    phone text,
+    qq text,
+    secondaudit integer,
+    sex integer
+);
+
+-- RegisterBackupDAL -> Register
+CREATE TABLE registerbackup (
+    id serial PRIMARY KEY,
+    email text,
+    examid integer,
+    firstaudit integer,
+    idcard text,
+    image text,
+    name text,
+    orgcode text,
+    parentorgid integer,
+    phone text,
+    qq text,
+    secondaudit integer,
+    sex integer
+);
+
+-- RegisterExamCenterBindDAL -> RegisterExamCenterBind
+CREATE TABLE registerexamcenterbind (
+    id serial PRIMARY KEY,
+    examcenterid integer,
+    examid integer,
+    schoolid integer,
+    sessiontimeid integer,
+    studentscount integer
+);
+
+-- RoleDAL -> Role
+CREATE TABLE role (
+    id serial PRIMARY KEY,
+    rolename text
+);
+
+-- RoleInfosDAL -> RoleInfos
+CREATE TABLE roleinfos (
+    id serial PRIMARY KEY,
+    createtime timestamp,
+    enabled integer,
+    ispartial integer,
+    rolename text,
+    roletype integer
+);
+
+-- RoleOperationBindInfosDAL -> RoleOperationBindInfos
+CREATE TABLE roleoperationbindinfos (
+    id serial PRIMARY KEY,
+    operationid integer,
+    roleid integer
+);
+
+-- SchoolDAL -> School
+CREATE TABLE school (
+    id serial PRIMARY KEY,
+    address text,
+    code text,
+    compenentauthoritiescode text,
+    email text,
+    groupid integer,
+    holdtypecode text,
+    homepage text,
+    name text,
+    phone text,
+    principalname text,
+    qq text,
+    regioncode text
+);
+
+-- SchoolAttachToExamcenterDAL -> SchoolAttachToExamcenter
+CREATE TABLE schoolattachtoexamcenter (
+    id serial PRIMARY KEY,
+    examcenterid integer,
+    examid integer,
+    schoolid integer,
+    sessiontimeid integer,
+    studentscount integer
+);
+
+-- SchoolExamScoreInfoDAL -> SchoolExamScoreInfo
+CREATE TABLE schoolexamscoreinfo (
+    id serial PRIMARY KEY,
+    avarage double precision,
+    examid integer,
+    rank integer,
+    schoolid integer,
+    scoredistribution text,
+    studentscount integer
+);
+
+-- ScoreStaticsDAL -> ScoreStatisticsResult
+CREATE TABLE scorestatisticsresult (
+    id serial PRIMARY KEY,
+    kpcompletionscoringavg double precision,
+    kpeasyscoringavg double precision,
+    kpgeneralscoringavg double precision,
+    kphardscoringavg double precision,
+    kpid integer,
+    kpjudgescoringavg double precision,
+    kpmrqscoringavg double precision,
+    kpoperatescoringavg double precision,
+    kpradioscoringavg double precision,
+    kpresumescoringavg double precision,
+    kpscoringavg double precision,
+    kptotalscore double precision,
+    kptypescoring double precision
+);
+
+-- SessionTimeDAL -> SessionTime
+CREATE TABLE sessiontime (
+    id serial PRIMARY KEY,
+    endtime timestamp,
+    examid integer,
+    starttime timestamp
+);
+
+-- StudentUserAndClassBindinfoDAL -> StudentUserAndClassBindinfo
+CREATE TABLE studentuserandclassbindinfo (
+    id serial PRIMARY KEY,
+    changeflag integer,
+    classid integer,
+    userid integer
+);
+
+-- StudentUserAndClassBindinfo_ViewDAL -> StudentUserAndClassBindinfo_View
+CREATE TABLE studentuserandclassbindinfo_view (
+    classid integer,
+    gender integer,
+    personnumber text,
+    realname text,
+    schoolid integer,
+    userid integer
+);
+
+-- SubjectDAL -> SubjectInfo
+CREATE TABLE subjectinfo (
+    id serial PRIMARY KEY
+);
+
+-- SubScoreDAL -> SubScore
+CREATE TABLE subscore (
+    id serial PRIMARY KEY,
+    datetime timestamp,
+    idcardnumber text,
+    name text,
+    orgid integer,
+    passed integer,
+    passscore double precision,
+    score double precision
+);
+
+-- SubScoreExportDAL -> SubScoreExportInfo
+CREATE TABLE subscoreexportinfo (
+    id serial PRIMARY KEY,
+    exporttime timestamp,
+    idcard text,
+    subpasstime timestamp
+);
+
+-- SystemSettingDAL -> SystemSettings
+CREATE TABLE systemsettings (
+    id serial PRIMARY KEY,
+    cfgname text,
+    cfgvalue text
+);
+
+-- TestedProblemIDAndHardRateInfoDAL -> TestedProblemIDAndHardRateInfo
+CREATE TABLE testedproblemidandhardrateinfo (
+
+);
+
+-- UniPaperSolutionDAL -> UniPaper
+CREATE TABLE unipaper (
+    id serial PRIMARY KEY,
+    examid integer,
+    israndomorder integer,
+    paperscollection text,
+    paperscount integer
+);
+
+-- StudentUserDAL -> StudentUser, UserInfoDAL`1 -> UserInfo, UserInfoDAL`1 -> TeacherUser, UserInfoDAL`1 -> StudentUser, TeacherUserDAL`1 -> UserInfo, TeacherUserDAL`1 -> TeacherUser, TeacherUserDAL`1 -> StudentUser
+CREATE TABLE userinfo (
+    id serial PRIMARY KEY,
+    active_flag integer,
+    changeflag integer,
+    classid integer,
+    classid_cur integer,
+    classname text,
+    classrefinfo integer,
+    currentlogindate timestamp,
+    deletedonimporting integer,
+    gender integer,
+    gradeid integer,
+    gradeid_cur integer,
+    gradename text,
+    group_id integer,
+    hassettedjudger integer,
+    lastlogindate timestamp,
+    loginnum integer,
+    ngroup_id integer,
+    password text,
+    permision bytea,
+    personnumber text,
+    randomtype text,
+    realname text,
+    regdate timestamp,
+    roleids text,
+    rolenames text,
+    schoolcode text,
+    schoolname text,
+    type integer,
+    username text
+);
+
+-- UserRoleRangeBindInfosDAL -> UserRoleRangeBindInfos
+CREATE TABLE userrolerangebindinfos (
+    id serial PRIMARY KEY,
+    rangeid integer,
+    rangepath text,
+    rangetype integer,
+    roleid integer,
+    userid integer
+);
+
+-- WordImportDAL -> WordProblem
+CREATE TABLE wordproblem (
+    id serial PRIMARY KEY,
+    answer bytea,
+    answertext text,
+    attachfilename text,
+    auditor text,
+    author text,
+    difficulty double precision,
+    downloadfileex text,
+    extendinfo text,
+    filedownupsame integer,
+    fingerprintcode text,
+    importerid integer,
+    ispaper integer,
+    judgestandard bytea,
+    judgestandardtext text,
+    kpcodes text,
+    papername text,
+    paperscore double precision,
+    proattach bytea,
+    procontent bytea,
+    procontenttext text,
+    protypename text,
+    uploadfileex text
+);
+

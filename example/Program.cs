@@ -1,13 +1,40 @@
 using System;
+using System.Configuration;
+using System.IO;
+using System.Threading;
+using BELDARIO.Exam.BLL;
 
 namespace Example
 {
-    /// <summary>The start: does the web host's part for the business layer.</summary>
-    internal static class Program
+    /// <summary>
+    /// The start: does the web host's part for the business layer (folders, database, background loops),
+    /// then walks once through the main flow with the real business classes.
+    /// </summary>
+    public static class Program
     {
+        private static bool started;
+
+        /// <summary>
+        /// What the web host does when it starts. Runs once per process.
+        /// </summary>
+        public static void Start()
+        {
+            if (started)
+                return;
+            string root = Path.Combine(Path.GetTempPath(), "beldario-exam");
+            GlobleVariable.RootPath = root;
+            GlobleVariable.TempPath = Path.Combine(root, "temp");
+            SystemBiz.SystemEnviromentInit(root, ConfigurationManager.AppSettings["DBBackPath"], null, null, GlobleVariable.TempPath);
+            SystemBiz.InitDBConn();
+            new Thread(BELDARIO.Exam.BLL.Monitor.RefreshOnline) { IsBackground = true }.Start();
+            new Thread(DistributePaper.Distributing) { IsBackground = true }.Start();
+            started = true;
+        }
+
         private static int Main(string[] args)
         {
-            Console.WriteLine("BELDARIO.Exam.BLL start");
+            Start();
+            Console.WriteLine("数据库连接: " + SystemBiz.TestConnection());
             return 0;
         }
     }

@@ -2,7 +2,7 @@ using BELDARIO.Exam.Model.Entity;
 
 namespace BELDARIO.Exam.SQLServerDAL
 {
-    // 各表/视图的数据访问类。表名默认为实体类名；数据库中的名称一律小写。
+    // 各表/视图的数据访问类。表名默认为实体类名；数据库中的名称一律小写。教师与学生都在 UserInfo 表中。
 
     public class AcademicYearDAL : BaseDAL<AcademicYear> { }
     public class AmbiguousDetailsDAL : BaseDAL<AmbiguousDetails> { }
@@ -82,7 +82,7 @@ namespace BELDARIO.Exam.SQLServerDAL
     public class SessionTimeDAL : BaseDAL<SessionTime> { }
     public class StudentUserAndClassBindinfoDAL : BaseDAL<StudentUserAndClassBindinfo> { }
     public class StudentUserAndClassBindinfo_ViewDAL : BaseDAL<StudentUserAndClassBindinfo_View> { }
-    public class StudentUserDAL : BaseDAL<StudentUser> { }
+    public class StudentUserDAL : BaseDAL<StudentUser> { public StudentUserDAL() : base("UserInfo") { } }
     public class SubScoreDAL : BaseDAL<SubScore> { }
     public class SubScoreExportDAL : BaseDAL<SubScoreExportInfo> { }
     public class SubjectDAL : BaseDAL<SubjectInfo> { }
@@ -96,5 +96,5 @@ namespace BELDARIO.Exam.SQLServerDAL
     public class _StudentInfoDAL { }
 
     public class UserInfoDAL<T> : BaseDAL<T> where T : class, new() { public UserInfoDAL() : base("UserInfo") { } }
-    public class TeacherUserDAL<T> : BaseDAL<T> where T : class, new() { public TeacherUserDAL() : base("TeacherUser") { } }
+    public class TeacherUserDAL<T> : BaseDAL<T> where T : class, new() { public TeacherUserDAL() : base("UserInfo") { } }
 }
