@@ -21,7 +21,7 @@ namespace Example
         {
             if (started)
                 return;
-            string root = Path.Combine(Path.GetTempPath(), "beldario-exam");
+            string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
             GlobleVariable.RootPath = root;
             GlobleVariable.TempPath = Path.Combine(root, "temp");
             SystemBiz.SystemEnviromentInit(root, ConfigurationManager.AppSettings["DBBackPath"], null, null, GlobleVariable.TempPath);
