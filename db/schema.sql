@@ -1216,3 +1216,36 @@ CREATE TABLE wordproblem (
     uploadfileex text
 );
 
+-- Settings rows the system reads at start (SystemSettingsBLL.Enum_Key), with their default values.
+INSERT INTO systemsettings (cfgname, cfgvalue) VALUES
+    ('HardCoefficientKey', '0.3'),
+    ('GeneralCoefficientKey', '0.7'),
+    ('ExceptionalRateKey', '0.85'),
+    ('WellRateKey', '0.75'),
+    ('MCQ_NotExactlyRight_ScoreRateKey', '0.5'),
+    ('GeneralRateKey', '0.6'),
+    ('ThreSholdRateKey', '0.1'),
+    ('ObjectiveItemAutoGradeOnExcerciseModeKey', '1'),
+    ('ChangePCMostTimesKey', '3'),
+    ('IfLimitIPInExamSessionKey', '0'),
+    ('IfLimitIPOnLoginKey', '0'),
+    ('BackUpPathKey', ''),
+    ('BackUpTimeSpanKey', '1'),
+    ('AllowStudentCountOnFreeExamKey', '100'),
+    ('ContainsAbsentScoreKey', '0'),
+    ('NumberOfCopiesOfGeneratedPapersOnAheadOfExersiceKey', '10'),
+    ('AllowTheTimeInAdvanceKey', '15'),
+    ('SystemModeKey', '0'),
+    ('CenterIPKey', '127.0.0.1'),
+    ('CenterPortKey', '80'),
+    ('SampleSizeKey', '0.1'),
+    ('IsDBUsingKey', 'true'),
+    ('BackUpTimeKey', '02:00'),
+    ('AcademicYearStartMonthKey', '9'),
+    ('AcademicYearEndMonthKey', '7'),
+    ('NumberOfJudgersPerASDKey', '1'),
+    ('SmtpHost', '127.0.0.1'),
+    ('SmtpUser', 'sender@mail.example'),
+    ('SmtpPassword', ''),
+    ('Note', ''),
+    ('MinVersion', '');
