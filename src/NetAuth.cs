@@ -9,10 +9,7 @@ namespace BELDARIO.Exam.BLL
         public static bool ProbationIsValidByPipe()
         {
             bool flag = false;
-            NetNamedPipeSecurity securityForPipe = new NetNamedPipeSecurity();
-            securityForPipe.Mode = NetNamedPipeSecurityMode.None;
-            NetNamedPipeBinding nnBinding = new NetNamedPipeBinding();
-            nnBinding.Security = securityForPipe;
+            NetNamedPipeBinding nnBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
             try
             {
                 Class1Client service = new Class1Client(nnBinding, new EndpointAddress("net.pipe://localhost/auth"));
