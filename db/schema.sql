@@ -1249,3 +1249,21 @@ INSERT INTO systemsettings (cfgname, cfgvalue) VALUES
     ('SmtpPassword', ''),
     ('Note', ''),
     ('MinVersion', '');
+
+-- Procedure Proc_ReviseStudentCurrentClass (AcademicYearBLL.ReviseStudentCurrentClassByCurrentAcademicYear):
+-- a student bound to a class of the current academic year gets that class (the latest bind) and its grade as current class and grade.
+CREATE PROCEDURE proc_revisestudentcurrentclass()
+LANGUAGE sql AS $$
+UPDATE userinfo u SET classid_cur = cur.classid, gradeid_cur = cur.gradeid
+FROM (SELECT DISTINCT ON (b.userid) b.userid, c.id AS classid, c.gradeid
+      FROM studentuserandclassbindinfo b
+      JOIN classe c ON c.id = b.classid
+      JOIN academicyear a ON a.id = c.academicyearid AND a.iscurrent = 1
+      ORDER BY b.userid, b.id DESC) cur
+WHERE u.id = cur.userid AND u.type = 0
+  AND (u.classid_cur IS DISTINCT FROM cur.classid OR u.gradeid_cur IS DISTINCT FROM cur.gradeid);
+$$;
+
+-- Seed row: the first administrator account (staff account, enabled; password admin123 stored as its MD5, as UserBLL.Login accepts).
+INSERT INTO userinfo (username, password, realname, type, active_flag, loginnum, regdate) VALUES
+    ('admin', '0192023a7bbd73250516f069df18b500', '系统管理员', 1, 0, 0, now());
