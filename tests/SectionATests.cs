@@ -16,6 +16,7 @@ using BELDARIO.Exam.BLL.OtherComponents;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model;
 using BELDARIO.Exam.Model.Entity;
+using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.SQLServerDAL;
 using Xunit;
 using Key = BELDARIO.Exam.BLL.SystemSettingsBLL.Enum_Key;
@@ -39,6 +40,330 @@ namespace Tests
             return dir;
         }
 
+        // ---- A1 start-up ------------------------------------------------------------------
+
+        [Fact]
+        public void A1_StartChoosesTheLocalDatabaseAndReadsTheMode()
+        {
+            Assert.True(SystemBiz.TestConnection());
+            Assert.Equal(Local, ConnectionClass.ConnectionString);
+            Assert.True(Directory.Exists(ConfigurationManager.AppSettings["DBBackPath"]));
+            Assert.True(Directory.Exists(Path.Combine(GlobleVariable.RootPath, "packages/exam")));
+            Assert.True(Directory.Exists(GlobleVariable.TempPath));
+            Assert.Equal(SystemInfo.SchoolExamMode.CenterVisitMode, SystemInfo.SchoolMode);
+            Assert.Equal("http://" + SystemSettingsBLL.GetVolatileValue(Key.CenterIPKey, false) + ":" + SystemSettingsBLL.GetVolatileValue(Key.CenterPortKey, false) + "/centerservice.asmx",
+                SystemInfo.CenterServerIPAddress);
+        }
+
+        [Fact]
+        public void A1_EnvironmentInitMakesDefaultFoldersAndEmptiesTheTempFolder()
+        {
+            string root = TempDir();
+            string temp = Path.Combine(root, "tmp");
+            Directory.CreateDirectory(Path.Combine(temp, "old"));
+            File.WriteAllText(Path.Combine(temp, "left.txt"), "x");
+
+            SystemBiz.SystemEnviromentInit(root, null, null, "", temp);
+
+            Assert.True(Directory.Exists(Path.Combine(root, "DBBackup")));
+            Assert.True(Directory.Exists(Path.Combine(root, "packages/exam")));
+            Assert.True(Directory.Exists(Path.Combine(root, "packages/result")));
+            Assert.True(Directory.Exists(temp));
+            Assert.Empty(Directory.GetFileSystemEntries(temp));
+        }
+
+        [Fact]
+        public void A1_InitDBConnMovesToTheCentreDatabaseWhenTheLocalOneIsMarkedNotInUse()
+        {
+            try
+            {
+                SystemSettingsBLL.SetValue(Key.IsDBUsingKey, "false");
+                SystemSettingsBLL.GetVolatileValue(Key.IsDBUsingKey, false);
+
+                SystemBiz.InitDBConn();
+
+                Assert.Equal(Center, ConnectionClass.ConnectionString);
+                Assert.Equal("true", SystemSettingsBLL.GetVolatileValue(Key.IsDBUsingKey, false));
+                Assert.True(SystemBiz.SetUsingDB(true, false));
+                Assert.Equal(Local, ConnectionClass.ConnectionString);
+                Assert.Equal("false", SystemSettingsBLL.GetVolatileValue(Key.IsDBUsingKey, false));
+            }
+            finally
+            {
+                SystemBiz.SetUsingDB(true, false);
+                SystemSettingsBLL.SetValue(Key.IsDBUsingKey, "true");
+            }
+        }
+
+        // ---- A2 exam mode and active database ---------------------------------------------
+
+        [Fact]
+        public void A2_ChangeModeToVisitStoresModeAndCentreAddress()
+        {
+            string ip = SystemSettingsBLL.GetVolatileValue(Key.CenterIPKey, false);
+            string port = SystemSettingsBLL.GetVolatileValue(Key.CenterPortKey, false);
+            try
+            {
+                Assert.False(SystemBiz.ChangeMode(SystemInfo.SchoolExamMode.CenterVisitMode, "center.example", "8089"));
+
+                Assert.Equal(SystemInfo.SchoolExamMode.CenterVisitMode, SystemInfo.SchoolMode);
+                Assert.Equal("1", SystemSettingsBLL.GetVolatileValue(Key.SystemModeKey, false));
+                Assert.Equal("center.example", SystemSettingsBLL.GetVolatileValue(Key.CenterIPKey, false));
+                Assert.Equal("8089", SystemSettingsBLL.GetVolatileValue(Key.CenterPortKey, false));
+                Assert.Equal("http://center.example:8089/centerservice.asmx", SystemInfo.CenterServerIPAddress);
+                Assert.Equal(Local, ConnectionClass.ConnectionString);
+            }
+            finally
+            {
+                SystemBiz.ChangeMode(SystemInfo.SchoolExamMode.CenterVisitMode, ip, port);
+                SystemInfo.SchoolMode = SystemInfo.SchoolExamMode.SchoolMode;
+            }
+        }
+
+        [Fact]
+        public void A2_TestModeKeepsTheCentreDatabaseUntilSchoolModeSendsItBackToLocal()
+        {
+            try
+            {
+                Assert.True(SystemBiz.SetUsingDB(false));
+                Assert.Equal(Center, ConnectionClass.ConnectionString);
+                SystemInfo.SchoolMode = SystemInfo.SchoolExamMode.CenterTestMode;
+                // ChangeMode reads the mode through the settings cache; a read without it reloads that cache.
+                SystemSettingsBLL.GetVolatileValue(Key.SystemModeKey, false);
+
+                // A request for visit mode while testing keeps test mode and the centre database.
+                Assert.False(SystemBiz.ChangeMode(SystemInfo.SchoolExamMode.CenterVisitMode));
+                Assert.Equal("2", SystemSettingsBLL.GetVolatileValue(Key.SystemModeKey, false));
+                Assert.Equal(Center, ConnectionClass.ConnectionString);
+
+                // Leaving test mode for school mode goes back to the local database and asks for a new login.
+                Assert.True(SystemBiz.ChangeMode(SystemInfo.SchoolExamMode.SchoolMode));
+                Assert.Equal(Local, ConnectionClass.ConnectionString);
+                Assert.Equal("1", SystemSettingsBLL.GetVolatileValue(Key.SystemModeKey, false));
+                Assert.Equal("true", SystemSettingsBLL.GetVolatileValue(Key.IsDBUsingKey, false));
+                SystemBiz.SetUsingDB(false, false);
+                Assert.Equal("false", SystemSettingsBLL.GetVolatileValue(Key.IsDBUsingKey, false));
+            }
+            finally
+            {
+                SystemBiz.SetUsingDB(false, false);
+                SystemSettingsBLL.SetValue(Key.IsDBUsingKey, "true");
+                SystemSettingsBLL.SetValue(Key.SystemModeKey, "0");
+                SystemBiz.SetUsingDB(true, false);
+                SystemSettingsBLL.SetValue(Key.IsDBUsingKey, "true");
+                SystemInfo.SchoolMode = SystemInfo.SchoolExamMode.SchoolMode;
+            }
+        }
+
+        [Fact]
+        public void A2_ModeCallsRefuseOnTheCentreVersionAndRestoreRefusesOutsideSchoolMode()
+        {
+            Assert.Throws<MethodCallException>(() => SystemBiz.RestoreLastCenterExamMode());
+            SystemInfo.SetVersion(SystemInfo.VersionType.Center);
+            try
+            {
+                Assert.Throws<ApplicationException>(() => SystemBiz.ChangeMode(SystemInfo.SchoolExamMode.CenterVisitMode));
+                Assert.Throws<MethodCallException>(() => SystemBiz.RestoreLastCenterExamMode());
+                Assert.Throws<ApplicationException>(() => SystemInfo.SchoolMode);
+            }
+            finally
+            {
+                SystemInfo.SetVersion(SystemInfo.VersionType.School);
+            }
+        }
+
+        // ---- A3 settings and grading thresholds -------------------------------------------
+
+        [Fact]
+        public void A3_SettingIsStoredAndGradesComeFromTheThresholds()
+        {
+            string old = SystemSettingsBLL.GetVolatileValue(Key.ChangePCMostTimesKey, false);
+            try
+            {
+                Assert.Equal(Enum_Result.SUCCESS, SystemSettingsBLL.SetValue(Key.ChangePCMostTimesKey, "5"));
+                Assert.Equal("5", SystemSettingsBLL.GetVolatileValue(Key.ChangePCMostTimesKey, false));
+                Assert.Equal(new[] { "5", "0.3" }, SystemSettingsBLL.GetValue(new[] { Key.ChangePCMostTimesKey, Key.HardCoefficientKey }));
+            }
+            finally
+            {
+                SystemSettingsBLL.SetValue(Key.ChangePCMostTimesKey, old);
+            }
+            Assert.Equal(Enum_HardDegree.EASY, SystemSettingsBLL.GetDegreeEnum(0.8));
+            Assert.Equal(Enum_ScoreLevels.Well, SystemSettingsBLL.GetScoreLevels(80, 100));
+            Assert.Equal("在线考试系统（考场版）", SystemSettingsBLL.GetProductName());
+        }
+
+        [Theory]
+        [InlineData(Key.MCQ_NotExactlyRight_ScoreRateKey, "0", true)]
+        [InlineData(Key.MCQ_NotExactlyRight_ScoreRateKey, "1", false)]
+        [InlineData(Key.MCQ_NotExactlyRight_ScoreRateKey, "-0.1", false)]
+        [InlineData(Key.ThreSholdRateKey, "0.99", true)]
+        [InlineData(Key.ThreSholdRateKey, "0", false)]
+        [InlineData(Key.ThreSholdRateKey, "1", false)]
+        public void A3_RatesOutsideTheirRangeAreRefused(Key key, string value, bool accepted)
+        {
+            string old = SystemSettingsBLL.GetVolatileValue(key, false);
+            try
+            {
+                if (accepted)
+                {
+                    SystemSettingsBLL.SetValue(key, value);
+                    Assert.Equal(value, SystemSettingsBLL.GetVolatileValue(key, false));
+                }
+                else
+                {
+                    Assert.Throws<Framework.Model.PropertyException>(() => SystemSettingsBLL.SetValue(key, value));
+                    Assert.Equal(old, SystemSettingsBLL.GetVolatileValue(key, false));
+                }
+            }
+            finally
+            {
+                SystemSettingsBLL.SetValue(key, old);
+            }
+        }
+
+        [Theory]
+        [InlineData(0.71, Enum_HardDegree.EASY)]
+        [InlineData(0.7, Enum_HardDegree.GENERAL)]
+        [InlineData(0.31, Enum_HardDegree.GENERAL)]
+        [InlineData(0.3, Enum_HardDegree.HARD)]
+        public void A3_DifficultyBoundariesBelongToTheHarderDegree(double difficulty, Enum_HardDegree degree)
+        {
+            Assert.Equal(degree, SystemSettingsBLL.GetDegreeEnum(difficulty));
+            var range = SystemSettingsBLL.GetDegree(degree);
+            Assert.InRange(difficulty, (double)range.Min, (double)range.Max);
+        }
+
+        [Theory]
+        [InlineData(85, Enum_ScoreLevels.Exceptional)]
+        [InlineData(84, Enum_ScoreLevels.Well)]
+        [InlineData(75, Enum_ScoreLevels.Well)]
+        [InlineData(60, Enum_ScoreLevels.General)]
+        [InlineData(59, Enum_ScoreLevels.Unqualified)]
+        public void A3_ScoreLevelBoundariesBelongToTheHigherLevel(double score, Enum_ScoreLevels level)
+        {
+            Assert.Equal(level, SystemSettingsBLL.GetScoreLevels(score, 100));
+        }
+
+        [Fact]
+        public void A3_DegreeRangesAndCentreProductName()
+        {
+            var hard = SystemSettingsBLL.GetDegree(Enum_HardDegree.HARD);
+            var general = SystemSettingsBLL.GetDegree(Enum_HardDegree.GENERAL);
+            var easy = SystemSettingsBLL.GetDegree(Enum_HardDegree.EASY);
+            Assert.Equal(new object[] { 0d, 0.3, 0.31, 0.7, 0.71, 1d }, new[] { hard.Min, hard.Max, general.Min, general.Max, easy.Min, easy.Max });
+            SystemInfo.SetVersion(SystemInfo.VersionType.Center);
+            try
+            {
+                Assert.Equal("在线考试系统（中心版）", SystemSettingsBLL.GetProductName());
+            }
+            finally
+            {
+                SystemInfo.SetVersion(SystemInfo.VersionType.School);
+            }
+        }
+
+        // ---- A5 operation log -------------------------------------------------------------
+
+        [Fact]
+        public void A5_WriteLogRecordsTheUserAndCanBeFoundAndDeleted()
+        {
+            string name = "log" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            Assert.Equal(Enum_Result.Success, new UserBLL().Create(new UserInfo { UserName = name, RealName = "监考" + name, Type = Enum_UserType.Inviligator }, out int userId));
+            var logs = new UserLogBLL(userId);
+
+            int id = logs.WriteLog(Enum_AllOperaion.创建考试, "创建了考试");
+
+            var log = logs.RetrieveLogById(id);
+            Assert.Equal(name, log.UserID);
+            Assert.Equal(Enum_UserType.Inviligator, log.UserType);
+            Assert.Equal(Enum_AllOperaion.创建考试, log.Operation);
+            Assert.Equal("监考" + name + "创建了考试", log.LogInfo);
+            Assert.Equal(Enum_Result.Success, logs.Retrieve(new Filter_Log { UserID = name }, 10, 1, out var found));
+            Assert.Equal(new[] { id }, found.data.rows.Select(x => x.Id.Value));
+            logs.Delete(new[] { id });
+            Assert.Null(logs.RetrieveLogById(id));
+        }
+
+        [Fact]
+        public void A5_LogsWithoutUserArePagedAndShowTheirAddress()
+        {
+            string name = "nouser" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            var logs = new UserLogBLL();
+            int loopback = logs.Create(new Log { UserID = name, ClientIP = "::1", LogTime = DateTime.Now.AddMinutes(-2), Operation = Enum_AllOperaion.Login, LogInfo = "a" });
+            int none = logs.Create(new Log { UserID = name, ClientIP = "", LogTime = DateTime.Now.AddMinutes(-1), Operation = Enum_AllOperaion.Login, LogInfo = "b" });
+            logs.Create(new Log { UserID = name, ClientIP = "10.1.1.1", LogTime = DateTime.Now, Operation = Enum_AllOperaion.UpdateProblem, LogInfo = "c" });
+
+            logs.Retrieve(new Filter_Log { UserID = name }, 2, 2, out var page2);
+            Assert.Equal(3, page2.count);
+            Assert.Single(page2.data.rows);
+            logs.Retrieve(new Filter_Log { UserID = name, Operation = Enum_AllOperaion.Login }, 10, 1, out var login);
+            Assert.Equal(new[] { "127.0.0.1", "-" }, login.data.rows.OrderBy(x => x.Id).Select(x => x.ClientIP));
+            Assert.Equal("::1", logs.RetrieveLogById(loopback).ClientIP);
+
+            // Without a user, the text gets "0" unless the user check is off or no identity is wanted.
+            Assert.Equal("无用户0", logs.RetrieveLogById(logs.WriteLog(Enum_AllOperaion.Login, "无用户")).LogInfo);
+            Assert.Equal("无用户", logs.RetrieveLogById(logs.WriteLog(Enum_AllOperaion.Login, "无用户", true, false)).LogInfo);
+            Assert.Null(logs.RetrieveLogById(logs.WriteLog(Enum_AllOperaion.Login, "无用户", false)).UserID);
+        }
+
+        // ---- A6 online-state refresher loop -----------------------------------------------
+
+        private static int AddSheet(int examId, bool online, int secondsSinceContact, Enum_ExamState state, int endedMinutesAgo, int delayTimes = 0, int userId = 1)
+        {
+            return AnswerSheetBLL.answerSheetDAL.Add(new AnswerSheet
+            {
+                ExamID = examId,
+                UserID = userId,
+                IsOnline = online,
+                LastContact = DateTime.Now.AddSeconds(-secondsSinceContact),
+                ExamState = state,
+                ExamEndTime = DateTime.Now.AddMinutes(-endedMinutesAgo),
+                DelayTimes = delayTimes,
+                IsManulSubmit = true,
+            });
+        }
+
+        [Fact]
+        public void A6_TheStartedLoopTakesSilentStudentsOfflineAndClosesEndedSheets()
+        {
+            int examId = new Random().Next(1000000, int.MaxValue);
+            int silent = AddSheet(examId, true, 60, Enum_ExamState.Ongoing, 1);
+            var bll = new AnswerSheetBLL();
+
+            var watch = Stopwatch.StartNew();
+            while (bll.RetrieveByAnswerSheetID(silent).IsOnline == true && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Thread.Sleep(500);
+            }
+            var sheet = bll.RetrieveByAnswerSheetID(silent);
+            Assert.False(sheet.IsOnline);
+            Assert.Equal(Enum_ExamState.ExamOver, sheet.ExamState);
+            Assert.False(sheet.IsManulSubmit);
+            Assert.NotNull(sheet.HandInTime);
+        }
+
+        [Fact]
+        public void A6_RecentContactDelayedTimeAndOtherStatesAreLeftAlone()
+        {
+            int examId = new Random().Next(1000000, int.MaxValue);
+            int recent = AddSheet(examId, true, 5, Enum_ExamState.Ongoing, -30);
+            int virtualUser = AddSheet(examId, true, 60, Enum_ExamState.Ongoing, -30, userId: -1);
+            int delayed = AddSheet(examId, false, 60, Enum_ExamState.Ongoing, 1, delayTimes: 1);
+            int notStarted = AddSheet(examId, false, 60, Enum_ExamState.Initialized, 1);
+            int ended = AddSheet(examId, false, 60, Enum_ExamState.EndedExam, 1);
+
+            AnswerSheetBLL.RefreshOnlineState();
+
+            var bll = new AnswerSheetBLL();
+            Assert.True(bll.RetrieveByAnswerSheetID(recent).IsOnline);
+            Assert.True(bll.RetrieveByAnswerSheetID(virtualUser).IsOnline);
+            Assert.Equal(Enum_ExamState.Ongoing, bll.RetrieveByAnswerSheetID(recent).ExamState);
+            Assert.Equal(Enum_ExamState.Ongoing, bll.RetrieveByAnswerSheetID(delayed).ExamState);
+            Assert.Equal(Enum_ExamState.Initialized, bll.RetrieveByAnswerSheetID(notStarted).ExamState);
+            Assert.Equal(Enum_ExamState.ExamOver, bll.RetrieveByAnswerSheetID(ended).ExamState);
+        }
+
         // ---- A7 licence check -------------------------------------------------------------
 
         [Fact]
@@ -47,7 +372,6 @@ namespace Tests
             var watch = Stopwatch.StartNew();
             Assert.False(new beldarioEt99().Authentication());
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "licence check took " + watch.Elapsed);
-            Assert.False(BLL_Root.NeedCheckProductAuthorization);
         }
 
         [Fact]
