@@ -1264,6 +1264,42 @@ WHERE u.id = cur.userid AND u.type = 0
   AND (u.classid_cur IS DISTINCT FROM cur.classid OR u.gradeid_cur IS DISTINCT FROM cur.gradeid);
 $$;
 
+-- Procedure proc_calTotalSocre(examid) (AnswerSheetBLL.CalculateTotalScore): each answer sheet of the exam gets its
+-- objective and subjective scores summed from its details (a kind without details keeps its score) and their total.
+CREATE PROCEDURE proc_caltotalsocre(p_examid integer)
+LANGUAGE sql AS $$
+UPDATE answersheet a SET objectivescore = COALESCE(d.obj, a.objectivescore),
+                         subjectivescore = COALESCE(d.subj, a.subjectivescore),
+                         totalscore = COALESCE(d.obj, a.objectivescore, 0) + COALESCE(d.subj, a.subjectivescore, 0)
+FROM (SELECT answersheetid,
+             SUM(score) FILTER (WHERE isobject = 1) AS obj,
+             SUM(score) FILTER (WHERE isobject = 0) AS subj
+      FROM answersheetdetail WHERE examid = p_examid GROUP BY answersheetid) d
+WHERE a.id = d.answersheetid AND a.examid = p_examid;
+$$;
+
+-- Procedure SetScore(examid) (AnswerSheetDAL.SP.SetScore, AnswerSheetBLL.CopyScore): copies each examinee's latest
+-- practical score (SubScore, by ID card) into the exam's answer sheets as subjective score and practical pass flag.
+CREATE PROCEDURE setscore(p_examid integer)
+LANGUAGE sql AS $$
+UPDATE answersheet a SET subjectivescore = s.score, subpassed = s.passed
+FROM (SELECT DISTINCT ON (idcardnumber) idcardnumber, score, passed
+      FROM subscore ORDER BY idcardnumber, id DESC) s
+WHERE a.examid = p_examid AND a.idcardnumber = s.idcardnumber;
+$$;
+
+-- Procedure Proc_UpdateSGCNameOfExamStudent(examid) (ExamStudentBLL.UpdateExamStudentSGCName): fills the exam's students'
+-- school name (from their school) and class name (grade name followed by class name, from their class).
+CREATE PROCEDURE proc_updatesgcnameofexamstudent(p_examid integer)
+LANGUAGE sql AS $$
+UPDATE examstudent e SET
+    schoolname = COALESCE((SELECT s.name FROM school s WHERE s.id = e.schoolid),
+                          (SELECT g.name FROM comgroup g WHERE g.id = e.schoolid), e.schoolname),
+    classname = COALESCE((SELECT COALESCE(gr.gradename, '') || c.classname
+                          FROM classe c LEFT JOIN grade gr ON gr.id = c.gradeid WHERE c.id = e.classid), e.classname)
+WHERE e.examid = p_examid;
+$$;
+
 -- Seed row: the first administrator account (staff account, enabled; password admin123 stored as its MD5, as UserBLL.Login accepts).
 INSERT INTO userinfo (username, password, realname, type, active_flag, loginnum, regdate) VALUES
     ('admin', '0192023a7bbd73250516f069df18b500', '系统管理员', 1, 0, 0, now());
