@@ -257,12 +257,12 @@ namespace BELDARIO.Exam.SQLServerDAL
             }
         }
 
-        /// <summary>显式写入 Id 后，让自增序列越过已有的最大 Id</summary>
+        /// <summary>显式写入 Id 后，让自增序列越过已有的最大 Id（Id 可以是 0，如单选题题型）</summary>
         protected void SyncIdSequence(NpgsqlConnection conn)
         {
             using (var cmd = conn.CreateCommand())
             {
-                cmd.CommandText = "SELECT setval(pg_get_serial_sequence(@t, 'id'), (SELECT MAX(" + Quote("id") + ") FROM " + Quote(TableName) + "))";
+                cmd.CommandText = "SELECT setval(pg_get_serial_sequence(@t, 'id'), GREATEST(m, 1), m >= 1) FROM (SELECT MAX(" + Quote("id") + ") AS m FROM " + Quote(TableName) + ") AS t";
                 cmd.Parameters.AddWithValue("t", Quote(TableName));
                 cmd.ExecuteScalar();
             }
