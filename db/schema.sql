@@ -795,6 +795,7 @@ CREATE TABLE paperdetails (
     innerindex integer,
     isobject integer,
     objectprobanswer text,
+    paperid integer,
     problemid integer,
     problemscore double precision,
     probtypeid integer

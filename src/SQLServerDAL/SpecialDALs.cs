@@ -124,6 +124,25 @@ namespace BELDARIO.Exam.SQLServerDAL
         }
     }
 
+    public class PaperDAL : BaseDAL<Paper>
+    {
+        /// <summary>新增试卷，连同其试题明细（ProbsCollection，按 PaperID 写入 PaperDetails），返回新 Id</summary>
+        public new int Add(Paper paper, bool isIdIgnore = true)
+        {
+            using (var scope = new System.Transactions.TransactionScope())
+            {
+                int id = base.Add(paper, isIdIgnore);
+                if (paper.ProbsCollection != null)
+                {
+                    paper.ProbsCollection.ForEach(d => d.PaperID = id);
+                    new PaperDetailsDAL().Add(paper.ProbsCollection, true);
+                }
+                scope.Complete();
+                return id;
+            }
+        }
+    }
+
     public class ProblemDAL : BaseDAL<Problem>
     {
         /// <summary>按条件读取试题（第二个参数要求带上试题的内容与附件；目前只读试题表）</summary>
