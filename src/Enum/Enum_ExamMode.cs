@@ -12,8 +12,8 @@ namespace BELDARIO.Exam.Enum
         学校考试,
         断网考试,
         Simulation,
-        Distributed,
-        Centralized,
+        Distributed = 考试,
+        Centralized = Simulation + 2,
         ProtectExam,
         不发包
     }

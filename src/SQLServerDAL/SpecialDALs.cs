@@ -42,10 +42,27 @@ namespace BELDARIO.Exam.SQLServerDAL
             return FindById(id, fields, false);
         }
 
-        /// <summary>客观题批量判分</summary>
+        /// <summary>
+        /// 客观题批量判分：一次考试中已提交的单选类（输入方式为单选、判断）客观题，答案（去掉首尾空白）与标准答案相同得满分，
+        /// 否则 0 分；没有标准答案的得满分（同 AnswerSheetDetailsBLL.GetScoreByGradingRule）。判过的记为已初判。
+        /// </summary>
         public void JudgeRadio(int examId, int commandTimeout)
         {
-            throw new NotImplementedException("AnswerSheetDetailDAL.JudgeRadio");
+            using (var conn = Open())
+            using (var cmd = conn.CreateCommand())
+            {
+                cmd.CommandTimeout = commandTimeout;
+                cmd.CommandText = "UPDATE answersheetdetail d SET judgestate = @judged, score = CASE"
+                    + " WHEN COALESCE(d.objectprobanswer, '') = '' THEN d.problemscore"
+                    + " WHEN btrim(d.studentobjectanswer) = d.objectprobanswer THEN d.problemscore ELSE 0 END"
+                    + " FROM problemtype t WHERE t.id = d.problemtypeid AND t.inputtype IN (@radio, @judge)"
+                    + " AND d.examid = @examId AND d.isobject = 1 AND d.hassubmit = 1";
+                cmd.Parameters.AddWithValue("judged", (int)BELDARIO.Exam.Enum.Enum_JudgeState.FirstJudged);
+                cmd.Parameters.AddWithValue("radio", (int)BELDARIO.Exam.Enum.Enum_InputType.Radio);
+                cmd.Parameters.AddWithValue("judge", (int)BELDARIO.Exam.Enum.Enum_InputType.Judge);
+                cmd.Parameters.AddWithValue("examId", examId);
+                cmd.ExecuteNonQuery();
+            }
         }
 
         /// <summary>客观题重新判分</summary>
