@@ -1304,25 +1304,3 @@ $$;
 -- Seed row: the first administrator account (staff account, enabled; password admin123 stored as its MD5, as UserBLL.Login accepts).
 INSERT INTO userinfo (username, password, realname, type, active_flag, loginnum, regdate) VALUES
     ('admin', '0192023a7bbd73250516f069df18b500', '系统管理员', 1, 0, 0, now());
-
--- Procedure Proc_UpdateSGCNameOfExamStudent (ExamStudentBLL.UpdateExamStudentSGCName): fills an exam's students'
--- school name, school's parent and class name from their school and class.
-CREATE PROCEDURE proc_updatesgcnameofexamstudent(p_examid integer)
-LANGUAGE sql AS $$
-UPDATE examstudent e SET schoolname = g.name, schoolparentid = g.parent_id
-FROM comgroup g WHERE g.id = e.schoolid AND e.examid = p_examid;
-UPDATE examstudent e SET classname = c.classname
-FROM classe c WHERE c.id = e.classid AND e.examid = p_examid;
-$$;
-
--- Procedure proc_calTotalSocre (AnswerSheetBLL.CalculateTotalScore): each answer sheet of an exam gets its objective and
--- subjective scores as the sums of its details' scores, and their sum as total score.
-CREATE PROCEDURE proc_caltotalsocre(p_examid integer)
-LANGUAGE sql AS $$
-UPDATE answersheet a SET objectivescore = s.obj, subjectivescore = s.subj, totalscore = s.obj + s.subj
-FROM (SELECT answersheetid,
-             COALESCE(SUM(score) FILTER (WHERE isobject = 1), 0) AS obj,
-             COALESCE(SUM(score) FILTER (WHERE isobject IS DISTINCT FROM 1), 0) AS subj
-      FROM answersheetdetail WHERE examid = p_examid GROUP BY answersheetid) s
-WHERE a.id = s.answersheetid AND a.examid = p_examid;
-$$;
