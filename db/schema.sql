@@ -846,14 +846,6 @@ CREATE TABLE personalproblemlib (
     userid integer
 );
 
--- Prob_KPDAL -> Prob_KP
-CREATE TABLE prob_kp (
-    id serial PRIMARY KEY,
-    difficulty double precision,
-    kpid integer,
-    problemtypeid integer
-);
-
 -- ProblemDAL -> Problem
 CREATE TABLE problem (
     id serial PRIMARY KEY,
@@ -913,6 +905,13 @@ CREATE TABLE problem (
     wrongcount integer
 );
 
+-- Prob_KPDAL -> Prob_KP (view): one row per problem and knowledge point, the problem's id as Id (Prob_KPBLL
+-- filters ID by the problem id), its knowledge points from the comma-separated KPIDs.
+CREATE VIEW prob_kp AS
+SELECT p.id, p.difficulty, k.kpid, p.probtypeid AS problemtypeid, p.state
+FROM problem p
+CROSS JOIN LATERAL (SELECT x::integer AS kpid FROM unnest(string_to_array(p.kpids, ',')) AS x WHERE x ~ '^[0-9]+$') k;
+
 -- ProblemAttachDAL -> ProblemAttach
 CREATE TABLE problemattach (
     id serial PRIMARY KEY,
@@ -926,6 +925,7 @@ CREATE TABLE problemcontent (
     id serial PRIMARY KEY,
     content bytea,
     downloadfileextensionname text,
+    fingerprintcode text,
     isuploadfilesamewithdownloadfile integer,
     problemid integer,
     uploadfileextensionname text
@@ -933,7 +933,8 @@ CREATE TABLE problemcontent (
 
 -- ProblemExtendPropertiesDAL -> ProblemExtendProperties
 CREATE TABLE problemextendproperties (
-    id serial PRIMARY KEY
+    id serial PRIMARY KEY,
+    problemid integer
 );
 
 -- ProblemExtendPropertyTypeDAL -> ProblemExtendPropertyType
