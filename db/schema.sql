@@ -156,6 +156,23 @@ CREATE TABLE basecode (
     name text
 );
 
+-- Base codes the code reads: administrative areas (code type 行政区划; province NN0000, city NNNN00,
+-- county) and the preset grades (code type NJ, codes as GradeBLL and CClassBLL count them).
+INSERT INTO basecode (code, code_type, name) VALUES
+    ('110000', '行政区划', '北京市'),
+    ('110100', '行政区划', '北京市市辖区'),
+    ('110101', '行政区划', '东城区'),
+    ('110102', '行政区划', '西城区'),
+    ('120000', '行政区划', '天津市'),
+    ('120100', '行政区划', '天津市市辖区'),
+    ('120101', '行政区划', '和平区'),
+    ('7', 'NJ', '初一'),
+    ('8', 'NJ', '初二'),
+    ('9', 'NJ', '初三'),
+    ('10', 'NJ', '高一'),
+    ('11', 'NJ', '高二'),
+    ('12', 'NJ', '高三');
+
 -- BigExamAdminDAL -> BigExamAdmin
 CREATE TABLE bigexamadmin (
     id serial PRIMARY KEY,
@@ -275,6 +292,7 @@ CREATE TABLE comgroup (
 -- ComInterDepartmentalDAL -> ComInterDepartmental
 CREATE TABLE cominterdepartmental (
     id serial PRIMARY KEY,
+    ngroup_id integer,
     userid integer
 );
 
@@ -293,6 +311,7 @@ CREATE TABLE comorganization (
 -- ComPersonnelChangeDAL -> ComPersonnelChange
 CREATE TABLE compersonnelchange (
     id serial PRIMARY KEY,
+    group_id integer,
     userid integer
 );
 
@@ -1033,6 +1052,14 @@ CREATE TABLE school (
     qq text,
     regioncode text
 );
+
+-- Seed rows: the school itself in the school version (group 1 and school 1: CClassBLL keeps every class
+-- under school 1, ComGroupBLL.RetrieveSchoolName/UpdateSchoolName read and write group 1).
+INSERT INTO comgroup (id, name, code, group_flag, parent_id, path, areacode, status) VALUES
+    (1, '本校', 'S0001', 0, 0, '>0>', '110101', 0);
+INSERT INTO school (id, groupid, name, code, regioncode, compenentauthoritiescode, holdtypecode) VALUES
+    (1, 1, '本校', 'S0001', '110101', '0', '0');
+DO $$ BEGIN PERFORM setval(pg_get_serial_sequence('comgroup', 'id'), 1); PERFORM setval(pg_get_serial_sequence('school', 'id'), 1); END $$;
 
 -- SchoolAttachToExamcenterDAL -> SchoolAttachToExamcenter
 CREATE TABLE schoolattachtoexamcenter (

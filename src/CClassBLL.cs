@@ -866,7 +866,7 @@ namespace BELDARIO.Exam.BLL
             filter.ID_NE = (int)(cclass.Id);
             filter.ClassName = cclass.ClassName;
             int sID = 0;
-            filter.GradeCode = (int)(cclass.GradeCode);
+            filter.GradeCode = new GradeBLL().GetGradeCode((int)cclass.GradeID, out sID);
             filter.SchoolID = sID;
 
             IList<Classe> cclass_list = classeDAL.FindBy(filter.ConvertToQuery());

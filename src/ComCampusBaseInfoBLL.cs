@@ -95,6 +95,7 @@ namespace BELDARIO.Exam.BLL
             query.AddAndCriterion(fCampusBaseInfo.GetCriterions());
 
             result = comCampusBaseInfoDAL.FindBy(query).ToList();
+            enumResult = Enum_Result.Success;
             return enumResult;
         }
         #endregion

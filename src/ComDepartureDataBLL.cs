@@ -68,6 +68,7 @@ namespace BELDARIO.Exam.BLL
             // count holds the total number of matches across all pages, not just the rows on this
             // page.
             result.count = totalCount;
+            enumResult = Enum_Result.Success;
             return enumResult;
         }
         #endregion

@@ -66,6 +66,7 @@ namespace BELDARIO.Exam.BLL
                 ref totalCount).ToList();
             // count holds the total number of matches across all pages, used to build the pager.
             result.count = totalCount;
+            enumResult = Enum_Result.Success;
             return enumResult;
         }
         #endregion

@@ -42,9 +42,7 @@ namespace BELDARIO.Exam.BLL
                 //----更新用户组信息----
                 TeacherUser teacherUser = new TeacherUser();
                 teacherUser.Id = InterDepartmentalData.UserID;
-                // NGroup_ID is taken from the transfer entity's Id property, read after Add has
-                // run.
-                teacherUser.NGroup_ID = InterDepartmentalData.Id;
+                teacherUser.NGroup_ID = InterDepartmentalData.NGroup_ID;
                 this.teacherUserBLL.Update(teacherUser);
                 enumResult = Enum_Result.Success;
             }

@@ -43,8 +43,7 @@ namespace BELDARIO.Exam.BLL
                 //----更新用户组别信息----
                 TeacherUser teacherUser = new TeacherUser();
                 teacherUser.Id = PersonnelChangeData.UserID;
-                // Group_ID is taken from the change entity's Id property, read after Add has run.
-                teacherUser.Group_ID = PersonnelChangeData.Id;
+                teacherUser.Group_ID = PersonnelChangeData.Group_ID;
                 this.teacherUserBLL.Update(teacherUser);
                 enumResult = Enum_Result.Success;
             }

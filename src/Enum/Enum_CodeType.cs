@@ -35,7 +35,8 @@ namespace BELDARIO.Exam.Enum
         SEX = 29,
         USERTYPE = 30,
         XZ = 31,
-        INT_Grade = 32,
-        Grade = 33
+        // GradeBLL and CClassBLL read the preset grade list (NJ) under these two names
+        INT_Grade = NJ,
+        Grade = NJ
     }
 }

@@ -10,5 +10,7 @@ namespace BELDARIO.Exam.Model.Entity
     {
         public int? Id { get; set; }
         public int? UserID { get; set; }
+        /// <summary>调任到的单位（用户的 NGroup_ID）</summary>
+        public int? NGroup_ID { get; set; }
     }
 }

@@ -10,5 +10,7 @@ namespace BELDARIO.Exam.Model.Entity
     {
         public int? Id { get; set; }
         public int? UserID { get; set; }
+        /// <summary>调动到的组别（用户的 Group_ID）</summary>
+        public int? Group_ID { get; set; }
     }
 }
