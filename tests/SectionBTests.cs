@@ -148,8 +148,13 @@ namespace Tests
             Assert.Equal(Enum_Result.Success, bll.Update(new ComGroup<ComOrganization> { Id = org, Name = orgName + "新" }));
             Assert.Equal(orgName + "新", bll.Retrieve(org).Name);
             ComOrganization detail;
-            new ComOrganizationBLL().GetOrganization(org, out detail);
+            var orgs = new ComOrganizationBLL();
+            orgs.GetOrganization(org, out detail);
             Assert.Equal(orgName + "新", detail.Name);
+            Assert.Equal(Enum_Result.Success, orgs.Update(new ComOrganization { Id = org, Name = detail.Name, ShortName = "简" }));
+            Assert.Equal(Enum_Result.Fail, orgs.Update(new ComOrganization { Name = "无ID" }));
+            orgs.GetOrganization(org, out detail);
+            Assert.Equal("简", detail.ShortName);
 
             Assert.Equal(Enum_Result.Success, bll.Delete(org));
             Assert.Null(bll.Retrieve(org));
@@ -564,6 +569,26 @@ namespace Tests
             Assert.Equal(id, AcademicYearBLL.GetAcademicYearIDByStartYear(start));
             AcademicYearBLL.AcademicStartYearIsValid(start);
             Assert.Throws<ApplicationException>(() => AcademicYearBLL.AcademicStartYearIsValid(1900));
+        }
+
+        [Fact]
+        public void B9_ReadingTheCurrentYearPutsStudentsInTheirCurrentYearClass()
+        {
+            int grade = NewGrade("初一");
+            int year = new AcademicYearBLL().CurrentAcademicStartYear;
+            var classes = new CClassBLL();
+            int current, student;
+            classes.Create(new Classe { ClassName = "今" + U(), GradeID = grade }, out current);
+            int last = classes.Create("旧" + U(), "2020/9", 97, OwnSchool, grade, year - 1, 0);
+            new StudentUserBLL().Create(new StudentUser { RealName = "学生", PersonNumber = "N" + U(), UserName = "s" + U(), Password = "1", ClassID_Cur = current }, out student);
+            // A later bind to last year's class, and a current class pointing there.
+            new StudentUserAndClassBindinfoDAL().Add(new StudentUserAndClassBindinfo { UserID = student, ClassID = last, ChangeFlag = Enum_ChangeFlag.Normal });
+            var users = new StudentUserDAL();
+            users.Save(new StudentUser { Id = student, ClassID_Cur = last, GradeID_Cur = 0 });
+
+            Assert.Equal(year, new AcademicYearBLL().CurrentAcademicStartYear);
+            var s = users.FindBy(student);
+            Assert.Equal(new int?[] { current, grade }, new[] { s.ClassID_Cur, s.GradeID_Cur });
         }
 
         [Fact]
