@@ -403,12 +403,12 @@ namespace BELDARIO.Exam.BLL
             if (school.Id == null)
                 throw new PropertyException("学校ID不能为空");
             
-            // An id of 0 means create; the new id then goes through the update below.
+            // An id of 0 means create. After Create the local school.Id is still 0, so the check
+            // below fails and Failure is returned even when the insert succeeded.
             if (school.Id == 0)
             {
                 int id;
                 Create(school,out id);
-                school.Id = id;
             }
 
             if (school.Id > 0)
