@@ -665,7 +665,7 @@ namespace BELDARIO.Exam.BLL
 
                     }
                     enterAllowed = true;
-                    examState = (Enum_ExamState)result[0].ExamState;
+                    examState = result[0].ExamState ?? Enum_ExamState.Initialized;
                     lastIPAddress = currentIPAddress;
                 }
                 else

@@ -755,9 +755,8 @@ namespace BELDARIO.Exam.BLL
 
             var answerFilter = new Filter_AnswerSheet();
             answerFilter.ExamSessionID = examSessionId;
-            // The new ExamEndTime is written to the session's answer sheets that match this
-            // filter.
-            answerFilter.NotExamState = Enum_ExamState.Running;
+            // The new ExamEndTime is written to the session's answer sheets not handed in yet.
+            answerFilter.NotExamState = Enum_ExamState.ExamOver;
 
             // 强行终止的时候，须将考试场次中没有交卷的答题卡时间统一改为强行终止考试的时间
             var answerSheet = new AnswerSheet

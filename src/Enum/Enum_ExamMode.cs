@@ -12,9 +12,11 @@ namespace BELDARIO.Exam.Enum
         学校考试,
         断网考试,
         Simulation,
-        Distributed = 考试,
-        Centralized = Simulation + 2,
-        ProtectExam,
+        // 练习 hands papers out one by one (DistributePaper) and times each student from entry; 考试 runs
+        // everyone to the session's end and lets no one back after handing in
+        Distributed = 练习,
+        Centralized = 考试,
+        ProtectExam = Simulation + 3,
         不发包
     }
 }
