@@ -108,6 +108,7 @@ CREATE TABLE answersheetdetail (
     objectprobanswer text,
     paperid integer,
     probid integer,
+    proid integer GENERATED ALWAYS AS (probid) STORED, -- the problem id under the name JudgeManageBLL's SQL orders by
     problemscore double precision,
     problemtypeid integer,
     schoolid integer,
@@ -116,36 +117,6 @@ CREATE TABLE answersheetdetail (
     studentsubjectanswer bytea,
     studentsubjectfilename text,
     studentsubjectfiletype text
-);
-
--- AnswerSheetDetailWithKpIdDAL -> AnswerSheetDetailWithKpId
-CREATE TABLE answersheetdetailwithkpid (
-    hassubmit integer,
-    kpid integer,
-    problemscore double precision,
-    proid integer,
-    score double precision
-);
-
--- AnswerSheetDetailWithSheetAndExamInfoDAL -> AnswerSheetDetailWithSheetAndExamInfo
-CREATE TABLE answersheetdetailwithsheetandexaminfo (
-    id serial PRIMARY KEY,
-    detailjudgestate integer,
-    examid integer,
-    judger integer,
-    probid integer,
-    score double precision,
-    sheetid integer
-);
-
--- AnswerSheetWithUserInfoDAL -> AnswerSheetWithUserInfo
-CREATE TABLE answersheetwithuserinfo (
-    examstate integer,
-    ismanulsubmit integer,
-    objscore double precision,
-    paperscore integer,
-    studentid integer,
-    subscore double precision
 );
 
 -- BaseCodeDAL -> BaseCode
@@ -536,24 +507,6 @@ CREATE TABLE examstudent (
     userid integer
 );
 
--- ExamStudentDetailInfoDAL -> ExamStudentDetailInfo
-CREATE TABLE examstudentdetailinfo (
-    endtime timestamp,
-    examcenterid integer,
-    examcentername text,
-    examname text,
-    exampassword text,
-    examroomid integer,
-    examroomname text,
-    examsessionid integer,
-    examsessionname text,
-    realname text,
-    schoolid integer,
-    starttime timestamp,
-    studentnum text,
-    testcardnum text
-);
-
 -- GradeDAL -> Grade
 CREATE TABLE grade (
     id serial PRIMARY KEY,
@@ -706,11 +659,6 @@ CREATE TABLE notice (
     displayindex timestamp
 );
 
--- OperationDAL -> Operation
-CREATE TABLE operation (
-    id serial PRIMARY KEY
-);
-
 -- OperationsDAL -> Operations
 CREATE TABLE operations (
     id serial PRIMARY KEY,
@@ -816,18 +764,6 @@ CREATE TABLE paperparambasic (
     usedtimes integer
 );
 
--- PaperProblemDAL -> PaperProblem
-CREATE TABLE paperproblem (
-    id serial PRIMARY KEY,
-    defaultjudgetype integer,
-    difficulty double precision,
-    kpid integer,
-    objectanswer text,
-    problemid integer,
-    problemtypeid integer,
-    score double precision
-);
-
 -- PaperStandardPropertyDAL -> PaperStandardProperty
 CREATE TABLE paperstandardproperty (
     id serial PRIMARY KEY,
@@ -843,14 +779,6 @@ CREATE TABLE personalproblemlib (
     problemid integer,
     state integer,
     userid integer
-);
-
--- Prob_KPDAL -> Prob_KP
-CREATE TABLE prob_kp (
-    id serial PRIMARY KEY,
-    difficulty double precision,
-    kpid integer,
-    problemtypeid integer
 );
 
 -- ProblemDAL -> Problem
@@ -994,12 +922,6 @@ CREATE TABLE registerexamcenterbind (
     studentscount integer
 );
 
--- RoleDAL -> Role
-CREATE TABLE role (
-    id serial PRIMARY KEY,
-    rolename text
-);
-
 -- RoleInfosDAL -> RoleInfos
 CREATE TABLE roleinfos (
     id serial PRIMARY KEY,
@@ -1089,16 +1011,6 @@ CREATE TABLE studentuserandclassbindinfo (
     userid integer
 );
 
--- StudentUserAndClassBindinfo_ViewDAL -> StudentUserAndClassBindinfo_View
-CREATE TABLE studentuserandclassbindinfo_view (
-    classid integer,
-    gender integer,
-    personnumber text,
-    realname text,
-    schoolid integer,
-    userid integer
-);
-
 -- SubjectDAL -> SubjectInfo
 CREATE TABLE subjectinfo (
     id serial PRIMARY KEY
@@ -1129,11 +1041,6 @@ CREATE TABLE systemsettings (
     id serial PRIMARY KEY,
     cfgname text,
     cfgvalue text
-);
-
--- TestedProblemIDAndHardRateInfoDAL -> TestedProblemIDAndHardRateInfo
-CREATE TABLE testedproblemidandhardrateinfo (
-
 );
 
 -- UniPaperSolutionDAL -> UniPaper
@@ -1216,6 +1123,77 @@ CREATE TABLE wordproblem (
     uploadfileex text
 );
 
+-- Views: entities the data layer reads but never writes, joined from the tables above (one view each).
+
+-- View AnswerSheetWithUserInfo (ScoreStaticsBLL statistics): the students' answer sheets of an exam, by exam, class and school (GroupID).
+CREATE VIEW answersheetwithuserinfo AS
+SELECT a.userid AS studentid, a.examstate, a.ismanulsubmit, a.objectivescore AS objscore, a.subjectivescore AS subscore,
+       CAST(a.paperscore AS integer) AS paperscore, a.examid, a.classid, a.schoolid AS groupid, u.realname, u.username
+FROM answersheet a JOIN userinfo u ON u.id = a.userid;
+
+-- View AnswerSheetDetailWithSheetAndExamInfo (JudgeExamBLL task lists): answer details with their sheet's state, the exam's marking state and the latest marker.
+CREATE VIEW answersheetdetailwithsheetandexaminfo AS
+SELECT d.id, d.answersheetid AS sheetid, d.examid, d.probid, j.judger, d.score, d.judgestate AS detailjudgestate,
+       d.isobject, d.hassubmit, a.examstate, e.judgestate AS examjudgestate
+FROM answersheetdetail d
+JOIN answersheet a ON a.id = d.answersheetid
+JOIN examinfo e ON e.id = d.examid
+LEFT JOIN LATERAL (SELECT jd.judger FROM judgedetails jd WHERE jd.answersheetdetailid = d.id ORDER BY jd.id DESC LIMIT 1) j ON true;
+
+-- View AnswerSheetDetailWithKpId (ScoreStaticsBLL error details): each answer detail of an exam with its problem and knowledge point.
+CREATE VIEW answersheetdetailwithkpid AS
+SELECT d.probid AS proid, d.kpid, d.hassubmit, d.score, d.problemscore, d.examid
+FROM answersheetdetail d;
+
+-- View TestedProblemIDAndHardRateInfo (ScoreStaticsBLL.GetInfos): per exam and problem, the share of the full score not reached in the handed-in answers.
+CREATE VIEW testedproblemidandhardrateinfo AS
+SELECT d.examid, d.probid, 1 - AVG(COALESCE(d.score, 0) / NULLIF(d.problemscore, 0)) AS hardrate
+FROM answersheetdetail d WHERE d.hassubmit = 1
+GROUP BY d.examid, d.probid;
+
+-- View StudentUserAndClassBindinfo_View (StudentUserAndClassBindinfoBLL.RetrieveContainHistoryStudent): every class membership, past ones too, with the student's data and the class's school.
+CREATE VIEW studentuserandclassbindinfo_view AS
+SELECT b.userid, b.classid, b.changeflag, c.schoolid, u.realname, u.personnumber, u.gender, u.type
+FROM studentuserandclassbindinfo b
+JOIN userinfo u ON u.id = b.userid
+JOIN classe c ON c.id = b.classid;
+
+-- View ExamStudentDetailInfo (StudentUserBLL.ExportExamStudent): an exam's students with their exam, centre, room and session names and the session times.
+CREATE VIEW examstudentdetailinfo AS
+SELECT e.examid, e.examcenterid, c.name AS examcentername, x.examname, COALESCE(e.examroomid, e.roomid) AS examroomid,
+       r.roomname AS examroomname, e.examsessionid, s.name AS examsessionname, s.starttime, s.endtime,
+       e.schoolid, e.realname, e.studentnum, e.testcardnum, e.exampassword, e.userid
+FROM examstudent e
+JOIN examinfo x ON x.id = e.examid
+LEFT JOIN examcenter c ON c.id = e.examcenterid
+LEFT JOIN examroom r ON r.id = COALESCE(e.examroomid, e.roomid)
+LEFT JOIN examsession s ON s.id = e.examsessionid;
+
+-- View Prob_KP (problem counts per knowledge point, KPBLL.CheckUsed): one row per problem (id is the problem's id) and knowledge point of its comma-separated KPIDs.
+CREATE VIEW prob_kp AS
+SELECT k.id, k.kpid, k.difficulty, k.problemtypeid, k.state
+FROM (SELECT p.id, p.difficulty, p.probtypeid AS problemtypeid, p.state,
+             CASE WHEN btrim(t.code) ~ '^[0-9]+$' THEN CAST(btrim(t.code) AS integer) END AS kpid
+      FROM problem p CROSS JOIN LATERAL unnest(string_to_array(p.kpids, ',')) AS t(code)) k
+WHERE k.kpid IS NOT NULL;
+
+-- View PaperProblem (PaperGenerating): the audited problems a paper is drawn from (id is the problem's id; ItemType is its type), one row per knowledge point.
+CREATE VIEW paperproblem AS
+SELECT p.id, p.id AS problemid, p.probtypeid AS problemtypeid, p.probtypeid AS itemtype, k.kpid, p.difficulty,
+       p.answer AS objectanswer, t.defaultjudgetype, CAST(p.score AS double precision) AS score
+FROM problem p
+LEFT JOIN prob_kp k ON k.id = p.id
+LEFT JOIN problemtype t ON t.id = p.probtypeid
+WHERE p.state = 0;
+
+-- View Role (UserBLL role checks and names): the roles kept in RoleInfos.
+CREATE VIEW role AS
+SELECT id, rolename FROM roleinfos;
+
+-- View Operation (AuthorizationBLL.Retrieve): the operations (permissions) kept in Operations.
+CREATE VIEW operation AS
+SELECT id, operationname, operationcode FROM operations;
+
 -- Settings rows the system reads at start (SystemSettingsBLL.Enum_Key), with their default values.
 INSERT INTO systemsettings (cfgname, cfgvalue) VALUES
     ('HardCoefficientKey', '0.3'),
@@ -1230,7 +1208,7 @@ INSERT INTO systemsettings (cfgname, cfgvalue) VALUES
     ('IfLimitIPInExamSessionKey', '0'),
     ('IfLimitIPOnLoginKey', '0'),
     ('BackUpPathKey', ''),
-    ('BackUpTimeSpanKey', '1'),
+    ('BackUpTimeSpanKey', '24'),
     ('AllowStudentCountOnFreeExamKey', '100'),
     ('ContainsAbsentScoreKey', '0'),
     ('NumberOfCopiesOfGeneratedPapersOnAheadOfExersiceKey', '10'),
@@ -1238,9 +1216,9 @@ INSERT INTO systemsettings (cfgname, cfgvalue) VALUES
     ('SystemModeKey', '0'),
     ('CenterIPKey', '127.0.0.1'),
     ('CenterPortKey', '80'),
-    ('SampleSizeKey', '0.1'),
+    ('SampleSizeKey', '1000'),
     ('IsDBUsingKey', 'true'),
-    ('BackUpTimeKey', '02:00'),
+    ('BackUpTimeKey', '-'),
     ('AcademicYearStartMonthKey', '9'),
     ('AcademicYearEndMonthKey', '7'),
     ('NumberOfJudgersPerASDKey', '1'),
@@ -1249,6 +1227,31 @@ INSERT INTO systemsettings (cfgname, cfgvalue) VALUES
     ('SmtpPassword', ''),
     ('Note', ''),
     ('MinVersion', '');
+
+-- Seed rows: the operations (permissions); an id is the 1-based position in a permission code (Enum_Operations), the code is its path in the operation tree.
+INSERT INTO operations (id, operationname, operationcode, isleaf, ispartial) VALUES
+    (1, '查看所有考试', '0>1', 1, 0),
+    (2, '查看考场', '0>2', 1, 0),
+    (3, '进入自主练习模式', '0>3', 1, 0),
+    (4, '管理指定考试', '0>4', 1, 0),
+    (5, '管理考场及考场分配', '0>5', 1, 0),
+    (6, '监控考试及管理试卷', '0>6', 1, 0);
+SELECT setval(pg_get_serial_sequence('operations', 'id'), 6);
+
+-- Seed rows: administrative areas (行政区划) that schools and organisations are placed in: a province, its city and two districts.
+INSERT INTO basecode (code, code_type, name) VALUES
+    ('110000', '行政区划', '北京市'),
+    ('110100', '行政区划', '市辖区'),
+    ('110101', '行政区划', '东城区'),
+    ('110102', '行政区划', '西城区');
+
+-- Seed rows: the school of the school version (CClassBLL puts every class in school 1), as organisation group and school detail.
+INSERT INTO comgroup (id, parent_id, path, code, name, group_flag, areacode, password, status) VALUES
+    (1, 0, '>0>', '000001', '本校', 0, '110101', 'e10adc3949ba59abbe56e057f20f883e', 0);
+INSERT INTO school (id, groupid, code, name, regioncode, compenentauthoritiescode) VALUES
+    (1, 1, '000001', '本校', '110101', '0');
+SELECT setval(pg_get_serial_sequence('comgroup', 'id'), 1);
+SELECT setval(pg_get_serial_sequence('school', 'id'), 1);
 
 -- Procedure Proc_ReviseStudentCurrentClass (AcademicYearBLL.ReviseStudentCurrentClassByCurrentAcademicYear):
 -- a student bound to a class of the current academic year gets that class (the latest bind) and its grade as current class and grade.
