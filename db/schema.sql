@@ -338,6 +338,12 @@ CREATE TABLE dbbackup (
     remarks text
 );
 
+-- SystemBizDAL: checksum of each table's data at the last full backup (base of the differential backups)
+CREATE TABLE dbbackupbase (
+    tablename text PRIMARY KEY,
+    checksum text
+);
+
 -- ExamCentersDAL -> ExamCenter
 CREATE TABLE examcenter (
     id serial PRIMARY KEY,

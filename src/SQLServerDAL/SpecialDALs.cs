@@ -3,10 +3,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
+using System.Text;
 using BELDARIO.Exam.Model.Entity;
 using Framework.Model;
 using Framework.SQL;
+using Npgsql;
 
 namespace BELDARIO.Exam.SQLServerDAL
 {
@@ -218,32 +221,207 @@ namespace BELDARIO.Exam.SQLServerDAL
         }
     }
 
-    /// <summary>数据库备份、恢复与清空</summary>
+    /// <summary>
+    /// 数据库备份、恢复与清空，作用于 ConnectionClass.ConnectionString 所指的数据库。
+    /// 备份文件是各表数据的 COPY 文本（与 pg_dump 纯文本格式中的数据部分相同，可用 psql 载入空表），开头的注释行记下各表数据的校验值；
+    /// 差异备份只含自上次完整备份以来数据有变化的表（整表），上次完整备份时各表的校验值存于表 dbbackupbase（不备份、不恢复），
+    /// 用完整备份加差异备份恢复时，差异备份中的表取代完整备份中的同名表，得到差异备份时的状态。
+    /// </summary>
     public static class SystemBizDAL
     {
+        private const string BaseTable = "dbbackupbase";
+
         public static void BackUpDB_Full(string backUpFilePath)
         {
-            throw new NotImplementedException("SystemBizDAL.BackUpDB_Full");
+            var checksums = BackUp(backUpFilePath, "完整备份", null);
+            InTransaction(conn =>
+            {
+                Execute(conn, "DELETE FROM " + BaseTable);
+                foreach (var kv in checksums)
+                    Execute(conn, "INSERT INTO " + BaseTable + " (tablename, checksum) VALUES (@t, @c)", new NpgsqlParameter("t", kv.Key), new NpgsqlParameter("c", kv.Value));
+            });
         }
 
         public static void BackUpDB_Differential(string backUpFilePath)
         {
-            throw new NotImplementedException("SystemBizDAL.BackUpDB_Differential");
+            var baseChecksums = new Dictionary<string, string>();
+            using (var conn = Open())
+            using (var cmd = new NpgsqlCommand("SELECT tablename, checksum FROM " + BaseTable, conn))
+            using (var reader = cmd.ExecuteReader())
+                while (reader.Read())
+                    baseChecksums[reader.GetString(0)] = reader.GetString(1);
+            BackUp(backUpFilePath, "差异备份", baseChecksums);
         }
 
         public static void ReStoreDB(string backUpFilePath)
         {
-            throw new NotImplementedException("SystemBizDAL.ReStoreDB");
+            Restore(ReadBackUp(backUpFilePath));
         }
 
         public static void ReStoreDB(string fullBackupFilePath, string diffBackupFilePath)
         {
-            throw new NotImplementedException("SystemBizDAL.ReStoreDB");
+            var tables = ReadBackUp(fullBackupFilePath);
+            foreach (var kv in ReadBackUp(diffBackupFilePath))
+                tables[kv.Key] = kv.Value;
+            Restore(tables);
         }
 
+        /// <summary>
+        /// 清空考试结果、考试配置与登录记录：凡有 ExamId 或 ExamSessionId 列的表、考试表、系统设置、操作（登录）日志，
+        /// 以及考试数据包按原 Id 带入的题型、试题（内容、附件、知识点关联）和机房。用户、组织、题库之外的其余数据保留。
+        /// </summary>
         public static void ClearData()
         {
-            throw new NotImplementedException("SystemBizDAL.ClearData");
+            InTransaction(conn =>
+            {
+                var tables = new List<string>();
+                using (var cmd = new NpgsqlCommand(
+                    "SELECT t.table_name FROM information_schema.tables t WHERE t.table_schema = current_schema() AND t.table_type = 'BASE TABLE' AND " +
+                    "(t.table_name = ANY(@names) OR EXISTS (SELECT 1 FROM information_schema.columns c WHERE c.table_schema = t.table_schema " +
+                    "AND c.table_name = t.table_name AND c.column_name IN ('examid', 'examsessionid')))", conn))
+                {
+                    cmd.Parameters.AddWithValue("names", new[] { "examinfo", "systemsettings", "log", "problemtype", "problem", "problemcontent", "problemattach", "prob_kp", "classroom" });
+                    using (var reader = cmd.ExecuteReader())
+                        while (reader.Read())
+                            tables.Add(reader.GetString(0));
+                }
+                if (tables.Count > 0)
+                    Execute(conn, "TRUNCATE " + string.Join(", ", tables.Select(Quote)));
+            });
+        }
+
+        /// <summary>在一个快照中写出各表数据；baseChecksums 不为 null 时只写校验值与之不同的表。返回所有表的校验值。</summary>
+        private static Dictionary<string, string> BackUp(string path, string title, Dictionary<string, string> baseChecksums)
+        {
+            var checksums = new Dictionary<string, string>();
+            using (var conn = Open())
+            using (var tran = conn.BeginTransaction(IsolationLevel.RepeatableRead))
+            {
+                foreach (string table in Tables(conn))
+                {
+                    using (var cmd = new NpgsqlCommand("SELECT md5(COALESCE(string_agg(md5(t::text), '' ORDER BY md5(t::text)), '')) FROM " + Quote(table) + " t", conn))
+                        checksums[table] = (string)cmd.ExecuteScalar();
+                }
+                var included = checksums.Keys.Where(t => baseChecksums == null || !baseChecksums.ContainsKey(t) || baseChecksums[t] != checksums[t]).ToList();
+                using (var writer = new StreamWriter(path, false, new UTF8Encoding(false)) { NewLine = "\n" })
+                {
+                    writer.WriteLine("-- " + title + " " + conn.Database + " " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                    foreach (string table in included)
+                        writer.WriteLine("-- checksum " + Quote(table) + " " + checksums[table]);
+                    foreach (string table in included)
+                    {
+                        writer.WriteLine("COPY " + Quote(table) + " FROM stdin;");
+                        using (var reader = conn.BeginTextExport("COPY " + Quote(table) + " TO STDOUT"))
+                        {
+                            string line;
+                            while ((line = reader.ReadLine()) != null)
+                                writer.WriteLine(line);
+                        }
+                        writer.WriteLine("\\.");
+                    }
+                }
+                tran.Commit();
+            }
+            return checksums;
+        }
+
+        /// <summary>读出备份文件中各表的 COPY 数据行（表名 → 行）</summary>
+        private static Dictionary<string, List<string>> ReadBackUp(string path)
+        {
+            var tables = new Dictionary<string, List<string>>();
+            List<string> rows = null;
+            foreach (string line in File.ReadLines(path, Encoding.UTF8))
+            {
+                if (rows != null)
+                {
+                    if (line == "\\.")
+                        rows = null;
+                    else
+                        rows.Add(line);
+                }
+                else if (line.StartsWith("COPY \"") && line.EndsWith("\" FROM stdin;"))
+                    tables[line.Substring(6, line.Length - 19).Replace("\"\"", "\"")] = rows = new List<string>();
+            }
+            if (tables.Count == 0)
+                throw new InvalidDataException("备份文件中没有数据：" + path);
+            return tables;
+        }
+
+        /// <summary>在一个事务中清空备份中的各表并载入其数据，再让各表的 Id 序列越过已有的 Id</summary>
+        private static void Restore(Dictionary<string, List<string>> tables)
+        {
+            InTransaction(conn =>
+            {
+                Execute(conn, "TRUNCATE " + string.Join(", ", tables.Keys.Select(Quote)));
+                foreach (var kv in tables)
+                    using (var writer = conn.BeginTextImport("COPY " + Quote(kv.Key) + " FROM STDIN"))
+                        foreach (string row in kv.Value)
+                            writer.Write(row + "\n");
+                var withId = new List<string>();
+                using (var cmd = new NpgsqlCommand("SELECT table_name FROM information_schema.columns WHERE table_schema = current_schema() " +
+                    "AND column_name = 'id' AND column_default LIKE 'nextval(%' AND table_name = ANY(@t)", conn))
+                {
+                    cmd.Parameters.AddWithValue("t", tables.Keys.ToArray());
+                    using (var reader = cmd.ExecuteReader())
+                        while (reader.Read())
+                            withId.Add(reader.GetString(0));
+                }
+                foreach (string table in withId)
+                    Execute(conn, "SELECT setval(s, GREATEST((SELECT MAX(\"id\") FROM " + Quote(table) + "), pg_sequence_last_value(s), 1)) " +
+                        "FROM (SELECT pg_get_serial_sequence(@t, 'id')::regclass AS s) AS q", new NpgsqlParameter("t", Quote(table)));
+            });
+        }
+
+        private static List<string> Tables(NpgsqlConnection conn)
+        {
+            var tables = new List<string>();
+            using (var cmd = new NpgsqlCommand("SELECT table_name FROM information_schema.tables WHERE table_schema = current_schema() AND table_type = 'BASE TABLE' AND table_name <> @b ORDER BY table_name", conn))
+            {
+                cmd.Parameters.AddWithValue("b", BaseTable);
+                using (var reader = cmd.ExecuteReader())
+                    while (reader.Read())
+                        tables.Add(reader.GetString(0));
+            }
+            return tables;
+        }
+
+        private static NpgsqlConnection Open()
+        {
+            var conn = new NpgsqlConnection(ConnectionClass.ConnectionString);
+            conn.Open();
+            return conn;
+        }
+
+        /// <summary>在一个连接上执行；没有环境事务时放在一个本地事务中</summary>
+        private static void InTransaction(Action<NpgsqlConnection> work)
+        {
+            using (var conn = Open())
+            {
+                if (System.Transactions.Transaction.Current != null)
+                {
+                    work(conn);
+                    return;
+                }
+                using (var tran = conn.BeginTransaction())
+                {
+                    work(conn);
+                    tran.Commit();
+                }
+            }
+        }
+
+        private static void Execute(NpgsqlConnection conn, string sql, params NpgsqlParameter[] parameters)
+        {
+            using (var cmd = new NpgsqlCommand(sql, conn))
+            {
+                cmd.Parameters.AddRange(parameters);
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        private static string Quote(string name)
+        {
+            return "\"" + name.Replace("\"", "\"\"") + "\"";
         }
     }
 }
