@@ -106,8 +106,8 @@ namespace BELDARIO.Exam.BLL
 
         public static void CheckAutoBackup()
         {
-            // A value of "-" in either setting means scheduled backup is off.
-            if (SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.BackUpTimeKey) != "-"
+            // A value of "-" in either setting means scheduled backup is off; the first read skips the cache, so a value just saved counts.
+            if (SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.BackUpTimeKey, false) != "-"
                 && SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.BackUpTimeSpanKey) != "-")
             {
                 // A running worker only reloads its schedule, so an active thread is not

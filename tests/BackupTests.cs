@@ -7,6 +7,7 @@ using System.Threading;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
+using BELDARIO.Exam.SQLServerDAL;
 using Xunit;
 
 namespace Tests
@@ -41,11 +42,19 @@ namespace Tests
             return Diffs().Select(d => d.Id.Value).DefaultIfEmpty(0).Max();
         }
 
+        private static DateTime lastBackup;
+
+        /// <summary>Backs up through DBBackUPBLL; backup files are named by the second, so two backups are a second apart.</summary>
         private static DBBackUp Backup()
         {
+            var wait = lastBackup.AddSeconds(1.1) - DateTime.Now;
+            if (wait > TimeSpan.Zero)
+                Thread.Sleep(wait);
             int last = LastBackupId();
             new DBBackUPBLL().CreateBackUp();
-            return WaitForBackup(last);
+            var backup = WaitForBackup(last);
+            lastBackup = DateTime.Now;
+            return backup;
         }
 
         private static int NewLog()
@@ -104,10 +113,7 @@ namespace Tests
             Assert.Equal(new[] { second.Id }, Diffs().Select(d => d.Id));
 
             bll.DeleteBackUp(second.Id.Value);
-            Thread.Sleep(1000);
-            int last = LastBackupId();
-            bll.CreateBackUp();
-            Assert.NotEqual(first.FullBackUpFilePath, WaitForBackup(last).FullBackUpFilePath);
+            Assert.NotEqual(first.FullBackUpFilePath, Backup().FullBackUpFilePath);
         }
 
         [Fact]
@@ -116,21 +122,25 @@ namespace Tests
             int logId = NewLog();
             var type = new ProblemType { Name = "clear " + Guid.NewGuid() };
             new ProblemTypeBLL().AddProblemType(type);
-            string userName = "clear" + Guid.NewGuid().ToString("N").Substring(0, 12);
-            int userId;
-            new UserBLL().Create(new UserInfo { Type = Enum_UserType.TeacherUser, UserName = userName, RealName = "清空" }, out userId);
+            var notice = new Notice();
+            NoticeBLL.Save(notice);
             var backup = Backup();
+
+            var settings = new SystemSettingDAL().FindAll();
 
             SystemBiz.ClearData();
 
+            Assert.Throws<ApplicationException>(() => SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.SystemModeKey, false));
+            // Put the settings back as PackageMgr does after clearing, so that business objects can be made again.
+            new SystemSettingDAL().Add(settings);
             Assert.Null(new UserLogBLL().RetrieveLogById(logId));
             Assert.Null(new ProblemTypeBLL().RetrieveById(type.Id.Value));
-            Assert.Throws<ApplicationException>(() => SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.SystemModeKey, false));
-            Assert.True(new UserBLL().UserNameIsExisted(userName));
+            Assert.NotNull(NoticeBLL.GetNotice(notice.Id.Value));
+            Assert.Contains(Diffs(), d => d.Id == backup.Id);
 
-            new DBBackUPBLL().ReStoreDB(backup.Id.Value);
+            SystemBiz.ReStoreDB(backup.FullBackUpFilePath, backup.BackUpFilePath);
             Assert.NotNull(new UserLogBLL().RetrieveLogById(logId));
-            Assert.Equal("0", SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.SystemModeKey, false));
+            Assert.NotNull(new ProblemTypeBLL().RetrieveById(type.Id.Value));
         }
 
         [Fact]
@@ -142,12 +152,17 @@ namespace Tests
             Assert.False(DBBackUPBLL.IsAutoBackupON);
             int last = LastBackupId();
 
-            // Due this minute: the worker starts and backs up at once.
-            SystemSettingsBLL.SetValue(SystemSettingsBLL.Enum_Key.BackUpTimeKey, DateTime.Now.ToString("HH:mm"));
-            Assert.True(DBBackUPBLL.IsAutoBackupON);
-            WaitForBackup(last);
-
-            SystemSettingsBLL.SetValue(SystemSettingsBLL.Enum_Key.BackUpTimeKey, "-");
+            try
+            {
+                // Due this minute: the worker starts and backs up at once.
+                SystemSettingsBLL.SetValue(SystemSettingsBLL.Enum_Key.BackUpTimeKey, DateTime.Now.ToString("HH:mm"));
+                Assert.True(DBBackUPBLL.IsAutoBackupON);
+                WaitForBackup(last);
+            }
+            finally
+            {
+                SystemSettingsBLL.SetValue(SystemSettingsBLL.Enum_Key.BackUpTimeKey, "-");
+            }
             Assert.False(DBBackUPBLL.IsAutoBackupON);
         }
     }
