@@ -931,6 +931,7 @@ CREATE TABLE problemcontent (
     id serial PRIMARY KEY,
     content bytea,
     downloadfileextensionname text,
+    fingerprintcode text,
     isuploadfilesamewithdownloadfile integer,
     problemid integer,
     uploadfileextensionname text

@@ -45,22 +45,71 @@ namespace BELDARIO.Exam.SQLServerDAL
             return FindById(id, fields, false);
         }
 
-        /// <summary>客观题批量判分</summary>
+        /// <summary>客观题批量判分：给考试中已提交、尚未判分的客观题判分</summary>
         public void JudgeRadio(int examId, int commandTimeout)
         {
-            throw new NotImplementedException("AnswerSheetDetailDAL.JudgeRadio");
+            JudgeObject(examId, true, commandTimeout);
         }
 
-        /// <summary>客观题重新判分</summary>
+        /// <summary>客观题重新判分：按现在的标准答案重算考试中已提交的客观题，得分有变化的才写入</summary>
         public void ReJudgeObject(int examId)
         {
-            throw new NotImplementedException("AnswerSheetDetailDAL.ReJudgeObject");
+            JudgeObject(examId, false, 0);
+        }
+
+        /// <summary>
+        /// 判分规则同 AnswerSheetDetailsBLL.GetScoreByGradingRule：没有标准答案得满分，未作答 0 分，（去掉首尾空白后）与标准答案相同得满分，
+        /// 多选题只选了标准答案中的部分选项得考试的“多选不全对得分”，其余 0 分；打字题（TextInput）要比对试题内容，不在这里判。
+        /// 得分写入的明细判次进一步（同 GetNextJudgeState），并重算所在答卷的客观题总分。
+        /// </summary>
+        private void JudgeObject(int examId, bool onlyUnjudged, int commandTimeout)
+        {
+            InTransaction(conn =>
+            {
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = @"
+WITH s AS (
+    SELECT d.id, d.answersheetid,
+        CASE WHEN COALESCE(d.objectprobanswer, '') = '' THEN d.problemscore
+             WHEN d.studentobjectanswer IS NULL THEN 0
+             WHEN btrim(d.studentobjectanswer) = d.objectprobanswer THEN d.problemscore
+             WHEN t.inputtype = @mrq AND length(btrim(d.studentobjectanswer)) BETWEEN 1 AND length(d.objectprobanswer) - 1
+                  AND NOT EXISTS (SELECT 1 FROM regexp_split_to_table(btrim(d.studentobjectanswer), '') AS c WHERE strpos(d.objectprobanswer, c) = 0)
+                  THEN COALESCE((SELECT e.multinotallrightscore FROM examinfo e WHERE e.id = d.examid), 0)
+             ELSE 0 END AS score
+    FROM answersheetdetail d JOIN problemtype t ON t.id = d.problemtypeid
+    WHERE d.examid = @exam AND d.isobject = 1 AND d.hassubmit = 1 AND t.inputtype <> @typing AND (d.score IS NULL OR NOT @onlyUnjudged)),
+u AS (
+    UPDATE answersheetdetail d SET score = s.score,
+        judgestate = CASE d.judgestate WHEN @first THEN @second WHEN @second THEN @third WHEN @third THEN @third ELSE @first END
+    FROM s WHERE d.id = s.id AND d.score IS DISTINCT FROM s.score
+    RETURNING d.answersheetid)
+UPDATE answersheet a SET objectivescore = (SELECT COALESCE(SUM(COALESCE(s.score, d.score)), 0) FROM answersheetdetail d LEFT JOIN s ON s.id = d.id
+    WHERE d.answersheetid = a.id AND d.isobject = 1)
+WHERE a.id IN (SELECT answersheetid FROM u)";
+                    cmd.Parameters.AddWithValue("exam", examId);
+                    cmd.Parameters.AddWithValue("onlyUnjudged", onlyUnjudged);
+                    cmd.Parameters.AddWithValue("mrq", (int)Enum.Enum_InputType.Mrq);
+                    cmd.Parameters.AddWithValue("typing", (int)Enum.Enum_InputType.TextInput);
+                    cmd.Parameters.AddWithValue("first", (int)Enum.Enum_JudgeState.FirstJudged);
+                    cmd.Parameters.AddWithValue("second", (int)Enum.Enum_JudgeState.SecondJudged);
+                    cmd.Parameters.AddWithValue("third", (int)Enum.Enum_JudgeState.ThirdJudged);
+                    if (commandTimeout > 0)
+                        cmd.CommandTimeout = commandTimeout;
+                    cmd.ExecuteNonQuery();
+                }
+            });
         }
 
         /// <summary>按答题卡分页（startRow 从 1 开始）读取待判的客观题答题明细</summary>
         public List<AnswerSheetDetail> RetrieveJudgeObjectByPagingSheet(int examId, int startRow, int sheetCount, int bulkSize)
         {
-            throw new NotImplementedException("AnswerSheetDetailDAL.RetrieveJudgeObjectByPagingSheet");
+            // bulkSize 是每批的答卷数，与 sheetCount 相同，这里按 sheetCount 取答卷
+            return SelectSql(@"SELECT d.* FROM answersheetdetail d WHERE d.answersheetid IN
+    (SELECT a.id FROM answersheet a WHERE a.examid = @exam ORDER BY a.id LIMIT @rows OFFSET @skip)
+  AND d.isobject = 1 AND d.hassubmit = 1 AND d.score IS NULL ORDER BY d.answersheetid, d.id",
+                new NpgsqlParameter("exam", examId), new NpgsqlParameter("rows", Math.Max(sheetCount, 0)), new NpgsqlParameter("skip", Math.Max(startRow - 1, 0)));
         }
     }
 
@@ -114,25 +163,70 @@ namespace BELDARIO.Exam.SQLServerDAL
             return Page(query, startRow, rows, out total, null, false);
         }
 
-        /// <summary>计算主观题得分</summary>
+        /// <summary>计算主观题得分：考试中每份答卷的主观题得分为其主观题明细得分之和（未判分的按 0 计）</summary>
         public void CalculateSubjectScore(int examId)
         {
-            throw new NotImplementedException("ExamDAL.CalculateSubjectScore");
+            using (var conn = Open())
+            using (var cmd = new NpgsqlCommand(@"UPDATE answersheet a SET subjectivescore =
+    (SELECT COALESCE(SUM(d.score), 0) FROM answersheetdetail d WHERE d.answersheetid = a.id AND COALESCE(d.isobject, 0) = 0)
+WHERE a.examid = @exam", conn))
+            {
+                cmd.Parameters.AddWithValue("exam", examId);
+                cmd.ExecuteNonQuery();
+            }
         }
 
-        /// <summary>未作答的题目记 0 分</summary>
+        /// <summary>未作答的题目记 0 分：考试中未提交且尚无得分的答题明细得分置 0，返回改动的行数</summary>
         public int Save(int examId)
         {
-            throw new NotImplementedException("ExamDAL.Save(examId)");
+            using (var conn = Open())
+            using (var cmd = new NpgsqlCommand("UPDATE answersheetdetail SET score = 0 WHERE examid = @exam AND COALESCE(hassubmit, 0) = 0 AND score IS NULL", conn))
+            {
+                cmd.Parameters.AddWithValue("exam", examId);
+                return cmd.ExecuteNonQuery();
+            }
         }
     }
 
     public class ProblemDAL : BaseDAL<Problem>
     {
-        /// <summary>按条件读取试题（第二个参数要求带上试题的内容与附件；目前只读试题表）</summary>
+        /// <summary>按条件读取试题；withDetail 时试题行中没有的内容与附件从 ProblemContent、ProblemAttach 中补上</summary>
         public List<Problem> FindBy(Query query, bool withDetail)
         {
-            return FindBy(query);
+            var problems = FindBy(query);
+            if (!withDetail)
+                return problems;
+            foreach (var problem in problems.Where(p => p.Id != null && (p.ProContent == null || p.AttachData == null)))
+            {
+                if (problem.ProContent == null)
+                {
+                    var content = new ProblemContentDAL().FindBy(ByProblem(problem.Id.Value)).FirstOrDefault();
+                    if (content != null)
+                    {
+                        problem.ProContent = content.Content;
+                        problem.UploadFileExtensionName = problem.UploadFileExtensionName ?? content.UploadFileExtensionName;
+                        problem.DownLoadFileExtensionName = problem.DownLoadFileExtensionName ?? content.DownLoadFileExtensionName;
+                        problem.IsUploadFileSameWithDownloadFile = problem.IsUploadFileSameWithDownloadFile ?? content.IsUploadFileSameWithDownloadFile;
+                    }
+                }
+                if (problem.AttachData == null)
+                {
+                    var attach = new ProblemAttachDAL().FindBy(ByProblem(problem.Id.Value)).FirstOrDefault();
+                    if (attach != null)
+                    {
+                        problem.AttachData = attach.ProblemAttachment;
+                        problem.AttachFileName = problem.AttachFileName ?? attach.FilePath;
+                    }
+                }
+            }
+            return problems;
+        }
+
+        private static Query ByProblem(int problemId)
+        {
+            var query = new Query();
+            query.AddAndCriterion(new Criterion("ProblemID", CriterionOperator.Equal, problemId));
+            return query;
         }
 
         /// <summary>
@@ -179,10 +273,39 @@ namespace BELDARIO.Exam.SQLServerDAL
             return value is bool ? ((bool)value ? "1" : "0") : Convert.ToInt64(value).ToString();
         }
 
-        /// <summary>新增试题（目前只写试题表本身，内容、附件、知识点关联待实现），返回新 Id</summary>
+        /// <summary>
+        /// 新增试题并返回新 Id：在一个事务中写试题行（其中 KPIDs 为知识点关联），再像 PackageMgr 导入试题那样写内容（ProblemContent，带指纹码）
+        /// 和附件（ProblemAttach，附件不为空时）。
+        /// </summary>
         public int AddFullEntity(Problem problem)
         {
-            return Add(problem);
+            int id = 0;
+            InTransaction(conn =>
+            {
+                bool explicitId;
+                id = Insert(conn, problem, true, out explicitId);
+                if (problem.ProContent != null)
+                    using (var cmd = new NpgsqlCommand("INSERT INTO problemcontent (problemid, content, uploadfileextensionname, downloadfileextensionname, " +
+                        "isuploadfilesamewithdownloadfile, fingerprintcode) VALUES (@p, @c, @u, @d, @s, @f)", conn))
+                    {
+                        cmd.Parameters.AddWithValue("p", id);
+                        cmd.Parameters.AddWithValue("c", problem.ProContent);
+                        cmd.Parameters.AddWithValue("u", (object)problem.UploadFileExtensionName ?? DBNull.Value);
+                        cmd.Parameters.AddWithValue("d", (object)problem.DownLoadFileExtensionName ?? DBNull.Value);
+                        cmd.Parameters.AddWithValue("s", problem.IsUploadFileSameWithDownloadFile == null ? (object)DBNull.Value : (problem.IsUploadFileSameWithDownloadFile.Value ? 1 : 0));
+                        cmd.Parameters.AddWithValue("f", (object)problem.FingerPrintCode ?? DBNull.Value);
+                        cmd.ExecuteNonQuery();
+                    }
+                if (problem.AttachData != null && problem.AttachData.Length != 0)
+                    using (var cmd = new NpgsqlCommand("INSERT INTO problemattach (problemid, problemattachment, filepath) VALUES (@p, @a, @f)", conn))
+                    {
+                        cmd.Parameters.AddWithValue("p", id);
+                        cmd.Parameters.AddWithValue("a", problem.AttachData);
+                        cmd.Parameters.AddWithValue("f", (object)problem.AttachFileName ?? DBNull.Value);
+                        cmd.ExecuteNonQuery();
+                    }
+            });
+            return id;
         }
 
         /// <summary>只新增试题表的基本信息；isIdIgnore 为 false 时保留试题原有的 Id</summary>
