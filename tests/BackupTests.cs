@@ -106,8 +106,9 @@ namespace Tests
             var first = Backup();
             var second = Backup();
             var bll = new DBBackUPBLL();
-            var remaining = Diffs().Where(d => d.Id != first.Id && d.Id != second.Id).Select(d => d.Id.Value).ToList();
-            bll.DeleteBackUp(remaining);
+            // Every record but the full one and these two goes first (the rule counts all records).
+            var others = new DBBackUpDAL().FindAll().Where(d => d.BackUpType != Enum_DBBackUpType.完整 && d.Id != first.Id && d.Id != second.Id);
+            bll.DeleteBackUp(others.Select(d => d.Id.Value).ToList());
 
             bll.DeleteBackUp(first.Id.Value);
             Assert.Equal(new[] { second.Id }, Diffs().Select(d => d.Id));
