@@ -357,6 +357,12 @@ CREATE TABLE dbbackup (
     remarks text
 );
 
+-- SystemBizDAL: checksum of each table's data at the last full backup (base of the differential backups)
+CREATE TABLE dbbackupbase (
+    tablename text PRIMARY KEY,
+    checksum text
+);
+
 -- ExamCentersDAL -> ExamCenter
 CREATE TABLE examcenter (
     id serial PRIMARY KEY,
@@ -944,6 +950,7 @@ CREATE TABLE problemcontent (
     id serial PRIMARY KEY,
     content bytea,
     downloadfileextensionname text,
+    fingerprintcode text,
     isuploadfilesamewithdownloadfile integer,
     problemid integer,
     uploadfileextensionname text

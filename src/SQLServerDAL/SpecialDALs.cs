@@ -3,10 +3,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
+using System.Text;
 using BELDARIO.Exam.Model.Entity;
 using Framework.Model;
 using Framework.SQL;
+using Npgsql;
 
 namespace BELDARIO.Exam.SQLServerDAL
 {
@@ -42,22 +45,71 @@ namespace BELDARIO.Exam.SQLServerDAL
             return FindById(id, fields, false);
         }
 
-        /// <summary>客观题批量判分</summary>
+        /// <summary>客观题批量判分：给考试中已提交、尚未判分的客观题判分</summary>
         public void JudgeRadio(int examId, int commandTimeout)
         {
-            throw new NotImplementedException("AnswerSheetDetailDAL.JudgeRadio");
+            JudgeObject(examId, true, commandTimeout);
         }
 
-        /// <summary>客观题重新判分</summary>
+        /// <summary>客观题重新判分：按现在的标准答案重算考试中已提交的客观题，得分有变化的才写入</summary>
         public void ReJudgeObject(int examId)
         {
-            throw new NotImplementedException("AnswerSheetDetailDAL.ReJudgeObject");
+            JudgeObject(examId, false, 0);
+        }
+
+        /// <summary>
+        /// 判分规则同 AnswerSheetDetailsBLL.GetScoreByGradingRule：没有标准答案得满分，未作答 0 分，（去掉首尾空白后）与标准答案相同得满分，
+        /// 多选题只选了标准答案中的部分选项得考试的“多选不全对得分”，其余 0 分；打字题（TextInput）要比对试题内容，不在这里判。
+        /// 得分写入的明细判次进一步（同 GetNextJudgeState），并重算所在答卷的客观题总分。
+        /// </summary>
+        private void JudgeObject(int examId, bool onlyUnjudged, int commandTimeout)
+        {
+            InTransaction(conn =>
+            {
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = @"
+WITH s AS (
+    SELECT d.id, d.answersheetid,
+        CASE WHEN COALESCE(d.objectprobanswer, '') = '' THEN d.problemscore
+             WHEN d.studentobjectanswer IS NULL THEN 0
+             WHEN btrim(d.studentobjectanswer) = d.objectprobanswer THEN d.problemscore
+             WHEN t.inputtype = @mrq AND length(btrim(d.studentobjectanswer)) BETWEEN 1 AND length(d.objectprobanswer) - 1
+                  AND NOT EXISTS (SELECT 1 FROM regexp_split_to_table(btrim(d.studentobjectanswer), '') AS c WHERE strpos(d.objectprobanswer, c) = 0)
+                  THEN COALESCE((SELECT e.multinotallrightscore FROM examinfo e WHERE e.id = d.examid), 0)
+             ELSE 0 END AS score
+    FROM answersheetdetail d JOIN problemtype t ON t.id = d.problemtypeid
+    WHERE d.examid = @exam AND d.isobject = 1 AND d.hassubmit = 1 AND t.inputtype <> @typing AND (d.score IS NULL OR NOT @onlyUnjudged)),
+u AS (
+    UPDATE answersheetdetail d SET score = s.score,
+        judgestate = CASE d.judgestate WHEN @first THEN @second WHEN @second THEN @third WHEN @third THEN @third ELSE @first END
+    FROM s WHERE d.id = s.id AND d.score IS DISTINCT FROM s.score
+    RETURNING d.answersheetid)
+UPDATE answersheet a SET objectivescore = (SELECT COALESCE(SUM(COALESCE(s.score, d.score)), 0) FROM answersheetdetail d LEFT JOIN s ON s.id = d.id
+    WHERE d.answersheetid = a.id AND d.isobject = 1)
+WHERE a.id IN (SELECT answersheetid FROM u)";
+                    cmd.Parameters.AddWithValue("exam", examId);
+                    cmd.Parameters.AddWithValue("onlyUnjudged", onlyUnjudged);
+                    cmd.Parameters.AddWithValue("mrq", (int)Enum.Enum_InputType.Mrq);
+                    cmd.Parameters.AddWithValue("typing", (int)Enum.Enum_InputType.TextInput);
+                    cmd.Parameters.AddWithValue("first", (int)Enum.Enum_JudgeState.FirstJudged);
+                    cmd.Parameters.AddWithValue("second", (int)Enum.Enum_JudgeState.SecondJudged);
+                    cmd.Parameters.AddWithValue("third", (int)Enum.Enum_JudgeState.ThirdJudged);
+                    if (commandTimeout > 0)
+                        cmd.CommandTimeout = commandTimeout;
+                    cmd.ExecuteNonQuery();
+                }
+            });
         }
 
         /// <summary>按答题卡分页（startRow 从 1 开始）读取待判的客观题答题明细</summary>
         public List<AnswerSheetDetail> RetrieveJudgeObjectByPagingSheet(int examId, int startRow, int sheetCount, int bulkSize)
         {
-            throw new NotImplementedException("AnswerSheetDetailDAL.RetrieveJudgeObjectByPagingSheet");
+            // bulkSize 是每批的答卷数，与 sheetCount 相同，这里按 sheetCount 取答卷
+            return SelectSql(@"SELECT d.* FROM answersheetdetail d WHERE d.answersheetid IN
+    (SELECT a.id FROM answersheet a WHERE a.examid = @exam ORDER BY a.id LIMIT @rows OFFSET @skip)
+  AND d.isobject = 1 AND d.hassubmit = 1 AND d.score IS NULL ORDER BY d.answersheetid, d.id",
+                new NpgsqlParameter("exam", examId), new NpgsqlParameter("rows", Math.Max(sheetCount, 0)), new NpgsqlParameter("skip", Math.Max(startRow - 1, 0)));
         }
     }
 
@@ -111,25 +163,70 @@ namespace BELDARIO.Exam.SQLServerDAL
             return Page(query, startRow, rows, out total, null, false);
         }
 
-        /// <summary>计算主观题得分</summary>
+        /// <summary>计算主观题得分：考试中每份答卷的主观题得分为其主观题明细得分之和（未判分的按 0 计）</summary>
         public void CalculateSubjectScore(int examId)
         {
-            throw new NotImplementedException("ExamDAL.CalculateSubjectScore");
+            using (var conn = Open())
+            using (var cmd = new NpgsqlCommand(@"UPDATE answersheet a SET subjectivescore =
+    (SELECT COALESCE(SUM(d.score), 0) FROM answersheetdetail d WHERE d.answersheetid = a.id AND COALESCE(d.isobject, 0) = 0)
+WHERE a.examid = @exam", conn))
+            {
+                cmd.Parameters.AddWithValue("exam", examId);
+                cmd.ExecuteNonQuery();
+            }
         }
 
-        /// <summary>未作答的题目记 0 分</summary>
+        /// <summary>未作答的题目记 0 分：考试中未提交且尚无得分的答题明细得分置 0，返回改动的行数</summary>
         public int Save(int examId)
         {
-            throw new NotImplementedException("ExamDAL.Save(examId)");
+            using (var conn = Open())
+            using (var cmd = new NpgsqlCommand("UPDATE answersheetdetail SET score = 0 WHERE examid = @exam AND COALESCE(hassubmit, 0) = 0 AND score IS NULL", conn))
+            {
+                cmd.Parameters.AddWithValue("exam", examId);
+                return cmd.ExecuteNonQuery();
+            }
         }
     }
 
     public class ProblemDAL : BaseDAL<Problem>
     {
-        /// <summary>按条件读取试题（第二个参数要求带上试题的内容与附件；目前只读试题表）</summary>
+        /// <summary>按条件读取试题；withDetail 时试题行中没有的内容与附件从 ProblemContent、ProblemAttach 中补上</summary>
         public List<Problem> FindBy(Query query, bool withDetail)
         {
-            return FindBy(query);
+            var problems = FindBy(query);
+            if (!withDetail)
+                return problems;
+            foreach (var problem in problems.Where(p => p.Id != null && (p.ProContent == null || p.AttachData == null)))
+            {
+                if (problem.ProContent == null)
+                {
+                    var content = new ProblemContentDAL().FindBy(ByProblem(problem.Id.Value)).FirstOrDefault();
+                    if (content != null)
+                    {
+                        problem.ProContent = content.Content;
+                        problem.UploadFileExtensionName = problem.UploadFileExtensionName ?? content.UploadFileExtensionName;
+                        problem.DownLoadFileExtensionName = problem.DownLoadFileExtensionName ?? content.DownLoadFileExtensionName;
+                        problem.IsUploadFileSameWithDownloadFile = problem.IsUploadFileSameWithDownloadFile ?? content.IsUploadFileSameWithDownloadFile;
+                    }
+                }
+                if (problem.AttachData == null)
+                {
+                    var attach = new ProblemAttachDAL().FindBy(ByProblem(problem.Id.Value)).FirstOrDefault();
+                    if (attach != null)
+                    {
+                        problem.AttachData = attach.ProblemAttachment;
+                        problem.AttachFileName = problem.AttachFileName ?? attach.FilePath;
+                    }
+                }
+            }
+            return problems;
+        }
+
+        private static Query ByProblem(int problemId)
+        {
+            var query = new Query();
+            query.AddAndCriterion(new Criterion("ProblemID", CriterionOperator.Equal, problemId));
+            return query;
         }
 
         /// <summary>
@@ -176,10 +273,39 @@ namespace BELDARIO.Exam.SQLServerDAL
             return value is bool ? ((bool)value ? "1" : "0") : Convert.ToInt64(value).ToString();
         }
 
-        /// <summary>新增试题（目前只写试题表本身，内容、附件、知识点关联待实现），返回新 Id</summary>
+        /// <summary>
+        /// 新增试题并返回新 Id：在一个事务中写试题行（其中 KPIDs 为知识点关联），再像 PackageMgr 导入试题那样写内容（ProblemContent，带指纹码）
+        /// 和附件（ProblemAttach，附件不为空时）。
+        /// </summary>
         public int AddFullEntity(Problem problem)
         {
-            return Add(problem);
+            int id = 0;
+            InTransaction(conn =>
+            {
+                bool explicitId;
+                id = Insert(conn, problem, true, out explicitId);
+                if (problem.ProContent != null)
+                    using (var cmd = new NpgsqlCommand("INSERT INTO problemcontent (problemid, content, uploadfileextensionname, downloadfileextensionname, " +
+                        "isuploadfilesamewithdownloadfile, fingerprintcode) VALUES (@p, @c, @u, @d, @s, @f)", conn))
+                    {
+                        cmd.Parameters.AddWithValue("p", id);
+                        cmd.Parameters.AddWithValue("c", problem.ProContent);
+                        cmd.Parameters.AddWithValue("u", (object)problem.UploadFileExtensionName ?? DBNull.Value);
+                        cmd.Parameters.AddWithValue("d", (object)problem.DownLoadFileExtensionName ?? DBNull.Value);
+                        cmd.Parameters.AddWithValue("s", problem.IsUploadFileSameWithDownloadFile == null ? (object)DBNull.Value : (problem.IsUploadFileSameWithDownloadFile.Value ? 1 : 0));
+                        cmd.Parameters.AddWithValue("f", (object)problem.FingerPrintCode ?? DBNull.Value);
+                        cmd.ExecuteNonQuery();
+                    }
+                if (problem.AttachData != null && problem.AttachData.Length != 0)
+                    using (var cmd = new NpgsqlCommand("INSERT INTO problemattach (problemid, problemattachment, filepath) VALUES (@p, @a, @f)", conn))
+                    {
+                        cmd.Parameters.AddWithValue("p", id);
+                        cmd.Parameters.AddWithValue("a", problem.AttachData);
+                        cmd.Parameters.AddWithValue("f", (object)problem.AttachFileName ?? DBNull.Value);
+                        cmd.ExecuteNonQuery();
+                    }
+            });
+            return id;
         }
 
         /// <summary>只新增试题表的基本信息；isIdIgnore 为 false 时保留试题原有的 Id</summary>
@@ -218,32 +344,207 @@ namespace BELDARIO.Exam.SQLServerDAL
         }
     }
 
-    /// <summary>数据库备份、恢复与清空</summary>
+    /// <summary>
+    /// 数据库备份、恢复与清空，作用于 ConnectionClass.ConnectionString 所指的数据库。
+    /// 备份文件是各表数据的 COPY 文本（与 pg_dump 纯文本格式中的数据部分相同，可用 psql 载入空表），开头的注释行记下各表数据的校验值；
+    /// 差异备份只含自上次完整备份以来数据有变化的表（整表），上次完整备份时各表的校验值存于表 dbbackupbase（不备份、不恢复），
+    /// 用完整备份加差异备份恢复时，差异备份中的表取代完整备份中的同名表，得到差异备份时的状态。
+    /// </summary>
     public static class SystemBizDAL
     {
+        private const string BaseTable = "dbbackupbase";
+
         public static void BackUpDB_Full(string backUpFilePath)
         {
-            throw new NotImplementedException("SystemBizDAL.BackUpDB_Full");
+            var checksums = BackUp(backUpFilePath, "完整备份", null);
+            InTransaction(conn =>
+            {
+                Execute(conn, "DELETE FROM " + BaseTable);
+                foreach (var kv in checksums)
+                    Execute(conn, "INSERT INTO " + BaseTable + " (tablename, checksum) VALUES (@t, @c)", new NpgsqlParameter("t", kv.Key), new NpgsqlParameter("c", kv.Value));
+            });
         }
 
         public static void BackUpDB_Differential(string backUpFilePath)
         {
-            throw new NotImplementedException("SystemBizDAL.BackUpDB_Differential");
+            var baseChecksums = new Dictionary<string, string>();
+            using (var conn = Open())
+            using (var cmd = new NpgsqlCommand("SELECT tablename, checksum FROM " + BaseTable, conn))
+            using (var reader = cmd.ExecuteReader())
+                while (reader.Read())
+                    baseChecksums[reader.GetString(0)] = reader.GetString(1);
+            BackUp(backUpFilePath, "差异备份", baseChecksums);
         }
 
         public static void ReStoreDB(string backUpFilePath)
         {
-            throw new NotImplementedException("SystemBizDAL.ReStoreDB");
+            Restore(ReadBackUp(backUpFilePath));
         }
 
         public static void ReStoreDB(string fullBackupFilePath, string diffBackupFilePath)
         {
-            throw new NotImplementedException("SystemBizDAL.ReStoreDB");
+            var tables = ReadBackUp(fullBackupFilePath);
+            foreach (var kv in ReadBackUp(diffBackupFilePath))
+                tables[kv.Key] = kv.Value;
+            Restore(tables);
         }
 
+        /// <summary>
+        /// 清空考试结果、考试配置与登录记录：凡有 ExamId 或 ExamSessionId 列的表、考试表、系统设置、操作（登录）日志，
+        /// 以及考试数据包按原 Id 带入的题型、试题（内容、附件、知识点关联）和机房。用户、组织、题库之外的其余数据保留。
+        /// </summary>
         public static void ClearData()
         {
-            throw new NotImplementedException("SystemBizDAL.ClearData");
+            InTransaction(conn =>
+            {
+                var tables = new List<string>();
+                using (var cmd = new NpgsqlCommand(
+                    "SELECT t.table_name FROM information_schema.tables t WHERE t.table_schema = current_schema() AND t.table_type = 'BASE TABLE' AND " +
+                    "(t.table_name = ANY(@names) OR EXISTS (SELECT 1 FROM information_schema.columns c WHERE c.table_schema = t.table_schema " +
+                    "AND c.table_name = t.table_name AND c.column_name IN ('examid', 'examsessionid')))", conn))
+                {
+                    cmd.Parameters.AddWithValue("names", new[] { "examinfo", "systemsettings", "log", "problemtype", "problem", "problemcontent", "problemattach", "prob_kp", "classroom" });
+                    using (var reader = cmd.ExecuteReader())
+                        while (reader.Read())
+                            tables.Add(reader.GetString(0));
+                }
+                if (tables.Count > 0)
+                    Execute(conn, "TRUNCATE " + string.Join(", ", tables.Select(Quote)));
+            });
+        }
+
+        /// <summary>在一个快照中写出各表数据；baseChecksums 不为 null 时只写校验值与之不同的表。返回所有表的校验值。</summary>
+        private static Dictionary<string, string> BackUp(string path, string title, Dictionary<string, string> baseChecksums)
+        {
+            var checksums = new Dictionary<string, string>();
+            using (var conn = Open())
+            using (var tran = conn.BeginTransaction(IsolationLevel.RepeatableRead))
+            {
+                foreach (string table in Tables(conn))
+                {
+                    using (var cmd = new NpgsqlCommand("SELECT md5(COALESCE(string_agg(md5(t::text), '' ORDER BY md5(t::text)), '')) FROM " + Quote(table) + " t", conn))
+                        checksums[table] = (string)cmd.ExecuteScalar();
+                }
+                var included = checksums.Keys.Where(t => baseChecksums == null || !baseChecksums.ContainsKey(t) || baseChecksums[t] != checksums[t]).ToList();
+                using (var writer = new StreamWriter(path, false, new UTF8Encoding(false)) { NewLine = "\n" })
+                {
+                    writer.WriteLine("-- " + title + " " + conn.Database + " " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                    foreach (string table in included)
+                        writer.WriteLine("-- checksum " + Quote(table) + " " + checksums[table]);
+                    foreach (string table in included)
+                    {
+                        writer.WriteLine("COPY " + Quote(table) + " FROM stdin;");
+                        using (var reader = conn.BeginTextExport("COPY " + Quote(table) + " TO STDOUT"))
+                        {
+                            string line;
+                            while ((line = reader.ReadLine()) != null)
+                                writer.WriteLine(line);
+                        }
+                        writer.WriteLine("\\.");
+                    }
+                }
+                tran.Commit();
+            }
+            return checksums;
+        }
+
+        /// <summary>读出备份文件中各表的 COPY 数据行（表名 → 行）</summary>
+        private static Dictionary<string, List<string>> ReadBackUp(string path)
+        {
+            var tables = new Dictionary<string, List<string>>();
+            List<string> rows = null;
+            foreach (string line in File.ReadLines(path, Encoding.UTF8))
+            {
+                if (rows != null)
+                {
+                    if (line == "\\.")
+                        rows = null;
+                    else
+                        rows.Add(line);
+                }
+                else if (line.StartsWith("COPY \"") && line.EndsWith("\" FROM stdin;"))
+                    tables[line.Substring(6, line.Length - 19).Replace("\"\"", "\"")] = rows = new List<string>();
+            }
+            if (tables.Count == 0)
+                throw new InvalidDataException("备份文件中没有数据：" + path);
+            return tables;
+        }
+
+        /// <summary>在一个事务中清空备份中的各表并载入其数据，再让各表的 Id 序列越过已有的 Id</summary>
+        private static void Restore(Dictionary<string, List<string>> tables)
+        {
+            InTransaction(conn =>
+            {
+                Execute(conn, "TRUNCATE " + string.Join(", ", tables.Keys.Select(Quote)));
+                foreach (var kv in tables)
+                    using (var writer = conn.BeginTextImport("COPY " + Quote(kv.Key) + " FROM STDIN"))
+                        foreach (string row in kv.Value)
+                            writer.Write(row + "\n");
+                var withId = new List<string>();
+                using (var cmd = new NpgsqlCommand("SELECT table_name FROM information_schema.columns WHERE table_schema = current_schema() " +
+                    "AND column_name = 'id' AND column_default LIKE 'nextval(%' AND table_name = ANY(@t)", conn))
+                {
+                    cmd.Parameters.AddWithValue("t", tables.Keys.ToArray());
+                    using (var reader = cmd.ExecuteReader())
+                        while (reader.Read())
+                            withId.Add(reader.GetString(0));
+                }
+                foreach (string table in withId)
+                    Execute(conn, "SELECT setval(s, GREATEST((SELECT MAX(\"id\") FROM " + Quote(table) + "), pg_sequence_last_value(s), 1)) " +
+                        "FROM (SELECT pg_get_serial_sequence(@t, 'id')::regclass AS s) AS q", new NpgsqlParameter("t", Quote(table)));
+            });
+        }
+
+        private static List<string> Tables(NpgsqlConnection conn)
+        {
+            var tables = new List<string>();
+            using (var cmd = new NpgsqlCommand("SELECT table_name FROM information_schema.tables WHERE table_schema = current_schema() AND table_type = 'BASE TABLE' AND table_name <> @b ORDER BY table_name", conn))
+            {
+                cmd.Parameters.AddWithValue("b", BaseTable);
+                using (var reader = cmd.ExecuteReader())
+                    while (reader.Read())
+                        tables.Add(reader.GetString(0));
+            }
+            return tables;
+        }
+
+        private static NpgsqlConnection Open()
+        {
+            var conn = new NpgsqlConnection(ConnectionClass.ConnectionString);
+            conn.Open();
+            return conn;
+        }
+
+        /// <summary>在一个连接上执行；没有环境事务时放在一个本地事务中</summary>
+        private static void InTransaction(Action<NpgsqlConnection> work)
+        {
+            using (var conn = Open())
+            {
+                if (System.Transactions.Transaction.Current != null)
+                {
+                    work(conn);
+                    return;
+                }
+                using (var tran = conn.BeginTransaction())
+                {
+                    work(conn);
+                    tran.Commit();
+                }
+            }
+        }
+
+        private static void Execute(NpgsqlConnection conn, string sql, params NpgsqlParameter[] parameters)
+        {
+            using (var cmd = new NpgsqlCommand(sql, conn))
+            {
+                cmd.Parameters.AddRange(parameters);
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        private static string Quote(string name)
+        {
+            return "\"" + name.Replace("\"", "\"\"") + "\"";
         }
     }
 }
