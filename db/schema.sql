@@ -1267,3 +1267,21 @@ $$;
 -- Seed row: the first administrator account (staff account, enabled; password admin123 stored as its MD5, as UserBLL.Login accepts).
 INSERT INTO userinfo (username, password, realname, type, active_flag, loginnum, regdate) VALUES
     ('admin', '0192023a7bbd73250516f069df18b500', '系统管理员', 1, 0, 0, now());
+
+-- Users and permissions (UserBLL, TeacherUserBLL, OperationsBLL, UserRoleRangeBindInfosBLL).
+-- Accounts are written without a state (UserBLL.Create, TeacherUserBLL.Create, the teacher import), while login and
+-- the user lists leave out only deleted accounts (Active_Flag <> 2): a new account starts enabled.
+ALTER TABLE userinfo ALTER COLUMN active_flag SET DEFAULT 0;
+-- Rows that TeacherUserDAL writes without a type (the teacher import from Excel) are teachers.
+ALTER TABLE userinfo ALTER COLUMN type SET DEFAULT 1;
+-- The permission tree: an id is the Enum_Operations value, the permission code has one character per row in id order,
+-- OperationCode is the path of ids from the root 0, joined by '>'.
+INSERT INTO operations (id, operationname, operationcode, isleaf, ispartial) VALUES
+    (1, '查看所有考试', '0>7>1', 1, 0),
+    (2, '查看考场', '0>7>2', 1, 0),
+    (3, '自主练习模式', '0>3', 1, 0),
+    (4, '管理指定考试', '0>7>4', 1, 1),
+    (5, '管理考场及考场分配', '0>7>5', 1, 0),
+    (6, '监控考试及管理试卷', '0>7>6', 1, 0),
+    (7, '考试管理', '0>7', 0, 0);
+ALTER SEQUENCE operations_id_seq RESTART WITH 8;

@@ -97,8 +97,7 @@ namespace BELDARIO.Exam.BLL
             Retrieve(new BELDARIO.Exam.Model.Filter.Filter_UserInfo()
             {
                 PersonNumber = PersonNumber,
-                Type = userType,
-                Id = ID
+                Type = userType
             }, out userinfo, new string[] { "Id" });
             if (ID.HasValue)
             {
@@ -121,10 +120,11 @@ namespace BELDARIO.Exam.BLL
         /// <param name="PersonNumber">人员编号</param>
         /// <param name="ID">编辑时的Id</param>
         /// <returns></returns>
-        public bool UserNameIsExisted(string userName)
+        public bool UserNameIsExisted(string userName, int? ID = null)
         {
             Filter_Users filter = new Filter_Users();
             filter.UserName = userName;
+            filter.Id_NE = ID;
 
             Query query = new Query(false, null);
             query.AddAndCriterion(filter.GetCriterions());
@@ -441,7 +441,7 @@ namespace BELDARIO.Exam.BLL
             if (user.Id == 0)
                 Create(user, out id);
             //从用户Id来判断用户是否已经存在，也许可以检测人员编号是否存在
-            if (user.UserName != null && UserNameIsExisted(user.UserName) == true)
+            if (user.UserName != null && UserNameIsExisted(user.UserName, user.Id) == true)
                 return Enum_Result.UserNameIsExisted;
 
             if (user.Type != null && user.PersonNumber != null
@@ -905,7 +905,7 @@ namespace BELDARIO.Exam.BLL
                                 {
                                     Id = rUser.Id
                                     ,
-                                    LoginNum = rUser.LoginNum == null ? rUser.LoginNum : rUser.LoginNum + 1
+                                    LoginNum = rUser.LoginNum == null ? 1 : rUser.LoginNum + 1
                                     ,
                                     LastLoginDate = rUser.CurrentLoginDate
                                     ,

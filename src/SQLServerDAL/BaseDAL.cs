@@ -357,6 +357,8 @@ namespace BELDARIO.Exam.SQLServerDAL
                 if (ColumnCache.TryGetValue(key, out cols))
                     return cols;
                 cols = new Dictionary<string, string>();
+                // 列信息不属于调用方的事务：在环境事务中第二个连接会让事务升级为分布式事务
+                using (new TransactionScope(TransactionScopeOption.Suppress))
                 using (var conn = Open())
                 using (var cmd = conn.CreateCommand())
                 {

@@ -1,0 +1,580 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BELDARIO.Exam.BLL;
+using BELDARIO.Exam.BLL.OtherComponents;
+using BELDARIO.Exam.BLL.Security;
+using BELDARIO.Exam.Enum;
+using BELDARIO.Exam.Model;
+using BELDARIO.Exam.Model.Entity;
+using BELDARIO.Exam.Model.Filter;
+using DataAdapter;
+using Framework.Model;
+using NPOI.SS.UserModel;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Section C: users and permissions, from the started system.
+    /// </summary>
+    [Collection("started")]
+    public class SectionCTests
+    {
+        #region helpers
+
+        private static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+        }
+
+        /// <summary>A staff account made through UserBLL.Create.</summary>
+        private static int NewTeacher(string userName, string password = "pw1", string personNumber = null)
+        {
+            int id;
+            Assert.Equal(Enum_Result.Success, new UserBLL().Create(new UserInfo
+            {
+                UserName = userName,
+                Password = password,
+                RealName = "教师" + userName,
+                PersonNumber = personNumber,
+                Type = Enum_UserType.TeacherUser
+            }, out id));
+            return id;
+        }
+
+        private static Enum_Result Login(string userName, string password, string ip, out UserInfo user)
+        {
+            string browser, outIp;
+            return new UserBLL().Login(userName, password, out user, ip, out browser, out outIp);
+        }
+
+        /// <summary>The first region code the base codes hold.</summary>
+        private static string AreaCode()
+        {
+            return BaseCodeBLL.GetAllAreas().First(x => x.Code != null && x.Code.Length == 6).Code;
+        }
+
+        private static int NewSchool(string code, int parentId = 0)
+        {
+            return new SchoolBLL().CreateSchool(AreaCode(), code, "学校" + code, parentId);
+        }
+
+        /// <summary>An organisation that governs the first region.</summary>
+        private static int NewOrganisation()
+        {
+            string area = AreaCode();
+            int org;
+            new ComGroupBLL().Create(new ComGroup<ComOrganization>
+            {
+                Detail = new ComOrganization(),
+                Group_Flag = Enum_GroupFlags.Organization,
+                Name = Unique("单位"),
+                Code = Unique("O"),
+                AreaCode = area,
+                GovernAreaCode = area,
+                Parent_ID = 0
+            }, out org);
+            return org;
+        }
+
+        /// <summary>Runs the action with a setting changed, then puts the stored value back.</summary>
+        private static void WithSetting(SystemSettingsBLL.Enum_Key key, string value, Action action)
+        {
+            string old = SystemSettingsBLL.GetVolatileValue(key, false);
+            SystemSettingsBLL.SetValue(key, value);
+            SystemSettingsBLL.GetVolatileValue(key, false);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                SystemSettingsBLL.SetValue(key, old);
+                SystemSettingsBLL.GetVolatileValue(key, false);
+            }
+        }
+
+        /// <summary>Runs the action as the centre version (a centre licence), then back to the school version.</summary>
+        private static void AsCentre(Action action)
+        {
+            SystemInfo.SetVersion(SystemInfo.VersionType.Center);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                SystemInfo.SetVersion(SystemInfo.VersionType.School);
+            }
+        }
+
+        private static int NewRole(params int[] operationIds)
+        {
+            return new RoleInfosBLL().Create(new RoleInfos { RoleName = Unique("角色"), OperationIDs = operationIds.ToList() });
+        }
+
+        #endregion
+
+        #region C1 login
+
+        [Fact]
+        public void C1_StaffLogsInIsListedOnlineAndIsLoggedOut()
+        {
+            string name = Unique("t");
+            int id = NewTeacher(name, "secret");
+
+            UserInfo user;
+            Assert.Equal(Enum_Result.Success, Login(name, "secret", "198.51.100.11", out user));
+            Assert.Equal(id, user.Id);
+
+            List<OnlineUser> online;
+            new UserBLL().RetrieveAllOnlineStatus(out online);
+            Assert.Equal(name, online.Single(x => x.UserID == id).UserName);
+
+            Assert.Equal(Enum_Result.Success, new UserBLL().DeleteStatuByUserID(id));
+            Assert.Equal(Enum_Result.NoFindRow, new UserBLL().DeleteStatuByUserID(id));
+        }
+
+        [Fact]
+        public void C1_LoginCountsLoginsAndAcceptsThePasswordInPlainOrMd5()
+        {
+            string name = Unique("t");
+            int id = NewTeacher(name, MD5.Encrypt("plain"));
+            UserInfo user;
+            Assert.Equal(Enum_Result.Success, Login(name, "plain", "198.51.100.12", out user));
+            new UserBLL().DeleteStatuByUserID(id);
+            Assert.Equal(Enum_Result.Success, Login(name, MD5.Encrypt("plain"), "198.51.100.12", out user));
+            new UserBLL().DeleteStatuByUserID(id);
+
+            UserInfo stored;
+            new UserBLL().Retrieve(id, out stored);
+            Assert.Equal(2, stored.LoginNum);
+            Assert.NotNull(stored.CurrentLoginDate);
+        }
+
+        [Fact]
+        public void C1_SeededAdministratorLogsIn()
+        {
+            UserInfo user;
+            Assert.Equal(Enum_Result.Success, Login("admin", "admin123", "198.51.100.13", out user));
+            new UserBLL().DeleteStatuByUserID(user.Id.Value);
+        }
+
+        [Fact]
+        public void C1_RefusedLogins()
+        {
+            string name = Unique("t");
+            int id = NewTeacher(name, "secret");
+            UserInfo user;
+            Assert.Equal(Enum_Result.PasswordError, Login(name, "wrong", "198.51.100.14", out user));
+            Assert.Equal(Enum_Result.UserNoFind, Login(Unique("nobody"), "secret", "198.51.100.14", out user));
+
+            new UserBLL().Update(new UserInfo { Id = id, Active_Flag = Enum_ActiveFlag.Forbidden });
+            Assert.Equal(Enum_Result.UserHadForbitude, Login(name, "secret", "198.51.100.14", out user));
+
+            new UserBLL().DeleteUserLogical(id);
+            Assert.Equal(Enum_Result.UserNoFind, Login(name, "secret", "198.51.100.14", out user));
+        }
+
+        [Fact]
+        public void C1_IpOutsideTheAllowListIsRefusedUntilAdded()
+        {
+            string name = Unique("t");
+            NewTeacher(name, "secret");
+            string ip = "203.0.113.77";
+            WithSetting(SystemSettingsBLL.Enum_Key.IfLimitIPOnLoginKey, "1", () =>
+            {
+                UserInfo user;
+                Assert.Equal(Enum_Result.IpIllegal, Login(name, "secret", ip, out user));
+
+                int ipId;
+                new CustomIpBaseBLL().Create("203.0.113.70-203.0.113.80", out ipId);
+                try
+                {
+                    Assert.Equal(Enum_Result.Success, Login(name, "secret", ip, out user));
+                    new UserBLL().DeleteStatuByUserID(user.Id.Value);
+                }
+                finally
+                {
+                    new CustomIpBaseBLL().Delete(new[] { ipId });
+                }
+            });
+        }
+
+        [Fact]
+        public void C1_SecondLoginIsRefusedOnlyWhenSingleLoginIsOn()
+        {
+            ReLoginManager.CheckOnlineIntervalTime = TimeSpan.FromMinutes(10);
+            string a = Unique("t"), b = Unique("t");
+            int idA = NewTeacher(a, "secret"), idB = NewTeacher(b, "secret");
+            UserInfo user;
+            try
+            {
+                Assert.Equal(Enum_Result.Success, Login(a, "secret", "198.51.100.21", out user));
+                Assert.Equal(Enum_Result.Success, Login(a, "secret", "198.51.100.22", out user));
+                WithSetting(SystemSettingsBLL.Enum_Key.IfLimitIPInExamSessionKey, "1", () =>
+                {
+                    Assert.Equal(Enum_Result.UserHasLoginAtOtherMachine, Login(a, "secret", "198.51.100.22", out user));
+                    Assert.Equal(Enum_Result.Success, Login(a, "secret", "198.51.100.21", out user));
+                    Assert.Equal(Enum_Result.MachineHasLoginUser, Login(b, "secret", "198.51.100.21", out user));
+                });
+            }
+            finally
+            {
+                new UserBLL().DeleteStatuByUserID(idA);
+                new UserBLL().DeleteStatuByUserID(idB);
+            }
+        }
+
+        #endregion
+
+        #region C2 user accounts
+
+        [Fact]
+        public void C2_CreateRetrieveUpdateDeleteUser()
+        {
+            string name = Unique("u");
+            int id = NewTeacher(name);
+            var bll = new UserBLL();
+            Assert.True(bll.UserNameIsExisted(name));
+
+            Assert.Equal(Enum_Result.Success, bll.Update(new UserInfo { Id = id, UserName = name, RealName = "新名字" }));
+            UserInfo stored;
+            Assert.Equal(Enum_Result.Success, bll.Retrieve(id, out stored));
+            Assert.Equal("新名字", stored.RealName);
+            Assert.Equal(Enum_ActiveFlag.Enabled, stored.Active_Flag);
+
+            List<UserInfo> listed;
+            bll.Retrieve(new Filter_UserInfo { Ids = new List<int> { id } }, out listed);
+            Assert.Single(listed);
+            bll.DeleteUserLogical(id);
+            bll.Retrieve(new Filter_UserInfo { Ids = new List<int> { id } }, out listed);
+            Assert.Empty(listed);
+
+            Assert.Equal(Enum_Result.Success, bll.Delete(id));
+            Assert.Equal(Enum_Result.NoFindRow, bll.Retrieve(id, out stored));
+        }
+
+        [Fact]
+        public void C2_NamesAndPersonNumbersStayUnique()
+        {
+            string taken = Unique("u"), other = Unique("u"), number = Unique("P");
+            NewTeacher(taken, personNumber: number);
+            int otherId = NewTeacher(other);
+            var bll = new UserBLL();
+            int id;
+            Assert.Equal(Enum_Result.UserNameIsExisted, bll.Create(new UserInfo { UserName = taken, Type = Enum_UserType.TeacherUser }, out id));
+            Assert.Equal(Enum_Result.RyIDIsExisted, bll.Create(new UserInfo { UserName = Unique("u"), PersonNumber = number, Type = Enum_UserType.TeacherUser }, out id));
+            Assert.Equal(Enum_Result.UserNameIsExisted, bll.Update(new UserInfo { Id = otherId, UserName = taken }));
+            Assert.Equal(Enum_Result.RyIDIsExisted, bll.Update(new UserInfo { Id = otherId, PersonNumber = number, Type = Enum_UserType.TeacherUser }));
+
+            Assert.Throws<PropertyException>(() => bll.Create(new UserInfo { UserName = Unique("u") }, out id));
+            Assert.Throws<PropertyException>(() => bll.Create(new UserInfo { Type = Enum_UserType.TeacherUser }, out id));
+        }
+
+        [Fact]
+        public void C2_StudentWithoutUserNameTakesPersonNumberAndManagerCannotBeDeleted()
+        {
+            string number = Unique("S");
+            int id;
+            Assert.Equal(Enum_Result.Success, new UserBLL().Create(new UserInfo { PersonNumber = number, RealName = "学生", Type = Enum_UserType.StudentUser }, out id));
+            UserInfo stored;
+            new UserBLL().Retrieve(id, out stored);
+            Assert.Equal(number, stored.UserName);
+
+            int manager = NewTeacher(Unique("m"));
+            int school = NewSchool(Unique("X"));
+            new ComGroupBLL().SetManagerOfGroup(manager, new[] { school });
+            Assert.Throws<RowHasQuotedException>(() => new UserBLL().Delete(manager));
+            Assert.Equal(Enum_Result.Success, new UserBLL().Retrieve(manager, out stored));
+        }
+
+        #endregion
+
+        #region C3 passwords
+
+        [Fact]
+        public void C3_ChangePasswordNeedsTheOldOne()
+        {
+            string name = Unique("t");
+            int id = NewTeacher(name, "old");
+            var bll = new UserBLL(id);
+            Assert.Throws<PropertyException>(() => bll.ChangePassword("bad", "new"));
+            bll.ChangePassword("old", "new");
+            Assert.True(new UserBLL(id).CheckPassword("new"));
+            UserInfo user;
+            Assert.Equal(Enum_Result.PasswordError, Login(name, "old", "198.51.100.31", out user));
+            Assert.Equal(Enum_Result.Success, Login(name, "new", "198.51.100.31", out user));
+            new UserBLL().DeleteStatuByUserID(id);
+
+            Assert.Throws<PropertyException>(() => new UserBLL().ChangePassword("old", "new"));
+        }
+
+        [Fact]
+        public void C3_OrganisationAdministratorPasswordChangeAndReset()
+        {
+            string code = Unique("X");
+            int school = NewSchool(code);
+            string initial = MD5.Encrypt("123456");
+            UserInfo user;
+            Assert.Equal(Enum_Result.Success, Login(code, initial, "198.51.100.32", out user));
+            Assert.Equal(Enum_UserType.SchoolLeader, user.Type);
+            Assert.Equal(school, user.Group_ID);
+
+            Assert.Throws<PropertyException>(() => new UserBLL(school).ChangeOrgAdminPassword("bad", "n1"));
+            new UserBLL(school).ChangeOrgAdminPassword(initial, "n1");
+            Assert.Equal(Enum_Result.PasswordError, Login(code, initial, "198.51.100.32", out user));
+            Assert.Equal(Enum_Result.Success, Login(code, "n1", "198.51.100.32", out user));
+
+            new UserBLL(school).ResetPassword(school, "n2");
+            Assert.Equal(Enum_Result.Success, Login(code, "n2", "198.51.100.32", out user));
+        }
+
+        #endregion
+
+        #region C4 managed organisations and areas
+
+        [Fact]
+        public void C4_ManagedOrganisationsAndTheirAreas()
+        {
+            int manager = NewTeacher(Unique("m"));
+            int org = NewOrganisation();
+            int school = NewSchool(Unique("X"), org);
+            new ComGroupBLL().SetManagerOfGroup(manager, new[] { org });
+
+            var bll = new UserBLL();
+            List<ComGroup> groups;
+            Assert.Equal(Enum_Result.Success, bll.GetControldAreas(manager, out groups));
+            Assert.Equal(new[] { org, school }.OrderBy(x => x), groups.Select(x => x.Id.Value).OrderBy(x => x));
+            bll.GetControldAreas(manager, out groups, Enum_GroupFlags.School);
+            Assert.Equal(school, groups.Single().Id);
+
+            List<BaseCode> areas;
+            Assert.Equal(Enum_Result.Success, bll.GetControldAreas(manager, out areas));
+            Assert.Equal(AreaCode(), areas.Single().Code);
+
+            Assert.Equal(Enum_Result.NoFindRow, bll.GetControldAreas(NewTeacher(Unique("m")), out groups));
+            Assert.Equal(Enum_Result.NoFindRow, bll.GetControldAreas(-1, out areas));
+        }
+
+        #endregion
+
+        #region C5 teachers
+
+        private static TeacherUser NewTeacherUser(int? groupId = null)
+        {
+            var teacher = new TeacherUser
+            {
+                UserName = Unique("tt"),
+                Password = "pw",
+                RealName = "老师",
+                PersonNumber = Unique("N"),
+                Group_ID = groupId,
+                Type = Enum_UserType.教师用户
+            };
+            Assert.Equal(Enum_Result.成功, new TeacherUserBLL().Create(teacher));
+            return teacher;
+        }
+
+        [Fact]
+        public void C5_TeachersAreCreatedListedAndUpdated()
+        {
+            int org = NewOrganisation();
+            int group = NewSchool(Unique("X"), org);
+            TeacherUser t = NewTeacherUser(group);
+            var bll = new TeacherUserBLL();
+
+            // A group's teachers are those of the groups under it.
+            DataList<TeacherUser> page;
+            bll.Retrieve(new Filter_TeacherUsers { Group_ID = org }, 10, 1, out page);
+            Assert.Equal(t.UserName, page.data.rows.Single().UserName);
+            Assert.Equal(1, page.count);
+            Assert.Equal(t.UserName, bll.RetrieveTeacherByGroupID(group).Single().UserName);
+            Assert.Contains(bll.GetAllTeacher(), x => x.Id == t.Id);
+
+            string renamed = Unique("tt");
+            Assert.Equal(Enum_Result.成功, bll.Update(new TeacherUser { Id = t.Id, UserName = renamed, RealName = "改名" }));
+            TeacherUser stored;
+            bll.Retrieve(t.Id.Value, out stored);
+            Assert.Equal(renamed, stored.UserName);
+            Assert.Equal("改名", stored.RealName);
+        }
+
+        [Fact]
+        public void C5_TeacherNamesStayUnique()
+        {
+            TeacherUser a = NewTeacherUser(), b = NewTeacherUser();
+            var bll = new TeacherUserBLL();
+            Assert.Equal(Enum_Result.操作失败, bll.Create(new TeacherUser { UserName = a.UserName, Type = Enum_UserType.教师用户 }));
+            Assert.Equal(Enum_Result.操作失败, bll.Create(new TeacherUser { UserName = Unique("tt"), PersonNumber = a.PersonNumber, Type = Enum_UserType.教师用户 }));
+            Assert.Equal(Enum_Result.用户名已经存在, bll.Update(new TeacherUser { Id = b.Id, UserName = a.UserName }));
+            Assert.Equal(Enum_Result.成功, bll.Update(new TeacherUser { Id = b.Id, UserName = b.UserName, RealName = "同名" }));
+        }
+
+        [Fact]
+        public void C5_TeacherListCarriesRoleNames()
+        {
+            int org = NewOrganisation();
+            TeacherUser t = NewTeacherUser(NewSchool(Unique("X"), org));
+            int role = NewRole(1);
+            new UserRoleRangeBindInfosBLL().Save(t.Id.Value, new List<int> { role });
+            DataList<TeacherUser> page;
+            new TeacherUserBLL().Retrieve(new Filter_TeacherUsers { Group_ID = org }, 10, 1, out page, NeedRoleInfo: true);
+            Assert.Equal(role.ToString(), page.data.rows.Single().RoleIDs);
+            Assert.Equal(new RoleInfosBLL().Retrieve(role).RoleName, page.data.rows.Single().RoleNames);
+        }
+
+        #endregion
+
+        #region C8 roles, C9 operations
+
+        [Fact]
+        public void C8_RoleIsCreatedListedUpdatedAndDeleted()
+        {
+            var bll = new RoleInfosBLL();
+            int id = NewRole(1, 1, 5);
+            RoleInfos role = bll.GetList().Single(x => x.Id == id);
+            Assert.Equal(new[] { 1, 5 }, role.OperationIDs.OrderBy(x => x));
+            Assert.Equal(new[] { "查看所有考试", "管理考场及考场分配" }, role.OperationNames.OrderBy(x => x));
+            Assert.Equal(Enum_RoleType.Custom, role.RoleType);
+            Assert.Contains(id, bll.GetRoleIDsByRoleType(Enum_RoleType.Custom));
+            Assert.False(role.IsPartial);
+
+            string name = Unique("角色");
+            bll.Update(new RoleInfos { Id = id, RoleName = name, OperationIDs = new List<int> { 4 } });
+            role = bll.Retrieve(new Filter_RoleInfos { RoleIDs = new List<int> { id } }, 10, 1).data.rows.Single();
+            Assert.Equal(name, role.RoleName);
+            Assert.Equal(new[] { 4 }, role.OperationIDs);
+            Assert.True(role.IsPartial);
+
+            bll.Delete(new[] { id });
+            Assert.Null(bll.Retrieve(id));
+        }
+
+        [Fact]
+        public void C8_RoleRules()
+        {
+            var bll = new RoleInfosBLL();
+            int id = NewRole(2);
+            string taken = bll.Retrieve(id).RoleName;
+            Assert.Throws<ApplicationException>(() => bll.Create(new RoleInfos { RoleName = "", OperationIDs = new List<int> { 1 } }));
+            Assert.Throws<ApplicationException>(() => bll.Create(new RoleInfos { RoleName = Unique("角色"), OperationIDs = new List<int>() }));
+            Assert.Throws<ApplicationException>(() => bll.Create(new RoleInfos { RoleName = taken, OperationIDs = new List<int> { 1 } }));
+            Assert.Throws<ApplicationException>(() => bll.Create(new RoleInfos { RoleName = Unique("角色"), OperationIDs = new List<int> { 7 } }));
+
+            int other = NewRole(3);
+            Assert.Throws<ApplicationException>(() => bll.Update(new RoleInfos { Id = other, RoleName = taken, OperationIDs = new List<int> { 3 } }));
+            bll.Update(new RoleInfos { Id = id, RoleName = taken, OperationIDs = new List<int> { 2, 3 } });
+            Assert.Equal(new[] { 2, 3 }, RoleOperationBindInfosBLL.Retrieve(id).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void C9_OperationsAndTheirBindings()
+        {
+            Assert.Equal(7, OperationsBLL.AllOperations.Count);
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, OperationsBLL.Operations.Select(x => x.Id.Value).OrderBy(x => x));
+            Assert.True(OperationsBLL.ContainsPartialOperation(new List<int> { 1, 4 }));
+            Assert.False(OperationsBLL.ContainsPartialOperation(new List<int> { 1, 7 }));
+            Assert.False(OperationsBLL.AllOperationsIsLeaf(new List<int> { 1, 7 }));
+            Assert.True(OperationsBLL.AllOperationsIsLeaf(new List<int> { 1, 2 }));
+
+            int a = NewRole(1, 2), b = NewRole(2, 3);
+            Assert.Equal(new[] { 1, 2, 3 }, RoleOperationBindInfosBLL.Retrieve(new List<int> { a, b }).OrderBy(x => x));
+            RoleOperationBindInfosBLL.Create(new RoleOperationBindInfos { RoleID = a, OperationID = 6 });
+            Assert.Equal(new[] { 1, 2, 6 }, RoleOperationBindInfosBLL.Retrieve(a).OrderBy(x => x));
+            Assert.Throws<ApplicationException>(() => RoleOperationBindInfosBLL.Create(new RoleOperationBindInfos { RoleID = a, OperationID = 6 }));
+            Assert.Throws<ApplicationException>(() => RoleOperationBindInfosBLL.Create(new RoleOperationBindInfos { RoleID = a, OperationID = 7 }));
+            Assert.Throws<ApplicationException>(() => RoleOperationBindInfosBLL.Create(new RoleOperationBindInfos { RoleID = -1, OperationID = 1 }));
+            RoleOperationBindInfosBLL.Delete(new Filter_RoleOperationBindInfos { RoleID = a, OperationID = 6 });
+            Assert.Equal(new[] { 1, 2 }, RoleOperationBindInfosBLL.Retrieve(a).OrderBy(x => x));
+        }
+
+        #endregion
+
+        #region C10 user roles and permission codes, C11 operation check
+
+        [Fact]
+        public void C10_UserRolesGivePermissionCodes()
+        {
+            int user = NewTeacher(Unique("r"));
+            int role = NewRole(5);
+            var bll = new UserRoleRangeBindInfosBLL();
+            bll.Save(user, new List<int> { role, NewRole(1) });
+            Assert.Equal(2, UserRoleRangeBindInfosBLL.GetRoleIDs(user).Count);
+            bll.Save(user, new List<int> { role });
+            Assert.Equal(new[] { role }, UserRoleRangeBindInfosBLL.GetRoleIDs(user));
+
+            // The school version gives every staff member every permission.
+            Assert.Equal(new string('1', 29), new UserRoleRangeBindInfosBLL(user).GetPermisionCode());
+            AsCentre(() =>
+            {
+                Assert.Equal("0000101", bll.GetPermisionCode(user));
+                Assert.True(bll.CheckSpecialPermisionOfUser(user, Enum_Operations.管理考场及考场分配));
+                Assert.False(bll.CheckSpecialPermisionOfUser(user, Enum_Operations.查看所有考试));
+                Assert.Throws<UnauthorizedException>(() => bll.CheckSpecialPermisionOfUser(user, Enum_Operations.查看所有考试, true));
+                var both = new[] { Enum_Operations.查看所有考试, Enum_Operations.管理考场及考场分配 };
+                Assert.True(bll.CheckSpecialPermisionOfUser(user, both));
+                Assert.False(bll.CheckSpecialPermisionOfUser(user, both, false));
+                Assert.Equal("", bll.GetPermisionCode(NewTeacher(Unique("r"))));
+            });
+        }
+
+        [Fact]
+        public void C10_SaveRejectsUnknownRolesUsersAndRanges()
+        {
+            int user = NewTeacher(Unique("r"));
+            int role = NewRole(1);
+            var bll = new UserRoleRangeBindInfosBLL();
+            Assert.Throws<ApplicationException>(() => bll.Save(user, new List<int> { role, -5 }));
+            Assert.Throws<ApplicationException>(() => bll.Save(-1, new List<int> { role }));
+            Assert.Throws<ApplicationException>(() => bll.Save(user, new List<int> { role }, 3));
+            Assert.Empty(UserRoleRangeBindInfosBLL.GetRoleIDs(user));
+        }
+
+        [Fact]
+        public void C11_OperationIsAllowedByTheUsersRoles()
+        {
+            int allowed = NewTeacher(Unique("a")), refused = NewTeacher(Unique("a"));
+            new UserRoleRangeBindInfosBLL().Save(allowed, new List<int> { NewRole(5) });
+            new UserRoleRangeBindInfosBLL().Save(refused, new List<int> { NewRole(6) });
+            AsCentre(() =>
+            {
+                Assert.True(AuthorizationBLL.Authenticate(Enum_AllOperaion.查看考场分配界面, allowed));
+                Assert.False(AuthorizationBLL.Authenticate(Enum_AllOperaion.查看考场分配界面, refused));
+                Assert.True(AuthorizationBLL.Authenticate(Enum_AllOperaion.考试监控_场次详情, refused));
+            });
+            List<Operation> operations;
+            Assert.Equal(Enum_Result.Success, new AuthorizationBLL().Retrieve(out operations));
+        }
+
+        #endregion
+
+        #region C13 notices
+
+        [Fact]
+        public void C13_NoticesAreSavedPagedToppedAndDeleted()
+        {
+            var first = new Notice();
+            var second = new Notice();
+            NoticeBLL.Save(first);
+            NoticeBLL.Save(second);
+            Assert.Equal(second.Id, NoticeBLL.GetLatestNotice().Id);
+            Assert.NotNull(NoticeBLL.GetNotice(first.Id.Value).CreateTime);
+
+            NoticeBLL.Top(new[] { first.Id.Value });
+            Assert.NotNull(NoticeBLL.GetNotice(first.Id.Value).DisplayIndex);
+            int total = 0;
+            var ids = NoticeBLL.GetNotice(1, 1000, ref total).Select(x => x.Id.Value).ToList();
+            Assert.True(ids.IndexOf(first.Id.Value) < ids.IndexOf(second.Id.Value));
+            Assert.Equal(ids.Count, total);
+
+            NoticeBLL.Delete(new[] { first.Id.Value, second.Id.Value });
+            Assert.Null(NoticeBLL.GetNotice(first.Id.Value));
+        }
+
+        #endregion
+    }
+}
