@@ -197,7 +197,7 @@ namespace BELDARIO.Exam.BLL
                     {
                         count_dodoed++;
 
-                        teacherUserDAL.Save(teacher);
+                        teacherUserDAL.Add(teacher, false);
 
                         resultState.DonePercent = 
                             start_percent + Convert.ToInt32(count_dodoed * sum_percent / count_really_dodo);

@@ -429,6 +429,80 @@ namespace Tests
 
         #endregion
 
+        #region C6 import teachers from Excel
+
+        /// <summary>A workbook file in a temp folder, one row a string array.</summary>
+        private static string WriteWorkbook(bool xlsx, params string[][] rows)
+        {
+            IWorkbook book = xlsx ? (IWorkbook)new NPOI.XSSF.UserModel.XSSFWorkbook() : new NPOI.HSSF.UserModel.HSSFWorkbook();
+            ISheet sheet = book.CreateSheet("教师");
+            for (int r = 0; r < rows.Length; r++)
+            {
+                IRow row = sheet.CreateRow(r);
+                for (int c = 0; c < rows[r].Length; c++)
+                    if (rows[r][c] != null)
+                        row.CreateCell(c).SetCellValue(rows[r][c]);
+            }
+            string dir = Path.Combine(Path.GetTempPath(), "section-c", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, xlsx ? "teachers.xlsx" : "teachers.xls");
+            using (var fs = File.Create(file))
+                book.Write(fs);
+            return file;
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void C6_TeachersAreImportedFromAWorkbook(bool xlsx)
+        {
+            string code = Unique("X");
+            int school = NewSchool(code);
+            string taken = Unique("t");
+            NewTeacher(taken);
+            string a = Unique("i"), b = Unique("i"), twice = Unique("i"), badCode = Unique("i");
+            string file = WriteWorkbook(xlsx,
+                new[] { "用户名", "密码", "姓名", "学校编码" },
+                new[] { a, null, "张三", code },
+                new[] { b, "pwB", "李四", code },
+                new[] { twice, "x", "重复一", code },
+                new[] { twice, "x", "重复二", code },
+                new[] { taken, "x", "王五", code },
+                new[] { badCode, "x", "赵六", "NOSUCHCODE" },
+                new[] { Unique("i"), "x" });
+
+            ImportAsyncRsult result;
+            using (var stream = new MemoryStream(File.ReadAllBytes(file)))
+            {
+                result = new TeacherUserBLL().ImportTeacherUsersAsync(stream, xlsx ? Enum_SpreadSheetExtension.XLSX : Enum_SpreadSheetExtension.XLS, System.Text.Encoding.UTF8);
+                for (int i = 0; i < 300 && !result.IsCompleted; i++)
+                    Thread.Sleep(100);
+            }
+            Assert.True(result.IsCompleted);
+            Assert.Equal(100, result.DonePercent);
+            Assert.Contains(result.Errors, x => x.Contains("第8行数据无效"));
+            Assert.Contains(result.Errors, x => x.Contains("“" + twice + "”的用户名重复"));
+            Assert.Contains(result.Errors, x => x.Contains(taken + "的用户名与系统中现有的用户名冲突"));
+            Assert.Contains(result.Errors, x => x.Contains("第6行学校编码错误"));
+
+            var imported = new TeacherUserBLL().RetrieveTeacherByGroupID(school);
+            Assert.Equal(new[] { a, b }.OrderBy(x => x), imported.Select(x => x.UserName).OrderBy(x => x));
+            Assert.Equal("李四", imported.Single(x => x.UserName == b).RealName);
+            Assert.False(new UserBLL().UserNameIsExisted(twice));
+
+            UserInfo user;
+            Assert.Equal(Enum_Result.Success, Login(a, "123456", "198.51.100.41", out user));
+            new UserBLL().DeleteStatuByUserID(user.Id.Value);
+        }
+
+        [Fact]
+        public void C6_CsvIsRefused()
+        {
+            Assert.Throws<ApplicationException>(() => new TeacherUserBLL().ImportTeacherUsersAsync(new MemoryStream(), Enum_SpreadSheetExtension.CSV, System.Text.Encoding.UTF8));
+        }
+
+        #endregion
+
         #region C8 roles, C9 operations
 
         [Fact]
