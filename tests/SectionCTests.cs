@@ -626,6 +626,83 @@ namespace Tests
 
         #endregion
 
+        #region C12 exam identities
+
+        /// <summary>A big exam's basic information, made by the given user (who becomes its exam administrator).</summary>
+        private static int NewExam(int creatorId)
+        {
+            return new ExamBLL(creatorId).CreateBasicInfo(new Exams
+            {
+                ExamName = Unique("考试"),
+                PaperType = Enum_PaperType.随机卷,
+                ArrangeMentMode = Enum_ArrangeMentMode.自由编排,
+                ExamStartTime = DateTime.Now.AddDays(1),
+                ExamEndTime = DateTime.Now.AddDays(1).AddHours(2)
+            }, false);
+        }
+
+        [Fact]
+        public void C12_UsersAreBoundToExamsInIdentities()
+        {
+            int creator = NewTeacher(Unique("e")), marker = NewTeacher(Unique("e")), other = NewTeacher(Unique("e"));
+            int exam = NewExam(creator);
+            var bll = new ExamIdentityUserBindInfosBLL();
+            Assert.Contains(Enum_ExamIdentityType.考试管理员, bll.GetIdentityType(exam, creator));
+
+            int bind = bll.Create(new ExamIdentityUserBindInfos { ExamID = exam, UserID = marker, IdentityType = Enum_ExamIdentityType.阅卷管理员 });
+            Assert.True(bll.IsManagerOfExam(exam, marker, Enum_ExamIdentityType.阅卷管理员));
+            Assert.False(bll.IsManagerOfExam(exam, marker, Enum_ExamIdentityType.考试管理员));
+            Assert.True(new ExamIdentityUserBindInfosBLL(marker).IsManagerOfExam(exam, Enum_ExamIdentityType.阅卷管理员));
+
+            bll.Reset(new[] { other }, exam, Enum_ExamIdentityType.阅卷管理员);
+            Assert.False(bll.IsManagerOfExam(exam, marker, Enum_ExamIdentityType.阅卷管理员));
+            Assert.True(bll.IsManagerOfExam(exam, other, Enum_ExamIdentityType.阅卷管理员));
+            Assert.False(bll.Delete(bind));
+
+            int id = bll.Retrieve(new Filter_ExamIdentityUserBindInfos { ExamID = exam, UserID = other }).Single().Id.Value;
+            Assert.True(bll.Delete(id));
+            Assert.False(bll.Delete(new Filter_ExamIdentityUserBindInfos { ExamID = exam, UserID = other }));
+            Assert.True(bll.Delete(new Filter_ExamIdentityUserBindInfos { ExamID = exam, UserID = creator }));
+            Assert.Empty(bll.Retrieve(new Filter_ExamIdentityUserBindInfos { ExamID = exam }));
+        }
+
+        [Fact]
+        public void C12_BindingRulesAndBatchRollBack()
+        {
+            int user = NewTeacher(Unique("e"));
+            int exam = NewExam(user);
+            var bll = new ExamIdentityUserBindInfosBLL();
+            var type = Enum_ExamIdentityType.阅卷管理员;
+            Assert.Throws<ApplicationException>(() => bll.Create(new ExamIdentityUserBindInfos { Id = 1, ExamID = exam, UserID = user, IdentityType = type }));
+            Assert.Throws<ApplicationException>(() => bll.Create(new ExamIdentityUserBindInfos { ExamID = exam, UserID = user }));
+            Assert.Throws<ApplicationException>(() => bll.Create(new ExamIdentityUserBindInfos { ExamID = -1, UserID = user, IdentityType = type }));
+            Assert.Throws<ApplicationException>(() => bll.Create(new ExamIdentityUserBindInfos { ExamID = exam, UserID = -1, IdentityType = type }));
+
+            Assert.Throws<ApplicationException>(() => bll.Create(new List<int> { user, user }, exam, type));
+            Assert.Empty(bll.Retrieve(new Filter_ExamIdentityUserBindInfos { ExamID = exam, IdentityType = type }));
+            Assert.True(bll.Create(new List<int> { user }, exam, type));
+            Assert.Equal(new[] { exam }, bll.GetExamIDByPermision(user, type));
+        }
+
+        [Fact]
+        public void C12_ManagePermissionMakesAnExamManagerAndAMarker()
+        {
+            int admin = NewTeacher(Unique("e")), plain = NewTeacher(Unique("e"));
+            int exam = NewExam(NewTeacher(Unique("e")));
+            new UserRoleRangeBindInfosBLL().Save(admin, new List<int> { NewRole(4) });
+            var bll = new ExamIdentityUserBindInfosBLL();
+            AsCentre(() =>
+            {
+                Assert.Equal(Enum_ExamIdentityType.管理指定考试的管理员, Assert.Single(bll.GetIdentityType(exam, admin)));
+                Assert.Empty(bll.GetIdentityType(exam, plain));
+                Assert.True(bll.HasJudgeOfPermision(admin));
+                Assert.False(bll.HasJudgeOfPermision(plain));
+            });
+            Assert.True(bll.HasJudgeOfPermision(plain));
+        }
+
+        #endregion
+
         #region C13 notices
 
         [Fact]
