@@ -503,6 +503,45 @@ namespace Tests
 
         #endregion
 
+        #region C7 export invigilator and room-admin accounts
+
+        [Fact]
+        public void C7_AdministratorAccountsAreExportedPerExamAndPerCentre()
+        {
+            int creator = NewTeacher(Unique("e"));
+            int exam = NewExam(creator);
+            int school = NewSchool(Unique("X"));
+            int centre;
+            Assert.Equal(Enum_Result.Success, ExamCenterBLL.GetInstance.CreateExamCenter(new ExamCenter { ExamId = exam, SchoolId = school, Name = "第一考点", Code = Unique("K") }, out centre));
+            // The accounts are made by the arrangement (AutoArrangeBase); here the same rows are written directly.
+            string roomAdmin = Unique("kc"), invigilator = Unique("jk");
+            var admins = new BELDARIO.Exam.SQLServerDAL.BigExamAdminDAL();
+            admins.Add(new BigExamAdmin { ExamID = exam, ExamCenterID = centre, UserID = NewTeacher(roomAdmin, "pwRoom"), AdminType = Enum_AdminType.ExamRoomAdmin });
+            admins.Add(new BigExamAdmin { ExamID = exam, ExamCenterID = centre, UserID = NewTeacher(invigilator, "pwWatch"), AdminType = Enum_AdminType.监考老师 });
+
+            string dir = Path.Combine(Path.GetTempPath(), "section-c", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var bll = new TeacherUserBLL(creator);
+            List<string> files;
+            Assert.Equal(Enum_Result.成功, bll.ExportInvigilationAndAdminTeacher(new Filter_BigAdmin { ExamID = exam }, dir, out files, ExportExcel.FileExtensionName._xls));
+            string all = File.ReadAllText(files.Single());
+            Assert.Contains(roomAdmin, all);
+            Assert.Contains("pwRoom", all);
+            Assert.Contains("pwWatch", all);
+            Assert.Contains("第一考点", all);
+
+            Assert.Equal(Enum_Result.成功, bll.ExportInvigilationAndAdminTeacher(new Filter_BigAdmin { ExamID = exam, AdminType = Enum_AdminType.监考老师 }, dir, out files));
+            string perCentre = File.ReadAllText(files.Single());
+            Assert.StartsWith("第一考点", Path.GetFileName(files.Single()));
+            Assert.Contains(invigilator, perCentre);
+            Assert.DoesNotContain(roomAdmin, perCentre);
+
+            Assert.Equal(Enum_Result.请刷新后重试, bll.ExportInvigilationAndAdminTeacher(new Filter_BigAdmin { ExamID = -1 }, dir, out files));
+            Assert.Throws<PropertyException>(() => bll.ExportInvigilationAndAdminTeacher(new Filter_BigAdmin(), dir, out files));
+        }
+
+        #endregion
+
         #region C8 roles, C9 operations
 
         [Fact]
