@@ -357,11 +357,11 @@ namespace BELDARIO.Exam.SQLServerDAL
                 if (ColumnCache.TryGetValue(key, out cols))
                     return cols;
                 cols = new Dictionary<string, string>();
-                // 列信息不属于调用方的事务：在环境事务中第二个连接会让事务升级为分布式事务
-                using (new TransactionScope(TransactionScopeOption.Suppress))
-                using (var conn = Open())
+                // 列信息不随事务变化：用不加入环境事务的连接读取，免得在事务中多开一个连接而升级为分布式事务
+                using (var conn = new NpgsqlConnection(ConnectionClass.ConnectionString + ";Enlist=false"))
                 using (var cmd = conn.CreateCommand())
                 {
+                    conn.Open();
                     cmd.CommandText = "SELECT column_name, data_type FROM information_schema.columns WHERE table_schema = current_schema() AND table_name = @t";
                     cmd.Parameters.AddWithValue("t", TableName);
                     using (var reader = cmd.ExecuteReader())
