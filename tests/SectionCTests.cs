@@ -207,6 +207,7 @@ namespace Tests
         [Fact]
         public void C1_SecondLoginIsRefusedOnlyWhenSingleLoginIsOn()
         {
+            TimeSpan interval = ReLoginManager.CheckOnlineIntervalTime;
             ReLoginManager.CheckOnlineIntervalTime = TimeSpan.FromMinutes(10);
             string a = Unique("t"), b = Unique("t");
             int idA = NewTeacher(a, "secret"), idB = NewTeacher(b, "secret");
@@ -226,6 +227,7 @@ namespace Tests
             {
                 new UserBLL().DeleteStatuByUserID(idA);
                 new UserBLL().DeleteStatuByUserID(idB);
+                ReLoginManager.CheckOnlineIntervalTime = interval;
             }
         }
 
