@@ -1348,6 +1348,3 @@ INSERT INTO operations (id, operationname, operationcode, isleaf, ispartial) VAL
     (6, '监控考试及管理试卷', '0>7>6', 1, 0),
     (7, '考试管理', '0>7', 0, 0);
 ALTER SEQUENCE operations_id_seq RESTART WITH 8;
--- Organisations and schools need a region (ComGroupBLL.CheckGroupOnCreate): one region when none is seeded above.
-INSERT INTO basecode (code, code_type, name)
-SELECT '450000', '行政区划', '广西壮族自治区' WHERE NOT EXISTS (SELECT 1 FROM basecode WHERE code_type = '行政区划');

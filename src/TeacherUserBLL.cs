@@ -417,7 +417,7 @@ namespace BELDARIO.Exam.BLL
             Enum_Result result = Enum_Result.操作失败;
                 if (teacherUser.Id > 0 || teacherUser.UserName != null)
                 {
-                    if (UserNameIsExisted(teacherUser.UserName, teacherUser.Id) == false)
+                    if (teacherUser.UserName == null || UserNameIsExisted(teacherUser.UserName, teacherUser.Id) == false)
                     {
                         teacherUserDAL.Save(teacherUser);
                         result = Enum_Result.成功;

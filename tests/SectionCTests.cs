@@ -414,6 +414,11 @@ namespace Tests
             Assert.Equal(Enum_Result.操作失败, bll.Create(new TeacherUser { UserName = Unique("tt"), PersonNumber = a.PersonNumber, Type = Enum_UserType.教师用户 }));
             Assert.Equal(Enum_Result.用户名已经存在, bll.Update(new TeacherUser { Id = b.Id, UserName = a.UserName }));
             Assert.Equal(Enum_Result.成功, bll.Update(new TeacherUser { Id = b.Id, UserName = b.UserName, RealName = "同名" }));
+            Assert.Equal(Enum_Result.成功, bll.Update(new TeacherUser { Id = b.Id, RealName = "不改用户名" }));
+            TeacherUser stored;
+            bll.Retrieve(b.Id.Value, out stored);
+            Assert.Equal(b.UserName, stored.UserName);
+            Assert.Equal("不改用户名", stored.RealName);
         }
 
         [Fact]
