@@ -1262,31 +1262,6 @@ INSERT INTO systemsettings (cfgname, cfgvalue) VALUES
     ('Note', ''),
     ('MinVersion', '');
 
--- Seed rows: the operations (permissions); an id is the 1-based position in a permission code (Enum_Operations), the code is its path in the operation tree.
-INSERT INTO operations (id, operationname, operationcode, isleaf, ispartial) VALUES
-    (1, '查看所有考试', '0>1', 1, 0),
-    (2, '查看考场', '0>2', 1, 0),
-    (3, '进入自主练习模式', '0>3', 1, 0),
-    (4, '管理指定考试', '0>4', 1, 0),
-    (5, '管理考场及考场分配', '0>5', 1, 0),
-    (6, '监控考试及管理试卷', '0>6', 1, 0);
-SELECT setval(pg_get_serial_sequence('operations', 'id'), 6);
-
--- Seed rows: administrative areas (行政区划) that schools and organisations are placed in: a province, its city and two districts.
-INSERT INTO basecode (code, code_type, name) VALUES
-    ('110000', '行政区划', '北京市'),
-    ('110100', '行政区划', '市辖区'),
-    ('110101', '行政区划', '东城区'),
-    ('110102', '行政区划', '西城区');
-
--- Seed rows: the school of the school version (CClassBLL puts every class in school 1), as organisation group and school detail.
-INSERT INTO comgroup (id, parent_id, path, code, name, group_flag, areacode, password, status) VALUES
-    (1, 0, '>0>', '000001', '本校', 0, '110101', 'e10adc3949ba59abbe56e057f20f883e', 0);
-INSERT INTO school (id, groupid, code, name, regioncode, compenentauthoritiescode) VALUES
-    (1, 1, '000001', '本校', '110101', '0');
-SELECT setval(pg_get_serial_sequence('comgroup', 'id'), 1);
-SELECT setval(pg_get_serial_sequence('school', 'id'), 1);
-
 -- Procedure Proc_ReviseStudentCurrentClass (AcademicYearBLL.ReviseStudentCurrentClassByCurrentAcademicYear):
 -- a student bound to a class of the current academic year gets that class (the latest bind) and its grade as current class and grade.
 CREATE PROCEDURE proc_revisestudentcurrentclass()
