@@ -320,9 +320,7 @@ namespace BELDARIO.Exam.BLL
 
         public int RetrieveExamineeCount(int exid, string area)
         {
-            // Returns the area argument parsed as an integer. The exam id is not used, and a
-            // non-numeric area throws FormatException.
-            return int.Parse(area);
+            return RetrieveExamStudentsCount(exid, area);
         }
         public IEnumerable<ExamStudent> RetrieveByExamIdAndClassIds(int examId, IEnumerable<int> classIds)
         {

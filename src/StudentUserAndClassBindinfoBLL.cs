@@ -90,10 +90,9 @@ namespace BELDARIO.Exam.BLL
                                                                                        ClassID = SourceClassID
                                                                                    }).ConvertToQuery()).Select(x => x.UserID.Value).ToList();
                 
-				// Drops students who are already bound to a current-year class. No class is
-				// excluded, so even a bind to the source class itself counts if that class is
-				// current-year.
-				CleanHasInCurrentAcademicYearOtherClassStudent(ref stuUIDs);//只能查询不在除了本班级的当前学年班级的学生信息
+				// Drops students who are already bound to a current-year class other than the
+				// source class.
+				CleanHasInCurrentAcademicYearOtherClassStudent(ref stuUIDs, SourceClassID);//只能查询不在除了本班级的当前学年班级的学生信息
 
 				//检查来源班级是否是当前年开始的班
 				CClassBLL cclassBLL = new CClassBLL();

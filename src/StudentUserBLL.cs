@@ -540,8 +540,8 @@ namespace BELDARIO.Exam.BLL
             StudentUserDAL studentUserDAL = new StudentUserDAL();
             Filter_StudentUsers stuFilter = new Filter_StudentUsers();
             stuFilter.Group_ID = schoolId;
-            var query = stuFilter.ConvertToQuery();
             stuFilter.Active_Flag= Enum_ActiveFlag.Enabled;
+            var query = stuFilter.ConvertToQuery();
 
             query.AddOrderByClause(new OrderByClause("PersonNumber", true));
             int total = 0;
@@ -967,11 +967,10 @@ namespace BELDARIO.Exam.BLL
                         ImportStudent_Center0827 stu = new ImportStudent_Center0827();
                         stu.StudentNum = userContent[0];
                         stu.Realname = userContent[1];
-                        stu.gender = userContent[2];
+                        stu.TestCardNum = userContent[2];
                         stu.ClassName = userContent[3];
                         stu.GradeName = userContent[4];
                         stu.SchoolCode = userContent[5];
-                        stu.TestCardNum = userContent[6];//other adding info
 
                         students.Add(stu);
 
@@ -1514,7 +1513,7 @@ namespace BELDARIO.Exam.BLL
             Exams exam = null;
             GetExamname(ExamID, out exam);
             // Site and room filters are refused while the exam is still waiting to be published.
-            if (exam != null && exam.ExamState == Enum_ExamState.Waiting && (ExamSiteID != 0 || examRoomId != 0))
+            if (exam != null && exam.ExamState == Enum_ExamState.Waiting && (ExamSiteID.GetValueOrDefault() != 0 || examRoomId.GetValueOrDefault() != 0))
             {
                 throw new PropertyException("考试未发布时不能指定ExamCenterID或RoomID参数");
             }
@@ -1666,7 +1665,7 @@ namespace BELDARIO.Exam.BLL
 
             // 过滤出来没有导入的那些学校
             var schoolFilter = new Filter_School() { Codes = orgCodes.ToList() };
-            var schools = schoolDAl.FindBy(schoolFilter.ConvertToQuery(), new string[] { "Id", "XXDM" }).ToList();
+            var schools = schoolDAl.FindBy(schoolFilter.ConvertToQuery(), new string[] { "Id", "Code", "Name" }).ToList();
 
             var filterStu = new Filter_ExamStudent() { SchoolIds = schools.Select(item => item.Id.Value).ToList(), ExamID = examId };
 
@@ -1797,7 +1796,7 @@ namespace BELDARIO.Exam.BLL
                                 {
 
                                     ConvertLineStringToCenterStudent(Content, encoding, out subStudents, ref faults);
-                                    PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, count, ref line, ref faults);
+                                    PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, ref count, ref line, ref faults);
 
                                     // A fresh dictionary starts the next batch, so keys keep the
                                     // file's line numbers but hold only this batch.
@@ -1815,7 +1814,7 @@ namespace BELDARIO.Exam.BLL
                             {
 
                                 ConvertLineStringToCenterStudent(Content, encoding, out subStudents, ref faults);
-                                PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, count, ref line, ref faults);
+                                PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, ref count, ref line, ref faults);
 
 
                                 Content = new Dictionary<int, string>();
@@ -1863,7 +1862,7 @@ namespace BELDARIO.Exam.BLL
                                 // in this batch. At LINE 1500 it is 0, and AddTryGetFaults adds 1
                                 // when it reports row numbers.
                                 subStudents = BulkConvertToCenterStudent(cacheForRows, LINE - MaxLinePerImport, ref faults);
-                                PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, count, ref LINE, ref faults);
+                                PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, ref count, ref LINE, ref faults);
                                 cacheForRows = new List<IRow>();
                                 // LastRowNum is zero-based, so LINE * 100 / LastRowNum can go
                                 // slightly above 100. Row 1500 of a 1500-row sheet gives 1500 *
@@ -1875,7 +1874,7 @@ namespace BELDARIO.Exam.BLL
                         if (cacheForRows.Count > 0)
                         {
                             subStudents = BulkConvertToCenterStudent(cacheForRows, LINE - 1, ref faults);
-                            PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, count, ref LINE, ref faults);
+                            PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, ref count, ref LINE, ref faults);
 
                             asyncresult.DonePercent = System.Convert.ToInt32(LINE * 100 / sheet.LastRowNum);
                             // The percentage is capped at 100 because it is computed from a
@@ -1980,7 +1979,7 @@ namespace BELDARIO.Exam.BLL
                                 // Every row in the file is attached to the one parent unit passed
                                 // in by the caller.
                                 subStudents.ForEach(x => x.parentOrgId = parentOrgId);
-                                PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, count, ref LINE, ref faults);
+                                PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, ref count, ref LINE, ref faults);
                                 cacheForRows = new List<IRow>();
                                 asyncresult.DonePercent = System.Convert.ToInt32(LINE * 100 / sheet.LastRowNum);
                                 total += subStudents.Count;
@@ -1990,7 +1989,7 @@ namespace BELDARIO.Exam.BLL
                         {
                             subStudents = BulkConvertToCenterStudentNew(cacheForRows, LINE - 1, ref faults);
                             subStudents.ForEach(x => x.parentOrgId = parentOrgId);
-                            PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, count, ref LINE, ref faults);
+                            PartialImport(subStudents, CurrentAcademicYearID, ExamID, encoding, ref asyncresult, ref count, ref LINE, ref faults);
 
                             asyncresult.DonePercent = System.Convert.ToInt32(LINE * 100 / sheet.LastRowNum);
                             asyncresult.DonePercent = asyncresult.DonePercent > 100 ? 100 : asyncresult.DonePercent;
@@ -2064,7 +2063,7 @@ namespace BELDARIO.Exam.BLL
         /// <param name="TotalCount"></param>
         /// <param name="line"></param>
         /// <param name="faults"></param>
-        private void PartialImport(List<ImportStudent_Center0827> CenterStudents, int AcademicYearID, int ExamID, Encoding encoding, ref ImportStudentsResult asyncresult, int TotalCount, ref int line, ref List<string> faults)
+        private void PartialImport(List<ImportStudent_Center0827> CenterStudents, int AcademicYearID, int ExamID, Encoding encoding, ref ImportStudentsResult asyncresult, ref int TotalCount, ref int line, ref List<string> faults)
         {
             int SuccedCount = 0;
             int totalCount = 0;
