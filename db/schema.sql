@@ -536,24 +536,6 @@ CREATE TABLE examstudent (
     userid integer
 );
 
--- ExamStudentDetailInfoDAL -> ExamStudentDetailInfo
-CREATE TABLE examstudentdetailinfo (
-    endtime timestamp,
-    examcenterid integer,
-    examcentername text,
-    examname text,
-    exampassword text,
-    examroomid integer,
-    examroomname text,
-    examsessionid integer,
-    examsessionname text,
-    realname text,
-    schoolid integer,
-    starttime timestamp,
-    studentnum text,
-    testcardnum text
-);
-
 -- GradeDAL -> Grade
 CREATE TABLE grade (
     id serial PRIMARY KEY,
@@ -1089,16 +1071,6 @@ CREATE TABLE studentuserandclassbindinfo (
     userid integer
 );
 
--- StudentUserAndClassBindinfo_ViewDAL -> StudentUserAndClassBindinfo_View
-CREATE TABLE studentuserandclassbindinfo_view (
-    classid integer,
-    gender integer,
-    personnumber text,
-    realname text,
-    schoolid integer,
-    userid integer
-);
-
 -- SubjectDAL -> SubjectInfo
 CREATE TABLE subjectinfo (
     id serial PRIMARY KEY
@@ -1215,6 +1187,26 @@ CREATE TABLE wordproblem (
     protypename text,
     uploadfileex text
 );
+
+-- ExamStudentDetailInfoDAL -> ExamStudentDetailInfo (view): an exam's students with the names of their exam, centre,
+-- room and session and the session's times (StudentUserBLL.ExportExamStudent filters it by ExamID, ExamCenterID, ExamRoomID).
+CREATE VIEW examstudentdetailinfo AS
+SELECT es.id, es.examid, es.userid, es.examcenterid, c.name AS examcentername, e.examname, es.exampassword,
+       es.examroomid, r.roomname AS examroomname, es.examsessionid, s.name AS examsessionname,
+       s.starttime, s.endtime, es.realname, es.schoolid, es.studentnum, es.testcardnum
+FROM examstudent es
+LEFT JOIN examinfo e ON e.id = es.examid
+LEFT JOIN examcenter c ON c.id = es.examcenterid
+LEFT JOIN examroom r ON r.id = es.examroomid
+LEFT JOIN examsession s ON s.id = es.examsessionid;
+
+-- StudentUserAndClassBindinfo_ViewDAL -> StudentUserAndClassBindinfo_View (view): each class binding with the student's
+-- user row and the class's school (filtered by ClassID, ClassIDs, ChangeFlag and the user Type).
+CREATE VIEW studentuserandclassbindinfo_view AS
+SELECT b.id, b.classid, b.changeflag, b.userid, u.type, u.gender, u.personnumber, u.realname, c.schoolid
+FROM studentuserandclassbindinfo b
+JOIN userinfo u ON u.id = b.userid
+LEFT JOIN classe c ON c.id = b.classid;
 
 -- Settings rows the system reads at start (SystemSettingsBLL.Enum_Key), with their default values.
 INSERT INTO systemsettings (cfgname, cfgvalue) VALUES
