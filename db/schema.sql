@@ -156,6 +156,23 @@ CREATE TABLE basecode (
     name text
 );
 
+-- Base codes the code reads: administrative areas (code type 行政区划; province NN0000, city NNNN00,
+-- county) and the preset grades (code type NJ, codes as GradeBLL and CClassBLL count them).
+INSERT INTO basecode (code, code_type, name) VALUES
+    ('110000', '行政区划', '北京市'),
+    ('110100', '行政区划', '北京市市辖区'),
+    ('110101', '行政区划', '东城区'),
+    ('110102', '行政区划', '西城区'),
+    ('120000', '行政区划', '天津市'),
+    ('120100', '行政区划', '天津市市辖区'),
+    ('120101', '行政区划', '和平区'),
+    ('7', 'NJ', '初一'),
+    ('8', 'NJ', '初二'),
+    ('9', 'NJ', '初三'),
+    ('10', 'NJ', '高一'),
+    ('11', 'NJ', '高二'),
+    ('12', 'NJ', '高三');
+
 -- BigExamAdminDAL -> BigExamAdmin
 CREATE TABLE bigexamadmin (
     id serial PRIMARY KEY,
@@ -275,6 +292,7 @@ CREATE TABLE comgroup (
 -- ComInterDepartmentalDAL -> ComInterDepartmental
 CREATE TABLE cominterdepartmental (
     id serial PRIMARY KEY,
+    ngroup_id integer,
     userid integer
 );
 
@@ -293,6 +311,7 @@ CREATE TABLE comorganization (
 -- ComPersonnelChangeDAL -> ComPersonnelChange
 CREATE TABLE compersonnelchange (
     id serial PRIMARY KEY,
+    group_id integer,
     userid integer
 );
 
@@ -336,6 +355,12 @@ CREATE TABLE dbbackup (
     fullbackupfilepath text,
     name text,
     remarks text
+);
+
+-- SystemBizDAL: checksum of each table's data at the last full backup (base of the differential backups)
+CREATE TABLE dbbackupbase (
+    tablename text PRIMARY KEY,
+    checksum text
 );
 
 -- ExamCentersDAL -> ExamCenter
@@ -907,6 +932,7 @@ CREATE TABLE problemcontent (
     id serial PRIMARY KEY,
     content bytea,
     downloadfileextensionname text,
+    fingerprintcode text,
     isuploadfilesamewithdownloadfile integer,
     problemid integer,
     uploadfileextensionname text
@@ -1015,6 +1041,14 @@ CREATE TABLE school (
     qq text,
     regioncode text
 );
+
+-- Seed rows: the school itself in the school version (group 1 and school 1: CClassBLL keeps every class
+-- under school 1, ComGroupBLL.RetrieveSchoolName/UpdateSchoolName read and write group 1).
+INSERT INTO comgroup (id, name, code, group_flag, parent_id, path, areacode, status) VALUES
+    (1, '本校', 'S0001', 0, 0, '>0>', '110101', 0);
+INSERT INTO school (id, groupid, name, code, regioncode, compenentauthoritiescode, holdtypecode) VALUES
+    (1, 1, '本校', 'S0001', '110101', '0', '0');
+DO $$ BEGIN PERFORM setval(pg_get_serial_sequence('comgroup', 'id'), 1); PERFORM setval(pg_get_serial_sequence('school', 'id'), 1); END $$;
 
 -- SchoolAttachToExamcenterDAL -> SchoolAttachToExamcenter
 CREATE TABLE schoolattachtoexamcenter (
@@ -1295,3 +1329,21 @@ $$;
 -- Seed row: the first administrator account (staff account, enabled; password admin123 stored as its MD5, as UserBLL.Login accepts).
 INSERT INTO userinfo (username, password, realname, type, active_flag, loginnum, regdate) VALUES
     ('admin', '0192023a7bbd73250516f069df18b500', '系统管理员', 1, 0, 0, now());
+
+-- Users and permissions (UserBLL, TeacherUserBLL, OperationsBLL, UserRoleRangeBindInfosBLL).
+-- Accounts are written without a state (UserBLL.Create, TeacherUserBLL.Create, the teacher import), while login and
+-- the user lists leave out only deleted accounts (Active_Flag <> 2): a new account starts enabled.
+ALTER TABLE userinfo ALTER COLUMN active_flag SET DEFAULT 0;
+-- Rows that TeacherUserDAL writes without a type (the teacher import from Excel) are teachers.
+ALTER TABLE userinfo ALTER COLUMN type SET DEFAULT 1;
+-- The permission tree: an id is the Enum_Operations value, the permission code has one character per row in id order,
+-- OperationCode is the path of ids from the root 0, joined by '>'.
+INSERT INTO operations (id, operationname, operationcode, isleaf, ispartial) VALUES
+    (1, '查看所有考试', '0>7>1', 1, 0),
+    (2, '查看考场', '0>7>2', 1, 0),
+    (3, '自主练习模式', '0>3', 1, 0),
+    (4, '管理指定考试', '0>7>4', 1, 1),
+    (5, '管理考场及考场分配', '0>7>5', 1, 0),
+    (6, '监控考试及管理试卷', '0>7>6', 1, 0),
+    (7, '考试管理', '0>7', 0, 0);
+ALTER SEQUENCE operations_id_seq RESTART WITH 8;

@@ -197,7 +197,7 @@ namespace BELDARIO.Exam.BLL
                     {
                         count_dodoed++;
 
-                        teacherUserDAL.Save(teacher);
+                        teacherUserDAL.Add(teacher, false);
 
                         resultState.DonePercent = 
                             start_percent + Convert.ToInt32(count_dodoed * sum_percent / count_really_dodo);
@@ -417,7 +417,7 @@ namespace BELDARIO.Exam.BLL
             Enum_Result result = Enum_Result.操作失败;
                 if (teacherUser.Id > 0 || teacherUser.UserName != null)
                 {
-                    if (UserNameIsExisted(teacherUser.UserName) == true)
+                    if (teacherUser.UserName == null || UserNameIsExisted(teacherUser.UserName, teacherUser.Id) == false)
                     {
                         teacherUserDAL.Save(teacherUser);
                         result = Enum_Result.成功;
