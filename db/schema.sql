@@ -1187,14 +1187,14 @@ GROUP BY d.examid, d.probid;
 
 -- View StudentUserAndClassBindinfo_View (StudentUserAndClassBindinfoBLL.RetrieveContainHistoryStudent): every class membership, past ones too, with the student's data and the class's school.
 CREATE VIEW studentuserandclassbindinfo_view AS
-SELECT b.userid, b.classid, b.changeflag, c.schoolid, u.realname, u.personnumber, u.gender, u.type
+SELECT b.id, b.userid, b.classid, b.changeflag, c.schoolid, u.realname, u.personnumber, u.gender, u.type
 FROM studentuserandclassbindinfo b
 JOIN userinfo u ON u.id = b.userid
-JOIN classe c ON c.id = b.classid;
+LEFT JOIN classe c ON c.id = b.classid;
 
 -- View ExamStudentDetailInfo (StudentUserBLL.ExportExamStudent): an exam's students with their exam, centre, room and session names and the session times.
 CREATE VIEW examstudentdetailinfo AS
-SELECT e.examid, e.examcenterid, c.name AS examcentername, x.examname, COALESCE(e.examroomid, e.roomid) AS examroomid,
+SELECT e.id, e.examid, e.examcenterid, c.name AS examcentername, x.examname, COALESCE(e.examroomid, e.roomid) AS examroomid,
        r.roomname AS examroomname, e.examsessionid, s.name AS examsessionname, s.starttime, s.endtime,
        e.schoolid, e.realname, e.studentnum, e.testcardnum, e.exampassword, e.userid
 FROM examstudent e
