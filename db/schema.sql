@@ -866,13 +866,6 @@ CREATE TABLE problem (
     wrongcount integer
 );
 
--- Prob_KPDAL -> Prob_KP (view): one row per problem and knowledge point, the problem's id as Id (Prob_KPBLL
--- filters ID by the problem id), its knowledge points from the comma-separated KPIDs.
-CREATE VIEW prob_kp AS
-SELECT p.id, p.difficulty, k.kpid, p.probtypeid AS problemtypeid, p.state
-FROM problem p
-CROSS JOIN LATERAL (SELECT x::integer AS kpid FROM unnest(string_to_array(p.kpids, ',')) AS x WHERE x ~ '^[0-9]+$') k;
-
 -- ProblemAttachDAL -> ProblemAttach
 CREATE TABLE problemattach (
     id serial PRIMARY KEY,
