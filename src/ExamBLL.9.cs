@@ -293,7 +293,6 @@ namespace BELDARIO.Exam.BLL
                     SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.MCQ_NotExactlyRight_ScoreRateKey))) *
                                                 fullScoreOfMRQ);
 
-                CompleteExamInfo(examId, number, multiIncorrectScore);
                 CompleteExamSessionInfo(examSessionIds, actualStudentCounts);
 
                 if (exam.PaperType == Enum_PaperType.Disorder)
@@ -305,6 +304,8 @@ namespace BELDARIO.Exam.BLL
                 }
 
                 AddCurrentUserAsCurrentExamManager(examId);
+                // Created tells the caller the exam is ready, so it is written once everything else is.
+                CompleteExamInfo(examId, number, multiIncorrectScore);
                 this.WriteLog(Enum_AllOperaion.ExamManagement_CreateBatch, "成功创建考试【" + exam.ExamName + "】");
             }
             catch (Exception err)

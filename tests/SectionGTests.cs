@@ -131,6 +131,7 @@ namespace Tests
             Assert.Equal(2, exam.StudentCount);
             var session = new ExamSessionBLL(s.AdminId).RetrieveExamSessionsByExamId(examId).Single();
             Assert.Equal(s.ClassId.ToString(), session.ExamClassList);
+            Assert.Equal(2, session.StudentCount);
             var sheets = new AnswerSheetBLL(s.AdminId).RetrieveByExamId(examId).ToList();
             Assert.Equal(s.StudentIds.OrderBy(x => x), sheets.Select(x => x.UserID.Value).OrderBy(x => x));
             DataList<AnswerSheetDetail> details;
@@ -188,7 +189,8 @@ namespace Tests
             var sheets = new AnswerSheetBLL(s.AdminId).RetrieveByExamId(exam.Id.Value).ToList();
             Assert.Equal(copies, sheets.Count);
             Assert.All(sheets, x => Assert.Equal(-1, x.UserID));
-            Assert.Single(new ExamStudentBLL().RetrieveStudentsByExamID(exam.Id.Value));
+            // the class's students are enrolled last
+            Assert.True(WaitFor(() => new ExamStudentBLL().RetrieveStudentsByExamID(exam.Id.Value).Count == 1));
         }
 
         [Fact]
@@ -513,6 +515,7 @@ namespace Tests
             Assert.Equal(Enum_ExamState.Created, WaitCreated(bll, exam).ExamState);
             int sessionId = new ExamSessionBLL().RetrieveExamSessionsByExamId(exam.Id.Value).Single().Id.Value;
             int copies = bll.Retrieve(exam.Id.Value).CreatedPaperCount.Value;
+            Assert.True(WaitFor(() => new ExamStudentBLL().RetrieveStudentsByExamID(exam.Id.Value).Count == 2));
 
             foreach (int student in s.StudentIds)
                 Assert.Equal(Enum_Result.Success, new ExamSessionBLL(student).StudentEnterExamSession(sessionId, Ip));
@@ -662,6 +665,13 @@ namespace Tests
             int total;
             Assert.Equal(3, bll.RetrieveByExamIdAndOrgId(examId, 0, 1, 10, out total, first.SchoolId).Count());
             Assert.Equal(3, total);
+        }
+
+        private static bool WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 300 && !done(); i++)
+                Thread.Sleep(100);
+            return done();
         }
 
         private static int OpenedExam(Setup s)
