@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BELDARIO.Exam.BLL;
+using BELDARIO.Exam.Enum;
+using BELDARIO.Exam.Model;
+using BELDARIO.Exam.Model.BizModel;
+using BELDARIO.Exam.Model.Entity;
+using BELDARIO.Exam.Model.Filter;
+using BELDARIO.Exam.SQLServerDAL;
+using DataAdapter;
+using Framework.Model;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using Xunit;
+using BigCenter = BELDARIO.Exam.Model.BizModel.BigExam.ExamCenter;
+using BigSchool = BELDARIO.Exam.Model.BizModel.BigExam.ExamSchool;
+
+namespace Tests
+{
+    /// <summary>
+    /// Section H: big exams at exam centres — set-up, session times, centres and rooms, binding,
+    /// arrangement, publishing, the centre console, exam-affairs exports and mail, and the
+    /// registration chain (config, unit and office audit, self-registration, fees, admins).
+    /// </summary>
+    [Collection("started")]
+    public class SectionHTests
+    {
+        const string Dongcheng = "110101";
+
+        static string U() => Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        static int NewUser()
+        {
+            int id;
+            new TeacherUserBLL().Create(new TeacherUser { UserName = "h" + U(), RealName = "考务", Type = Enum_UserType.Teacher, Password = "x", PersonNumber = "P" + U() }, out id);
+            return id;
+        }
+
+        static int NewOrg()
+        {
+            int id;
+            new ComGroupBLL().Create(new ComGroup<ComOrganization>
+            {
+                Name = "教育局" + U(), Code = "O" + U(), AreaCode = Dongcheng, GovernAreaCode = "110100",
+                Group_Flag = Enum_GroupFlags.Organization, Detail = new ComOrganization { ShortName = "局" }
+            }, out id);
+            return id;
+        }
+
+        /// <summary>A school under a new organisation, with one computer room per given size.</summary>
+        static int NewSchool(params int[] computers)
+        {
+            int school = new SchoolBLL().CreateSchool(Dongcheng, "S" + U(), "学校" + U(), NewOrg());
+            int n = 1;
+            foreach (int c in computers)
+                new ClassRoomBLL().Create(new ClassRoom { SchoolID = school, RoomName = "机房" + n++, Location = "楼", ComputerCount = c });
+            return school;
+        }
+
+        static ExamBLL Bll(int user) => new ExamBLL(user);
+
+        /// <summary>A big exam from 8:00 to 18:00 tomorrow, 60 minutes a session.</summary>
+        static int NewExam(int user, Enum_ArrangeMentMode mode = Enum_ArrangeMentMode.自由编排, bool registerOpen = true)
+        {
+            DateTime day = DateTime.Today.AddDays(1);
+            return Bll(user).CreateBasicInfo(new Exams
+            {
+                ExamName = "统考" + U(), PaperType = Enum_PaperType.随机卷, ArrangeMentMode = mode, ExamTime = 60,
+                ExamStartTime = day.AddHours(8), ExamEndTime = day.AddHours(18), MinTime = 10, LatestEnterTime = 15
+            }, registerOpen);
+        }
+
+        static int NewCenter(int exam, int school, string code = null)
+        {
+            int id;
+            Assert.Equal(Enum_Result.Success, new ExamCenterBLL().CreateExamCenter(new ExamCenter { ExamId = exam, SchoolId = school, Code = code ?? "C" + U() }, out id));
+            return id;
+        }
+
+        static Exams ExamRow(int exam) => new ExamBLL().RetrieveExamById(exam);
+
+        #region H1 basic setup
+
+        [Fact]
+        public void H1_CreateSetAndReadABigExam()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            var bll = Bll(user);
+            DateTime t = DateTime.Today.AddDays(2);
+            Assert.Equal(Enum_Result.success, bll.SetPackageDownloadTime(exam, t, t.AddHours(1)));
+            Assert.Equal(Enum_Result.success, bll.SetPackageUploadTime(exam, t.AddHours(2), t.AddHours(3)));
+            bll.SetPassScore(exam, 60);
+
+            BigExam big;
+            Assert.Equal(Enum_Result.Success, bll.RetrieveBigExamDetail(exam, out big));
+            Assert.Equal(Enum_ExamState.EnrollState, big.ExamState);
+            Assert.Equal(Enum_ExamMode.断网考试, big.ExamMode);
+            Assert.Equal(user, big.CreaterID);
+            Assert.Empty(big.ExamCenters);
+            var row = ExamRow(exam);
+            Assert.Equal(t.AddHours(1), row.PackageDownloadCloseTime);
+            Assert.Equal(t.AddHours(2), row.PackageUploadOpenTime);
+            Assert.Equal(60, row.PassScore);
+            Assert.True(new ExamRegisterConfigBLL().Retrieve(exam).RegisterIsOpen.Value);
+            Assert.True(new ExamIdentityUserBindInfosBLL().IsManagerOfExam(exam, user, Enum_ExamIdentityType.考试管理员));
+        }
+
+        #endregion
+
+        #region H2 session time slots
+
+        [Fact]
+        public void H2_SessionTimesAddedUpdatedAndRemoved()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            var bll = Bll(user);
+            DateTime day = DateTime.Today.AddDays(1);
+            bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(8) }, true);
+            bll.CreateBigExam_SessionTime(new List<SessionTime> { new SessionTime { ExamID = exam, StartTime = day.AddHours(10), EndTime = day.AddHours(11) } });
+
+            DataList<SessionTime> times;
+            Assert.Equal(Enum_Result.success, bll.RetrieveSessionTime(exam, out times));
+            var rows = times.data.rows.OrderBy(t => t.StartTime).ToList();
+            Assert.Equal(new[] { day.AddHours(9), day.AddHours(11) }, rows.Select(t => t.EndTime.Value));
+            rows[0].StartTime = day.AddHours(12);
+            rows[0].EndTime = day.AddHours(13);
+            bll.UpdateSessionTime(rows[0]);
+            bll.RemoveSessionTime(rows[1].Id.Value);
+
+            Assert.Equal(day.AddHours(12), new SessionTimeBLL().RetrieveSessionTimesByExamID(exam).Single().StartTime);
+            Assert.Equal(Enum_ExamState.EnrollState, ExamRow(exam).ExamState);
+        }
+
+        [Fact]
+        public void H2_OverlapsAndTimesOutsideTheExamAreRefused()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            var bll = Bll(user);
+            DateTime day = DateTime.Today.AddDays(1);
+            bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(8) }, true);
+
+            Assert.Equal("设置的时间有重合", Assert.Throws<PropertyException>(() => bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(8.5) }, true)).Message);
+            // Back to back is no overlap.
+            bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(9) }, true);
+            Assert.StartsWith("场次时间开始时间必须大于考试开始时间", Assert.Throws<PropertyException>(() => bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(7) }, true)).Message);
+            Assert.StartsWith("场次时间结束时间必须小于考试结束时间", Assert.Throws<PropertyException>(() => bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(17.5) }, true)).Message);
+            Assert.Equal(2, new SessionTimeBLL().RetrieveSessionTimeCount(exam));
+        }
+
+        [Fact]
+        public void H2_TheLargeRoomModeKeepsTheOneSessionOfTheExamWindow()
+        {
+            int user = NewUser();
+            int exam = NewExam(user, Enum_ArrangeMentMode.大考场编排);
+            var bll = Bll(user);
+            DateTime day = DateTime.Today.AddDays(1);
+            var only = new SessionTimeBLL().RetrieveSessionTimesByExamID(exam).Single();
+            Assert.Equal(day.AddHours(8), only.StartTime);
+            Assert.Equal(day.AddHours(18), only.EndTime);
+            Assert.Equal(1, bll.RetrieveMinSessionCount(exam));
+
+            Assert.Throws<ApplicationException>(() => bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(9) }, true));
+            Assert.Throws<ApplicationException>(() => bll.UpdateSessionTime(only));
+            Assert.Throws<ApplicationException>(() => bll.RemoveSessionTime(only.Id.Value));
+            // A new exam window moves the session with it.
+            bll.UpdateBasicInfo(new Exams { Id = exam, ExamName = "统考" + U(), ArrangeMentMode = Enum_ArrangeMentMode.大考场编排, PaperType = Enum_PaperType.随机卷, ExamStartTime = day.AddHours(9), ExamEndTime = day.AddHours(12) }, false);
+            Assert.Equal(day.AddHours(12), new SessionTimeBLL().RetrieveSessionTimesByExamID(exam).Single().EndTime);
+            Assert.False(new ExamRegisterConfigBLL().Retrieve(exam).RegisterIsOpen.Value);
+        }
+
+        #endregion
+
+        #region H3 exam centres
+
+        [Fact]
+        public void H3_CentreFromASchoolWithItsRooms()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            int school = NewSchool(30, 20);
+            var centres = new ExamCenterBLL();
+            int centre;
+            Assert.Equal(Enum_Result.Success, centres.CreateExamCenter(new ExamCenter { ExamId = exam, SchoolId = school }, out centre));
+
+            var row = centres.RetrieveExamCenterByID(centre);
+            var detail = new ComGroupBLL().Retrieve(school);
+            Assert.Equal(detail.Name, row.Name);
+            Assert.Equal(new[] { row.Code + "001", row.Code + "002" }, new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(centre).Select(r => r.Code).OrderBy(c => c));
+            Assert.Equal(Enum_ExamState.NotBegin, ExamRow(exam).ExamState);
+            Assert.Equal(centre, centres.RetrieveExamCenterBySchooIdAndExamId(exam, school).Id);
+            Assert.Equal(1, centres.RetrieveExamCenterCount(exam));
+
+            row.Name = "考点" + U();
+            centres.Update(row);
+            Assert.Equal(row.Name, centres.RetrieveExamCentersByExamID(exam).Single().Name);
+            centres.DeleteExamCenter(centre);
+            Assert.Empty(centres.RetrieveExamCentersByExamID(exam));
+        }
+
+        [Fact]
+        public void H3_CodesAndSchoolsAreUniqueWithinAnExam()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            string code = "C" + U();
+            int school = NewSchool(10);
+            int first = NewCenter(exam, school, code);
+            int other = NewSchool(10);
+            var centres = new ExamCenterBLL();
+            int id;
+            Assert.Throws<PropertyException>(() => centres.CreateExamCenter(new ExamCenter { ExamId = exam, SchoolId = other, Code = code }, out id));
+            Assert.Equal(Enum_Result.Exceed_QuesNumMax, centres.CreateExamCenter(new ExamCenter { ExamId = exam, SchoolId = school, Code = "C" + U() }, out id));
+            Assert.Throws<PropertyException>(() => centres.CreateExamCenter(new ExamCenter { ExamId = exam, Code = "C" + U() }, out id));
+            // A centre keeps its own code on update; another centre cannot take it.
+            centres.Update(new ExamCenter { Id = first, Code = code });
+            int second = NewCenter(exam, other);
+            Assert.Throws<PropertyException>(() => centres.Update(new ExamCenter { Id = second, Code = code }));
+            // The same school and code may serve another exam.
+            NewCenter(NewExam(user), school, code);
+        }
+
+        #endregion
+
+        #region H4 exam rooms
+
+        [Fact]
+        public void H4_RoomsOfACentreAndOfTheExam()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            int a = NewCenter(exam, NewSchool(30, 20));
+            int b = NewCenter(exam, NewSchool(40));
+            var rooms = new ExamRoomBLL();
+
+            DataList<ExamRoom> ofA;
+            rooms.RetrieveExamRoomsByExamCenterId(a, out ofA);
+            Assert.Equal(new[] { 20, 30 }, ofA.data.rows.Select(r => r.ComputersForExamingCount.Value).OrderBy(c => c));
+            Assert.Equal(3, rooms.RetrieveExamRoomCount(exam));
+            Assert.Equal(3, rooms.RetrieveExamRoomsByExamId(exam).Count());
+            var one = rooms.RetrieveExamRoomsByExamCenterId(b).Single();
+            Assert.Equal(b, rooms.RetrieveExamRoomById(one.Id.Value).ExamCenterId);
+            DataList<ExamRoom> byIds;
+            rooms.RetrieveExamRoomByIds(new List<int> { one.Id.Value }, out byIds);
+            Assert.Equal(1, byIds.count);
+        }
+
+        #endregion
+    }
+}
