@@ -80,6 +80,41 @@ namespace Tests
             return id;
         }
 
+
+        static int classId;
+
+        /// <summary>One class (the school version keeps classes under school 1) for every examinee.</summary>
+        static int TheClass()
+        {
+            if (classId == 0)
+            {
+                int grade, id;
+                if (!new GradeBLL(0).IsExisted("高三", 1, out grade))
+                    new GradeBLL(0).Create(new Grade { GradeName = "高三", SchoolID = 1 }, out grade);
+                new CClassBLL().Create(new Classe { ClassName = "统考班" + U(), GradeID = grade }, out id);
+                classId = id;
+            }
+            return classId;
+        }
+
+        /// <summary>n examinees of the school in the exam, each a student user of its own.</summary>
+        static List<int> AddStudents(int exam, int school, int n)
+        {
+            var rows = new List<ExamStudent>();
+            for (int i = 0; i < n; i++)
+            {
+                int user;
+                string num = "N" + U();
+                new StudentUserBLL().Create(new StudentUser { RealName = "考生" + i, PersonNumber = num, UserName = "s" + U(), Password = "1" }, out user);
+                rows.Add(new ExamStudent { ExamID = exam, UserID = user, SchoolID = school, ClassID = TheClass(), RealName = "考生" + i, StudentNum = num, TestCardNum = "T" + U(), ExamPassWord = U(), Email = num + "@school.example" });
+            }
+            new ExamStudentBLL().CreateByForce(rows);
+            return rows.Select(r => r.UserID.Value).ToList();
+        }
+
+        static BigCenter Bind(int centre, params (int school, int count)[] schools) =>
+            new BigCenter { ID = centre, ExamSchools = schools.Select(x => new BigSchool { SchoolID = x.school, StudentsCount = x.count }).ToList() };
+
         static Exams ExamRow(int exam) => new ExamBLL().RetrieveExamById(exam);
 
         #region H1 basic setup
@@ -248,6 +283,150 @@ namespace Tests
             DataList<ExamRoom> byIds;
             rooms.RetrieveExamRoomByIds(new List<int> { one.Id.Value }, out byIds);
             Assert.Equal(1, byIds.count);
+        }
+
+        #endregion
+
+        #region H5 import centres and rooms from Excel
+
+        static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "section-h-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>An .xlsx sheet of the given rows (numbers stay numeric cells, null leaves a cell out).</summary>
+        static string Xlsx(params object[][] rows)
+        {
+            var book = new XSSFWorkbook();
+            var sheet = book.CreateSheet("Sheet1");
+            for (int r = 0; r < rows.Length; r++)
+            {
+                var row = sheet.CreateRow(r);
+                for (int c = 0; c < rows[r].Length; c++)
+                {
+                    if (rows[r][c] is int n) row.CreateCell(c).SetCellValue(n);
+                    else if (rows[r][c] != null) row.CreateCell(c).SetCellValue(rows[r][c].ToString());
+                }
+            }
+            string file = Path.Combine(TempDir(), "import.xlsx");
+            using (var fs = File.Create(file)) book.Write(fs);
+            return file;
+        }
+
+        [Fact]
+        public void H5_ImportMakesASchoolCentreAndOneRoomPerGroup()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            int org = NewOrg();
+            string name = "一中" + U();
+            string file = Xlsx(
+                new object[] { "考点信息" },
+                new object[] { "考点名称", "考点编号", "", "", "", "", "机器数", "管理员", "电话", "QQ", "邮箱" },
+                new object[] { name, "07", "", "", "", "", 30, "张三", "1380", "123", "a@x.example", 25, "李四", "1390", "456", "b@x.example" });
+
+            new ExamRoomBLL().ImportExamCentersAndRooms(exam, Dongcheng, org, file);
+
+            var school = new SchoolBLL().RetrieveByCode(exam + "07");
+            var centre = new ExamCenterBLL().RetrieveExamCentersByExamID(exam).Single();
+            Assert.Equal(school.Id, centre.SchoolId);
+            Assert.Equal(name, centre.Name);
+            Assert.Equal("07", centre.Code);
+            var rooms = new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(centre.Id.Value).OrderBy(r => r.Code).ToList();
+            Assert.Equal(new[] { "071", "072" }, rooms.Select(r => r.Code));
+            Assert.Equal(new[] { 30, 25 }, rooms.Select(r => r.ComputersForExamingCount.Value));
+            Assert.Equal(new[] { "张三", "李四" }, rooms.Select(r => r.AdminName));
+            Assert.Equal("b@x.example", rooms[1].Email);
+            Assert.Equal(new[] { 25, 30 }, new ClassRoomBLL().Retrieve(new Filter_ClassRoom { SchoolID = school.Id }).Select(r => r.ComputerCount.Value).OrderBy(c => c));
+        }
+
+        [Fact]
+        public void H5_ReimportingACentreCodeIsRefused()
+        {
+            int exam = NewExam(NewUser());
+            string file = Xlsx(new object[] { "考点名称", "考点编号" }, new object[] { "二中", "01", "", "", "", "", 10 });
+            new ExamRoomBLL().ImportExamCentersAndRooms(exam, Dongcheng, NewOrg(), file);
+            Assert.Equal("考点编码01已被使用", Assert.Throws<PropertyException>(() => new ExamRoomBLL().ImportExamCentersAndRooms(exam, Dongcheng, NewOrg(), file)).Message);
+            Assert.Single(new ExamRoomBLL().RetrieveExamRoomsByExamId(exam));
+        }
+
+        #endregion
+
+        #region H6 bind schools to centres
+
+        [Fact]
+        public void H6_SchoolsBoundToACentreWithTheirCounts()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            int a = NewSchool(10, 10), b = NewSchool();
+            AddStudents(exam, a, 3);
+            AddStudents(exam, b, 2);
+            int centre = NewCenter(exam, a);
+            var bll = Bll(user);
+            Assert.Equal(5, bll.RetrieveSchoolUnBindStudentsCount(exam));
+
+            Assert.Equal(Enum_Result.success, bll.AddExamCenterBind(exam, Bind(centre, (a, 3), (b, 2))));
+
+            Assert.Equal(0, bll.RetrieveSchoolUnBindStudentsCount(exam));
+            Assert.Equal(5, bll.RetrieveSchoolBindedStudentsCount(exam));
+            Assert.Equal(5, bll.RetrieveExamCenterBindedStudentsCount(centre));
+            Assert.Equal(Enum_ExamState.NotCreatedYet, ExamRow(exam).ExamState);
+            var big = bll.GetExamCenters(exam).Single();
+            Assert.Equal(5, big.TotalStudents);
+            Assert.Equal(2, big.ExamRooms.Count);
+            Assert.Equal(new ComGroupBLL().Retrieve(b).Name, big.ExamSchools.Single(x => x.SchoolID == b).SchoolName);
+            DataList<ExSchool> listed;
+            Assert.Equal(Enum_Result.Success, bll.RetrieveExamCenters(exam, 10, 1, out listed));
+            Assert.Equal(new[] { centre, 5, 2, 2 }, new[] { listed.data.rows.Single().id, listed.data.rows[0].studentsAttachCount, listed.data.rows[0].compayAttachCount, listed.data.rows[0].rooms });
+
+            // Rebinding replaces the centre's schools.
+            bll.UpdateExamCenterBind(exam, Bind(centre, (b, 2)));
+            DataList<ExBindInfo> info;
+            Assert.Equal(Enum_Result.Success, bll.RetrieveSchoolBindInfo(exam, out info));
+            Assert.Equal(3, info.data.rows.Single(x => x.schoolId == a).count);
+            Assert.Equal(0, info.data.rows.Single(x => x.schoolId == b).count);
+        }
+
+        [Fact]
+        public void H6_AutoBindTiesEachCentreToItsOwnSchoolOnly()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            int a = NewSchool(10), b = NewSchool(10), c = NewSchool();
+            AddStudents(exam, a, 2);
+            AddStudents(exam, c, 1);
+            int ca = NewCenter(exam, a), cb = NewCenter(exam, b);
+            var bll = Bll(user);
+            bll.AddExamCenterBind(exam, Bind(cb, (c, 1)));
+
+            Assert.Equal(Enum_Result.Success, bll.AutoBind(exam));
+
+            var centres = bll.GetExamCenters(exam);
+            Assert.Equal(new[] { a }, centres.Single(x => x.ID == ca).ExamSchools.Select(x => x.SchoolID));
+            // A centre whose school has no examinees loses its earlier binding.
+            Assert.Empty(centres.Single(x => x.ID == cb).ExamSchools);
+            Assert.Equal(1, bll.RetrieveSchoolUnBindStudentsCount(exam, c));
+            // No centres at all: nothing is bound and nothing counts as unbound.
+            Assert.Equal(0, bll.RetrieveSchoolUnBindStudentsCount(NewExam(user)));
+        }
+
+        [Fact]
+        public void H6_CentresOfAnAreaAndOfOneCentre()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            int a = NewSchool(10), b = NewSchool(10);
+            int ca = NewCenter(exam, a), cb = NewCenter(exam, b);
+            var bll = Bll(user);
+            Assert.Equal(new[] { cb }, bll.GetExamCenters(exam, null, cb).Select(x => x.ID));
+            // Exam centres of an area are the groups flagged as exam centres; plain schools are not.
+            Assert.Empty(bll.GetExamCenters(exam, Dongcheng));
+            DataList<ExSchool> listed;
+            Assert.Equal(Enum_Result.Failure, bll.RetrieveExamCenters(exam, 10, 1, out listed, Dongcheng));
+            Assert.Equal(2, bll.GetExamCenters(exam).Count);
         }
 
         #endregion
