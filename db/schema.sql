@@ -487,6 +487,24 @@ CREATE TABLE examroom (
     schoolid integer
 );
 
+-- ExamRoom is read with its classroom's data (RoomName, Location, IPRange, ComputerCount, SchoolID: the
+-- arrangement sizes rooms and names sessions by them); an exam room takes them from its classroom (RoomId) when written.
+CREATE FUNCTION examroom_classroom() RETURNS trigger
+LANGUAGE plpgsql AS $$
+DECLARE c classroom%ROWTYPE;
+BEGIN
+    SELECT * INTO c FROM classroom WHERE id = NEW.roomid;
+    IF FOUND THEN
+        NEW.roomname := COALESCE(NEW.roomname, c.roomname);
+        NEW.location := COALESCE(NEW.location, c.location);
+        NEW.iprange := COALESCE(NEW.iprange, c.iprange);
+        NEW.computercount := COALESCE(NEW.computercount, c.computercount);
+        NEW.schoolid := COALESCE(NEW.schoolid, c.schoolid);
+    END IF;
+    RETURN NEW;
+END $$;
+CREATE TRIGGER examroom_classroom BEFORE INSERT ON examroom FOR EACH ROW EXECUTE FUNCTION examroom_classroom();
+
 -- ExamSessionDAL -> ExamSession
 CREATE TABLE examsession (
     id serial PRIMARY KEY,

@@ -209,7 +209,7 @@ namespace BELDARIO.Exam.BLL
 
         /// <summary>
         /// Removes the exam's big-exam admin users along with their user accounts, marks the
-        /// sessions as deleted, and removes the packages.
+        /// sessions as deleted, and removes the packages and the answer sheets.
         /// </summary>
         private void ClearArrangedData(int examId)
         {
@@ -239,6 +239,7 @@ namespace BELDARIO.Exam.BLL
             };
             var packageBLL = new PackageBLL();
             packageBLL.Delete(packageFilter);
+            new AnswerSheetDAL().Remove(new Filter_AnswerSheet { ExamID = examId }.ConvertToQuery());
         }
 
         /// <summary>

@@ -115,6 +115,56 @@ namespace Tests
         static BigCenter Bind(int centre, params (int school, int count)[] schools) =>
             new BigCenter { ID = centre, ExamSchools = schools.Select(x => new BigSchool { SchoolID = x.school, StudentsCount = x.count }).ToList() };
 
+
+        /// <summary>A quick paper scheme of 100 points, as the exam's paper solution.</summary>
+        static int NewScheme(int user)
+        {
+            int id;
+            new PaperParamBLL(user).Create(new PaperParam<PaperParam_Quick>
+            {
+                Name = "方案" + U(),
+                PaperParamConfigObj = new PaperParam_Quick { ProblemTypeAndValue = new List<ProblemTypeAndValue> { new ProblemTypeAndValue { ProblemTypeID = 1, ProblemsCount = 2, Value = 50 } } }
+            }, out id);
+            return id;
+        }
+
+        /// <summary>
+        /// A big exam with one centre (rooms of the given sizes) bound to a school of n1 and one of n2
+        /// examinees, with the session times the arrangement needs.
+        /// </summary>
+        static (int exam, int centre, List<int> students) Ready(int user, Enum_ArrangeMentMode mode, int[] rooms, int n1, int n2)
+        {
+            DateTime day = DateTime.Today.AddDays(1);
+            var bll = Bll(user);
+            int exam = bll.CreateBasicInfo(new Exams
+            {
+                ExamName = "统考" + U(), PaperType = Enum_PaperType.随机卷, PaperSolution = NewScheme(user), ArrangeMentMode = mode, ExamTime = 60,
+                ExamStartTime = day.AddHours(8), ExamEndTime = day.AddHours(18)
+            }, true);
+            int a = NewSchool(rooms), b = NewSchool();
+            var students = AddStudents(exam, a, n1).Concat(AddStudents(exam, b, n2)).ToList();
+            int centre = NewCenter(exam, a);
+            bll.AddExamCenterBind(exam, Bind(centre, (a, n1), (b, n2)));
+            if (mode != Enum_ArrangeMentMode.大考场编排)
+                bll.AutoCrateSessionTime(exam, day.AddHours(8), 30);
+            return (exam, centre, students);
+        }
+
+        static void Wait(AsyncResult result)
+        {
+            for (int i = 0; i < 600 && !result.IsCompleted; i++)
+                Thread.Sleep(100);
+            Assert.True(result.IsCompleted, "the arrangement did not finish");
+            Assert.Null(result.Errors);
+        }
+
+        static (int exam, int centre, List<int> students) Arranged(int user, Enum_ArrangeMentMode mode = Enum_ArrangeMentMode.自由编排, int[] rooms = null, int n1 = 4, int n2 = 3)
+        {
+            var x = Ready(user, mode, rooms ?? new[] { 3, 2 }, n1, n2);
+            Wait(Bll(user).AutoArrangeStudents(x.exam));
+            return x;
+        }
+
         static Exams ExamRow(int exam) => new ExamBLL().RetrieveExamById(exam);
 
         #region H1 basic setup
@@ -427,6 +477,114 @@ namespace Tests
             DataList<ExSchool> listed;
             Assert.Equal(Enum_Result.Failure, bll.RetrieveExamCenters(exam, 10, 1, out listed, Dongcheng));
             Assert.Equal(2, bll.GetExamCenters(exam).Count);
+        }
+
+        #endregion
+
+        #region H7 auto-arrange
+
+        /// <summary>Every examinee has a seat: a session of the exam in a room of the centre, no room over its computers.</summary>
+        static List<ExamSession> CheckSeats(int exam, int centre, List<int> students)
+        {
+            var rooms = new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(centre).ToDictionary(r => r.Id.Value);
+            DataList<ExamSession> sessions;
+            new ExamBLL().RetrieveExamSessionsByExamID(exam, out sessions);
+            var byId = sessions.data.rows.ToDictionary(s => s.Id.Value);
+            var rows = new ExamStudentBLL().RetrieveStudentsByExamID(exam);
+            Assert.Equal(students.OrderBy(i => i), rows.Select(r => r.UserID.Value).OrderBy(i => i));
+            foreach (var r in rows)
+            {
+                Assert.Equal(centre, r.ExamCenterID);
+                Assert.Equal(byId[r.ExamSessionID.Value].ExamRoomId, r.ExamRoomID);
+                Assert.True(rooms.ContainsKey(r.ExamRoomID.Value));
+            }
+            foreach (var g in rows.GroupBy(r => r.ExamSessionID.Value))
+            {
+                Assert.True(g.Count() <= rooms[byId[g.Key].ExamRoomId.Value].ComputersForExamingCount);
+                Assert.Equal(g.Count(), byId[g.Key].StudentCount);
+            }
+            var sheets = new AnswerSheetDAL().FindBy(new Filter_AnswerSheet { ExamID = exam }.ConvertToQuery());
+            Assert.Equal(students.OrderBy(i => i), sheets.Select(s => s.UserID.Value).OrderBy(i => i));
+            Assert.All(sheets, s => Assert.Equal(rows.Single(r => r.UserID == s.UserID).ExamSessionID, s.ExamSessionID));
+            Assert.Equal(Enum_ExamState.Arranged, ExamRow(exam).ExamState);
+            Assert.Equal(students.Count, ExamRow(exam).StudentCount);
+            return sessions.data.rows;
+        }
+
+        [Fact]
+        public void H7_RandomArrangementSeatsEveryExamineeRoomByRoom()
+        {
+            int user = NewUser();
+            var x = Arranged(user);
+            var sessions = CheckSeats(x.exam, x.centre, x.students);
+            // 7 examinees in rooms of 3 and 2: two sessions in the first slot, one in the second.
+            Assert.Equal(new[] { 3, 2, 2 }, sessions.OrderBy(s => s.StartTime).ThenBy(s => s.Id).Select(s => s.StudentCount.Value));
+            Assert.Equal(2, sessions.Select(s => s.StartTime).Distinct().Count());
+            Assert.Equal(3, ExamRow(x.exam).ExamSessionCount);
+            Assert.Equal(new[] { 3, 2, 1 }, new[] { Enum_AdminType.Invignlator, Enum_AdminType.ExamRoomAdmin, Enum_AdminType.ExamCenterAdmin }.Select(t => new BigExamAdminBLL().RetrieveAdminsByExamId(x.exam, t).Count));
+        }
+
+        [Theory]
+        [InlineData(Enum_ArrangeMentMode.按班级编排)]
+        [InlineData(Enum_ArrangeMentMode.大考场编排)]
+        public void H7_ClassAndLargeRoomModesSeatEveryExaminee(Enum_ArrangeMentMode mode)
+        {
+            int user = NewUser();
+            var x = Arranged(user, mode, new[] { 4, 4 }, 4, 3);
+            var sessions = CheckSeats(x.exam, x.centre, x.students);
+            // One class: split over both rooms in one slot.
+            Assert.Equal(2, sessions.Count);
+            Assert.Single(sessions.Select(s => s.StartTime).Distinct());
+        }
+
+        [Fact]
+        public void H7_ArrangingAgainReplacesTheEarlierArrangement()
+        {
+            int user = NewUser();
+            var x = Arranged(user);
+            Bll(user).SetState(x.exam, Enum_ExamState.创建中);
+            Wait(Bll(user).AutoArrangeStudents(x.exam));
+            CheckSeats(x.exam, x.centre, x.students);
+            Assert.Equal(3, new BigExamAdminBLL().RetrieveAdminsByExamId(x.exam, Enum_AdminType.Invignlator).Count);
+        }
+
+        [Fact]
+        public void H7_ArrangementIsRefusedUntilTheExamIsReady()
+        {
+            int user = NewUser();
+            var bll = Bll(user);
+            var x = Ready(user, Enum_ArrangeMentMode.自由编排, new[] { 3, 2 }, 4, 3);
+            string Refusal(int exam) => Assert.Throws<PropertyException>(() => bll.AutoArrangeStudents(exam)).Message;
+
+            Assert.Equal("只有创建中的考试才能进行考试编排", Refusal(NewExam(user)));
+            int noCentre = NewExam(user);
+            AddStudents(noCentre, NewSchool(), 1);
+            bll.SetState(noCentre, Enum_ExamState.创建中);
+            Assert.Equal("当前考试未添加考点", Refusal(noCentre));
+            // One session time too few.
+            var first = new SessionTimeBLL().RetrieveSessionTimesByExamID(x.exam).OrderBy(t => t.StartTime).Last();
+            bll.RemoveSessionTime(first.Id.Value);
+            bll.SetState(x.exam, Enum_ExamState.创建中);
+            Assert.Equal("当前考试场次时间至少需要2场，目前只配置了1场", Refusal(x.exam));
+            int more = NewSchool();
+            AddStudents(x.exam, more, 1);
+            bll.CreateBigExam_SessionTime(first, true);
+            bll.SetState(x.exam, Enum_ExamState.创建中);
+            Assert.Equal("还有未绑定的学生，请绑定后再试", Refusal(x.exam));
+        }
+
+        [Fact]
+        public void H7_AClassLargerThanTheCentreFailsAndLeavesNothingArranged()
+        {
+            int user = NewUser();
+            var x = Ready(user, Enum_ArrangeMentMode.按班级编排, new[] { 2, 2 }, 4, 1);
+            var result = Bll(user).AutoArrangeStudents(x.exam);
+            for (int i = 0; i < 600 && !result.IsCompleted; i++)
+                Thread.Sleep(100);
+            Assert.Contains("机位数不够，至少需要5个机位", result.Errors.Single());
+            Assert.Equal(Enum_ExamState.NotCreatedYet, ExamRow(x.exam).ExamState);
+            Assert.Empty(new BigExamAdminBLL().RetrieveAdminsByExamId(x.exam, Enum_AdminType.ExamRoomAdmin));
+            Assert.All(new ExamStudentBLL().RetrieveStudentsByExamID(x.exam), r => Assert.Null(r.ExamSessionID));
         }
 
         #endregion
