@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.Net;
+using System.Text;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using BELDARIO.Exam.BLL;
+using BELDARIO.Exam.BLL.OtherComponents;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model;
 using BELDARIO.Exam.Model.BizModel;
@@ -106,7 +110,7 @@ namespace Tests
                 int user;
                 string num = "N" + U();
                 new StudentUserBLL().Create(new StudentUser { RealName = "考生" + i, PersonNumber = num, UserName = "s" + U(), Password = "1" }, out user);
-                rows.Add(new ExamStudent { ExamID = exam, UserID = user, SchoolID = school, ClassID = TheClass(), RealName = "考生" + i, StudentNum = num, TestCardNum = "T" + U(), ExamPassWord = U(), Email = num + "@school.example" });
+                rows.Add(new ExamStudent { ExamID = exam, UserID = user, SchoolID = school, ClassID = TheClass(), RealName = "考生" + i, StudentNum = num, TestCardNum = "T" + U(), ExamPassWord = U(), Email = num + "@school.example", Gender = Enum_Sex.Female });
             }
             new ExamStudentBLL().CreateByForce(rows);
             return rows.Select(r => r.UserID.Value).ToList();
@@ -139,7 +143,7 @@ namespace Tests
             int exam = bll.CreateBasicInfo(new Exams
             {
                 ExamName = "统考" + U(), PaperType = Enum_PaperType.随机卷, PaperSolution = NewScheme(user), ArrangeMentMode = mode, ExamTime = 60,
-                ExamStartTime = day.AddHours(8), ExamEndTime = day.AddHours(18)
+                ExamStartTime = day.AddHours(8), ExamEndTime = day.AddHours(18), ExamNote = "带身份证\n提前入场"
             }, true);
             int a = NewSchool(rooms), b = NewSchool();
             var students = AddStudents(exam, a, n1).Concat(AddStudents(exam, b, n2)).ToList();
@@ -585,6 +589,75 @@ namespace Tests
             Assert.Equal(Enum_ExamState.NotCreatedYet, ExamRow(x.exam).ExamState);
             Assert.Empty(new BigExamAdminBLL().RetrieveAdminsByExamId(x.exam, Enum_AdminType.ExamRoomAdmin));
             Assert.All(new ExamStudentBLL().RetrieveStudentsByExamID(x.exam), r => Assert.Null(r.ExamSessionID));
+        }
+
+        #endregion
+
+        #region H8 publish and test cards
+
+        /// <summary>Serves a small test-card page at CurrentUrl (127.0.0.1:8089) and records the queries asked.</summary>
+        sealed class CardPage : IDisposable
+        {
+            readonly HttpListener listener = new HttpListener();
+            public readonly List<string> Queries = new List<string>();
+
+            public CardPage()
+            {
+                listener.Prefixes.Add(ConfigurationManager.AppSettings["CurrentUrl"] + "/");
+                listener.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (listener.IsListening)
+                        {
+                            var ctx = listener.GetContext();
+                            lock (Queries) Queries.Add(Uri.UnescapeDataString(ctx.Request.Url.Query));
+                            var body = Encoding.UTF8.GetBytes("<html><body><h1>准考证</h1></body></html>");
+                            ctx.Response.ContentType = "text/html; charset=utf-8";
+                            ctx.Response.OutputStream.Write(body, 0, body.Length);
+                            ctx.Response.Close();
+                        }
+                    }
+                    catch (Exception) { }
+                }) { IsBackground = true }.Start();
+            }
+
+            public void Dispose() => listener.Close();
+        }
+
+        static string CardDir(int exam) => Path.Combine(GlobleVariable.RootPath, "testcards", exam.ToString());
+
+        [Fact]
+        public void H8_PublishBuildsATestCardPerExaminee()
+        {
+            int user = NewUser();
+            var x = Arranged(user, n1: 2, n2: 1);
+            using (var page = new CardPage())
+            {
+                Assert.Equal(Enum_Result.Success, Bll(user).PublishExam(x.exam));
+                var nums = new ExamStudentBLL().RetrieveStudentsByExamID(x.exam).Select(r => r.StudentNum).ToList();
+                for (int i = 0; i < 1200 && !nums.All(n => File.Exists(Path.Combine(CardDir(x.exam), n + ".pdf"))); i++)
+                    Thread.Sleep(100);
+                Assert.All(nums, n => Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(CardDir(x.exam), n + ".pdf")).Substring(0, 4)));
+                var one = new ExamStudentBLL().RetrieveStudentsByExamID(x.exam).First();
+                string q;
+                lock (page.Queries) q = page.Queries.Single(s => s.Contains("testcardNumber=" + one.TestCardNum));
+                Assert.Contains("&sex=女&", q);
+                Assert.Contains("&note=带身份证<br />提前入场", q);
+                Assert.Contains("&company=" + new ComGroupBLL().Retrieve(one.SchoolID.Value).Name + "&", q);
+            }
+        }
+
+        [Fact]
+        public void H8_PublishingNeedsAnArrangedExam()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            Assert.Equal("发布考试前必须先完成考生编排", Assert.Throws<ApplicationException>(() => Bll(user).PublishExam(exam)).Message);
+            Enum_ExamState state;
+            Bll(user).ChangeExamState(exam, out state);
+            Assert.Equal(Enum_ExamState.准备中, state);
         }
 
         #endregion
