@@ -685,7 +685,7 @@ CREATE TABLE kp (
     kpcode text,
     kpname text,
     parentkpid integer,
-    state integer
+    state integer DEFAULT 0
 );
 
 -- UserLogDAL -> Log
@@ -947,7 +947,8 @@ CREATE TABLE problemtype (
     defaultjudgetype integer,
     inputtype integer,
     name text,
-    rateofproblemtype double precision
+    rateofproblemtype double precision,
+    state integer DEFAULT 0
 );
 
 -- RegisterDAL -> Register

@@ -121,9 +121,8 @@ namespace BELDARIO.Exam.BLL
             };
             DataList<PersonalProblemLib> result = new DataList<PersonalProblemLib>();
             int count = 0;
-            // Unlike the scheme listing, the start row here is rows * (page - 1): page 2 with 10
-            // rows starts at 10.
-            result.data.rows = libDal.FindBy(filter.ConvertToQuery(), rowsPerPage * (pageNum - 1), rowsPerPage, out count) as List<PersonalProblemLib>;
+            // The DAL takes a 1-based start row: page 2 with 10 rows starts at 11.
+            result.data.rows = libDal.FindBy(filter.ConvertToQuery(), rowsPerPage * (pageNum - 1) + 1, rowsPerPage, out count) as List<PersonalProblemLib>;
             result.count = count;
             return result;
         }
