@@ -932,7 +932,8 @@ CREATE TABLE problemcontent (
 
 -- ProblemExtendPropertiesDAL -> ProblemExtendProperties
 CREATE TABLE problemextendproperties (
-    id serial PRIMARY KEY
+    id serial PRIMARY KEY,
+    problemid integer
 );
 
 -- ProblemExtendPropertyTypeDAL -> ProblemExtendPropertyType

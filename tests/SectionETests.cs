@@ -40,6 +40,73 @@ namespace Tests
             return t.Id.Value;
         }
 
+        // ---------- E6 import from Word ----------
+
+        /// <summary>A web folder with the import tool file the import checks for, and a .docx in the markup ProblemImport reads.</summary>
+        private static string WordFile(string dir, params string[] paragraphs)
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "bin", "dlls"));
+            Directory.CreateDirectory(Path.Combine(dir, "temp"));
+            File.WriteAllBytes(dir + "bin\\dlls\\PGZYluckjALL.dll", new byte[0]);
+            string file = Path.Combine(dir, "试题" + U() + ".docx");
+            using (var doc = Novacode.DocX.Create(file))
+            {
+                foreach (string p in paragraphs)
+                    doc.InsertParagraph(p);
+                doc.SaveAs(file);
+            }
+            return file;
+        }
+
+        private static ImportInfo WaitImport(int user)
+        {
+            for (int i = 0; i < 300; i++)
+            {
+                var info = ImportInfoBLL.RetrieveImportInfo(user, Enum_ImportType.Problem).FirstOrDefault();
+                if (info != null && (info.Result == Enum_ImportResult.Processing || info.Result == Enum_ImportResult.Failure))
+                    return info;
+                System.Threading.Thread.Sleep(100);
+            }
+            throw new TimeoutException("导入未结束");
+        }
+
+        private static string ImportDir() => Path.Combine(Path.GetTempPath(), "import-" + U()) + Path.DirectorySeparatorChar;
+
+        [Fact]
+        public void E6_WordImportStagesThenConfirmsOrCancels()
+        {
+            string code = U(), text = "请简述" + code;
+            Kp(code);
+            if (new ProblemTypeBLL().RetrieveByName("简述题") == null)
+                ProbType("简述题");
+            int user = Teacher();
+            string dir = ImportDir();
+            var bll = new ProblemBLL(user);
+
+            bll.ImportProblems(dir, WordFile(dir, "作者:张老师", "审核人:李老师", "#1.", "##要点一$$要点二#简述#0.5#" + code + "#{题分:5}##", text), "127.0.0.1", false);
+            var info = WaitImport(user);
+            Assert.True(info.Result == Enum_ImportResult.Processing, info.Info);
+            var staged = bll.RetrieveImportedProblems(dir).Problems.Single();
+            Assert.Equal(text, staged.ProContentText);
+            Assert.Equal("要点一\u001F要点二", staged.Answer);
+            Assert.Equal(5, staged.Score);
+
+            Assert.False(bll.EnSureImportProblems());
+            bll.RetrieveDetail(staged.Id.Value, out Problem saved);
+            Assert.Equal(Enum_State.Audited, saved.State);
+            Assert.Equal("张老师", saved.Author);
+            Assert.Equal(Enum_ImportResult.Ended, ImportInfoBLL.RetrieveImportInfo(info.Id.Value).Result);
+            Assert.Empty(ImportProblemsBLL.RetrieveUnconfirmedProblemIds(info));
+
+            bll.ImportProblems(dir, WordFile(dir, "#1.", "##M#简述#中#" + code + "##", text + "二"), "127.0.0.1", false);
+            info = WaitImport(user);
+            int second = ImportProblemsBLL.RetrieveUnconfirmedProblemIds(info).Single();
+            bll.CancelImportProblems(info.Id.Value);
+            bll.RetrieveDetail(second, out Problem gone);
+            Assert.Null(gone);
+            Assert.Equal(Enum_ImportResult.Cancel, ImportInfoBLL.RetrieveImportInfo(info.Id.Value).Result);
+        }
+
         // ---------- E7 knowledge-point tree ----------
 
         [Fact]
