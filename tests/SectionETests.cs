@@ -40,6 +40,135 @@ namespace Tests
             return t.Id.Value;
         }
 
+        /// <summary>A problem as the entry form gives it: text, packed HTML content, answer, difficulty, type and knowledge point.</summary>
+        private static Problem NewProblem(int type, int kp, string text, double difficulty = 0.5) => new Problem
+        {
+            ProbTypeID = type,
+            KPIDs = kp.ToString(),
+            ProContentText = text,
+            ProContent = new TransferToFiles().ToBinary("<p>" + text + "</p>", "content.htm", null),
+            Answer = "要点",
+            FiledCount = 1,
+            Difficulty = difficulty,
+            Score = 5
+        };
+
+        private static Problem Detail(int id, string dir = null)
+        {
+            new ProblemBLL().RetrieveDetail(id, out Problem p, dir);
+            return p;
+        }
+
+        // ---------- E1 problems ----------
+
+        [Fact]
+        public void E1_ProblemIsCreatedFoundUpdatedShownAndDeleted()
+        {
+            string code = U(), dir = ImportDir();
+            int kp = Kp(code), type = ProbType();
+            var bll = new ProblemBLL(Teacher());
+            int id = bll.Create(NewProblem(type, kp, "题面" + code), Enum_State.Audited);
+
+            bll.Retrieve(new Filter_Problem { KpId = kp }, 10, 1, out DataList<Problem> found);
+            Assert.Equal(new[] { id }, found.data.rows.Select(p => p.Id.Value));
+            Assert.Equal(1, found.count);
+
+            var edit = NewProblem(type, kp, "新题面" + code, 0.8);
+            edit.Id = id;
+            bll.Update(edit, out int updated);
+            Assert.Equal(id, updated);
+            Directory.CreateDirectory(dir);
+            var shown = Detail(id, dir);
+            Assert.Equal("新题面" + code, shown.ProContentText);
+            Assert.Contains("新题面" + code, File.ReadAllText(Path.Combine(dir, shown.ProblemFileName)));
+
+            bll.Delete(new[] { id });
+            Assert.Null(Detail(id));
+        }
+
+        // ---------- E2 audit ----------
+
+        [Fact]
+        public void E2_AuditPassesFailsAndDeletesUnauditedProblems()
+        {
+            string code = U();
+            int kp = Kp(code), type = ProbType(), user = Teacher();
+            var bll = new ProblemBLL(user);
+            int a = bll.Create(NewProblem(type, kp, "甲" + code)), b = bll.Create(NewProblem(type, kp, "乙" + code));
+
+            bll.RetrieveUnAuditProbs(new Filter_Problem(), int.MaxValue, 1, out DataList<Problem> waiting, Enum_State.NotAudited);
+            Assert.Contains(a, waiting.data.rows.Select(p => p.Id.Value));
+            bll.AuditProbs(new[] { a }, true);
+            var audited = Detail(a);
+            Assert.Equal(Enum_State.Audited, audited.State);
+            new TeacherUserBLL().Retrieve(user, out TeacherUser t);
+            Assert.Equal(t.RealName, audited.Auditor);
+            bll.AuditAllProbs(false);
+            Assert.Equal(Enum_State.FailToPass, Detail(b).State);
+
+            int c = bll.Create(NewProblem(type, kp, "丙" + code));
+            bll.DeleteAllUnAuditProblems();
+            Assert.Null(Detail(c));
+            Assert.NotNull(Detail(b));
+        }
+
+        // ---------- E3 similarity ----------
+
+        [Fact]
+        public void E3_SimilarProblemsAndFingerprints()
+        {
+            string code = U();
+            int kp = Kp(code), type = ProbType();
+            var bll = new ProblemBLL(Teacher());
+            int id = bll.Create(NewProblem(type, kp, "下列哪个选项是正确的答案" + code), Enum_State.Audited);
+
+            var similar = bll.GetMaxSimilarity(new Problem { ProbTypeID = type, ProContentText = "下列哪个选项是正确答案" + code }, 3).Single();
+            Assert.Equal(id, similar.ProblemId);
+            Assert.Equal(1, similar.ShortestEditDistance);
+            Assert.Equal(bll.GetProblemFingerPrintCode("（甲） 乙_丙"), bll.GetProblemFingerPrintCode("(甲)乙丙"));
+            Assert.Throws<DuplicateException>(() => bll.Create(NewProblem(type, kp, "下列哪个选项是正确的答案 " + code)));
+        }
+
+        // ---------- E4 statistics ----------
+
+        [Fact]
+        public void E4_ProblemCountsByTypeAndKnowledgePoint()
+        {
+            string code = U();
+            int kp = Kp(code), type = ProbType();
+            var bll = new ProblemBLL(Teacher());
+            bll.Create(NewProblem(type, kp, "统计一" + code), Enum_State.Audited);
+            bll.Create(NewProblem(type, kp, "统计二" + code), Enum_State.Audited);
+            bll.Create(NewProblem(type, kp, "统计三" + code));
+
+            bll.RetrieveProblemCountInType(out DataList<ProblemTypeCount> inType, new[] { kp });
+            Assert.Equal(2, inType.data.rows.Single(c => c.ProblemTypeID == type).ProblemsCount);
+            bll.RefreshProblemCountInfo();
+            bll.RetrieveProblemCountInKP(out DataList<KPTypeProblemCount> inKp);
+            Assert.Equal(2, inKp.data.rows.Single(k => k.KPID == kp).ProblemTypeCountList.Single(c => c.ProblemTypeID == type).ProblemsCount);
+        }
+
+        // ---------- E5 cached problem files ----------
+
+        [Fact]
+        public void E5_CachedProblemFilesArePurgedWhenUnused()
+        {
+            string code = U();
+            var bll = new ProblemBLL(Teacher());
+            int id = bll.Create(NewProblem(ProbType(), Kp(code), "缓存" + code), Enum_State.Audited);
+            string file = Path.Combine(GlobleVariable.TempPath, bll.RetrieveDetail(new[] { id }).Single().ProblemFileName);
+            Assert.True(File.Exists(file));
+
+            // The purge removes files unused for ten minutes: date this one's last use back.
+            var cache = (System.Collections.Hashtable)typeof(ProblemBLL).GetField("problemIDAndFileName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            cache[id].GetType().GetProperty("LastUseTime").SetValue(cache[id], DateTime.Now.AddMinutes(-11));
+            ProblemBLL.ClearCachedProblemFiles();
+            for (int i = 0; i < 50 && File.Exists(file); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.False(File.Exists(file));
+            Assert.Null(cache[id]);
+        }
+
         // ---------- E6 import from Word ----------
 
         /// <summary>A web folder with the import tool file the import checks for, and a .docx in the markup ProblemImport reads.</summary>
