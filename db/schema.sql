@@ -851,14 +851,6 @@ CREATE TABLE personalproblemlib (
     userid integer
 );
 
--- Prob_KPDAL -> Prob_KP
-CREATE TABLE prob_kp (
-    id serial PRIMARY KEY,
-    difficulty double precision,
-    kpid integer,
-    problemtypeid integer
-);
-
 -- ProblemDAL -> Problem
 CREATE TABLE problem (
     id serial PRIMARY KEY,
@@ -917,6 +909,13 @@ CREATE TABLE problem (
     usedcount integer,
     wrongcount integer
 );
+
+-- Prob_KPDAL -> Prob_KP: a view, one row per problem and knowledge point of its KPIDs ("3,5"); Id is the problem's id
+CREATE VIEW prob_kp AS
+SELECT p.id, p.difficulty, CASE WHEN btrim(k.kpid) ~ '^-?[0-9]+$' THEN btrim(k.kpid)::integer END AS kpid,
+    p.probtypeid AS problemtypeid, p.state
+FROM problem p CROSS JOIN LATERAL regexp_split_to_table(p.kpids, ',') AS k(kpid)
+WHERE btrim(k.kpid) ~ '^-?[0-9]+$';
 
 -- ProblemAttachDAL -> ProblemAttach
 CREATE TABLE problemattach (

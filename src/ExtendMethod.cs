@@ -337,7 +337,7 @@ namespace BELDARIO.Exam.BLL
         {
             // 全角转半角： 
 
-            char[] c = Encoding.GetEncoding("gb2312").GetString(Encoding.Default.GetBytes(input)).ToCharArray();
+            char[] c = Encoding.GetEncoding("gb2312").GetString(Encoding.GetEncoding("gb2312").GetBytes(input)).ToCharArray();
             for (int i = 0; i < c.Length; i++)
             {
                 if (c[i] == 12288)

@@ -1575,7 +1575,7 @@ namespace BELDARIO.Exam.BLL
                 Filter_Problem filter = new Filter_Problem();
                 filter.IsNotFixedPaperProblem = true;
                 //过滤本题
-                filter.NotInProblemIds = new List<int>() { problem.Id.Value };
+                filter.NotInProblemIds = problem.Id == null ? new List<int>() : new List<int>() { problem.Id.Value };
                 //试题状态为已审核、未审核、审核未通过都在查重范围内，已删除的不查重
                 filter.States = new List<Enum_State>() { Enum_State.Audited, Enum_State.NotAudited, Enum_State.FailToPass };
                 //题型相同才查重，试题对象中的ProblemType 实际为试题的类型ID

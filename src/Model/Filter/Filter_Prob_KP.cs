@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using BELDARIO.Exam.Enum;
+using Framework.Model;
 
 namespace BELDARIO.Exam.Model.Filter
 {
@@ -10,5 +11,11 @@ namespace BELDARIO.Exam.Model.Filter
         public IEnumerable<int> KPIds { get; set; }
         public int? ProblemTypeId { get; set; }
         public Enum_State? State { get; set; }
+
+        /// <summary>KPIds, when set, takes the place of KPID (callers give both: the node and its subtree).</summary>
+        public override List<Criterion> GetCriterions()
+        {
+            return KPIds != null ? CriterionHelper.BaseWithout(this, base.GetCriterions, nameof(KPID)) : base.GetCriterions();
+        }
     }
 }

@@ -13,7 +13,9 @@ namespace BELDARIO.Exam.Model.Filter
         public string GUID { get; set; }
         /// <summary>Problems of the bank, not the copies that belong to a fixed paper: PaperID is null.</summary>
         public bool? IsNotFixedPaperProblem { get; set; }
+        /// <summary>Problems linked to this knowledge point (Prob_KP); KpIds, when set, takes its place.</summary>
         public int? KpId { get; set; }
+        /// <summary>Problems linked to one of these knowledge points (Prob_KP).</summary>
         public List<int> KpIds { get; set; }
         /// <summary>Id none of these; callers add to it, so it starts empty.</summary>
         public List<int> NotInProblemIds { get; set; } = new List<int>();
@@ -29,7 +31,12 @@ namespace BELDARIO.Exam.Model.Filter
 
         public override List<Criterion> GetCriterions()
         {
-            var list = CriterionHelper.BaseWithout(this, base.GetCriterions, nameof(IsNotFixedPaperProblem), nameof(NotInProblemIds));
+            var list = CriterionHelper.BaseWithout(this, base.GetCriterions, nameof(IsNotFixedPaperProblem), nameof(NotInProblemIds), nameof(KpId), nameof(KpIds));
+            var kpIds = KpIds ?? (KpId != null ? new List<int> { KpId.Value } : null);
+            if (kpIds != null) list.Add(new Criterion(null, CriterionOperator.Sql)
+            {
+                Sql = kpIds.Count == 0 ? "1 = 0" : "\"id\" IN (SELECT \"id\" FROM \"prob_kp\" WHERE \"kpid\" IN (" + string.Join(", ", kpIds) + "))"
+            });
             if (IsNotFixedPaperProblem != null) list.Add(new Criterion("PaperID", IsNotFixedPaperProblem.Value ? CriterionOperator.IsNull : CriterionOperator.IsNotNull));
             if (NotInProblemIds != null) CriterionHelper.AddNotIn(list, "Id", NotInProblemIds);
             return list;
