@@ -9,7 +9,7 @@ namespace BELDARIO.Exam.Model.Entity
     [Serializable]
     public class ProblemIntegrityInfo
     {
-        public List<string> InfoDetail { get; set; }
+        public List<string> InfoDetail { get; set; } = new List<string>();
         public string InfoType { get; set; }
         public bool? IsIntegrity { get; set; }
     }
