@@ -1168,10 +1168,9 @@ namespace BELDARIO.Exam.BLL
             filter_problem.PaperID = null;//忽略试卷相关试题
             // KpId must be set here, because .Value throws on null.
             filter_problem.KpIds = tmpKPBLL.RetrieveAllChildren(filter_problem.KpId.Value);
-            int actualCount = 0;
             result = new DataList<Problem>();
             result.data.rows = probDal.FindBy(filter_problem.ConvertToQuery()) as List<Problem>;
-            result.count = actualCount;
+            result.count = result.data.rows.Count;
             return Enum_Result.Success;
         }
 

@@ -86,6 +86,25 @@ namespace Tests
             Assert.Null(Detail(id));
         }
 
+        [Fact]
+        public void KnowledgePointSubtreeCountsForSearchAndForDeletingAParent()
+        {
+            string code = U();
+            int parent = Kp(code), child = Kp(code + "-1", parent), type = ProbType();
+            var bll = new ProblemBLL(Teacher());
+            int id = bll.Create(NewProblem(type, child, "子树" + code), Enum_State.Audited);
+
+            bll.Retrieve(new Filter_Problem { KpId = parent }, out DataList<Problem> found);
+            Assert.Equal(new[] { id }, found.data.rows.Select(p => p.Id.Value));
+            Assert.Equal(1, found.count);
+
+            // A parent whose subtree holds problems is only marked deleted, so the problems' links stay.
+            new KPBLL().Delete(parent);
+            new KPBLL().RetrieveDetail(child, out KP kept);
+            Assert.Equal(Enum_State.Deleted, kept.State);
+            Assert.Null(new KPBLL().RetrieveKPByKPCode(code + "-1"));
+        }
+
         // ---------- E2 audit ----------
 
         [Fact]
