@@ -865,13 +865,6 @@ CREATE TABLE problem (
     wrongcount integer
 );
 
--- Prob_KPDAL -> Prob_KP: a view, one row per problem and knowledge point of its KPIDs ("3,5"); Id is the problem's id
-CREATE VIEW prob_kp AS
-SELECT p.id, p.difficulty, CASE WHEN btrim(k.kpid) ~ '^-?[0-9]+$' THEN btrim(k.kpid)::integer END AS kpid,
-    p.probtypeid AS problemtypeid, p.state
-FROM problem p CROSS JOIN LATERAL regexp_split_to_table(p.kpids, ',') AS k(kpid)
-WHERE btrim(k.kpid) ~ '^-?[0-9]+$';
-
 -- ProblemAttachDAL -> ProblemAttach
 CREATE TABLE problemattach (
     id serial PRIMARY KEY,
