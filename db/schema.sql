@@ -681,7 +681,7 @@ CREATE TABLE kp (
     kpcode text,
     kpname text,
     parentkpid integer,
-    state integer
+    state integer DEFAULT 0
 );
 
 -- UserLogDAL -> Log
@@ -904,7 +904,8 @@ CREATE TABLE problemcontent (
 
 -- ProblemExtendPropertiesDAL -> ProblemExtendProperties
 CREATE TABLE problemextendproperties (
-    id serial PRIMARY KEY
+    id serial PRIMARY KEY,
+    problemid integer
 );
 
 -- ProblemExtendPropertyTypeDAL -> ProblemExtendPropertyType
@@ -919,7 +920,8 @@ CREATE TABLE problemtype (
     defaultjudgetype integer,
     inputtype integer,
     name text,
-    rateofproblemtype double precision
+    rateofproblemtype double precision,
+    state integer DEFAULT 0
 );
 
 -- RegisterDAL -> Register

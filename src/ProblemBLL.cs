@@ -1168,10 +1168,9 @@ namespace BELDARIO.Exam.BLL
             filter_problem.PaperID = null;//忽略试卷相关试题
             // KpId must be set here, because .Value throws on null.
             filter_problem.KpIds = tmpKPBLL.RetrieveAllChildren(filter_problem.KpId.Value);
-            int actualCount = 0;
             result = new DataList<Problem>();
             result.data.rows = probDal.FindBy(filter_problem.ConvertToQuery()) as List<Problem>;
-            result.count = actualCount;
+            result.count = result.data.rows.Count;
             return Enum_Result.Success;
         }
 
@@ -1575,7 +1574,7 @@ namespace BELDARIO.Exam.BLL
                 Filter_Problem filter = new Filter_Problem();
                 filter.IsNotFixedPaperProblem = true;
                 //过滤本题
-                filter.NotInProblemIds = new List<int>() { problem.Id.Value };
+                filter.NotInProblemIds = problem.Id == null ? new List<int>() : new List<int>() { problem.Id.Value };
                 //试题状态为已审核、未审核、审核未通过都在查重范围内，已删除的不查重
                 filter.States = new List<Enum_State>() { Enum_State.Audited, Enum_State.NotAudited, Enum_State.FailToPass };
                 //题型相同才查重，试题对象中的ProblemType 实际为试题的类型ID
