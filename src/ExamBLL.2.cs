@@ -195,7 +195,7 @@ namespace BELDARIO.Exam.BLL
         {
 
             //1.取出所有考点
-            var examCenters = GetExamCenters(examId,areaCode,examCenterSchoolId,false);
+            var examCenters = GetExamCenters(examId,areaCode,null,false).FindAll(examCenter => examCenterSchoolId == null || examCenter.ExamCenterSchoolID == examCenterSchoolId);
 
             packageList = new DataList<ExamPackageList>();
 

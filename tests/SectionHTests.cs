@@ -661,5 +661,65 @@ namespace Tests
         }
 
         #endregion
+
+        #region H9 packages and the centre console
+
+        [Fact]
+        public void H9_PackagesPerCentreAndRoomAndTheRoomAdminsConsole()
+        {
+            int user = NewUser();
+            var x = Arranged(user);
+            var bll = Bll(user);
+            int school = new ExamCenterBLL().RetrieveExamCenterByID(x.centre).SchoolId.Value;
+
+            DataList<ExamPackageList> perCentre, perRoom;
+            // The package screens are the centre version's: only it reads the sessions of a centre or room.
+            SystemInfo.SetVersion(SystemInfo.VersionType.Center);
+            try
+            {
+                Assert.Equal(Enum_Result.success, bll.RetrieveExamPackInfoWithExamCenters(x.exam, 10, 1, out perCentre));
+                Assert.Equal(Enum_Result.success, bll.RetrieveExamPackInfoWithRooms(x.exam, 10, 1, out perRoom, TempDir(), null, school));
+            }
+            finally
+            {
+                SystemInfo.SetVersion(SystemInfo.VersionType.School);
+            }
+            Assert.Equal(new[] { 3 }, perCentre.data.rows.Select(p => p.sessionsCount));
+            Assert.Equal("东城区", perCentre.data.rows[0].district);
+            Assert.Equal(new[] { "机房1", "机房2" }, perRoom.data.rows.Select(p => p.roomName).OrderBy(n => n));
+            Assert.Equal(new[] { 1, 2 }, perRoom.data.rows.Select(p => p.sessionsCount).OrderBy(n => n));
+            Assert.True(File.Exists(Path.Combine(GlobleVariable.TempPath, perRoom.data.rows[0].QRCode)));
+            Assert.Equal(2, perRoom.count);
+
+            var roomAdmin = new BigExamAdminBLL().RetrieveAdminsByExamId(x.exam, Enum_AdminType.ExamRoomAdmin).First();
+            SchoolviewExamcenter console;
+            Assert.Equal(Enum_Result.noRecord, bll.RetrieveExamCenterInfoByUserID(x.exam, user, out console));
+            bll.RetrieveExamCenterInfoByUserID(x.exam, roomAdmin.UserID.Value, out console);
+            Assert.Equal(new ExamCenterBLL().RetrieveExamCenterByID(x.centre).Name, console.examCenterName);
+            Assert.False(console.isAdmin);
+        }
+
+        [Fact]
+        public void H9_OpeningAtTheCentreNeedsALockedExam()
+        {
+            int user = NewUser();
+            var x = Arranged(user, n1: 2, n2: 1);
+            var bll = Bll(user);
+            Assert.Equal("考试未被锁定", Assert.Throws<ApplicationException>(() => bll.OpenBigExam(x.exam, "pw")).Message);
+            bll.SetState(x.exam, Enum_ExamState.正在编排);
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                // The packages take the machine code, which Mono cannot read (A8): nothing changes.
+                Assert.Throws<NotImplementedException>(() => bll.OpenBigExam(x.exam, "pw"));
+                Assert.Equal(Enum_ExamState.正在编排, ExamRow(x.exam).ExamState);
+                return;
+            }
+            bll.OpenBigExam(x.exam, "pw");
+            Assert.Equal(Enum_ExamState.未开始, ExamRow(x.exam).ExamState);
+            Assert.Equal("pw", ExamRow(x.exam).ExamPassword);
+            Assert.All(new PackageDAL().FindBy(new Filter_Package { ExamID = x.exam }.ConvertToQuery()), p => Assert.Equal(MachineCode.GetMachineCode(), p.ExamPackageHashCode));
+        }
+
+        #endregion
     }
 }
