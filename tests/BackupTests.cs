@@ -121,7 +121,7 @@ namespace Tests
         public void ClearDataRemovesExamDataSettingsAndLogsAndKeepsTheRest()
         {
             int logId = NewLog();
-            var type = new ProblemType { Name = "clear " + Guid.NewGuid() };
+            var type = new ProblemType { Name = "clear " + Guid.NewGuid(), InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective };
             new ProblemTypeBLL().AddProblemType(type);
             var notice = new Notice();
             NoticeBLL.Save(notice);
