@@ -72,6 +72,28 @@ namespace Tests
             Assert.All(dal.FindBy(NameStartsWith(prefix)), g => Assert.Equal(9, g.GradeCode));
         }
 
+        [Fact]
+        public void AWriteInADefaultTransactionScopeWaitsForAConcurrentCommitInsteadOfFailing()
+        {
+            var dal = new GradeDAL();
+            int id = dal.Add(new Grade { GradeName = "c" + Unique(), GradeCode = 7, SchoolID = 1 });
+            using (var scope = new System.Transactions.TransactionScope())
+            {
+                dal.FindBy(id);
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    using (var other = new System.Transactions.TransactionScope())
+                    {
+                        dal.Save(new Grade { Id = id, GradeCode = 8 });
+                        other.Complete();
+                    }
+                }).Wait();
+                dal.Save(new Grade { Id = id, GradeCode = 9 });
+                scope.Complete();
+            }
+            Assert.Equal(9, dal.FindBy(id).GradeCode);
+        }
+
         // ---- views ------------------------------------------------------------------------
 
         [Fact]

@@ -512,9 +512,7 @@ namespace BELDARIO.Exam.SQLServerDAL
 
         protected NpgsqlConnection Open()
         {
-            var conn = new NpgsqlConnection(ConnectionClass.ConnectionString);
-            conn.Open();
-            return conn;
+            return Framework.SQL.SqlHelper.Open(ConnectionClass.ConnectionString);
         }
 
         #endregion

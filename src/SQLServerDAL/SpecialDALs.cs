@@ -529,9 +529,7 @@ WHERE a.examid = @exam", conn))
 
         private static NpgsqlConnection Open()
         {
-            var conn = new NpgsqlConnection(ConnectionClass.ConnectionString);
-            conn.Open();
-            return conn;
+            return Framework.SQL.SqlHelper.Open(ConnectionClass.ConnectionString);
         }
 
         /// <summary>在一个连接上执行；没有环境事务时放在一个本地事务中</summary>

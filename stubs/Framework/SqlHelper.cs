@@ -29,6 +29,28 @@ namespace Framework.SQL
     /// </summary>
     public static class SqlHelper
     {
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, bool> readCommitted = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>();
+
+        /// <summary>
+        /// 打开连接（有环境事务时加入）。环境事务为 Serializable（TransactionScope 的默认）时，该事务在 PostgreSQL 上
+        /// 按 READ COMMITTED 运行：SQL Server 在这一级别上让并发的写等待，PostgreSQL 却以 40001 中止事务。
+        /// </summary>
+        public static NpgsqlConnection Open(string connectionString)
+        {
+            var conn = new NpgsqlConnection(connectionString);
+            conn.Open();
+            var tx = Transaction.Current;
+            if (tx != null && tx.IsolationLevel == System.Transactions.IsolationLevel.Serializable
+                && readCommitted.TryAdd(tx.TransactionInformation.LocalIdentifier, true))
+            {
+                string id = tx.TransactionInformation.LocalIdentifier;
+                tx.TransactionCompleted += (sender, e) => readCommitted.TryRemove(id, out bool _);
+                using (var cmd = new NpgsqlCommand("SET TRANSACTION ISOLATION LEVEL READ COMMITTED", conn))
+                    cmd.ExecuteNonQuery();
+            }
+            return conn;
+        }
+
         public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText, params SqlParameter[] parameters)
         {
             return ExecuteNonQuery(connectionString, commandType, commandText, parameters, false);
@@ -37,9 +59,8 @@ namespace Framework.SQL
         /// <param name="useTransaction">true：没有环境事务时在本地事务中执行</param>
         public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText, SqlParameter[] parameters, bool useTransaction)
         {
-            using (var conn = new NpgsqlConnection(connectionString))
+            using (var conn = Open(connectionString))
             {
-                conn.Open();
                 NpgsqlTransaction tran = useTransaction && Transaction.Current == null ? conn.BeginTransaction() : null;
                 using (var cmd = BuildCommand(conn, commandType, commandText, parameters))
                 {
@@ -55,9 +76,8 @@ namespace Framework.SQL
         /// <summary>返回第一行第一列；没有行或值为 NULL 时返回 null。bigint 在 int 范围内时返回 int（与 SQL Server 的 COUNT 一致）。</summary>
         public static object ExecuteScalar(string connectionString, CommandType commandType, string commandText, params SqlParameter[] parameters)
         {
-            using (var conn = new NpgsqlConnection(connectionString))
+            using (var conn = Open(connectionString))
             {
-                conn.Open();
                 using (var cmd = BuildCommand(conn, commandType, commandText, parameters))
                 {
                     object v = cmd.ExecuteScalar();
