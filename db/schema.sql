@@ -768,6 +768,7 @@ CREATE TABLE paperdetails (
     innerindex integer,
     isobject integer,
     objectprobanswer text,
+    paperid integer,
     problemid integer,
     problemscore double precision,
     probtypeid integer
@@ -1016,6 +1017,8 @@ CREATE TABLE schoolexamscoreinfo (
 -- ScoreStaticsDAL -> ScoreStatisticsResult
 CREATE TABLE scorestatisticsresult (
     id serial PRIMARY KEY,
+    examid integer, -- ScoreStaticsDAL.ExecKpStatistics writes, ScoreStaticsBLL.GetKpRate reads by exam
+    groupid integer, -- and by school or class (null: the whole exam)
     kpcompletionscoringavg double precision,
     kpeasyscoringavg double precision,
     kpgeneralscoringavg double precision,

@@ -212,9 +212,9 @@ namespace BELDARIO.Exam.BLL
             SchoolAttachToExamcenterDAL dal = new SchoolAttachToExamcenterDAL();
             Filter_SchoolAttachToExamcenter f_schoolAttachToExamcenter = new Filter_SchoolAttachToExamcenter();
             f_schoolAttachToExamcenter.ExamId = examId;
-            // Only the SchoolId column is loaded; this gives the list of schools that takes part
-            // in the exam.
-            List<int> schools = dal.FindBy(f_schoolAttachToExamcenter.ConvertToQuery(), "SchoolId").ToList().ConvertAll(item => item.SchoolId.Value);
+            // Only the distinct SchoolId values are loaded; this gives the list of schools that takes
+            // part in the exam, each once.
+            List<int> schools = dal.FindBy(f_schoolAttachToExamcenter.ConvertToQuery(), "SchoolId", true).ToList().ConvertAll(item => item.SchoolId.Value);
             //计算参加考试的学生总数
             List<SchoolExamScoreInfo> addList = new List<SchoolExamScoreInfo>();
             foreach (var school in schools)

@@ -419,9 +419,8 @@ namespace BELDARIO.Exam.BLL
                 return Enum_Result.得到空列表;
             }
 
-            // The result list is built from the DAL order, not from the sorted temp; temp is used
-            // only for the emptiness check.
-            List<AnswerSheet> _AnswserSheets = _AnswerSheets.ToList();
+            // The result list follows the sort asked for.
+            List<AnswerSheet> _AnswserSheets = temp.ToList();
 
             var action = new Action<AnswerSheet>(a =>
                 {
@@ -671,10 +670,10 @@ namespace BELDARIO.Exam.BLL
             var examList = (new AnswerSheetDAL()).FindBy(
                 filter.ConvertToQuery(), new string[] { "ObjectiveScore", "ExamID", "SubjectiveScore", "SubPassed" }).ToList();
 
-            // Only the objective score is compared with the pass score; SubPassed is fetched but
-            // not used here.
+            // Only the objective score is compared with the pass score given; SubPassed is fetched
+            // but not used here.
             var PassAnswerSheet = examList.Count(item => item.ExamID == examid
-                && item.ObjectiveScore.GetValueOrDefault() >= exam.PassScore);
+                && item.ObjectiveScore.GetValueOrDefault() >= passScore);
             var TotalAnswerSHeet = examList.Count(item => item.ExamID == examid);
 
             // The ratio is rounded to four places before scaling: 3 of 7 gives 0.4286, then 42.86.

@@ -52,14 +52,14 @@ namespace BELDARIO.Exam.BLL
         /// </summary>
         static Dictionary<int, string> _KPs;
         /// <summary>
-        /// This is built on first use and never refreshed. It is not guarded against two threads
-        /// building it at once.
+        /// This is built on first use and built again when knowledge points have been added or
+        /// removed. It is not guarded against two threads building it at once.
         /// </summary>
         static Dictionary<int, string> KPs
         {
             get
             {
-                if (_KPs == null)
+                if (_KPs == null || _KPs.Count != kpDAL.Count())
                 {
                     _KPs = new Dictionary<int, string>();
                     kpDAL.FindAll().ToList().ForEach(x =>
@@ -487,10 +487,11 @@ namespace BELDARIO.Exam.BLL
                 }
             }
             // The file names below are joined to the folder by plain string concatenation. So the
-            // folder must end with a backslash.
-            if (PicDir.EndsWith(@"\") == false)
+            // folder must end with the directory separator (the charts are saved by the native
+            // GDI+, which takes the path as it is).
+            if (PicDir.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
             {
-                PicDir += @"\";
+                PicDir += Path.DirectorySeparatorChar;
             }
 
             Guid g = Guid.NewGuid();

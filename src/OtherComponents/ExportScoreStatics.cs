@@ -49,14 +49,15 @@ namespace BELDARIO.Exam.BLL.OtherComponents
         private static void getScoreRangeTable(int examId, DocX doc)
         {
             SchoolExamScoreInfoBLL bll = new SchoolExamScoreInfoBLL();
-            // Count() and the ElementAt calls each enumerate this sequence again.
+            // The candidate counts of the ten 10-point bands, 0-10 up to 90 and above; Sum and the
+            // ElementAt calls each enumerate this sequence again.
             IEnumerable<int> allScores = bll.RetrieveScoreDistribution(examId);
             //总人数
-            int total = allScores.Count();
+            int total = allScores.Sum();
             //及格人数 
-            int pass = allScores.Count(item => item >= 60);
+            int pass = allScores.Skip(6).Sum();
             //优秀人数
-            int good = allScores.Count(item => item >= 90);
+            int good = allScores.Skip(9).Sum();
 
             // insert into word：考生人数，及格人数，及格率，优秀人数，优秀率
             Table statics = doc.InsertTable(2, 5);
@@ -70,7 +71,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             row.Cells[0].InsertParagraph(total.ToString());
             row.Cells[1].InsertParagraph(pass.ToString());
             // Rates are fractions, not percentages. For example, 45 passes out of 60 gives "0.75".
-            // With zero scores, the double division yields NaN instead of throwing.
+            // With no candidates, the double division yields NaN instead of throwing.
             row.Cells[2].InsertParagraph(((pass * 1.0) / total).ToString("F2"));
             row.Cells[3].InsertParagraph(good.ToString());
             row.Cells[4].InsertParagraph(((good * 1.0) / total).ToString("F2"));

@@ -102,13 +102,13 @@ namespace BELDARIO.Exam.BLL.OtherComponents
 
             var row4 = table2.Rows[1];
             row4.Cells[0].Paragraphs[0].InsertText("人数");
-            row4.Cells[1].Paragraphs[0].InsertText((scores.ElementAt(0) + scores.ElementAt(1) + scores.ElementAt(2) + scores.ElementAt(3)).ToString());
-            row4.Cells[2].Paragraphs[0].InsertText(scores.ElementAt(4).ToString());
-            row4.Cells[3].Paragraphs[0].InsertText(scores.ElementAt(5).ToString());
-            row4.Cells[4].Paragraphs[0].InsertText(scores.ElementAt(6).ToString());
-            row4.Cells[5].Paragraphs[0].InsertText(scores.ElementAt(7).ToString());
-            row4.Cells[6].Paragraphs[0].InsertText(scores.ElementAt(8).ToString());
-            row4.Cells[7].Paragraphs[0].InsertText(scores.ElementAt(9).ToString());
+            row4.Cells[1].Paragraphs[0].InsertText(scores.Count(item => item < 40).ToString());
+            row4.Cells[2].Paragraphs[0].InsertText(scores.Count(item => item >= 40 && item < 50).ToString());
+            row4.Cells[3].Paragraphs[0].InsertText(scores.Count(item => item >= 50 && item < 60).ToString());
+            row4.Cells[4].Paragraphs[0].InsertText(scores.Count(item => item >= 60 && item < 70).ToString());
+            row4.Cells[5].Paragraphs[0].InsertText(scores.Count(item => item >= 70 && item < 80).ToString());
+            row4.Cells[6].Paragraphs[0].InsertText(scores.Count(item => item >= 80 && item < 90).ToString());
+            row4.Cells[7].Paragraphs[0].InsertText(scores.Count(item => item >= 90).ToString());
         }
 
         /// <summary>

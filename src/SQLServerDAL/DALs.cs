@@ -58,7 +58,6 @@ namespace BELDARIO.Exam.SQLServerDAL
     public class OrgStudentsAuditDAL : BaseDAL<OrgStudentsAudit> { }
     public class OrgSumitInfoDAL : BaseDAL<OrgSubmitInfo> { }
     public class PackageDAL : BaseDAL<Package> { }
-    public class PaperDAL : BaseDAL<Paper> { }
     public class PaperDetailsDAL : BaseDAL<PaperDetails> { }
     public class PaperParamDAL : BaseDAL<PaperParamBasic> { }
     public class PaperProblemDAL : BaseDAL<PaperProblem> { }

@@ -188,6 +188,39 @@ WHERE a.examid = @exam", conn))
         }
     }
 
+    public class PaperDAL : BaseDAL<Paper>
+    {
+        /// <summary>新增试卷，连同其试题明细（ProbsCollection，按 PaperID 写入 PaperDetails），返回新 Id</summary>
+        public new int Add(Paper paper, bool isIdIgnore = true)
+        {
+            using (var scope = new System.Transactions.TransactionScope())
+            {
+                int id = base.Add(paper, isIdIgnore);
+                if (paper.ProbsCollection != null)
+                {
+                    paper.ProbsCollection.ForEach(d => d.PaperID = id);
+                    new PaperDetailsDAL().Add(paper.ProbsCollection, true);
+                }
+                scope.Complete();
+                return id;
+            }
+        }
+
+        /// <summary>按 Id 读取试卷，连同其试题明细（ProbsCollection，按 PaperID 从 PaperDetails 读出，按题号排序）</summary>
+        public new Paper FindBy(int id)
+        {
+            var paper = base.FindBy(id);
+            if (paper != null)
+            {
+                var query = new Query();
+                query.AddAndCriterion(new Criterion("PaperID", CriterionOperator.Equal, id));
+                query.AddOrderByClause(new OrderByClause("InnerIndex", true));
+                paper.ProbsCollection = new PaperDetailsDAL().FindBy(query);
+            }
+            return paper;
+        }
+    }
+
     public class ProblemDAL : BaseDAL<Problem>
     {
         /// <summary>按条件读取试题；withDetail 时试题行中没有的内容与附件从 ProblemContent、ProblemAttach 中补上</summary>
@@ -328,19 +361,116 @@ WHERE a.examid = @exam", conn))
 
     public class ScoreStaticsDAL : BaseDAL<ScoreStatisticsResult>
     {
-        /// <summary>知识点得分统计，结果写入 ScoreStatisticsResult</summary>
+        /// <summary>
+        /// 知识点得分统计，结果写入 ScoreStatisticsResult（ScoreStaticsBLL.GetKpRate 按 ExamId、GroupID 读取）：按答题明细的知识点（KPId），
+        /// 全考试一行（GroupID 为空），另每个组织一行（isCenter 时组织为答卷的学校，否则为答卷的班级）；groupId 不为空时只重算该组织的一行。
+        /// flag 为 true 时缺考的答卷也计入（得分按 0），否则只计入已参加考试的答卷（ExamState 大于 ZXMakeup）。
+        /// KpTotalScore 为每份答卷中该知识点的分值，KpScoringAvg 为得分率（得分之和 / 分值之和），难、中、易（按题目难度与系统设置的
+        /// HardCoefficientKey、GeneralCoefficientKey，同 SystemSettingsBLL.GetDegreeEnum）和各题型（按题型的 InputType）的得分率同样计算，
+        /// 没有这类题时为空；KpTypeScoring 为每份答卷在该知识点上的平均得分。
+        /// </summary>
         public void ExecKpStatistics(int examId, bool flag, int? groupId, bool isCenter)
         {
-            throw new NotImplementedException("ScoreStaticsDAL.ExecKpStatistics");
+            InTransaction(conn =>
+            {
+                using (var cmd = conn.CreateCommand())
+                {
+                    string group = isCenter ? "a.schoolid" : "a.classid";
+                    cmd.CommandText = @"
+DELETE FROM scorestatisticsresult WHERE examid = @exam AND (@group::integer IS NULL OR groupid = @group);
+WITH k AS (
+    SELECT COALESCE((SELECT CAST(cfgvalue AS double precision) FROM systemsettings WHERE cfgname = 'HardCoefficientKey' LIMIT 1), 0.3) AS hard,
+           COALESCE((SELECT CAST(cfgvalue AS double precision) FROM systemsettings WHERE cfgname = 'GeneralCoefficientKey' LIMIT 1), 0.7) AS general),
+d AS (
+    SELECT d.kpid, d.answersheetid, " + group + @" AS groupid, COALESCE(d.score, 0) AS score, d.problemscore, d.difficulty, t.inputtype
+    FROM answersheetdetail d JOIN answersheet a ON a.id = d.answersheetid LEFT JOIN problemtype t ON t.id = d.problemtypeid
+    WHERE d.examid = @exam AND d.kpid IS NOT NULL AND (@all OR a.examstate > @absent)),
+g AS (
+    SELECT NULL::integer AS groupid, kpid, answersheetid, score, problemscore, difficulty, inputtype FROM d WHERE @group::integer IS NULL
+    UNION ALL
+    SELECT groupid, kpid, answersheetid, score, problemscore, difficulty, inputtype FROM d WHERE groupid IS NOT NULL AND (@group::integer IS NULL OR groupid = @group))
+INSERT INTO scorestatisticsresult (examid, groupid, kpid, kptotalscore, kpscoringavg, kphardscoringavg, kpgeneralscoringavg, kpeasyscoringavg,
+    kpradioscoringavg, kpmrqscoringavg, kpoperatescoringavg, kpjudgescoringavg, kpcompletionscoringavg, kpresumescoringavg, kptypescoring)
+SELECT @exam, g.groupid, g.kpid, SUM(g.problemscore) / COUNT(DISTINCT g.answersheetid),
+    SUM(g.score) / NULLIF(SUM(g.problemscore), 0),
+    SUM(g.score) FILTER (WHERE g.difficulty <= k.hard) / NULLIF(SUM(g.problemscore) FILTER (WHERE g.difficulty <= k.hard), 0),
+    SUM(g.score) FILTER (WHERE g.difficulty > k.hard AND g.difficulty <= k.general) / NULLIF(SUM(g.problemscore) FILTER (WHERE g.difficulty > k.hard AND g.difficulty <= k.general), 0),
+    SUM(g.score) FILTER (WHERE g.difficulty > k.general) / NULLIF(SUM(g.problemscore) FILTER (WHERE g.difficulty > k.general), 0),
+    SUM(g.score) FILTER (WHERE g.inputtype = @radio) / NULLIF(SUM(g.problemscore) FILTER (WHERE g.inputtype = @radio), 0),
+    SUM(g.score) FILTER (WHERE g.inputtype = @mrq) / NULLIF(SUM(g.problemscore) FILTER (WHERE g.inputtype = @mrq), 0),
+    SUM(g.score) FILTER (WHERE g.inputtype = @operate) / NULLIF(SUM(g.problemscore) FILTER (WHERE g.inputtype = @operate), 0),
+    SUM(g.score) FILTER (WHERE g.inputtype = @judge) / NULLIF(SUM(g.problemscore) FILTER (WHERE g.inputtype = @judge), 0),
+    SUM(g.score) FILTER (WHERE g.inputtype = @completion) / NULLIF(SUM(g.problemscore) FILTER (WHERE g.inputtype = @completion), 0),
+    SUM(g.score) FILTER (WHERE g.inputtype = @resume) / NULLIF(SUM(g.problemscore) FILTER (WHERE g.inputtype = @resume), 0),
+    SUM(g.score) / COUNT(DISTINCT g.answersheetid)
+FROM g CROSS JOIN k
+GROUP BY g.groupid, g.kpid, k.hard, k.general";
+                    cmd.Parameters.AddWithValue("exam", examId);
+                    cmd.Parameters.Add(new NpgsqlParameter("group", NpgsqlTypes.NpgsqlDbType.Integer) { Value = (object)groupId ?? DBNull.Value });
+                    cmd.Parameters.AddWithValue("all", flag);
+                    cmd.Parameters.AddWithValue("absent", (int)Enum.Enum_ExamState.ZXMakeup);
+                    cmd.Parameters.AddWithValue("radio", (int)Enum.Enum_InputType.Radio);
+                    cmd.Parameters.AddWithValue("mrq", (int)Enum.Enum_InputType.Mrq);
+                    cmd.Parameters.AddWithValue("operate", (int)Enum.Enum_InputType.Operate);
+                    cmd.Parameters.AddWithValue("judge", (int)Enum.Enum_InputType.Judge);
+                    cmd.Parameters.AddWithValue("completion", (int)Enum.Enum_InputType.Completion);
+                    cmd.Parameters.AddWithValue("resume", (int)Enum.Enum_InputType.Resume);
+                    cmd.ExecuteNonQuery();
+                }
+            });
         }
     }
 
     public class ScoreAnalysisDAL
     {
-        /// <summary>对一次机考做成绩分析</summary>
+        /// <summary>
+        /// 对一次机考做成绩分析，计入已参加考试的答卷（ExamState 大于 ZXMakeup），答卷成绩为客观题与主观题得分之和：
+        /// SchoolExamScoreInfo 每校的平均分（Avarage）、按平均分从高到低的名次（Rank，同分同名次）和分数分布（ScoreDistribution：
+        /// 按成绩每 10 分一段，0-10、10-20 … 90 分及以上共 10 段，逗号分隔的各段人数，同 ExportScoreStatics 的分数段）；ExamKP 每校每个知识点的分值、平均得分与得分率；
+        /// ExamProblems 每道题的平均得分（Score）与得分率（ActualDifficulty）。没有的学校、学校与知识点的记录先补上。
+        /// </summary>
         public void StartAnaylysis(int examId)
         {
-            throw new NotImplementedException("ScoreAnalysisDAL.StartAnaylysis");
+            using (var conn = new NpgsqlConnection(ConnectionClass.ConnectionString))
+            {
+                conn.Open();
+                using (var tran = conn.BeginTransaction())
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = @"
+CREATE TEMP TABLE k_sheet ON COMMIT DROP AS
+SELECT a.id, a.schoolid, COALESCE(a.objectivescore, 0) + COALESCE(a.subjectivescore, 0) AS total
+FROM answersheet a WHERE a.examid = @exam AND a.examstate > @absent AND a.schoolid IS NOT NULL;
+INSERT INTO schoolexamscoreinfo (examid, schoolid, studentscount)
+SELECT @exam, x.schoolid, COUNT(*) FROM answersheet x WHERE x.examid = @exam AND x.schoolid IS NOT NULL
+  AND NOT EXISTS (SELECT 1 FROM schoolexamscoreinfo i WHERE i.examid = @exam AND i.schoolid = x.schoolid) GROUP BY x.schoolid;
+UPDATE schoolexamscoreinfo i SET avarage = r.avarage, rank = r.rank, scoredistribution = r.distribution
+FROM (SELECT i2.id, v.avarage, RANK() OVER (ORDER BY v.avarage DESC NULLS LAST) AS rank,
+             (SELECT string_agg(CAST((SELECT COUNT(*) FROM k_sheet s WHERE s.schoolid = i2.schoolid
+                  AND LEAST(GREATEST(FLOOR(s.total / 10), 0), 9) = b) AS text), ',' ORDER BY b)
+              FROM generate_series(0, 9) AS b) AS distribution
+      FROM schoolexamscoreinfo i2 LEFT JOIN LATERAL (SELECT AVG(s.total) AS avarage FROM k_sheet s WHERE s.schoolid = i2.schoolid) v ON true
+      WHERE i2.examid = @exam) r
+WHERE i.id = r.id;
+CREATE TEMP TABLE k_detail ON COMMIT DROP AS
+SELECT d.schoolid, d.kpid, d.probid, d.answersheetid, COALESCE(d.score, 0) AS score, d.problemscore
+FROM answersheetdetail d JOIN k_sheet s ON s.id = d.answersheetid WHERE d.examid = @exam;
+INSERT INTO examkp (examid, schoolid, kpid)
+SELECT DISTINCT @exam, d.schoolid, d.kpid FROM k_detail d WHERE d.schoolid IS NOT NULL AND d.kpid IS NOT NULL
+  AND NOT EXISTS (SELECT 1 FROM examkp e WHERE e.examid = @exam AND e.schoolid = d.schoolid AND e.kpid = d.kpid);
+UPDATE examkp e SET kpname = k.kpname, kptotoalscore = v.total, kpavaragescore = v.average, kpscorerate = v.average / NULLIF(v.total, 0)
+FROM (SELECT d.schoolid, d.kpid, SUM(d.problemscore) / COUNT(DISTINCT d.answersheetid) AS total, SUM(d.score) / COUNT(DISTINCT d.answersheetid) AS average
+      FROM k_detail d GROUP BY d.schoolid, d.kpid) v LEFT JOIN kp k ON k.id = v.kpid
+WHERE e.examid = @exam AND e.schoolid = v.schoolid AND e.kpid = v.kpid;
+UPDATE examproblems p SET score = v.average, actualdifficulty = v.average / NULLIF(v.fullmark, 0)
+FROM (SELECT d.probid, AVG(d.score) AS average, AVG(d.problemscore) AS fullmark FROM k_detail d GROUP BY d.probid) v
+WHERE p.examid = @exam AND p.problemid = v.probid;";
+                    cmd.Parameters.AddWithValue("exam", examId);
+                    cmd.Parameters.AddWithValue("absent", (int)Enum.Enum_ExamState.ZXMakeup);
+                    cmd.ExecuteNonQuery();
+                    tran.Commit();
+                }
+            }
         }
     }
 

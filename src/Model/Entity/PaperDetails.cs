@@ -20,6 +20,7 @@ namespace BELDARIO.Exam.Model.Entity
         public int? Id { get; set; }
         public double? Difficulty { get; set; }
         public int? InnerIndex { get; set; }
+        public int? PaperID { get; set; }
         public bool? IsObject { get; set; }
         public string ObjectProbAnswer { get; set; }
         public int? ProblemId { get; set; }
