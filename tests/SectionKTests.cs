@@ -134,8 +134,65 @@ namespace Tests
 
         // ---------- K1 totals ----------
 
+        /// <summary>
+        /// A class exam sat through the business classes as the start's walk does (paper, class exam, opening, one student
+        /// answering problem 1 right, 2 wrong and 3 in words, handing in; the other absent), objectively marked.
+        /// </summary>
+        private static Sitting SatExam()
+        {
+            var s = NewSitting();
+            foreach (var name in new[] { "甲" + s.Tag, "乙" + s.Tag })
+            {
+                int id;
+                new StudentUserBLL(AdminId).Create(new StudentUser { RealName = name, PersonNumber = name, UserName = name, Password = "123456" }, out id);
+                s.Students.Add(id);
+            }
+            int fetched;
+            new StudentUserAndClassBindinfoBLL().FetchStudentFromStudentInfoLib(s.ClassId, s.Students, out fetched);
+            var papers = new PaperBLL(AdminId);
+            papers.CreatePaper("卷" + s.Tag, Enumerable.Range(0, 3).ToDictionary(i => s.Problems[i], i => FullMarks[i]), 0.5, 0);
+            DataList<Paper> found;
+            papers.Retrieve(new Filter_Paper { PaperName = "卷" + s.Tag }, 10, 1, out found);
+            var exams = new ExamBLL(AdminId);
+            var exam = new Exams
+            {
+                ExamName = "班考" + s.Tag, ExamMode = Enum_ExamMode.考试, PaperType = Enum_PaperType.统一卷,
+                UniPaper = new UniPaper { PapersCollection = found.data.rows.Single().Id.ToString(), IsRandomOrder = false },
+                ExamStartTime = DateTime.Now, ExamEndTime = DateTime.Now.AddHours(2), ExamTime = 60, MinTime = 0, LatestEnterTime = 30
+            };
+            exams.Create(exam, new[] { s.ClassId }, new List<int> { s.ClassId });
+            for (int i = 0; i < 600 && (exam.Id == null || exams.Retrieve(exam.Id.Value).ExamState == Enum_ExamState.创建中); i++)
+                System.Threading.Thread.Sleep(100);
+            s.ExamId = exam.Id.Value;
+            exams.OpenExam(s.ExamId);
+            var student = new ExamSessionBLL(s.Students[0]);
+            int session = student.GetCurrentStudetsExamSessionIDs().First();
+            student.StudentEnterExamSession(session, "127.0.0.1");
+            var sheets = new AnswerSheetBLL(s.Students[0]);
+            int sheet = sheets.RetrieveByExamSessionId(session).Id.Value;
+            DataList<AnswerSheetDetail> details;
+            sheets.RetrieveCurrentStudentPaperProblems(sheet, out details);
+            foreach (var d in details.data.rows)
+                sheets.Submit(sheet, d.InnerIndex.Value, new[] { d.ProbID == s.Problems[0] ? "A" : d.ProbID == s.Problems[1] ? "B" : "要点" });
+            sheets.HandIn(sheet);
+            new AnswerSheetDetailsBLL(AdminId).JudgeObjectieves(s.ExamId);
+            s.Sheets.Add(sheet);
+            return s;
+        }
+
         [Fact]
         public void K1_TotalsSumTheMarkedDetails()
+        {
+            var s = SatExam();
+            var bll = new AnswerSheetBLL(AdminId);
+            bll.CalculateTotalScore(s.ExamId);
+            var sheet = bll.RetrieveByExamIdAndUserId(s.ExamId, s.Students[0]);
+            Assert.Equal(new double?[] { 5, 5 }, new[] { sheet.ObjectiveScore, sheet.TotalScore }); // the subjective answer not yet marked
+            Assert.Equal(0, bll.RetrieveByExamIdAndUserId(s.ExamId, s.Students[1]).TotalScore);
+        }
+
+        [Fact]
+        public void K1_TotalsAddMarkedSubjectiveScores()
         {
             var s = NewSitting(new double[] { 5, 0, 7 }, new double[] { 5, 5, 10 });
             new AnswerSheetBLL(AdminId).CalculateTotalScore(s.ExamId);

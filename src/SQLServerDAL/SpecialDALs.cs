@@ -365,7 +365,7 @@ WHERE a.examid = @exam", conn))
         /// 知识点得分统计，结果写入 ScoreStatisticsResult（ScoreStaticsBLL.GetKpRate 按 ExamId、GroupID 读取）：按答题明细的知识点（KPId），
         /// 全考试一行（GroupID 为空），另每个组织一行（isCenter 时组织为答卷的学校，否则为答卷的班级）；groupId 不为空时只重算该组织的一行。
         /// flag 为 true 时缺考的答卷也计入（得分按 0），否则只计入已参加考试的答卷（ExamState 大于 ZXMakeup）。
-        /// KpTotalScore 为每份答卷中该知识点的分值，KpScoringAvg 为得分率（得分之和 / 分值之和），难、中、易（按题目难度与系统设置的
+        /// KpTotalScore 为每份答卷中该知识点的分值，KpScoringAvg 为得分率（得分之和 / 分值之和），难、中、易（按答题明细或试题的难度与系统设置的
         /// HardCoefficientKey、GeneralCoefficientKey，同 SystemSettingsBLL.GetDegreeEnum）和各题型（按题型的 InputType）的得分率同样计算，
         /// 没有这类题时为空；KpTypeScoring 为每份答卷在该知识点上的平均得分。
         /// </summary>
@@ -382,8 +382,10 @@ WITH k AS (
     SELECT COALESCE((SELECT CAST(cfgvalue AS double precision) FROM systemsettings WHERE cfgname = 'HardCoefficientKey' LIMIT 1), 0.3) AS hard,
            COALESCE((SELECT CAST(cfgvalue AS double precision) FROM systemsettings WHERE cfgname = 'GeneralCoefficientKey' LIMIT 1), 0.7) AS general),
 d AS (
-    SELECT d.kpid, d.answersheetid, " + group + @" AS groupid, COALESCE(d.score, 0) AS score, d.problemscore, d.difficulty, t.inputtype
+    SELECT d.kpid, d.answersheetid, " + group + @" AS groupid, COALESCE(d.score, 0) AS score, d.problemscore,
+        COALESCE(d.difficulty, p.difficulty) AS difficulty, t.inputtype
     FROM answersheetdetail d JOIN answersheet a ON a.id = d.answersheetid LEFT JOIN problemtype t ON t.id = d.problemtypeid
+    LEFT JOIN problem p ON p.id = d.probid
     WHERE d.examid = @exam AND d.kpid IS NOT NULL AND (@all OR a.examstate > @absent)),
 g AS (
     SELECT NULL::integer AS groupid, kpid, answersheetid, score, problemscore, difficulty, inputtype FROM d WHERE @group::integer IS NULL
@@ -453,7 +455,7 @@ FROM (SELECT i2.id, v.avarage, RANK() OVER (ORDER BY v.avarage DESC NULLS LAST) 
       WHERE i2.examid = @exam) r
 WHERE i.id = r.id;
 CREATE TEMP TABLE k_detail ON COMMIT DROP AS
-SELECT d.schoolid, d.kpid, d.probid, d.answersheetid, COALESCE(d.score, 0) AS score, d.problemscore
+SELECT s.schoolid, d.kpid, d.probid, d.answersheetid, COALESCE(d.score, 0) AS score, d.problemscore
 FROM answersheetdetail d JOIN k_sheet s ON s.id = d.answersheetid WHERE d.examid = @exam;
 INSERT INTO examkp (examid, schoolid, kpid)
 SELECT DISTINCT @exam, d.schoolid, d.kpid FROM k_detail d WHERE d.schoolid IS NOT NULL AND d.kpid IS NOT NULL
