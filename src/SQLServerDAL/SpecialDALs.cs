@@ -206,10 +206,10 @@ WHERE a.examid = @exam", conn))
             }
         }
 
-        /// <summary>按 Id 读取试卷，连同其试题明细（ProbsCollection，按 PaperID 从 PaperDetails 读出，按题号排序）</summary>
+        /// <summary>读取试卷，连同其试题明细（ProbsCollection，按 InnerIndex 排序）；不存在时为 null</summary>
         public new Paper FindBy(int id)
         {
-            var paper = base.FindBy(id);
+            Paper paper = base.FindBy(id);
             if (paper != null)
             {
                 var query = new Query();
