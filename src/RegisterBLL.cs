@@ -50,7 +50,7 @@ namespace BELDARIO.Exam.BLL
             comBll.Retrieve(school.Id.Value, out group);
             register.ParentOrgId = group.Parent_ID;
             //复制考生的照片
-            var imageRoot = GlobleVariable.RootPath + "Register/" + register.ExamId + "/";
+            var imageRoot = GlobleVariable.RootPath + "/Register/" + register.ExamId + "/";
             if (!Directory.Exists(imageRoot))
             { Directory.CreateDirectory(imageRoot); }
             System.Drawing.Image image = System.Drawing.Image.FromFile(imagePah);
@@ -121,7 +121,7 @@ namespace BELDARIO.Exam.BLL
             register.ParentOrgId = group.Parent_ID;
 
             //复制考生的照片
-            var imageRoot = GlobleVariable.RootPath + "Register/" + register.ExamId + "/";
+            var imageRoot = GlobleVariable.RootPath + "/Register/" + register.ExamId + "/";
             if (!Directory.Exists(imageRoot))
             { Directory.CreateDirectory(imageRoot); }
             System.Drawing.Image image = System.Drawing.Image.FromFile(imagePah);
@@ -350,8 +350,9 @@ namespace BELDARIO.Exam.BLL
             #region 进行过滤处理
             //考生照片所在文件夹
             var imageDir = GlobleVariable.RootPath + "/examStudentsPics/" + examId + "/";
+            Directory.CreateDirectory(imageDir);
             Filter_Register filter = new Filter_Register { ParentOrgId = orgId };
-            var haved = dal.FindBy(filter.ConvertToQuery(), new string[] { "Id", "IDCardNO" }).ToList();//查找此组织内已有的身份证号
+            var haved = dal.FindBy(filter.ConvertToQuery(), new string[] { "Id", "IDCard" }).ToList();//查找此组织内已有的身份证号
 
             List<Model.Entity.Register> realSave = new List<Model.Entity.Register>();
             foreach (var item in registers)
@@ -366,6 +367,7 @@ namespace BELDARIO.Exam.BLL
                         System.IO.File.Copy(photoDir + "/" + item.Image, desImage, true);
                     }
                     catch { continue; }
+                    item.ExamId = examId;
                     realSave.Add(item);
                     haved.Add(item);//防止excel中重复
                 }
@@ -401,8 +403,9 @@ namespace BELDARIO.Exam.BLL
             #region 进行过滤处理
             //考生照片所在文件夹
             var imageDir = GlobleVariable.RootPath + "/examStudentsPics/" + examId + "/";
+            Directory.CreateDirectory(imageDir);
             Filter_Register filter = new Filter_Register { ParentOrgId = company.Id };
-            var haved = dal.FindBy(filter.ConvertToQuery(), new string[] { "Id", "IDCardNO" }).ToList();//查找此组织内已有的身份证号
+            var haved = dal.FindBy(filter.ConvertToQuery(), new string[] { "Id", "IDCard" }).ToList();//查找此组织内已有的身份证号
 
             List<Model.Entity.Register> realSave = new List<Model.Entity.Register>();
             foreach (var item in registers)
@@ -417,6 +420,7 @@ namespace BELDARIO.Exam.BLL
                         System.IO.File.Copy(photoDir + "/" + item.Image, desImage, true);
                     }
                     catch { continue; }
+                    item.ExamId = examId;
                     realSave.Add(item);
                     haved.Add(item);//防止excel中重复
                 }
@@ -486,7 +490,7 @@ namespace BELDARIO.Exam.BLL
                 {
                     throw new ApplicationException("第" + rowNumber + "行所对应单位不在本人行管辖范围内");
                 }
-                r.OrgCode = cell.StringCellValue.Trim().Replace(" ", "").Replace("　", "");
+                r.OrgCode = allGroups.First(item => item.Id == companyId).Code;
                 r.ParentOrgId = orgId;
             }
             else

@@ -290,6 +290,7 @@ namespace Tests
             var schools = all.Where(g => g.Parent_ID == created.Id).ToList();
             Assert.Equal(new[] { s1, s2 }.OrderBy(n => n), schools.Select(g => g.Name).OrderBy(n => n));
             Assert.Equal(Xicheng, schools.Single(g => g.Name == s2).AreaCode);
+            Assert.All(schools, g => Assert.Equal("联系人|010|1", g.Contact + "|" + g.Phone + "|" + g.QQ));
             Assert.Equal(s1, new SchoolBLL().RetrieveByCode(c1).Name);
         }
 

@@ -160,11 +160,11 @@ namespace BELDARIO.Exam.BLL.OtherComponents
                         ticketProvides,
                         school,
                         nameAndIds[name],
-                        holderAddr,
-                        holderProvideCode,
-                        holderCityCode,
-                        holderAreaCode,
-                        holderMobile);
+                        contact,
+                        phone,
+                        holderMobile,
+                        email,
+                        qq);
                 }
                 catch (Exception)
                 {
@@ -212,9 +212,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
         }
 
         /// <summary>
-        /// Import passes column 9 as code and columns 11 to 15 in the contact, phone, mobile, email
-        /// and qq positions. Contact therefore receives the holder address, and Phone receives
-        /// holderProvideCode.
+        /// Import passes column 9 as code, the row's contact columns and the holder's mobile (column 15).
         /// </summary>
         private void CreateSchool(string areaCode, string code, string name, int parentId, string contact, string phone, string mobile, string email, string qq)
         {
