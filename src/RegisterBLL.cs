@@ -394,7 +394,7 @@ namespace BELDARIO.Exam.BLL
                     for (int j = 1; j <= sheet.LastRowNum; j++)
                     {
                         IRow row = sheet.GetRow(j);
-                        registers.Add(CheckImportRegisterRow(row, j, new[] { company }, company.Id.Value, photoDir, true));//每一行检车会返回考生注册对象
+                        registers.Add(CheckImportRegisterRow(row, j, new[] { company }, company.Parent_ID.Value, photoDir, true));//每一行检车会返回考生注册对象
                     }
                 }
             }
@@ -404,7 +404,7 @@ namespace BELDARIO.Exam.BLL
             //考生照片所在文件夹
             var imageDir = GlobleVariable.RootPath + "/examStudentsPics/" + examId + "/";
             Directory.CreateDirectory(imageDir);
-            Filter_Register filter = new Filter_Register { ParentOrgId = company.Id };
+            Filter_Register filter = new Filter_Register { ParentOrgId = company.Parent_ID };
             var haved = dal.FindBy(filter.ConvertToQuery(), new string[] { "Id", "IDCard" }).ToList();//查找此组织内已有的身份证号
 
             List<Model.Entity.Register> realSave = new List<Model.Entity.Register>();

@@ -175,10 +175,10 @@ namespace Tests
             bll.ImportRegisters(exam, unit.Parent_ID.Value, file, photos);
             Assert.Single(bll.Retrieve(unit.Code, exam, null));
 
-            // A unit's own sheet has no unit column: every row is the unit's.
-            var own = new object[] { "考生", b, "男", "r@mail.example" };
-            bll.CompanyImportRegisters(exam, school, Xlsx(Header, own), photos);
-            bll.CompanyImportRegisters(exam, school, Xlsx(Header, own), photos);
+            // A unit's own sheet has no unit column: every row is the unit's; a is there already.
+            var own = Xlsx(Header, new object[] { "考生", b, "男", "r@mail.example" }, new object[] { "考生", a, "男", "r@mail.example" });
+            bll.CompanyImportRegisters(exam, school, own, photos);
+            bll.CompanyImportRegisters(exam, school, own, photos);
             Assert.Equal(new[] { a, b }, bll.Retrieve(school, exam, null).Select(r => r.IDCard).OrderBy(s => s));
         }
 
