@@ -710,7 +710,7 @@ CREATE TABLE kp (
     kpcode text,
     kpname text,
     parentkpid integer,
-    state integer
+    state integer DEFAULT 0
 );
 
 -- UserLogDAL -> Log
@@ -930,12 +930,12 @@ CREATE TABLE problem (
     wrongcount integer
 );
 
--- Prob_KPDAL -> Prob_KP (view): one row per problem and knowledge point, the problem's id as Id (Prob_KPBLL
--- filters ID by the problem id), its knowledge points from the comma-separated KPIDs.
+-- Prob_KPDAL -> Prob_KP: a view, one row per problem and knowledge point of its KPIDs ("3,5"); Id is the problem's id
 CREATE VIEW prob_kp AS
-SELECT p.id, p.difficulty, k.kpid, p.probtypeid AS problemtypeid, p.state
-FROM problem p
-CROSS JOIN LATERAL (SELECT x::integer AS kpid FROM unnest(string_to_array(p.kpids, ',')) AS x WHERE x ~ '^[0-9]+$') k;
+SELECT p.id, p.difficulty, CASE WHEN btrim(k.kpid) ~ '^-?[0-9]+$' THEN btrim(k.kpid)::integer END AS kpid,
+    p.probtypeid AS problemtypeid, p.state
+FROM problem p CROSS JOIN LATERAL regexp_split_to_table(p.kpids, ',') AS k(kpid)
+WHERE btrim(k.kpid) ~ '^-?[0-9]+$';
 
 -- ProblemAttachDAL -> ProblemAttach
 CREATE TABLE problemattach (
@@ -974,7 +974,8 @@ CREATE TABLE problemtype (
     defaultjudgetype integer,
     inputtype integer,
     name text,
-    rateofproblemtype double precision
+    rateofproblemtype double precision,
+    state integer DEFAULT 0
 );
 
 -- RegisterDAL -> Register
