@@ -558,9 +558,9 @@ namespace BELDARIO.Exam.BLL
             }
             if (pass)
             {
-                // Only the first id in the array has its questions copied into the general
-                // question bank.
-                CopyPaperProblemsToNonPaperProblems(papers[0].Id.Value);
+                // Every audited paper has its questions copied into the general question bank.
+                foreach (Paper paper in papers)
+                    CopyPaperProblemsToNonPaperProblems(paper.Id.Value);
             }
             return Enum_Result.操作成功;
         }
@@ -874,7 +874,7 @@ namespace BELDARIO.Exam.BLL
         public Enum_Result RetrieveProblemsInPaper(int paperId, int innerIndex, out PaperDetails paperDetail)
         {
             DataAdapter.DataList<PaperDetails> result;
-            Enum_Result resultEnum = RetrieveProblemsInPaper(paperId, innerIndex, 1, out result);
+            Enum_Result resultEnum = RetrieveProblemsInPaper(paperId, innerIndex, innerIndex, out result);
             // An index past the last question yields null rather than an exception.
             paperDetail = result.data.rows.Count == 0 ? null : result.data.rows[0];
             return resultEnum;

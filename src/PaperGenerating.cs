@@ -719,7 +719,7 @@ namespace BELDARIO.Exam.BLL
             Range<double> diff;
             
             // 判断原题所在的难度区间
-            if (oldProb.Difficulty <= System.Convert.ToDouble(easy.Max)) diff = easy;
+            if (oldProb.Difficulty >= System.Convert.ToDouble(easy.Min)) diff = easy;
             else if (oldProb.Difficulty >= System.Convert.ToDouble(general.Min) && oldProb.Difficulty <= System.Convert.ToDouble(general.Max))
                 diff = general;
             else diff = hard;
@@ -955,11 +955,11 @@ namespace BELDARIO.Exam.BLL
             diff_value_error = new List<Difficulty_Value_Error>();
             int hardScore=0, easyScore=0, generalScore=0, errorScore_Every;
             // 易题
-            paper.FindAll(prob => prob.Difficulty <= Convert.ToDouble(easy.Max)).ForEach(prob => easyScore += (int)prob.Score);
+            paper.FindAll(prob => prob.Difficulty >= Convert.ToDouble(easy.Min)).ForEach(prob => easyScore += (int)prob.Score);
             // 中等难度题
             paper.FindAll(prob => prob.Difficulty <= Convert.ToDouble(general.Max) && prob.Difficulty >= Convert.ToDouble(general.Min)).ForEach(prob => generalScore += (int)prob.Score);
             // 难题
-            paper.FindAll(prob => prob.Difficulty >= Convert.ToDouble(hard.Min)).ForEach(prob => hardScore += (int)prob.Score);
+            paper.FindAll(prob => prob.Difficulty <= Convert.ToDouble(hard.Max)).ForEach(prob => hardScore += (int)prob.Score);
             
             // 计算全局偏移值
             errorScore_Every = hardScore - difficultyProportion.HardCount >= 0 ? hardScore - difficultyProportion.HardCount : 0;

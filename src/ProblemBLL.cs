@@ -165,10 +165,11 @@ namespace BELDARIO.Exam.BLL
                 finally
                 {
                     // Success leaves the import in Processing, which means staged and waiting for
-                    // the user to confirm or cancel. It is not Ended.
+                    // the user to confirm or cancel. It is not Ended. A paper keeps the state
+                    // ImportPaperToDB gave it, in which RetrieveImportedPapers finds it.
                     if (exMessage == "")
                     {
-                        ImportInfoBLL.Update(queueItem.ImportInfoId, Enum_ImportResult.Processing, "");//更新导入结果为“正在获取结果”
+                        ImportInfoBLL.Update(queueItem.ImportInfoId, queueItem.IsPaper ? Enum_ImportResult.预审_已提交教师卷 : Enum_ImportResult.Processing, "");//更新导入结果为“正在获取结果”
                     }
                     else
                     {

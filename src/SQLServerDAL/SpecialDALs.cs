@@ -205,16 +205,32 @@ WHERE a.examid = @exam", conn))
                 return id;
             }
         }
+
+        /// <summary>读取试卷，连同其试题明细（ProbsCollection，按 InnerIndex 排序）；不存在时为 null</summary>
+        public new Paper FindBy(int id)
+        {
+            Paper paper = base.FindBy(id);
+            if (paper != null)
+            {
+                var query = new Query();
+                query.AddAndCriterion(new Criterion("PaperID", CriterionOperator.Equal, id));
+                query.AddOrderByClause(new OrderByClause("InnerIndex", true));
+                paper.ProbsCollection = new PaperDetailsDAL().FindBy(query);
+            }
+            return paper;
+        }
     }
 
     public class ProblemDAL : BaseDAL<Problem>
     {
-        /// <summary>按条件读取试题；withDetail 时试题行中没有的内容与附件从 ProblemContent、ProblemAttach 中补上</summary>
+        /// <summary>按条件读取试题；withDetail 时试题行中没有的题型名称、内容与附件从 ProblemType、ProblemContent、ProblemAttach 中补上</summary>
         public List<Problem> FindBy(Query query, bool withDetail)
         {
             var problems = FindBy(query);
             if (!withDetail)
                 return problems;
+            foreach (var problem in problems.Where(p => p.ProbTypeName == null && p.ProbTypeID != null))
+                problem.ProbTypeName = new ProblemTypeDAL().FindBy(problem.ProbTypeID.Value)?.Name;
             foreach (var problem in problems.Where(p => p.Id != null && (p.ProContent == null || p.AttachData == null)))
             {
                 if (problem.ProContent == null)
