@@ -26,9 +26,9 @@ namespace BELDARIO.Exam.BLL
         private void DBInfoInit()
         {
             var items = new List<String>(connectionString.ToLower().Split(';'));
-            this.dataSource = items.Find(item => item.Replace(" ", "").StartsWith("datasource")).Split('=')[1];
-            this.database   = items.Find(item => item.Replace(" ", "").StartsWith("initialcatalog")).Split('=')[1];
-            this.username = items.Find(item => item.Replace(" ", "").StartsWith("userid")).Split('=')[1];
+            this.dataSource = items.Find(item => item.Replace(" ", "").StartsWith("datasource") || item.StartsWith("host")).Split('=')[1];
+            this.database   = items.Find(item => item.Replace(" ", "").StartsWith("initialcatalog") || item.StartsWith("database")).Split('=')[1];
+            this.username = items.Find(item => item.Replace(" ", "").StartsWith("userid") || item.StartsWith("username")).Split('=')[1];
             this.password = items.Find(item => item.Replace(" ", "").StartsWith("password")).Split('=')[1];
             this.author = currentUserName;
         }

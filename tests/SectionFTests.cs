@@ -535,5 +535,23 @@ namespace Tests
             Assert.Contains("3、" + t3, text);
             Assert.Contains("二、" + new ProblemTypeBLL().RetrieveById(b).Name + " (每题5分，共1题)", text);
         }
+
+        [Fact]
+        public void EditableExportZipsTheDocumentWithItsPictureFolder()
+        {
+            int user = Teacher(), type = ProbType(), kp = Kp(U());
+            int id = Compose(user, "导出卷" + U(), Prob(user, type, kp));
+            string dir = ImportDir(), file = Path.Combine(dir, "edit.doc"), unpacked = Path.Combine(dir, "unpacked");
+            // What the vendor converter leaves for a paper with pictures: the document and its picture folder beside it.
+            Directory.CreateDirectory(Path.Combine(dir, "edit"));
+            File.WriteAllText(file, "doc");
+            File.WriteAllText(Path.Combine(dir, "edit", "p1.png"), "png");
+
+            new PaperBLL(user).ConvertToWord(id, ref file, dir, wordFormat: WordProcess.WordFormat.Edit);
+            Assert.Equal(Path.Combine(dir, "edit.zip"), file);
+            Compressor.ExtractFile(file, unpacked);
+            Assert.Equal("doc", File.ReadAllText(Path.Combine(unpacked, "edit.doc")));
+            Assert.Equal("png", File.ReadAllText(Path.Combine(unpacked, "edit", "p1.png")));
+        }
     }
 }
