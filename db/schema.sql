@@ -907,15 +907,6 @@ CREATE TABLE problemtype (
     state integer DEFAULT 0
 );
 
--- PaperProblemDAL -> PaperProblem (view): the bank problems paper generation draws from (PaperGenerating), one row
--- per problem and knowledge point; audited (state 0) problems of the bank only, not the copies a fixed paper owns.
--- ItemType is the problem type (Filter_PaperProblem.ItemType).
-CREATE VIEW paperproblem AS
-SELECT p.id, p.id AS problemid, p.probtypeid AS problemtypeid, p.probtypeid AS itemtype, k.kpid, p.difficulty,
-    t.defaultjudgetype, p.answer AS objectanswer, p.score::double precision AS score
-FROM problem p JOIN prob_kp k ON k.id = p.id LEFT JOIN problemtype t ON t.id = p.probtypeid
-WHERE p.paperid IS NULL AND p.state = 0;
-
 -- RegisterDAL -> Register
 CREATE TABLE register (
     id serial PRIMARY KEY,

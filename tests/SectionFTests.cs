@@ -514,6 +514,18 @@ namespace Tests
 
         // ---------- F9 export a paper to Word ----------
 
+        /// <summary>
+        /// The export's HttpUtility makes Mono's System.Web put its web configuration system in place, which in the
+        /// test domain does not read Tests.dll.config; the client one is put back so later tests still read App.config.
+        /// </summary>
+        private static void KeepingAppConfig(Action action)
+        {
+            var field = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object saved = field?.GetValue(null);
+            try { action(); }
+            finally { field?.SetValue(null, saved); }
+        }
+
         [Fact]
         public void F9_PaperIsExportedToWord()
         {
@@ -525,7 +537,7 @@ namespace Tests
             Directory.CreateDirectory(dir);
             string file = Path.Combine(dir, "paper.docx");
 
-            new PaperBLL(user).ConvertToWord(id, ref file, dir);
+            KeepingAppConfig(() => new PaperBLL(user).ConvertToWord(id, ref file, dir));
             string text;
             using (var doc = Novacode.DocX.Load(file))
                 text = string.Join("\n", doc.Paragraphs.Select(p => p.Text));
