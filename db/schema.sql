@@ -774,8 +774,9 @@ CREATE TABLE paperdetails (
     probtypeid integer
 );
 
--- PaperParamDAL -> PaperParamBasic
-CREATE TABLE paperparambasic (
+-- PaperParamDAL -> PaperParamBasic: the schemes are kept in PaperParam, read and written through the view
+-- PaperParamBasic (below), which adds the author's name the scheme list sorts by (PaperParamBLL.GetSortOrder).
+CREATE TABLE paperparam (
     id serial PRIMARY KEY,
     authorid integer,
     createdtime timestamp,
@@ -1222,6 +1223,11 @@ FROM problem p
 LEFT JOIN prob_kp k ON k.id = p.id
 LEFT JOIN problemtype t ON t.id = p.probtypeid
 WHERE p.state = 0;
+
+-- View PaperParamBasic (PaperParamDAL): the schemes of PaperParam with their author's real name (AuthorName).
+CREATE VIEW paperparambasic AS
+SELECT p.*, (SELECT u.realname FROM userinfo u WHERE u.id = p.authorid) AS authorname
+FROM paperparam p;
 
 -- View Role (UserBLL role checks and names): the roles kept in RoleInfos.
 CREATE VIEW role AS

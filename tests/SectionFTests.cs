@@ -19,9 +19,9 @@ namespace Tests
         private static string U() => Guid.NewGuid().ToString("N").Substring(0, 10);
 
         /// <summary>A teacher to act as the current user (author, auditor, importer).</summary>
-        private static int Teacher()
+        private static int Teacher(string realName = null)
         {
-            var t = new TeacherUser { UserName = "t" + U(), RealName = "教师" + U(), Type = Enum_UserType.Teacher, PersonNumber = U() };
+            var t = new TeacherUser { UserName = "t" + U(), RealName = realName ?? "教师" + U(), Type = Enum_UserType.Teacher, PersonNumber = U() };
             new TeacherUserBLL().Create(t);
             return t.Id.Value;
         }
@@ -233,6 +233,11 @@ namespace Tests
             bll.RetrieveBrief(new Filter_PaperParam { Name = name }, 10, 1, PaperParamBLL.SortOrder.CreatedTimeDesc, out DataList<PaperParamBasic> list);
             Assert.Equal(new[] { id }, list.data.rows.Select(p => p.Id.Value));
             Assert.Throws<Framework.Model.PropertyException>(() => bll.Create(NormalScheme(name, type, kp, 1, 0, 0), out int _));
+            new PaperParamBLL(Teacher("A" + U())).Create(NormalScheme("方案" + U(), type, kp, 1, 0, 0), out int byA);
+            new PaperParamBLL(Teacher("B" + U())).Create(NormalScheme("方案" + U(), type, kp, 1, 0, 0), out int byB);
+            bll.RetrieveBrief(new Filter_PaperParam(), 1000, 1, PaperParamBLL.SortOrder.AuthorDesc, out list);
+            var ids = list.data.rows.Select(p => p.Id.Value).ToList();
+            Assert.InRange(ids.IndexOf(byB), 0, ids.IndexOf(byA) - 1);
 
             brief.Name = name + "改";
             bll.Update(brief, out int same);
