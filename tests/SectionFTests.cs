@@ -152,15 +152,17 @@ namespace Tests
         }
 
         [Fact]
-        public void ChangingAProblemOfAUsedPaperEditsACopy()
+        public void ChangeRefusesFixedPapersAndProblemsAlreadyInAndEditsACopyOfAUsedPaper()
         {
             int user = Teacher(), a = ProbType(), kp = Kp(U());
             int a1 = Prob(user, a, kp), a2 = Prob(user, a, kp), a3 = Prob(user, a, kp);
+            int fixedId = FixedPaper(user, "套卷" + U(), a, kp, 1);
+            var bll = new PaperBLL(user);
+            Assert.Throws<ApplicationException>(() => bll.ChangeProb(ref fixedId, new PaperBLL.ProblemChangeContainer { ProblemIndex = 1, NewProblemId = a3 }));
+
             string name = "组卷" + U();
             int id = Compose(user, name, a1, a2);
             new UniPaperSolutionBLL(user).Create(new UniPaper { PapersCollection = id.ToString(), IsRandomOrder = false }, out int _);
-            var bll = new PaperBLL(user);
-
             Assert.Throws<ApplicationException>(() => bll.ChangeProb(ref id, new PaperBLL.ProblemChangeContainer { ProblemIndex = 1, NewProblemId = a2 }));
             int copy = id;
             bll.ChangeProb(ref copy, new PaperBLL.ProblemChangeContainer { ProblemIndex = 1, NewProblemId = a3 });
@@ -170,14 +172,6 @@ namespace Tests
             Assert.Equal(Enum_State.Deleted, Paper(id).State);
             Assert.Equal(name, Paper(copy).PaperName);
             Assert.Equal(0, Paper(copy).UsedTimes);
-        }
-
-        [Fact]
-        public void FixedPaperProblemsCannotBeChanged()
-        {
-            int user = Teacher(), type = ProbType(), kp = Kp(U());
-            int id = FixedPaper(user, "套卷" + U(), type, kp, 1);
-            Assert.Throws<ApplicationException>(() => new PaperBLL(user).ChangeProb(ref id, new PaperBLL.ProblemChangeContainer { ProblemIndex = 1, NewProblemId = Prob(user, type, kp) }));
         }
 
         // ---------- F3 audit fixed papers ----------
@@ -310,7 +304,7 @@ namespace Tests
             Assert.Equal(1, used.UsedTimes);
             Assert.Throws<DuplicateException>(() => new PaperBLL(user).CreatePaper(scheme, name + "(卷1)", 1, out ids));
 
-            // A used scheme goes to the recycle bin and leaves the list.
+            // A used scheme goes to the recycle bin.
             schemes.Delete(scheme);
             schemes.RetrieveBrief(scheme, out used);
             Assert.Equal(Enum_State.InRecycleBin, used.State);
