@@ -1412,22 +1412,20 @@ namespace BELDARIO.Exam.BLL
 
         public Enum_Result RetrieveSimilarProblem(int paperId, int problemId, out DataList<Problem> result)
         {
-            // pageNum of int.MaxValue with 1 row per page makes the start row overflow. The
-            // argument order here is rowsPerPage 1 and pageNum int.MaxValue.
-            return RetrieveSimilarProblem(paperId, problemId, 1, int.MaxValue, out result);
+            return RetrieveSimilarProblem(paperId, problemId, int.MaxValue, 1, out result);
         }
 
         public Enum_Result RetrieveSimilarProblem(int paperId, int problemId, int rowsPerPage, int pageNum, int kpId, Enum_HardDegree hardDegree, out DataList<Problem> result)
         {
             Filter_Problem filter = new Filter_Problem();
             filter.KpId = kpId;
-            filter.Difficulty = hardDegree;
+            filter.DifficultyOfDouble = SystemSettingsBLL.GetDegree(hardDegree);
             return RetrieveSimilarProblem(filter, paperId, problemId, rowsPerPage, pageNum, out result);
         }
 
         public Enum_Result RetrieveSimilarProblem(int paperId, int problemId, Enum_HardDegree hardDegree, int kpId, out DataList<Problem> result)
         {
-            return RetrieveSimilarProblem(paperId, problemId, 1, int.MaxValue, kpId, hardDegree, out result);
+            return RetrieveSimilarProblem(paperId, problemId, int.MaxValue, 1, kpId, hardDegree, out result);
         }
 
 

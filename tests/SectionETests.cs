@@ -146,6 +146,18 @@ namespace Tests
             Assert.Equal(1, similar.ShortestEditDistance);
             Assert.Equal(bll.GetProblemFingerPrintCode("（甲） 乙_丙"), bll.GetProblemFingerPrintCode("(甲)乙丙"));
             Assert.Throws<DuplicateException>(() => bll.Create(NewProblem(type, kp, "下列哪个选项是正确的答案 " + code)));
+
+            // Replacements for a paper's problem: audited, not in the paper, of the knowledge point and difficulty band.
+            int same = bll.Create(NewProblem(type, kp, "同类" + code), Enum_State.Audited), easy = bll.Create(NewProblem(type, kp, "容易" + code, 0.9), Enum_State.Audited);
+            string paperName = "卷" + code;
+            new PaperBLL(bll.CurrentUserId).CreatePaper(paperName, new Dictionary<int, double> { { id, 5 } }, 0.5, 0.2);
+            new PaperBLL().Retrieve(new Filter_Paper { PaperName = paperName }, 10, 1, out DataList<Paper> papers);
+            int paper = papers.data.rows.Single().Id.Value;
+            bll.RetrieveSimilarProblem(paper, id, Enum_HardDegree.GENERAL, kp, out DataList<Problem> found);
+            Assert.Equal(new[] { same }, found.data.rows.Select(p => p.Id.Value));
+            bll.RetrieveSimilarProblem(paper, id, out found);
+            Assert.Contains(easy, found.data.rows.Select(p => p.Id.Value));
+            Assert.DoesNotContain(id, found.data.rows.Select(p => p.Id.Value));
         }
 
         // ---------- E4 statistics ----------
