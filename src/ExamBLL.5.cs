@@ -581,6 +581,7 @@ namespace BELDARIO.Exam.BLL
                     DeletePhysically(oldExam.Id.Value);
                     exam.UseExistRoom = oldExam.UseExistRoom;
                     exam.CreatedTime = oldExam.CreatedTime;
+                    exam.ExamState = Enum_ExamState.Creating;
                     exam.Id = examDAL.Add(exam, true);
                     newId = exam.Id.Value;
                     success = true;

@@ -320,10 +320,10 @@ namespace BELDARIO.Exam.BLL
                     ye.ErrorLogId =
                         this.WriteLog(Enum_AllOperaion.ExamManagement_CreateBatch,
                             "创建班级考试【" + exam.ExamName + "】出错：" + err.Message);
-                    examDAL.Save(ye);
                     ExamStudentBLL examStudentBLL = new ExamStudentBLL();
                     // Enrolled students are removed so a failed exam leaves no students attached.
                     examStudentBLL.DeleteExamStudents(examId);
+                    examDAL.Save(ye);
                 }
                 catch
                 {
