@@ -503,17 +503,22 @@ namespace Tests
         // ---- A11 mail ---------------------------------------------------------------------
 
         /// <summary>
-        /// A one-message SMTP listener on 127.0.0.1. SmtpClient takes its port from the
-        /// system.net/mailSettings/smtp setting when the code sets none; that setting is pointed here.
+        /// An SMTP listener on 127.0.0.1 for the given number of messages (one a connection; the last
+        /// one's parts in User, MailFrom, RcptTo, Data, every message's data in Messages). SmtpClient
+        /// takes its port from the system.net/mailSettings/smtp setting when the code sets none; that
+        /// setting is pointed here.
         /// </summary>
-        private sealed class SmtpListener
+        internal sealed class SmtpListener
         {
             private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             private readonly Thread thread;
+            private readonly int messages;
             public string User, MailFrom, RcptTo, Data;
+            public readonly List<string> Messages = new List<string>();
 
-            public SmtpListener()
+            public SmtpListener(int messages = 1)
             {
+                this.messages = messages;
                 listener.Start();
                 ((SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp")).Network.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 thread = new Thread(Serve) { IsBackground = true };
@@ -522,6 +527,7 @@ namespace Tests
 
             private void Serve()
             {
+                for (int n = 0; n < messages; n++)
                 using (var client = listener.AcceptTcpClient())
                 {
                     var stream = client.GetStream();
@@ -553,6 +559,7 @@ namespace Tests
                                 data.Append(line).Append("\n");
                             }
                             Data = data.ToString();
+                            lock (Messages) Messages.Add(Data);
                             writer.WriteLine("250 queued");
                         }
                         else if (line == "QUIT")
@@ -571,11 +578,11 @@ namespace Tests
                 listener.Stop();
             }
 
-            public void Wait() => Assert.True(thread.Join(10000), "no message reached the listener");
+            public void Wait(int seconds = 10) => Assert.True(thread.Join(seconds * 1000), "no message reached the listener");
         }
 
         /// <summary>Quoted-printable (and RFC 2047 Q-words) to text in the given charset.</summary>
-        private static string FromQuotedPrintable(string text, string charset)
+        internal static string FromQuotedPrintable(string text, string charset)
         {
             var bytes = new List<byte>();
             text = text.Replace("=\n", "");

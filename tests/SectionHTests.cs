@@ -32,18 +32,18 @@ namespace Tests
     [Collection("started")]
     public class SectionHTests
     {
-        const string Dongcheng = "110101";
+        internal const string Dongcheng = "110101";
 
-        static string U() => Guid.NewGuid().ToString("N").Substring(0, 8);
+        internal static string U() => Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        static int NewUser()
+        internal static int NewUser()
         {
             int id;
             new TeacherUserBLL().Create(new TeacherUser { UserName = "h" + U(), RealName = "考务", Type = Enum_UserType.Teacher, Password = "x", PersonNumber = "P" + U() }, out id);
             return id;
         }
 
-        static int NewOrg()
+        internal static int NewOrg()
         {
             int id;
             new ComGroupBLL().Create(new ComGroup<ComOrganization>
@@ -55,7 +55,7 @@ namespace Tests
         }
 
         /// <summary>A school under a new organisation, with one computer room per given size.</summary>
-        static int NewSchool(params int[] computers)
+        internal static int NewSchool(params int[] computers)
         {
             int school = new SchoolBLL().CreateSchool(Dongcheng, "S" + U(), "学校" + U(), NewOrg());
             int n = 1;
@@ -64,10 +64,10 @@ namespace Tests
             return school;
         }
 
-        static ExamBLL Bll(int user) => new ExamBLL(user);
+        internal static ExamBLL Bll(int user) => new ExamBLL(user);
 
         /// <summary>A big exam from 8:00 to 18:00 tomorrow, 60 minutes a session.</summary>
-        static int NewExam(int user, Enum_ArrangeMentMode mode = Enum_ArrangeMentMode.自由编排, bool registerOpen = true)
+        internal static int NewExam(int user, Enum_ArrangeMentMode mode = Enum_ArrangeMentMode.自由编排, bool registerOpen = true)
         {
             DateTime day = DateTime.Today.AddDays(1);
             return Bll(user).CreateBasicInfo(new Exams
@@ -77,7 +77,7 @@ namespace Tests
             }, registerOpen);
         }
 
-        static int NewCenter(int exam, int school, string code = null)
+        internal static int NewCenter(int exam, int school, string code = null)
         {
             int id;
             Assert.Equal(Enum_Result.Success, new ExamCenterBLL().CreateExamCenter(new ExamCenter { ExamId = exam, SchoolId = school, Code = code ?? "C" + U() }, out id));
@@ -102,7 +102,7 @@ namespace Tests
         }
 
         /// <summary>n examinees of the school in the exam, each a student user of its own.</summary>
-        static List<int> AddStudents(int exam, int school, int n)
+        internal static List<int> AddStudents(int exam, int school, int n)
         {
             var rows = new List<ExamStudent>();
             for (int i = 0; i < n; i++)
@@ -116,12 +116,12 @@ namespace Tests
             return rows.Select(r => r.UserID.Value).ToList();
         }
 
-        static BigCenter Bind(int centre, params (int school, int count)[] schools) =>
+        internal static BigCenter Bind(int centre, params (int school, int count)[] schools) =>
             new BigCenter { ID = centre, ExamSchools = schools.Select(x => new BigSchool { SchoolID = x.school, StudentsCount = x.count }).ToList() };
 
 
         /// <summary>A quick paper scheme of 100 points, as the exam's paper solution.</summary>
-        static int NewScheme(int user)
+        internal static int NewScheme(int user)
         {
             int id;
             new PaperParamBLL(user).Create(new PaperParam<PaperParam_Quick>
@@ -136,7 +136,7 @@ namespace Tests
         /// A big exam with one centre (rooms of the given sizes) bound to a school of n1 and one of n2
         /// examinees, with the session times the arrangement needs.
         /// </summary>
-        static (int exam, int centre, List<int> students) Ready(int user, Enum_ArrangeMentMode mode, int[] rooms, int n1, int n2)
+        internal static (int exam, int centre, List<int> students) Ready(int user, Enum_ArrangeMentMode mode, int[] rooms, int n1, int n2)
         {
             DateTime day = DateTime.Today.AddDays(1);
             var bll = Bll(user);
@@ -154,7 +154,7 @@ namespace Tests
             return (exam, centre, students);
         }
 
-        static void Wait(AsyncResult result)
+        internal static void Wait(AsyncResult result)
         {
             for (int i = 0; i < 600 && !result.IsCompleted; i++)
                 Thread.Sleep(100);
@@ -162,14 +162,14 @@ namespace Tests
             Assert.Null(result.Errors);
         }
 
-        static (int exam, int centre, List<int> students) Arranged(int user, Enum_ArrangeMentMode mode = Enum_ArrangeMentMode.自由编排, int[] rooms = null, int n1 = 4, int n2 = 3)
+        internal static (int exam, int centre, List<int> students) Arranged(int user, Enum_ArrangeMentMode mode = Enum_ArrangeMentMode.自由编排, int[] rooms = null, int n1 = 4, int n2 = 3)
         {
             var x = Ready(user, mode, rooms ?? new[] { 3, 2 }, n1, n2);
             Wait(Bll(user).AutoArrangeStudents(x.exam));
             return x;
         }
 
-        static Exams ExamRow(int exam) => new ExamBLL().RetrieveExamById(exam);
+        internal static Exams ExamRow(int exam) => new ExamBLL().RetrieveExamById(exam);
 
         #region H1 basic setup
 
@@ -343,7 +343,7 @@ namespace Tests
 
         #region H5 import centres and rooms from Excel
 
-        static string TempDir()
+        internal static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "section-h-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -351,7 +351,7 @@ namespace Tests
         }
 
         /// <summary>An .xlsx sheet of the given rows (numbers stay numeric cells, null leaves a cell out).</summary>
-        static string Xlsx(params object[][] rows)
+        internal static string Xlsx(params object[][] rows)
         {
             var book = new XSSFWorkbook();
             var sheet = book.CreateSheet("Sheet1");
@@ -596,7 +596,7 @@ namespace Tests
         #region H8 publish and test cards
 
         /// <summary>Serves a small test-card page at CurrentUrl (127.0.0.1:8089) and records the queries asked.</summary>
-        sealed class CardPage : IDisposable
+        internal sealed class CardPage : IDisposable
         {
             readonly HttpListener listener = new HttpListener();
             public readonly List<string> Queries = new List<string>();
@@ -626,7 +626,7 @@ namespace Tests
             public void Dispose() => listener.Close();
         }
 
-        static string CardDir(int exam) => Path.Combine(GlobleVariable.RootPath, "testcards", exam.ToString());
+        internal static string CardDir(int exam) => Path.Combine(GlobleVariable.RootPath, "testcards", exam.ToString());
 
         [Fact]
         public void H8_PublishBuildsATestCardPerExaminee()

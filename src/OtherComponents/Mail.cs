@@ -83,6 +83,8 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             }
             finally
             {
+                // Mono's MailMessage.Dispose leaves the attachments (and their files) open.
+                mailMessage.Attachments.Dispose();
                 mailMessage.Dispose();
             }
         }

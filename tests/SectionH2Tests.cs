@@ -1,0 +1,314 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using BELDARIO.Exam.BLL;
+using BELDARIO.Exam.Enum;
+using BELDARIO.Exam.Model.Entity;
+using BELDARIO.Exam.Model.Filter;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using Xunit;
+using static Tests.SectionHTests;
+
+namespace Tests
+{
+    /// <summary>
+    /// Section H, second part: attendance lists, exam-affairs bundles and mail, and the
+    /// registration chain from the unit's submission over the office to the exam.
+    /// </summary>
+    [Collection("started")]
+    public class SectionH2Tests
+    {
+        /// <summary>The rows of the first sheet of an .xls file, each as its cells' text.</summary>
+        static List<string[]> Rows(string xls)
+        {
+            using (var fs = File.OpenRead(xls))
+            {
+                var sheet = new HSSFWorkbook(fs).GetSheetAt(0);
+                var rows = new List<string[]>();
+                for (int r = 0; r <= sheet.LastRowNum; r++)
+                {
+                    var row = sheet.GetRow(r);
+                    rows.Add(row == null ? new string[0] : Enumerable.Range(0, Math.Max((int)row.LastCellNum, 0)).Select(c => row.GetCell(c)?.ToString()).ToArray());
+                }
+                return rows;
+            }
+        }
+
+        /// <summary>The entries of a zip archive by their path inside it, with '/' separators.</summary>
+        static Dictionary<string, byte[]> Unzip(string zip)
+        {
+            using (var archive = new ZipArchive(File.OpenRead(zip)))
+                return archive.Entries.Where(e => e.Length > 0 || !e.FullName.EndsWith("/")).ToDictionary(e => e.FullName.Replace('\\', '/'), e =>
+                {
+                    using (var s = e.Open())
+                    using (var m = new MemoryStream())
+                    {
+                        s.CopyTo(m);
+                        return m.ToArray();
+                    }
+                });
+        }
+
+        static List<string[]> Rows(byte[] xls)
+        {
+            string file = Path.Combine(TempDir(), "x.xls");
+            File.WriteAllBytes(file, xls);
+            return Rows(file);
+        }
+
+        static List<ExamSession> Sessions(int exam) => new ExamSessionBLL().RetrieveExamSessionsByExamId(exam).ToList();
+
+        static string UserName(int id)
+        {
+            UserInfo user;
+            new UserBLL().Retrieve(id, out user);
+            return user.UserName;
+        }
+
+        static List<AnswerSheet> Sheets(int exam) => new AnswerSheetBLL().RetrieveByExamId(exam).ToList();
+
+        #region H10 attendance lists
+
+        [Fact]
+        public void H10_AttendanceListOfACentreAndItsExport()
+        {
+            int user = NewUser();
+            var x = Arranged(user);
+            var bll = Bll(user);
+            // Everybody sat the exam; one was given five more minutes.
+            new AnswerSheetBLL().SetExamSate(new Filter_AnswerSheet { ExamID = x.exam }, Enum_ExamState.进行中);
+            var late = Sheets(x.exam).First();
+            new AnswerSheetBLL(user).ExamTimeDelay(late.Id.Value, 5);
+
+            var list = bll.RetrieveStudentExamInfoByExamCenterID(x.exam, 10, 1, x.centre);
+
+            string centreName = new ExamCenterBLL().RetrieveExamCenterByID(x.centre).Name;
+            Assert.Equal(7, list.count);
+            Assert.Equal(x.students.OrderBy(i => i), list.data.rows.Select(r => r.id).OrderBy(i => i));
+            Assert.All(list.data.rows, r => Assert.Equal(centreName, r.point));
+            var one = list.data.rows.Single(r => r.answerSheetId == late.Id);
+            var student = new ExamStudentBLL().Retrieve(x.exam, one.id);
+            Assert.Equal(new[] { student.TestCardNum, student.RealName, "延时5分钟" }, new[] { one.kaohao, one.name, one.Remarks });
+
+            string dir = TempDir();
+            string file = bll.ExportStudentExamInfoByExamCenterID(x.exam, dir, x.centre);
+            Assert.Equal(ExamRow(x.exam).ExamName + ".xls", file);
+            var rows = Rows(Path.Combine(dir, file));
+            Assert.Equal(new[] { "准考证号", "姓名", "身份证号", "考点", "考场", "场次", "备注" }, rows[0]);
+            Assert.Equal(8, rows.Count);
+            Assert.Contains(rows, r => r[0] == student.TestCardNum && r[2] == student.StudentNum && r[3] == centreName && r[6] == "延时5分钟");
+        }
+
+        [Fact]
+        public void H10_FiltersPagesAndRoomsWithoutAnImportedPackage()
+        {
+            int user = NewUser();
+            var x = Arranged(user);
+            var bll = Bll(user);
+            // Before anyone sits, every examinee is absent.
+            Assert.Equal(0, bll.RetrieveStudentExamInfoByExamCenterID(x.exam, 10, 1, x.centre).count);
+            Assert.Equal(7, bll.RetrieveStudentExamInfoByExamCenterID(x.exam, 10, 1, x.centre, onlyAbsent: true).count);
+
+            var sheets = new AnswerSheetBLL(user);
+            sheets.SetExamSate(new Filter_AnswerSheet { ExamID = x.exam }, Enum_ExamState.进行中);
+            var cheat = Sheets(x.exam).First();
+            sheets.SetSate(cheat.Id.Value, Enum_StudentState.Cheat);
+            var page2 = bll.RetrieveStudentExamInfoByExamCenterID(x.exam, 5, 2, x.centre);
+            Assert.Equal(new[] { 2, 7 }, new[] { page2.data.rows.Count, page2.count });
+            DataAdapter.DataList<ExRoomset> listed;
+            Assert.Equal(Enum_Result.Success, bll.RetrieveStudentInfoByExamCenterID(x.exam, x.centre, 5, 2, out listed));
+            Assert.Equal(2, listed.count);
+            Assert.Equal(new[] { cheat.UserID.Value }, bll.RetrieveStudentExamInfoByExamCenterID(x.exam, 10, 1, x.centre, onlyCheat: true).data.rows.Select(r => r.id));
+            Assert.Equal("舞弊", bll.RetrieveStudentExamInfoByExamCenterID(x.exam, 10, 1, x.centre, onlyCheat: true).data.rows[0].Remarks);
+            Assert.Single(bll.RetrieveStudentExamInfoByExamCenterID(x.exam, 10, 1, x.centre, "考生3").data.rows);
+
+            // A room whose result package is not imported drops out of the list.
+            var room = new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(x.centre).OrderBy(r => r.Id).First();
+            var package = new PackageBLL().RetrievePackageByExamIdAndExamRoomID(x.exam, room.Id);
+            new PackageBLL().Update(new Package(package.Id.Value) { ImportState = Enum_DataPackageState.Importing });
+            var left = bll.RetrieveStudentExamInfoByExamCenterID(x.exam, 10, 1);
+            Assert.Equal(7 - Sessions(x.exam).Where(s => s.ExamRoomId == room.Id).Sum(s => s.StudentCount.Value), left.count);
+            Assert.DoesNotContain(left.data.rows, r => r.room == room.RoomName);
+        }
+
+        [Fact]
+        public void H10_ExportNamesTheFiltersAndWritesNothingWithoutSessions()
+        {
+            int user = NewUser();
+            var x = Arranged(user, n1: 2, n2: 1);
+            var bll = Bll(user);
+            string dir = TempDir();
+            string file = bll.ExportStudentExamInfoByExamCenterID(x.exam, dir, null, "", true, true, null, true);
+            Assert.Equal(ExamRow(x.exam).ExamName + "_缺考_作弊_延时.xls", file);
+            // Only absent examinees who cheated and were given more time: none.
+            Assert.Single(Rows(Path.Combine(dir, file)));
+            Assert.Equal(4, Rows(Path.Combine(dir, bll.ExportStudentExamInfoByExamCenterID(x.exam, dir, onlyAbsent: true))).Count);
+
+            Assert.Equal("", bll.ExportStudentExamInfoByExamCenterID(NewExam(user), dir));
+            Assert.Equal(3, Directory.GetFiles(dir).Length + 1);
+        }
+
+        #endregion
+
+        #region H11 exam-affairs bundles
+
+        [Fact]
+        public void H11_TheBundleOfAllCentresHoldsSeatingStudentsAndAccounts()
+        {
+            int user = NewUser();
+            var x = Arranged(user);
+            var centre = new ExamCenterBLL().RetrieveExamCenterByID(x.centre);
+
+            string zip = Bll(user).ExportAllExamCenterAllExamRoomAdminAndStudentsInfo(x.exam, TempDir(), true);
+
+            var files = Unzip(zip);
+            var seating = Rows(files.Single(f => f.Key.EndsWith(centre.Name + "(" + centre.Code + ")考务信息.xls")).Value);
+            Assert.Equal(new[] { "场次序号", "场次名称", "开始时间", "结束时间", "考生人数", "考场" }, seating[0]);
+            Assert.Equal(new[] { 2, 2, 3 }, seating.Skip(1).Select(r => int.Parse(r[4])).OrderBy(n => n));
+            Assert.Equal(2, files.Keys.Count(k => k.Contains("考生安排")));
+            var admin = new BigExamAdminBLL().RetrieveAdminsByExamId(x.exam, Enum_AdminType.ExamRoomAdmin).First();
+            Assert.Contains(files.Where(f => f.Key.Contains("考场管理员及监考账号")), f => Encoding.UTF8.GetString(f.Value).Contains(UserName(admin.UserID.Value)));
+        }
+
+        [Fact]
+        public void H11_StartPasswordsPerRoomAndInOneSheet()
+        {
+            int user = NewUser();
+            var x = Arranged(user);
+            // The packages' keys, as generating them sets.
+            foreach (var p in new PackageBLL().RetrievePackageByExamId(x.exam))
+                new PackageBLL().Update(new Package(p.Id.Value) { DESKey = "K" + U() });
+
+            string zip = Bll(user).ExportAllExamStartPassword(x.exam, TempDir(), true, true);
+
+            var files = Unzip(zip);
+            var packages = new PackageBLL().RetrievePackageByExamId(x.exam).ToList();
+            var summary = Rows(files.Single(f => f.Key.EndsWith("_开考密码(总表).xls")).Value);
+            Assert.Equal(new[] { "序号", "考点", "考场", "开考密码" }, summary[0]);
+            Assert.Equal(packages.Select(p => p.DESKey).OrderBy(k => k), summary.Skip(1).Select(r => r[3]).OrderBy(k => k));
+            var room = new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(x.centre).First();
+            var text = files.Single(f => f.Key.EndsWith("/" + room.RoomName + "/" + room.RoomName + "的考试开启密码.txt")).Value;
+            Assert.Equal(packages.Single(p => p.ExamRoomID == room.Id).DESKey, Encoding.UTF8.GetString(text).TrimStart('\uFEFF'));
+        }
+
+        [Fact]
+        public void H11_OneRoomsAccountsAndSessionsAndACentreWithoutAccounts()
+        {
+            int user = NewUser();
+            var x = Arranged(user);
+            var room = new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(x.centre).OrderBy(r => r.Id).First();
+            string dir = TempDir();
+
+            string accounts = Bll(user).ExportExamRoomAdminInfo(room.Id.Value, dir).Single();
+            Assert.Equal(dir + "/" + room.RoomName + "(" + room.Id + ")考场管理员及监考账号.xls", accounts);
+            var admin = new BigExamAdminBLL().RetrieveAdminsByExamId(x.exam, Enum_AdminType.ExamRoomAdmin).Single(a => a.ExamRoomID == room.Id);
+            Assert.Contains(UserName(admin.UserID.Value), File.ReadAllText(accounts));
+            Assert.Empty(Bll(user).ExportExamRoomAdminInfo(-1, dir));
+
+            string sessions = new ExamSessionBLL().ExportExamSessionInfosToExcelByExamRoomId(room.Id.Value, dir);
+            Assert.Equal(room.RoomName + "(" + room.Code + ")考务信息.xls", sessions);
+            Assert.Equal(Sessions(x.exam).Count(s => s.ExamRoomId == room.Id) + 1, Rows(Path.Combine(dir, sessions)).Count);
+
+            // Without passwords the centre's folder has no account files.
+            string folder = Bll(user).ExportAllExamRoomAdminAndStudentsInfoByExamCenterId(x.centre, TempDir(), false, false);
+            var names = Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(Path.GetFileName).ToList();
+            Assert.Contains(names, n => n.Contains("考生安排"));
+            Assert.DoesNotContain(names, n => n.Contains("账号"));
+        }
+
+        [Fact]
+        public void H11_UnknownExamsCentresAndNamesOutsideTheFolderAreRefused()
+        {
+            int user = NewUser();
+            var bll = Bll(user);
+            Assert.Equal("不存在编号为-1的考试", Assert.Throws<ApplicationException>(() => bll.ExportAllExamCenterAllExamRoomAdminAndStudentsInfo(-1, TempDir(), true)).Message);
+            Assert.Equal("不存在编号为-1的考试", Assert.Throws<ApplicationException>(() => bll.ExportAllExamStartPassword(-1, TempDir(), true)).Message);
+            Assert.Equal("不存在编号为-1的考点", Assert.Throws<ApplicationException>(() => bll.ExportAllExamRoomAdminAndStudentsInfoByExamCenterId(-1, TempDir(), true)).Message);
+
+            var x = Arranged(user, n1: 1, n2: 1);
+            new ExamCenterBLL().Update(new ExamCenter { Id = x.centre, Name = "../../逃出" });
+            Assert.Equal("名称“../../逃出”指向导出目录以外的位置", Assert.Throws<ApplicationException>(() => bll.ExportAllExamRoomAdminAndStudentsInfoByExamCenterId(x.centre, TempDir(), true)).Message);
+        }
+
+        [Fact]
+        public void H11_AnOfficeGetsOnlyTheCentresOfItsUnits()
+        {
+            int user = NewUser();
+            var x = MailReady(user);
+            var bll = Bll(user);
+            string name = new ExamCenterBLL().RetrieveExamCenterByID(x.centre).Name;
+
+            string mine = bll.ExportAllExamCenterAllExamRoomAdminAndStudentsInfo(x.exam, TempDir(), false, true, x.office);
+            Assert.Single(Directory.GetDirectories(mine, name, SearchOption.AllDirectories));
+            string other = bll.ExportAllExamCenterAllExamRoomAdminAndStudentsInfo(x.exam, TempDir(), false, true, NewOrg());
+            Assert.Empty(Directory.GetFiles(other, "*", SearchOption.AllDirectories));
+        }
+
+        #endregion
+
+        #region H12 mail
+
+        /// <summary>
+        /// An arranged big exam whose one centre and its two rooms (3 and 2 computers, with mail
+        /// addresses) came from the centres sheet, with 5 examinees of the centre's school.
+        /// </summary>
+        static (int exam, int centre, int office) MailReady(int user)
+        {
+            DateTime day = DateTime.Today.AddDays(1);
+            var bll = Bll(user);
+            int exam = bll.CreateBasicInfo(new Exams
+            {
+                ExamName = "统考" + U(), PaperType = Enum_PaperType.随机卷, PaperSolution = NewScheme(user), ArrangeMentMode = Enum_ArrangeMentMode.自由编排, ExamTime = 60,
+                ExamStartTime = day.AddHours(8), ExamEndTime = day.AddHours(18)
+            }, true);
+            int office = NewOrg();
+            new ExamRoomBLL().ImportExamCentersAndRooms(exam, Dongcheng, office, Xlsx(
+                new object[] { "考点名称", "考点编号" },
+                new object[] { "考点" + U(), "07", "", "", "", "", 3, "张三", "1380", "123", "a@room.example", 2, "李四", "1390", "456", "b@room.example" }));
+            var centre = new ExamCenterBLL().RetrieveExamCentersByExamID(exam).Single();
+            AddStudents(exam, centre.SchoolId.Value, 5);
+            bll.AddExamCenterBind(exam, Bind(centre.Id.Value, (centre.SchoolId.Value, 5)));
+            bll.AutoCrateSessionTime(exam, day.AddHours(8), 30);
+            Wait(bll.AutoArrangeStudents(exam));
+            return (exam, centre.Id.Value, office);
+        }
+
+        static string Attachment(string message)
+        {
+            var file = System.Text.RegularExpressions.Regex.Match(message, "filename=([^\n]*)\n\n([^\n]*(\n[^\n-][^\n]*)*)\n");
+            return file.Groups[2].Value.Replace("\n", "");
+        }
+
+        [Fact]
+        public void H12_EachRoomGetsTheExamAffairsBundleByMail()
+        {
+            int user = NewUser();
+            var x = MailReady(user);
+            var listener = new SectionATests.SmtpListener(2);
+
+            Bll(user).SendExamRoomAdminInfos(x.exam, TempDir());
+
+            listener.Wait();
+            Assert.Equal("<b@room.example>", listener.RcptTo);
+            string zip = Path.Combine(TempDir(), "m.zip");
+            File.WriteAllBytes(zip, Convert.FromBase64String(Attachment(listener.Messages[1])));
+            var files = Unzip(zip);
+            // Each room's mail carries its own room's folder.
+            var room = new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(x.centre).Single(r => r.Email == "b@room.example");
+            Assert.All(files.Keys, k => Assert.StartsWith(room.RoomName + "/", k));
+            string students = Encoding.UTF8.GetString(files.Single(f => f.Key.EndsWith("考生安排.xls")).Value);
+            var seated = new ExamStudentBLL().RetrieveStudentsByExamID(x.exam).Where(r => r.ExamRoomID == room.Id).ToList();
+            Assert.Equal(2, seated.Count);
+            Assert.All(seated, r => Assert.Contains(r.StudentNum, students));
+        }
+
+        #endregion
+    }
+}
