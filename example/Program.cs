@@ -21,7 +21,8 @@ namespace Example
         {
             if (started)
                 return;
-            string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
+            // The host hands the site root with a trailing separator (as GetWebRootPath does).
+            string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data") + Path.DirectorySeparatorChar;
             GlobleVariable.RootPath = root;
             GlobleVariable.TempPath = Path.Combine(root, "temp");
             SystemBiz.SystemEnviromentInit(root, ConfigurationManager.AppSettings["DBBackPath"], null, null, GlobleVariable.TempPath);

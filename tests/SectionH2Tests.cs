@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using BELDARIO.Exam.BLL;
+using BELDARIO.Exam.BLL.OtherComponents;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
@@ -307,6 +308,54 @@ namespace Tests
             var seated = new ExamStudentBLL().RetrieveStudentsByExamID(x.exam).Where(r => r.ExamRoomID == room.Id).ToList();
             Assert.Equal(2, seated.Count);
             Assert.All(seated, r => Assert.Contains(r.StudentNum, students));
+        }
+
+        [Fact]
+        public void H12_EachCentreGetsItsBundleAndTheMailsAreListed()
+        {
+            int user = NewUser();
+            var x = MailReady(user);
+            var centre = new ExamCenterBLL().RetrieveExamCenterByID(x.centre);
+            string to = "centre" + U() + "@school.example";
+            new ComGroupBLL().Update(new ComGroup<School> { Id = centre.SchoolId, Email = to });
+            var listener = new SectionATests.SmtpListener();
+
+            Bll(user).SendExamCenterInfos(x.exam, TempDir());
+
+            listener.Wait();
+            Assert.Equal("<" + to + ">", listener.RcptTo);
+            string zip = Path.Combine(TempDir(), "m.zip");
+            File.WriteAllBytes(zip, Convert.FromBase64String(Attachment(listener.Data)));
+            Assert.Contains(centre.Name + "(" + centre.Code + ")考务信息.xls", Unzip(zip).Keys);
+            var list = Rows(Path.Combine(GlobleVariable.RootPath, "packageMailAttachment", ExamRow(x.exam).ExamName, "邮件信息.xls"));
+            Assert.Equal(2, list.Count);
+            Assert.Equal(new[] { "1", to, to, "考务信息", "详见附件" }, list[1].Take(5));
+        }
+
+        [Fact]
+        public void H12_EachExamineeGetsATestCardByMail()
+        {
+            int user = NewUser();
+            var x = Arranged(user, n1: 1, n2: 1);
+            var students = new ExamStudentBLL().RetrieveStudentsByExamID(x.exam);
+            var listener = new SectionATests.SmtpListener(2);
+            // Test cards are for published exams only.
+            Bll(user).SetState(x.exam, Enum_ExamState.Released);
+            using (new CardPage())
+            {
+                Bll(user).SendStudentExamInfos(x.exam, System.Configuration.ConfigurationManager.AppSettings["CurrentUrl"]);
+                listener.Wait(120);
+            }
+            Assert.All(listener.Messages, m => Assert.StartsWith("%PDF", Encoding.ASCII.GetString(Convert.FromBase64String(Attachment(m))).Substring(0, 4)));
+            Assert.Equal(students.Select(r => r.Email).OrderBy(e => e), listener.Messages.Select(m => System.Text.RegularExpressions.Regex.Match(m, "^To: .*<(.*)>", System.Text.RegularExpressions.RegexOptions.Multiline).Groups[1].Value).OrderBy(e => e));
+        }
+
+        [Fact]
+        public void H12_MailForAnUnknownExamIsRefused()
+        {
+            var bll = Bll(NewUser());
+            Assert.Equal("不存在编号为-1的考试", Assert.Throws<ApplicationException>(() => bll.SendExamRoomAdminInfos(-1, TempDir())).Message);
+            Assert.Equal("不存在编号为-1的考试", Assert.Throws<ApplicationException>(() => bll.SendExamCenterInfos(-1, TempDir())).Message);
         }
 
         #endregion
