@@ -359,5 +359,137 @@ namespace Tests
         }
 
         #endregion
+
+        #region H13-H15 the registration chain
+
+        /// <summary>A 150×210 photo, as the registration form takes it.</summary>
+        static string Photo()
+        {
+            string file = Path.Combine(TempDir(), "photo.jpg");
+            using (var bmp = new Bitmap(150, 210))
+                bmp.Save(file, ImageFormat.Jpeg);
+            return file;
+        }
+
+        /// <summary>A unit (with its office) whose n registrations passed the unit's audit.</summary>
+        static int RegisteredUnit(int exam, int office, int n)
+        {
+            string code = "U" + U();
+            int unit = new SchoolBLL().CreateSchool(Dongcheng, code, "单位" + U(), office);
+            var reg = new RegisterBLL();
+            string photo = Photo();
+            for (int i = 0; i < n; i++)
+                reg.Add(new Register { ExamId = exam, IDCard = "ID" + U(), Name = "报名" + i, OrgCode = code, Sex = Enum_Sex.Male, Email = "r" + U() + "@unit.example" }, photo);
+            reg.Audit(reg.Retrieve(unit, exam, null).Select(r => r.Id.Value).ToList(), true);
+            return unit;
+        }
+
+        /// <summary>
+        /// An exam with its session times, an office, one of its units with n registrations passed by
+        /// the unit and bound to an exam centre (a school with one room of the given computers).
+        /// </summary>
+        static (int user, int exam, int office, int unit, int centre) Registered(int n, int computers = 10)
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            foreach (int hour in new[] { 8, 10, 12 })
+                Bll(user).CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = DateTime.Today.AddDays(1).AddHours(hour) }, true);
+            int office = NewOrg();
+            int unit = RegisteredUnit(exam, office, n);
+            int centre = NewSchool(computers);
+            new RegisterExamCenterBindBLL().Bind(exam, centre, unit, n, 0);
+            return (user, exam, office, unit, centre);
+        }
+
+        /// <summary>The unit submitted and its office passed it.</summary>
+        static (int user, int exam, int office, int unit, int centre) Audited(int n)
+        {
+            var r = Registered(n);
+            new OrgStudentsAuditBLL().SubmitAudit(r.unit, r.exam);
+            new OrgStudentsAuditBLL().Audit(r.exam, new[] { r.unit }, r.office, true);
+            return r;
+        }
+
+        /// <summary>The hand-over to the exam is the centre version's (it imports the examinees).</summary>
+        static void CentreVersion(Action action)
+        {
+            SystemInfo.SetVersion(SystemInfo.VersionType.Center);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                SystemInfo.SetVersion(SystemInfo.VersionType.School);
+            }
+        }
+
+        [Fact]
+        public void H13_HandOverMakesTheCentreTheExamineesAndTheirBinding()
+        {
+            var r = Audited(3);
+            var config = new ExamRegisterConfigBLL();
+            config.Update(r.exam, "统考报名", false);
+            Assert.False(config.Retrieve(r.exam).RegisterIsOpen.Value);
+            Assert.Equal("统考报名", config.Retrieve(new Filter_ExamRegisterConfig { ExamId = r.exam }).Single().ExamName);
+
+            CentreVersion(() => Bll(r.user).SubmitToExamSystem(r.exam, r.office));
+
+            var centre = new ExamCenterBLL().RetrieveExamCenterBySchooIdAndExamId(r.exam, r.centre);
+            Assert.Equal(new ComGroupBLL().Retrieve(r.centre).Name, centre.Name);
+            var registered = new RegisterBLL().Retrieve(r.unit, r.exam, null).ToList();
+            var examinees = new ExamStudentBLL().RetrieveStudentsByExamID(r.exam);
+            Assert.Equal(registered.Select(x => x.IDCard).OrderBy(x => x), examinees.Select(x => x.StudentNum).OrderBy(x => x));
+            Assert.All(examinees, x => Assert.Equal(r.unit, x.SchoolID));
+            Assert.Equal(new[] { (r.unit, 3) }, Bll(r.user).GetExamCenters(r.exam).Single().ExamSchools.Select(x => (x.SchoolID, x.StudentsCount)));
+            Assert.True(File.Exists(Path.Combine(GlobleVariable.RootPath, "examStudentsPics", r.exam.ToString(), registered[0].IDCard + ".jpg")));
+        }
+
+        [Fact]
+        public void H14_AUnitSubmitsItsOfficeAuditsAndExportsTheUnits()
+        {
+            var r = Registered(2);
+            var audits = new OrgStudentsAuditBLL();
+
+            audits.SubmitAudit(r.unit, r.exam);
+            Assert.Equal(Enum_StudentAudit.Unaudited, audits.Retrieve(r.exam, r.unit).AuditState);
+            Assert.Equal(new[] { r.unit }, audits.Retrieve(r.exam, r.office, Enum_StudentAudit.Unaudited).Select(a => a.SchoolId.Value));
+            audits.Audit(r.exam, new[] { r.unit }, r.office, true);
+            Assert.Equal(Enum_StudentAudit.Audited, audits.Retrieve(r.exam, r.unit).AuditState);
+            new OrgSumitInfoBLL().OrgSubmit(r.exam, r.office, Enum_SubmitState.submit);
+
+            string file = audits.Export(r.exam);
+
+            var office = new ComGroupBLL().Retrieve(r.office);
+            var unit = new ComGroupBLL().Retrieve(r.unit);
+            var rows = Rows(Path.Combine(GlobleVariable.TempPath, file));
+            Assert.Equal(new[] { "人行名称", "人行编码", "单位名称", "单位编码", "考生人数", "缴费标志" }, rows[0]);
+            Assert.Equal(new[] { office.Name, office.Code, unit.Name, unit.Code, "2" }, rows[1]);
+            Assert.Equal(2, rows.Count);
+        }
+
+        [Fact]
+        public void H15_TheCentrePassesAnOfficesSubmissionAndHandsItOver()
+        {
+            var r = Audited(2);
+            var submits = new OrgSumitInfoBLL();
+            submits.OrgSubmit(r.exam, r.office, Enum_SubmitState.submit);
+            var info = submits.Retrieve(r.exam, r.office);
+            Assert.Equal(Enum_SubmitState.submit, info.SubmitState);
+
+            CentreVersion(() =>
+            {
+                submits.CenterAuditOrgSubmit(info.Id.Value, true);
+                for (int i = 0; i < 100 && submits.Retrieve(r.exam, r.office).CenterAudit != Enum_SubmitState.pass; i++)
+                    Thread.Sleep(100);
+            });
+            Assert.Equal(Enum_SubmitState.pass, submits.Retrieve(r.exam, r.office).CenterAudit);
+            Assert.Equal(2, new ExamStudentBLL().RetrieveStudentsByExamID(r.exam).Count);
+            Assert.Equal(new[] { info.Id.Value }, submits.Retrieve(r.exam, centerAudit: Enum_SubmitState.pass).Select(x => x.Id.Value));
+            submits.Clear(r.exam);
+            Assert.Null(submits.Retrieve(r.exam, r.office));
+        }
+
+        #endregion
     }
 }
