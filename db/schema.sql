@@ -1353,3 +1353,8 @@ INSERT INTO operations (id, operationname, operationcode, isleaf, ispartial) VAL
     (6, '监控考试及管理试卷', '0>7>6', 1, 0),
     (7, '考试管理', '0>7', 0, 0);
 ALTER SEQUENCE operations_id_seq RESTART WITH 8;
+
+-- Registration audit (RegisterBLL.Add, OrgStudentsAuditBLL.SubmitAudit): a registration from the form is written without
+-- an audit state and waits for the unit's audit (Unaudited 0), as the import writes it (Committed 0).
+ALTER TABLE register ALTER COLUMN firstaudit SET DEFAULT 0;
+ALTER TABLE register ALTER COLUMN secondaudit SET DEFAULT 0;

@@ -490,6 +490,125 @@ namespace Tests
             Assert.Null(submits.Retrieve(r.exam, r.office));
         }
 
+        [Fact]
+        public void H13_HandOverIsRefusedForUnauditedUnitsAndAcceptedOffices()
+        {
+            var r = Registered(2);
+            var bll = Bll(r.user);
+            new OrgStudentsAuditBLL().SubmitAudit(r.unit, r.exam);
+            Assert.Equal("还有未审核单位报名信息，请审核后再试", Assert.Throws<ApplicationException>(() => bll.SubmitToExamSystem(r.exam, r.office)).Message);
+
+            new OrgStudentsAuditBLL().Audit(r.exam, new[] { r.unit }, r.office, true);
+            // Handed over twice: no second centre and no examinee twice.
+            CentreVersion(() => { bll.SubmitToExamSystem(r.exam, r.office); bll.SubmitToExamSystem(r.exam, r.office); });
+            Assert.Single(new ExamCenterBLL().RetrieveExamCentersByExamID(r.exam));
+            Assert.Equal(2, new ExamStudentBLL().RetrieveStudentsByExamID(r.exam).Count);
+
+            var submits = new OrgSumitInfoBLL();
+            submits.OrgSubmit(r.exam, r.office, Enum_SubmitState.submit);
+            CentreVersion(() =>
+            {
+                submits.CenterAuditOrgSubmit(new[] { submits.Retrieve(r.exam, r.office).Id.Value }, true);
+                for (int i = 0; i < 100 && submits.Retrieve(r.exam, r.office).CenterAudit != Enum_SubmitState.pass; i++)
+                    Thread.Sleep(100);
+            });
+            Assert.Equal("该人行已经通过审核", Assert.Throws<ApplicationException>(() => bll.SubmitToExamSystem(r.exam, r.office)).Message);
+        }
+
+        [Fact]
+        public void H14_AUnitCannotSubmitUntilEveryRegistrationIsAuditedAndBound()
+        {
+            int user = NewUser();
+            int exam = NewExam(user);
+            Bll(user).CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = DateTime.Today.AddDays(1).AddHours(8) }, true);
+            int office = NewOrg();
+            var audits = new OrgStudentsAuditBLL();
+            string Refusal(int unit) => Assert.Throws<ApplicationException>(() => audits.SubmitAudit(unit, exam)).Message;
+
+            Assert.Equal("不能提交，没有任何考生报名信息", Refusal(new SchoolBLL().CreateSchool(Dongcheng, "U" + U(), "单位" + U(), office)));
+            int unit = RegisteredUnit(exam, office, 3);
+            // A new registration waits for the unit's audit.
+            string code = new ComGroupBLL().Retrieve(unit).Code;
+            new RegisterBLL().Add(new Register { ExamId = exam, IDCard = "ID" + U(), Name = "后报", OrgCode = code, Sex = Enum_Sex.Female }, Photo());
+            Assert.Equal("还有未审核的考生，请审核后再提交", Refusal(unit));
+            new RegisterBLL().Audit(new RegisterBLL().Retrieve(unit, exam, (int)Enum_StudentAudit.Unaudited).Select(x => x.Id.Value), true);
+            Assert.Equal("还有未绑定考点的考生，请绑定后再提交", Refusal(unit));
+            var binds = new RegisterExamCenterBindBLL();
+            binds.Bind(exam, NewSchool(10), unit, 5, 0);
+            Assert.Equal("多绑定了1人，请修改绑定后再提交", Refusal(unit));
+            binds.Bind(exam, binds.Retrieve(exam, unit).Single().ExamCenterId.Value, unit, 4, 0);
+            new OrgSumitInfoBLL().OrgSubmit(exam, office, Enum_SubmitState.submit);
+            Assert.Equal("人行已经提交信息至中心，不能提交", Refusal(unit));
+            new OrgSumitInfoBLL().ReBack(exam, office);
+            Bll(user).UpdateAllowSubmitTime(exam, DateTime.Now.AddMinutes(-1));
+            Assert.Equal("中心已禁止提交操作", Refusal(unit));
+            Assert.Null(audits.Retrieve(exam, unit));
+        }
+
+        [Fact]
+        public void H14_WithdrawalRefusalAndTheOfficesFreeze()
+        {
+            var r = Registered(2);
+            var audits = new OrgStudentsAuditBLL();
+            audits.SubmitAudit(r.unit, r.exam);
+            audits.RebackAudit(r.unit, r.exam);
+            Assert.Null(audits.Retrieve(r.exam, r.unit));
+
+            audits.SubmitAudit(r.unit, r.exam);
+            audits.Audit(r.exam, new[] { r.unit }, r.office, false);
+            Assert.Equal(Enum_StudentAudit.AuditedNoPass, audits.Retrieve(r.exam, r.unit).AuditState);
+            Assert.Equal("人行已经审核完成，不能撤回", Assert.Throws<ApplicationException>(() => audits.RebackAudit(r.unit, r.exam)).Message);
+            // A refused unit submits again.
+            audits.SubmitAudit(r.unit, r.exam);
+            Assert.Equal(Enum_StudentAudit.Unaudited, audits.RetrieveByState(r.exam, null).Single().AuditState);
+
+            // Once the centre passed the office, its audits are frozen.
+            var submits = new OrgSumitInfoBLL();
+            submits.OrgSubmit(r.exam, r.office, Enum_SubmitState.pass);
+            Assert.Equal("报名信息已经提交至考务系统，不能再修改", Assert.Throws<ApplicationException>(() => audits.Audit(r.exam, new[] { r.unit }, r.office, true)).Message);
+            audits.Clear(r.exam);
+            Assert.Empty(audits.RetrieveByState(r.exam, null));
+        }
+
+        [Fact]
+        public void H14_AnAuditNeedsSessionsEnoughForTheCentre()
+        {
+            // One computer and three sessions: three examinees fit, a fourth does not.
+            var r = Registered(3, computers: 1);
+            var audits = new OrgStudentsAuditBLL();
+            audits.SubmitAudit(r.unit, r.exam);
+            audits.Audit(r.exam, new[] { r.unit }, r.office, true);
+            int other = RegisteredUnit(r.exam, r.office, 1);
+            new RegisterExamCenterBindBLL().Bind(r.exam, r.centre, other, 1, 0);
+            audits.SubmitAudit(other, r.exam);
+            string name = new ComGroupBLL().Retrieve(r.centre).Name;
+            Assert.Equal(name + "剩余场次不能满足分配的考生考试，请选择更早的场次时间", Assert.Throws<ApplicationException>(() => audits.Audit(r.exam, new[] { other }, r.office, true)).Message);
+            Assert.Equal(Enum_StudentAudit.Unaudited, audits.Retrieve(r.exam, other).AuditState);
+        }
+
+        [Fact]
+        public void H15_RefusalResubmissionWithdrawalAndNoSecondSubmitAfterPassing()
+        {
+            var r = Audited(1);
+            var submits = new OrgSumitInfoBLL();
+            submits.OrgSubmit(r.exam, r.office, Enum_SubmitState.submit);
+            int id = submits.Retrieve(r.exam, r.office).Id.Value;
+
+            submits.CenterAuditOrgSubmit(id, false);
+            var refused = submits.Retrieve(r.exam, r.office);
+            Assert.Equal(new Enum_SubmitState?[] { Enum_SubmitState.refuse, Enum_SubmitState.refuse }, new[] { refused.SubmitState, refused.CenterAudit });
+            submits.OrgSubmit(r.exam, r.office, Enum_SubmitState.submit);
+            var again = submits.Retrieve(r.exam, r.office);
+            Assert.Equal(new Enum_SubmitState?[] { Enum_SubmitState.submit, Enum_SubmitState.submit }, new[] { again.SubmitState, again.CenterAudit });
+            Assert.Equal(id, again.Id);
+            Assert.Equal(new[] { id }, submits.Retrieve(r.exam, new[] { r.office }, Enum_SubmitState.submit).Select(x => x.Id.Value));
+
+            submits.ReBack(r.exam, r.office);
+            Assert.Equal("报名信息未提交或者已经通过中心审核，无法撤回", Assert.Throws<ApplicationException>(() => submits.ReBack(r.exam, r.office)).Message);
+            submits.OrgSubmit(r.exam, r.office, Enum_SubmitState.pass);
+            Assert.Equal("报名信息已经提交成功，不能重复提交", Assert.Throws<ApplicationException>(() => submits.OrgSubmit(r.exam, r.office, Enum_SubmitState.submit)).Message);
+        }
+
         #endregion
     }
 }

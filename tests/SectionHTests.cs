@@ -136,7 +136,7 @@ namespace Tests
         /// A big exam with one centre (rooms of the given sizes) bound to a school of n1 and one of n2
         /// examinees, with the session times the arrangement needs.
         /// </summary>
-        internal static (int exam, int centre, List<int> students) Ready(int user, Enum_ArrangeMentMode mode, int[] rooms, int n1, int n2)
+        static (int exam, int centre, List<int> students) Ready(int user, Enum_ArrangeMentMode mode, int[] rooms, int n1, int n2)
         {
             DateTime day = DateTime.Today.AddDays(1);
             var bll = Bll(user);
@@ -626,7 +626,7 @@ namespace Tests
             public void Dispose() => listener.Close();
         }
 
-        internal static string CardDir(int exam) => Path.Combine(GlobleVariable.RootPath, "testcards", exam.ToString());
+        static string CardDir(int exam) => Path.Combine(GlobleVariable.RootPath, "testcards", exam.ToString());
 
         [Fact]
         public void H8_PublishBuildsATestCardPerExaminee()
