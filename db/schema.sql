@@ -127,17 +127,6 @@ CREATE TABLE answersheetdetailwithkpid (
     score double precision
 );
 
--- AnswerSheetDetailWithSheetAndExamInfoDAL -> AnswerSheetDetailWithSheetAndExamInfo
-CREATE TABLE answersheetdetailwithsheetandexaminfo (
-    id serial PRIMARY KEY,
-    detailjudgestate integer,
-    examid integer,
-    judger integer,
-    probid integer,
-    score double precision,
-    sheetid integer
-);
-
 -- AnswerSheetWithUserInfoDAL -> AnswerSheetWithUserInfo
 CREATE TABLE answersheetwithuserinfo (
     examstate integer,
@@ -701,6 +690,17 @@ CREATE TABLE judgerandasdbindinfo (
     judgetimes integer,
     userid integer
 );
+
+-- AnswerSheetDetailWithSheetAndExamInfoDAL -> AnswerSheetDetailWithSheetAndExamInfo (view): each answer detail with its
+-- sheet's state, its exam's marking state and the marker of its latest judge record (JudgeExamBLL's task lists filter
+-- IsObject, HasSubmit, ScoreIsNull, DetailJudgeState, ExamState of the sheet, ExamJudgeState of the exam, ExamIDs).
+CREATE VIEW answersheetdetailwithsheetandexaminfo AS
+SELECT d.id, d.answersheetid AS sheetid, d.examid, d.probid, d.score, d.judgestate AS detailjudgestate, d.isobject, d.hassubmit,
+       a.examstate, e.judgestate AS examjudgestate,
+       (SELECT j.judger FROM judgedetails j WHERE j.answersheetdetailid = d.id ORDER BY j.id DESC LIMIT 1) AS judger
+FROM answersheetdetail d
+JOIN answersheet a ON a.id = d.answersheetid
+JOIN examinfo e ON e.id = d.examid;
 
 -- KPDAL -> KP
 CREATE TABLE kp (

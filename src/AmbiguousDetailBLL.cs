@@ -21,10 +21,10 @@ namespace BELDARIO.Exam.BLL
         private static BELDARIO.Exam.SQLServerDAL.JudgeGroupAndUserBindinfosDAL judgeGroupAndUserBindinfosDAL = new JudgeGroupAndUserBindinfosDAL();
         private static BELDARIO.Exam.SQLServerDAL.ExamDAL examDAL = new ExamDAL();
         /// <summary>
-        /// Fallback used in the SQL counts when the exam has no LeastNumberOfJudgersPerASD set.
-        /// GetLeastNumberOfJudgersPerASD falls back to 2 instead, so the two defaults differ.
+        /// Fallback used in the SQL counts when the exam has no LeastNumberOfJudgersPerASD set,
+        /// the same 2 markers per answer that GetLeastNumberOfJudgersPerASD falls back to.
         /// </summary>
-        private static int LeastNumberOfJudgersPerASD_Default = 3;
+        private static int LeastNumberOfJudgersPerASD_Default = 2;
 
         /// <summary>
         /// Sentinel written to FinalScore before any attempt. It stays there when no pair of scores

@@ -82,9 +82,9 @@ namespace BELDARIO.Exam.BLL
 
             int totalCount = 0;
 
-            // The first argument is computed as a starting row number, (PageNo − 1) × rowsPerPage
-            // + 1, while PageNo itself is passed as the second argument.
-            List<AnswerSheetDetail> answerSheetDetails = answerSheetDetailDAL.FindBy((int)((PageNo - 1) * rowsPerPage + 1), PageNo, out totalCount, filter_AnswerSheetDetails.ConvertToQuery(), null).ToList();
+            // The first argument is the starting row number, (PageNo − 1) × rowsPerPage + 1, and
+            // the second the page size.
+            List<AnswerSheetDetail> answerSheetDetails = answerSheetDetailDAL.FindBy((int)((PageNo - 1) * rowsPerPage + 1), rowsPerPage, out totalCount, filter_AnswerSheetDetails.ConvertToQuery(), null).ToList();
 
             // The result of ToList() is never null, so when nothing matches, this returns Success
             // with an empty row list.
@@ -375,9 +375,9 @@ namespace BELDARIO.Exam.BLL
                 if (answerSheetDetail.StudentObjectAnswer != null)
                 {
                     bool IsSingleAnswer = answerSheetDetail.InputType == Enum_InputType.Radio || answerSheetDetail.InputType == Enum_InputType.Judge || answerSheetDetail.InputType == Enum_InputType.TfnChoice;
-                    // Single-answer input types need an exact match after trimming only the
-                    // student's answer. The reference answer is not trimmed.
-                    if (IsSingleAnswer && answerSheetDetail.StudentObjectAnswer.Trim() == answerSheetDetail.ObjectProbAnswer)
+                    // Single-answer and multiple-choice input types need an exact match after
+                    // trimming only the student's answer. The reference answer is not trimmed.
+                    if ((IsSingleAnswer || answerSheetDetail.InputType == Enum_InputType.Mrq) && answerSheetDetail.StudentObjectAnswer.Trim() == answerSheetDetail.ObjectProbAnswer)
                     {
                         _Score = answerSheetDetail.ProblemScore.Value;
                     }

@@ -170,7 +170,9 @@ namespace BELDARIO.Exam.BLL
                 listOut.Add(clone);
             }
 
-            // The sheet id is read for the copy and then cleared before saving.
+            // Each sheet's objective total is the sum of its details' new scores; the sheet id is
+            // read for that and then cleared before saving.
+            lstAS.AddRange(listOut.GroupBy(x => x.AnswerSheetID).Select(g => new AnswerSheet { Id = g.Key, ObjectiveScore = g.Sum(x => x.Score) }));
             listOut.AsParallel().ForAll(x => x.AnswerSheetID = null);
 
             answerSheetDAL.Save(lstAS, 500);

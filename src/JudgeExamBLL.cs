@@ -245,12 +245,8 @@ namespace BELDARIO.Exam.BLL
 					s_tasks.Add(item);
 				}
 			}
-			// The first call stores the list. Later calls append, so entries loaded again are
-			// added again.
-			if (ProfessionalTaskData.globalTask == null)
-				ProfessionalTaskData.globalTask = s_tasks;
-			else
-				ProfessionalTaskData.globalTask.AddRange(s_tasks);
+			// Each load replaces the list, so entries loaded again are not added twice.
+			ProfessionalTaskData.globalTask = s_tasks;
 		}
 
 		public static void Init_ExpertTask()
@@ -270,11 +266,9 @@ namespace BELDARIO.Exam.BLL
 				expertTasks.Add(expertTask);
 			}
 
-			// This follows the same rule as globalTask: later loads append to the existing list.
-			if (ProfessionalTaskData.expertTask == null)
-				ProfessionalTaskData.expertTask = expertTasks;
-			else
-				ProfessionalTaskData.expertTask.AddRange(expertTasks);
+			// This follows the same rule as globalTask: a later load replaces the list, so an exam
+			// keeps one expert task.
+			ProfessionalTaskData.expertTask = expertTasks;
 		}
 		public static void Init_RecordStatus()
 		{
@@ -858,8 +852,7 @@ namespace BELDARIO.Exam.BLL
 							if (myExpertTasks.Count() == 0)
 								return Enum_Result.NotHaveEnoughTask;
 
-							// SingleOrDefault throws if two expert tasks exist for the same exam,
-							// which can happen if Init_ExpertTask appends a second entry.
+							// Each exam has at most one expert task.
 							var myExperTask = myExpertTasks.SingleOrDefault();
 
 							if (myExperTask != null)

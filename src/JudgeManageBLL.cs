@@ -764,7 +764,7 @@ namespace BELDARIO.Exam.BLL
                 //保存基本信息
                 if (Size <= CanReduce && Size > 0)
                 {
-                    JudgeGroupAndUserBindinfos JGInfo = new JudgeGroupAndUserBindinfos { Id = JGRoupID, AllocatedTotalASD = GetAllocatedOri(ExamID, JGRoupID, UserID) - Size };
+                    JudgeGroupAndUserBindinfos JGInfo = new JudgeGroupAndUserBindinfos { AllocatedTotalASD = GetAllocatedOri(ExamID, JGRoupID, UserID) - Size };
                     DelTaskForJudger(ExamID, UserID, Size);
                     SaveJGroupUserInfo(JGInfo, f_j);
                 }
@@ -1067,7 +1067,7 @@ namespace BELDARIO.Exam.BLL
             };
 
             int recordcount = 0;
-            IList<Exams> exams = examDAL.FindBy(filter.ConvertToQuery(), RowsPerPage * (PageNo - 1), RowsPerPage, out recordcount, true);
+            IList<Exams> exams = examDAL.FindBy(filter.ConvertToQuery(), RowsPerPage * (PageNo - 1) + 1, RowsPerPage, out recordcount, true);
             JudgeGroupAndUserBindinfos info = null;
             foreach (var item in exams)
             {
@@ -1483,7 +1483,7 @@ namespace BELDARIO.Exam.BLL
             };
 
             int recordcount = 0;
-            IList<Exams> exams = examDAL.FindBy(filter.ConvertToQuery(), RowsPerPage * (PageNo - 1), RowsPerPage, out recordcount, true);
+            IList<Exams> exams = examDAL.FindBy(filter.ConvertToQuery(), RowsPerPage * (PageNo - 1) + 1, RowsPerPage, out recordcount, true);
 
             AmbiguousDetailBLL ambiBLL = new AmbiguousDetailBLL();
             for (int index = 0; index < exams.Count; index++)
@@ -1719,7 +1719,7 @@ namespace BELDARIO.Exam.BLL
                 IDs = examIDs.ToList()
             };
             int recordcount = 0;
-            IList<Exams> exams = examDAL.FindBy(filter.ConvertToQuery(), RowsPerPage * (PageNo - 1), RowsPerPage, out recordcount, true);
+            IList<Exams> exams = examDAL.FindBy(filter.ConvertToQuery(), RowsPerPage * (PageNo - 1) + 1, RowsPerPage, out recordcount, true);
 
             AmbiguousDetailBLL ambiBLL = new AmbiguousDetailBLL();
             for (int index = 0; index < exams.Count; index++)

@@ -60,7 +60,7 @@ namespace BELDARIO.Exam.SQLServerDAL
         /// <summary>
         /// 判分规则同 AnswerSheetDetailsBLL.GetScoreByGradingRule：没有标准答案得满分，未作答 0 分，（去掉首尾空白后）与标准答案相同得满分，
         /// 多选题只选了标准答案中的部分选项得考试的“多选不全对得分”，其余 0 分；打字题（TextInput）要比对试题内容，不在这里判。
-        /// 得分写入的明细判次进一步（同 GetNextJudgeState），并重算所在答卷的客观题总分。
+        /// 得分写入的明细判次进一步（同 GetNextJudgeState），并重算考试各答卷的客观题总分（交卷时已判的题也计入）。
         /// </summary>
         private void JudgeObject(int examId, bool onlyUnjudged, int commandTimeout)
         {
@@ -87,7 +87,7 @@ u AS (
     RETURNING d.answersheetid)
 UPDATE answersheet a SET objectivescore = (SELECT COALESCE(SUM(COALESCE(s.score, d.score)), 0) FROM answersheetdetail d LEFT JOIN s ON s.id = d.id
     WHERE d.answersheetid = a.id AND d.isobject = 1)
-WHERE a.id IN (SELECT answersheetid FROM u)";
+WHERE a.examid = @exam";
                     cmd.Parameters.AddWithValue("exam", examId);
                     cmd.Parameters.AddWithValue("onlyUnjudged", onlyUnjudged);
                     cmd.Parameters.AddWithValue("mrq", (int)Enum.Enum_InputType.Mrq);

@@ -308,8 +308,7 @@ namespace BELDARIO.Exam.BLL.Judge.Controller
                                 .Where(x => x.Second_JudgeState == Enum_AnswerDetailJudgeState.Prepare)
                                 .Where(x => x.First_JudgeState == Enum_AnswerDetailJudgeState.Prepare ||
                                             (x.First_JudgeState == Enum_AnswerDetailJudgeState.Judging && x.First_Judger != CurrentUserID) ||
-                                            (x.First_JudgeState == Enum_AnswerDetailJudgeState.Judged && x.First_Judger != CurrentUserID) ||
-                                            x.Second_JudgeState == Enum_AnswerDetailJudgeState.Prepare
+                                            (x.First_JudgeState == Enum_AnswerDetailJudgeState.Judged && x.First_Judger != CurrentUserID)
                                             );
                                 
                             if (secondTimePreparedTasks.Count() > 0)

@@ -1,4 +1,5 @@
 using BELDARIO.Exam.Enum;
+using Framework.Model;
 
 namespace BELDARIO.Exam.Model.Filter
 {
@@ -16,8 +17,11 @@ namespace BELDARIO.Exam.Model.Filter
         public bool? NoAmbiguousIsNull { get; set; }
         public Enum_ASDJudgePhase? ProcessPhase { get; set; }
         public Enum_ASDJudgePhase? ProcessPhase_GT { get; set; }
+        [Field("Score_1")]
         public bool? Score1IsNull { get; set; }
+        [Field("Score_2")]
         public bool? Score2IsNull { get; set; }
+        [Field("Score_3")]
         public bool? Score3IsNull { get; set; }
         public int? Specialist { get; set; }
     }
