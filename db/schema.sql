@@ -108,6 +108,7 @@ CREATE TABLE answersheetdetail (
     objectprobanswer text,
     paperid integer,
     probid integer,
+    proid integer GENERATED ALWAYS AS (probid) STORED, -- the problem id under the name JudgeManageBLL's SQL orders by
     problemscore double precision,
     problemtypeid integer,
     schoolid integer,
@@ -116,25 +117,6 @@ CREATE TABLE answersheetdetail (
     studentsubjectanswer bytea,
     studentsubjectfilename text,
     studentsubjectfiletype text
-);
-
--- AnswerSheetDetailWithKpIdDAL -> AnswerSheetDetailWithKpId
-CREATE TABLE answersheetdetailwithkpid (
-    hassubmit integer,
-    kpid integer,
-    problemscore double precision,
-    proid integer,
-    score double precision
-);
-
--- AnswerSheetWithUserInfoDAL -> AnswerSheetWithUserInfo
-CREATE TABLE answersheetwithuserinfo (
-    examstate integer,
-    ismanulsubmit integer,
-    objscore double precision,
-    paperscore integer,
-    studentid integer,
-    subscore double precision
 );
 
 -- BaseCodeDAL -> BaseCode
@@ -550,24 +532,6 @@ CREATE TABLE examstudent (
     userid integer
 );
 
--- ExamStudentDetailInfoDAL -> ExamStudentDetailInfo
-CREATE TABLE examstudentdetailinfo (
-    endtime timestamp,
-    examcenterid integer,
-    examcentername text,
-    examname text,
-    exampassword text,
-    examroomid integer,
-    examroomname text,
-    examsessionid integer,
-    examsessionname text,
-    realname text,
-    schoolid integer,
-    starttime timestamp,
-    studentnum text,
-    testcardnum text
-);
-
 -- GradeDAL -> Grade
 CREATE TABLE grade (
     id serial PRIMARY KEY,
@@ -691,17 +655,6 @@ CREATE TABLE judgerandasdbindinfo (
     userid integer
 );
 
--- AnswerSheetDetailWithSheetAndExamInfoDAL -> AnswerSheetDetailWithSheetAndExamInfo (view): each answer detail with its
--- sheet's state, its exam's marking state and the marker of its latest judge record (JudgeExamBLL's task lists filter
--- IsObject, HasSubmit, ScoreIsNull, DetailJudgeState, ExamState of the sheet, ExamJudgeState of the exam, ExamIDs).
-CREATE VIEW answersheetdetailwithsheetandexaminfo AS
-SELECT d.id, d.answersheetid AS sheetid, d.examid, d.probid, d.score, d.judgestate AS detailjudgestate, d.isobject, d.hassubmit,
-       a.examstate, e.judgestate AS examjudgestate,
-       (SELECT j.judger FROM judgedetails j WHERE j.answersheetdetailid = d.id ORDER BY j.id DESC LIMIT 1) AS judger
-FROM answersheetdetail d
-JOIN answersheet a ON a.id = d.answersheetid
-JOIN examinfo e ON e.id = d.examid;
-
 -- KPDAL -> KP
 CREATE TABLE kp (
     id serial PRIMARY KEY,
@@ -710,7 +663,7 @@ CREATE TABLE kp (
     kpcode text,
     kpname text,
     parentkpid integer,
-    state integer
+    state integer DEFAULT 0
 );
 
 -- UserLogDAL -> Log
@@ -729,11 +682,6 @@ CREATE TABLE notice (
     id serial PRIMARY KEY,
     createtime timestamp,
     displayindex timestamp
-);
-
--- OperationDAL -> Operation
-CREATE TABLE operation (
-    id serial PRIMARY KEY
 );
 
 -- OperationsDAL -> Operations
@@ -841,18 +789,6 @@ CREATE TABLE paperparambasic (
     usedtimes integer
 );
 
--- PaperProblemDAL -> PaperProblem
-CREATE TABLE paperproblem (
-    id serial PRIMARY KEY,
-    defaultjudgetype integer,
-    difficulty double precision,
-    kpid integer,
-    objectanswer text,
-    problemid integer,
-    problemtypeid integer,
-    score double precision
-);
-
 -- PaperStandardPropertyDAL -> PaperStandardProperty
 CREATE TABLE paperstandardproperty (
     id serial PRIMARY KEY,
@@ -868,14 +804,6 @@ CREATE TABLE personalproblemlib (
     problemid integer,
     state integer,
     userid integer
-);
-
--- Prob_KPDAL -> Prob_KP
-CREATE TABLE prob_kp (
-    id serial PRIMARY KEY,
-    difficulty double precision,
-    kpid integer,
-    problemtypeid integer
 );
 
 -- ProblemDAL -> Problem
@@ -958,7 +886,8 @@ CREATE TABLE problemcontent (
 
 -- ProblemExtendPropertiesDAL -> ProblemExtendProperties
 CREATE TABLE problemextendproperties (
-    id serial PRIMARY KEY
+    id serial PRIMARY KEY,
+    problemid integer
 );
 
 -- ProblemExtendPropertyTypeDAL -> ProblemExtendPropertyType
@@ -973,7 +902,8 @@ CREATE TABLE problemtype (
     defaultjudgetype integer,
     inputtype integer,
     name text,
-    rateofproblemtype double precision
+    rateofproblemtype double precision,
+    state integer DEFAULT 0
 );
 
 -- RegisterDAL -> Register
@@ -1018,12 +948,6 @@ CREATE TABLE registerexamcenterbind (
     schoolid integer,
     sessiontimeid integer,
     studentscount integer
-);
-
--- RoleDAL -> Role
-CREATE TABLE role (
-    id serial PRIMARY KEY,
-    rolename text
 );
 
 -- RoleInfosDAL -> RoleInfos
@@ -1123,16 +1047,6 @@ CREATE TABLE studentuserandclassbindinfo (
     userid integer
 );
 
--- StudentUserAndClassBindinfo_ViewDAL -> StudentUserAndClassBindinfo_View
-CREATE TABLE studentuserandclassbindinfo_view (
-    classid integer,
-    gender integer,
-    personnumber text,
-    realname text,
-    schoolid integer,
-    userid integer
-);
-
 -- SubjectDAL -> SubjectInfo
 CREATE TABLE subjectinfo (
     id serial PRIMARY KEY
@@ -1163,11 +1077,6 @@ CREATE TABLE systemsettings (
     id serial PRIMARY KEY,
     cfgname text,
     cfgvalue text
-);
-
--- TestedProblemIDAndHardRateInfoDAL -> TestedProblemIDAndHardRateInfo
-CREATE TABLE testedproblemidandhardrateinfo (
-
 );
 
 -- UniPaperSolutionDAL -> UniPaper
@@ -1250,6 +1159,77 @@ CREATE TABLE wordproblem (
     uploadfileex text
 );
 
+-- Views: entities the data layer reads but never writes, joined from the tables above (one view each).
+
+-- View AnswerSheetWithUserInfo (ScoreStaticsBLL statistics): the students' answer sheets of an exam, by exam, class and school (GroupID).
+CREATE VIEW answersheetwithuserinfo AS
+SELECT a.userid AS studentid, a.examstate, a.ismanulsubmit, a.objectivescore AS objscore, a.subjectivescore AS subscore,
+       CAST(a.paperscore AS integer) AS paperscore, a.examid, a.classid, a.schoolid AS groupid, u.realname, u.username
+FROM answersheet a JOIN userinfo u ON u.id = a.userid;
+
+-- View AnswerSheetDetailWithSheetAndExamInfo (JudgeExamBLL task lists): answer details with their sheet's state, the exam's marking state and the latest marker.
+CREATE VIEW answersheetdetailwithsheetandexaminfo AS
+SELECT d.id, d.answersheetid AS sheetid, d.examid, d.probid, j.judger, d.score, d.judgestate AS detailjudgestate,
+       d.isobject, d.hassubmit, a.examstate, e.judgestate AS examjudgestate
+FROM answersheetdetail d
+JOIN answersheet a ON a.id = d.answersheetid
+JOIN examinfo e ON e.id = d.examid
+LEFT JOIN LATERAL (SELECT jd.judger FROM judgedetails jd WHERE jd.answersheetdetailid = d.id ORDER BY jd.id DESC LIMIT 1) j ON true;
+
+-- View AnswerSheetDetailWithKpId (ScoreStaticsBLL error details): each answer detail of an exam with its problem and knowledge point.
+CREATE VIEW answersheetdetailwithkpid AS
+SELECT d.probid AS proid, d.kpid, d.hassubmit, d.score, d.problemscore, d.examid
+FROM answersheetdetail d;
+
+-- View TestedProblemIDAndHardRateInfo (ScoreStaticsBLL.GetInfos): per exam and problem, the share of the full score not reached in the handed-in answers.
+CREATE VIEW testedproblemidandhardrateinfo AS
+SELECT d.examid, d.probid, 1 - AVG(COALESCE(d.score, 0) / NULLIF(d.problemscore, 0)) AS hardrate
+FROM answersheetdetail d WHERE d.hassubmit = 1
+GROUP BY d.examid, d.probid;
+
+-- View StudentUserAndClassBindinfo_View (StudentUserAndClassBindinfoBLL.RetrieveContainHistoryStudent): every class membership, past ones too, with the student's data and the class's school.
+CREATE VIEW studentuserandclassbindinfo_view AS
+SELECT b.id, b.userid, b.classid, b.changeflag, c.schoolid, u.realname, u.personnumber, u.gender, u.type
+FROM studentuserandclassbindinfo b
+JOIN userinfo u ON u.id = b.userid
+LEFT JOIN classe c ON c.id = b.classid;
+
+-- View ExamStudentDetailInfo (StudentUserBLL.ExportExamStudent): an exam's students with their exam, centre, room and session names and the session times.
+CREATE VIEW examstudentdetailinfo AS
+SELECT e.id, e.examid, e.examcenterid, c.name AS examcentername, x.examname, COALESCE(e.examroomid, e.roomid) AS examroomid,
+       r.roomname AS examroomname, e.examsessionid, s.name AS examsessionname, s.starttime, s.endtime,
+       e.schoolid, e.realname, e.studentnum, e.testcardnum, e.exampassword, e.userid
+FROM examstudent e
+JOIN examinfo x ON x.id = e.examid
+LEFT JOIN examcenter c ON c.id = e.examcenterid
+LEFT JOIN examroom r ON r.id = COALESCE(e.examroomid, e.roomid)
+LEFT JOIN examsession s ON s.id = e.examsessionid;
+
+-- View Prob_KP (problem counts per knowledge point, KPBLL.CheckUsed): one row per problem (id is the problem's id) and knowledge point of its comma-separated KPIDs.
+CREATE VIEW prob_kp AS
+SELECT k.id, k.kpid, k.difficulty, k.problemtypeid, k.state
+FROM (SELECT p.id, p.difficulty, p.probtypeid AS problemtypeid, p.state,
+             CASE WHEN btrim(t.code) ~ '^[0-9]+$' THEN CAST(btrim(t.code) AS integer) END AS kpid
+      FROM problem p CROSS JOIN LATERAL unnest(string_to_array(p.kpids, ',')) AS t(code)) k
+WHERE k.kpid IS NOT NULL;
+
+-- View PaperProblem (PaperGenerating): the audited problems a paper is drawn from (id is the problem's id; ItemType is its type), one row per knowledge point.
+CREATE VIEW paperproblem AS
+SELECT p.id, p.id AS problemid, p.probtypeid AS problemtypeid, p.probtypeid AS itemtype, k.kpid, p.difficulty,
+       p.answer AS objectanswer, t.defaultjudgetype, CAST(p.score AS double precision) AS score
+FROM problem p
+LEFT JOIN prob_kp k ON k.id = p.id
+LEFT JOIN problemtype t ON t.id = p.probtypeid
+WHERE p.state = 0;
+
+-- View Role (UserBLL role checks and names): the roles kept in RoleInfos.
+CREATE VIEW role AS
+SELECT id, rolename FROM roleinfos;
+
+-- View Operation (AuthorizationBLL.Retrieve): the operations (permissions) kept in Operations.
+CREATE VIEW operation AS
+SELECT id, operationname, operationcode FROM operations;
+
 -- Settings rows the system reads at start (SystemSettingsBLL.Enum_Key), with their default values.
 INSERT INTO systemsettings (cfgname, cfgvalue) VALUES
     ('HardCoefficientKey', '0.3'),
@@ -1264,7 +1244,7 @@ INSERT INTO systemsettings (cfgname, cfgvalue) VALUES
     ('IfLimitIPInExamSessionKey', '0'),
     ('IfLimitIPOnLoginKey', '0'),
     ('BackUpPathKey', ''),
-    ('BackUpTimeSpanKey', '1'),
+    ('BackUpTimeSpanKey', '24'),
     ('AllowStudentCountOnFreeExamKey', '100'),
     ('ContainsAbsentScoreKey', '0'),
     ('NumberOfCopiesOfGeneratedPapersOnAheadOfExersiceKey', '10'),
@@ -1272,9 +1252,9 @@ INSERT INTO systemsettings (cfgname, cfgvalue) VALUES
     ('SystemModeKey', '0'),
     ('CenterIPKey', '127.0.0.1'),
     ('CenterPortKey', '80'),
-    ('SampleSizeKey', '0.1'),
+    ('SampleSizeKey', '1000'),
     ('IsDBUsingKey', 'true'),
-    ('BackUpTimeKey', '02:00'),
+    ('BackUpTimeKey', '-'),
     ('AcademicYearStartMonthKey', '9'),
     ('AcademicYearEndMonthKey', '7'),
     ('NumberOfJudgersPerASDKey', '1'),
@@ -1337,3 +1317,21 @@ $$;
 -- Seed row: the first administrator account (staff account, enabled; password admin123 stored as its MD5, as UserBLL.Login accepts).
 INSERT INTO userinfo (username, password, realname, type, active_flag, loginnum, regdate) VALUES
     ('admin', '0192023a7bbd73250516f069df18b500', '系统管理员', 1, 0, 0, now());
+
+-- Users and permissions (UserBLL, TeacherUserBLL, OperationsBLL, UserRoleRangeBindInfosBLL).
+-- Accounts are written without a state (UserBLL.Create, TeacherUserBLL.Create, the teacher import), while login and
+-- the user lists leave out only deleted accounts (Active_Flag <> 2): a new account starts enabled.
+ALTER TABLE userinfo ALTER COLUMN active_flag SET DEFAULT 0;
+-- Rows that TeacherUserDAL writes without a type (the teacher import from Excel) are teachers.
+ALTER TABLE userinfo ALTER COLUMN type SET DEFAULT 1;
+-- The permission tree: an id is the Enum_Operations value, the permission code has one character per row in id order,
+-- OperationCode is the path of ids from the root 0, joined by '>'.
+INSERT INTO operations (id, operationname, operationcode, isleaf, ispartial) VALUES
+    (1, '查看所有考试', '0>7>1', 1, 0),
+    (2, '查看考场', '0>7>2', 1, 0),
+    (3, '自主练习模式', '0>3', 1, 0),
+    (4, '管理指定考试', '0>7>4', 1, 1),
+    (5, '管理考场及考场分配', '0>7>5', 1, 0),
+    (6, '监控考试及管理试卷', '0>7>6', 1, 0),
+    (7, '考试管理', '0>7', 0, 0);
+ALTER SEQUENCE operations_id_seq RESTART WITH 8;
