@@ -764,7 +764,7 @@ namespace BELDARIO.Exam.BLL
                 //保存基本信息
                 if (Size <= CanReduce && Size > 0)
                 {
-                    JudgeGroupAndUserBindinfos JGInfo = new JudgeGroupAndUserBindinfos { AllocatedTotalASD = GetAllocatedOri(ExamID, JGRoupID, UserID) - Size };
+                    JudgeGroupAndUserBindinfos JGInfo = new JudgeGroupAndUserBindinfos { Id = JGRoupID, AllocatedTotalASD = GetAllocatedOri(ExamID, JGRoupID, UserID) - Size };
                     DelTaskForJudger(ExamID, UserID, Size);
                     SaveJGroupUserInfo(JGInfo, f_j);
                 }

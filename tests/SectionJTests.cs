@@ -126,6 +126,9 @@ namespace Tests
             }
             Assert.Equal(Enum_ExamState.Created, stored.ExamState);
             s.ExamId = stored.Id.Value;
+            // the creation finishes by writing the session's student count, after the exam's state
+            for (int i = 0; i < 600 && new ExamSessionBLL(s.AdminId).RetrieveExamSessionsByExamId(s.ExamId).Any(x => x.StudentCount == null); i++)
+                Thread.Sleep(50);
             examBLL.OpenExam(s.ExamId);
 
             s.Details = new int[answers.Length][];
@@ -341,9 +344,9 @@ namespace Tests
             var s = Sit(new[] { "S:A:5", "S:B:5", "Q:x:10" }, new[] { "A", "A", "答" }, new[] { "A", null, "答" });
             var bll = new AnswerSheetDetailsBLL(s.AdminId);
             DataList<AnswerSheetDetail> page;
-            bll.Retrive(new Filter_AnswerSheetDetail { ExamID = s.ExamId }, 4, 2, out page);
+            bll.Retrive(new Filter_AnswerSheetDetail { ExamID = s.ExamId }, 5, 1, out page);
             Assert.Equal(6, page.count);
-            Assert.Equal(2, page.data.rows.Count);
+            Assert.Equal(5, page.data.rows.Count);
 
             var stats = bll.Retrieve(s.ExamId);
             Assert.Equal(3, stats[AnswerSheetDetailsBLL.staticsScope.auto_total]);
@@ -547,11 +550,13 @@ namespace Tests
             Assert.Equal("第二组", bll.GetDefaultJGroupNameOnCreate(s.ExamId));
             Assert.Throws<ApplicationException>(() => bll.Create(new JudgeGroup { ExamID = s.ExamId, Name = "第一组", GroupLeaderUserID = t[2], KpIDs = new List<int> { s.KpIds[1] }, UserIDs = new List<int> { t[0] } }));
 
-            bll.ReduceTaskSize(s.ExamId, groupId, t[0], 1);
+            var bindings = bll.Retrieve(groupId).Select(x => x.Id).OrderBy(x => x).ToList();
+            bll.ReduceTaskSize(s.ExamId, groupId, t[1], 1);
             Assert.Equal(1, bll.GetUnAllocatedTaskSize(s.ExamId));
             var members = bll.Retrieve(groupId);
-            Assert.Equal(new[] { 1, 2 }, t.Take(2).Select(u => members.Single(x => x.UserID == u).AllocatedTotalASD.Value));
-            Assert.Equal(0, bll.IncreaseTaskSize(s.ExamId, groupId, t[1], 1));
+            Assert.Equal(bindings, members.Select(x => x.Id).OrderBy(x => x));
+            Assert.Equal(new[] { 2, 1 }, t.Take(2).Select(u => members.Single(x => x.UserID == u).AllocatedTotalASD.Value));
+            Assert.Equal(0, bll.IncreaseTaskSize(s.ExamId, groupId, t[0], 1));
 
             bll.AddProficient(new List<int> { t[2] }, s.ExamId);
             bll.AddProficient(new List<int> { t[2] }, s.ExamId);
@@ -600,6 +605,7 @@ namespace Tests
             new JudgeManageBLL(other.AdminId).Create(new JudgeGroup { ExamID = other.ExamId, Name = "第一组", GroupLeaderUserID = t[2], KpIDs = new List<int> { other.KpIds[0] }, UserIDs = new List<int> { t[0] } });
             var bll = new JudgeManageBLL(t[0]);
             Assert.Equal(new[] { s.ExamId, other.ExamId }, new[] { 1, 2 }.Select(p => bll.RetrieveExamsByJudger(t[0], 1, p).Single().Id.Value).OrderBy(x => x));
+            Assert.Equal(new[] { s.ExamId, other.ExamId }, new[] { 1, 2 }.Select(p => bll.RetrieveExamsByJGroupLeader(t[2], 1, p).Single().Id.Value).OrderBy(x => x));
 
             GroupMark(s, t[0], 1);
             GroupMark(s, t[1], 9);
@@ -653,6 +659,9 @@ namespace Tests
             var bll = new JudgeManageBLL(expertId);
             bll.AddProficient(new List<int> { expertId }, s.ExamId);
             Assert.Equal(1, bll.RetrieveExamsByProficietn(expertId, 10, 1).Single().DetailNeedJudgeCount);
+            var other = Sit(new[] { "Q:x:10" }, new[] { "乙" });
+            bll.AddProficient(new List<int> { expertId }, other.ExamId);
+            Assert.Equal(new[] { s.ExamId, other.ExamId }, new[] { 1, 2 }.Select(p => bll.RetrieveExamsByProficietn(expertId, 1, p).Single().Id.Value).OrderBy(x => x));
             var task = bll.GetJudingASDByProficient(expertId, s.ExamId);
             Assert.Equal(s.Details[0][0], task.ASDID);
             Assert.True(bll.GetJudingASDByProficient(expertId, s.ExamId).GotOnLast);
