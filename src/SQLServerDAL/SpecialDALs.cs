@@ -188,6 +188,25 @@ WHERE a.examid = @exam", conn))
         }
     }
 
+    public class PaperDAL : BaseDAL<Paper>
+    {
+        /// <summary>新增试卷，连同其试题明细（ProbsCollection，按 PaperID 写入 PaperDetails），返回新 Id</summary>
+        public new int Add(Paper paper, bool isIdIgnore = true)
+        {
+            using (var scope = new System.Transactions.TransactionScope())
+            {
+                int id = base.Add(paper, isIdIgnore);
+                if (paper.ProbsCollection != null)
+                {
+                    paper.ProbsCollection.ForEach(d => d.PaperID = id);
+                    new PaperDetailsDAL().Add(paper.ProbsCollection, true);
+                }
+                scope.Complete();
+                return id;
+            }
+        }
+    }
+
     public class ProblemDAL : BaseDAL<Problem>
     {
         /// <summary>按条件读取试题；withDetail 时试题行中没有的内容与附件从 ProblemContent、ProblemAttach 中补上</summary>
