@@ -126,9 +126,6 @@ namespace Tests
             }
             Assert.Equal(Enum_ExamState.Created, stored.ExamState);
             s.ExamId = stored.Id.Value;
-            // the creation finishes by writing the session's student count, after the exam's state
-            for (int i = 0; i < 600 && new ExamSessionBLL(s.AdminId).RetrieveExamSessionsByExamId(s.ExamId).Any(x => x.StudentCount == null); i++)
-                Thread.Sleep(50);
             examBLL.OpenExam(s.ExamId);
 
             s.Details = new int[answers.Length][];
@@ -228,6 +225,7 @@ namespace Tests
         {
             var s = Sit(new[] { "S:A:5", "S:B:5", "Q:x:10" }, new[] { "A", "A", "答" }, new[] { null, "B", "答" });
             var bll = new AnswerSheetDetailsBLL(s.AdminId);
+            Assert.Null(s.Detail(0, 0).Score);
             bll.JudgeObjectieves(s.ExamId);
 
             Assert.Equal(new double?[] { 5, 0, null }, Enumerable.Range(0, 3).Select(p => s.Detail(0, p).Score));
@@ -280,6 +278,7 @@ namespace Tests
             var s = Sit(new[] { "S:A:5", "Q:x:10" }, new[] { "A", "答案" });
             int marker = Teacher(s.Tag);
             var bll = new AnswerSheetDetailsBLL(marker);
+            bll.JudgeObjectieves(s.ExamId);
             DataList<AnswerSheetDetail> toMark;
             bll.Retrive(s.SheetIds[0], Enum_JudgeMode.WholePaper, out toMark, Dir());
             var detail = toMark.data.rows.Single();
@@ -343,6 +342,7 @@ namespace Tests
         {
             var s = Sit(new[] { "S:A:5", "S:B:5", "Q:x:10" }, new[] { "A", "A", "答" }, new[] { "A", null, "答" });
             var bll = new AnswerSheetDetailsBLL(s.AdminId);
+            bll.JudgeObjectieves(s.ExamId);
             DataList<AnswerSheetDetail> page;
             bll.Retrive(new Filter_AnswerSheetDetail { ExamID = s.ExamId }, 5, 1, out page);
             Assert.Equal(6, page.count);
@@ -574,6 +574,7 @@ namespace Tests
         public void J9_TwoTeachersMarkAnAnswerAndAgreeingScoresGiveItsFinalScore()
         {
             var s = Sit(new[] { "S:A:5", "Q:x:10" }, new[] { "A", "甲" });
+            new AnswerSheetDetailsBLL(s.AdminId).JudgeObjectieves(s.ExamId);
             int groupId;
             var t = Group(s, out groupId, 1);
             var bll = new JudgeManageBLL(t[0]);
