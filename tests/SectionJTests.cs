@@ -57,17 +57,17 @@ namespace Tests
             var typeBLL = new ProblemTypeBLL(adminId);
             lock (typeof(SectionJTests))
             {
-                int id = kind == S ? 0 : kind == M ? 11 : 5;
-                if (typeBLL.RetrieveById(id) == null)
-                {
-                    typeBLL.AddProblemType(kind == S ? new ProblemType { Id = id, Name = "单选题", InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective }
-                        : kind == M ? new ProblemType { Id = id, Name = "多选题", InputType = Enum_InputType.Mrq, DefaultJudgeType = Enum_JudgeType.Objective }
-                        : new ProblemType { Id = id, Name = "简答题", InputType = Enum_InputType.Resume, DefaultJudgeType = Enum_JudgeType.Subjective }, false);
-                    // the marking rule reads the problem types once per process, as a restarted host would read them again
-                    ProblemTypeDic.probTypes = typeBLL.RetrieveAll().ToList();
-                    ProblemTypeDic.ProblemTypeDIC = null;
-                }
-                return id;
+                var type = kind == S ? new ProblemType { Id = 0, Name = "单选题", InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective }
+                    : kind == M ? new ProblemType { Name = "多选题", InputType = Enum_InputType.Mrq, DefaultJudgeType = Enum_JudgeType.Objective }
+                    : new ProblemType { Name = "简答题", InputType = Enum_InputType.Resume, DefaultJudgeType = Enum_JudgeType.Subjective };
+                var stored = typeBLL.RetrieveAll().FirstOrDefault(t => kind == S ? t.Id == 0 : t.Name == type.Name && t.InputType == type.InputType);
+                if (stored != null)
+                    return stored.Id.Value;
+                typeBLL.AddProblemType(type, kind != S);
+                // the marking rule reads the problem types once per process, as a restarted host would read them again
+                ProblemTypeDic.probTypes = typeBLL.RetrieveAll().ToList();
+                ProblemTypeDic.ProblemTypeDIC = null;
+                return type.Id.Value;
             }
         }
 
