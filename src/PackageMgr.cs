@@ -1521,7 +1521,7 @@ namespace BELDARIO.Exam.BLL
             Enum_Result result;
             try
             {
-                string fileName = directory + "/" + package.ExamPackageName;
+                string fileName = directory + "/" + package.ExamID + "/" + package.ExamPackageName + ".beldario";
                 if (File.Exists(fileName))
                 {
                     File.Delete(fileName);

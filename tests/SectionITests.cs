@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BELDARIO.Exam.BLL;
+using BELDARIO.Exam.Enum;
+using BELDARIO.Exam.Model;
+using BELDARIO.Exam.Model.BizModel;
+using BELDARIO.Exam.Model.Entity;
+using BELDARIO.Exam.Model.Filter;
+using BELDARIO.Exam.SQLServerDAL;
+using DataAdapter;
+using Xunit;
+using BigCenter = BELDARIO.Exam.Model.BizModel.BigExam.ExamCenter;
+using BigSchool = BELDARIO.Exam.Model.BizModel.BigExam.ExamSchool;
+
+namespace Tests
+{
+    /// <summary>
+    /// Section I: exam packages — a room's package made at the province, loaded at the centre, the
+    /// result package made there and imported back; housekeeping, transfer control and opening a room.
+    /// </summary>
+    [Collection("started")]
+    public class SectionITests
+    {
+        static string U() => Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "section-i-" + U());
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        static void Until(Func<bool> done, string what)
+        {
+            for (int i = 0; i < 600 && !done(); i++)
+                Thread.Sleep(100);
+            Assert.True(done(), what);
+        }
+
+        static int NewUser()
+        {
+            int id;
+            new TeacherUserBLL().Create(new TeacherUser { UserName = "i" + U(), RealName = "考务", Type = Enum_UserType.Teacher, Password = "x", PersonNumber = "P" + U() }, out id);
+            return id;
+        }
+
+        /// <summary>A big exam starting at the given time, with one centre of one room; returns the room.</summary>
+        static int NewRoom(int user, DateTime start, out int exam)
+        {
+            string tag = U();
+            exam = new ExamBLL(user).CreateBasicInfo(new Exams
+            {
+                ExamName = "统考" + tag, PaperType = Enum_PaperType.随机卷, ArrangeMentMode = Enum_ArrangeMentMode.大考场编排,
+                ExamTime = 60, ExamStartTime = start, ExamEndTime = start.AddHours(2), MinTime = 0, LatestEnterTime = 60
+            }, false);
+            int org, centre;
+            new ComGroupBLL().Create(new ComGroup<ComOrganization> { Name = "教育局" + tag, Code = "O" + tag, AreaCode = "110101", GovernAreaCode = "110100", Group_Flag = Enum_GroupFlags.Organization, Detail = new ComOrganization { ShortName = "局" } }, out org);
+            int school = new SchoolBLL().CreateSchool("110101", "S" + tag, "学校" + tag, org);
+            new ClassRoomBLL().Create(new ClassRoom { SchoolID = school, RoomName = "机房", Location = "楼", ComputerCount = 30 });
+            new ExamCenterBLL().CreateExamCenter(new ExamCenter { ExamId = exam, SchoolId = school, Code = "C" + tag }, out centre);
+            return new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(centre).Single().Id.Value;
+        }
+
+        static Package Row(int exam, int room) => new PackageBLL().RetrievePackageByExamIdAndExamRoomID(exam, room);
+
+        /// <summary>A published big exam (one session from 10 minutes ago, two hours long) of n examinees in one room of one centre.</summary>
+        class Published
+        {
+            public int User, Exam, Room, RoomAdmin;
+            public List<int> Students;
+        }
+
+        static Published Publish(int n = 2)
+        {
+            var p = new Published();
+            new TeacherUserBLL().Create(new TeacherUser { UserName = "i" + U(), RealName = "考务", Type = Enum_UserType.Teacher, Password = "x", PersonNumber = "P" + U() }, out p.User);
+            var typeBll = new ProblemTypeBLL(p.User);
+            lock (typeof(ProblemTypeBLL))
+                if (typeBll.RetrieveById(1) == null)
+                    typeBll.AddProblemType(new ProblemType { Id = 1, Name = "单选题", InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective }, false);
+            string tag = U();
+            for (int i = 0; i < 2; i++)
+                new ProblemBLL(p.User).Create(new Problem { ProbTypeID = 1, ProContentText = "1+" + i + "=? A." + (1 + i) + " B.0 (" + tag + ")", Answer = "A", Difficulty = 0.5 }, Enum_State.Audited);
+            int scheme;
+            new PaperParamBLL(p.User).Create(new PaperParam<PaperParam_Quick>
+            {
+                Name = "方案" + tag,
+                PaperParamConfigObj = new PaperParam_Quick { ProblemTypeAndValue = new List<ProblemTypeAndValue> { new ProblemTypeAndValue { ProblemTypeID = 1, ProblemsCount = 2, Value = 50 } } }
+            }, out scheme);
+
+            var bll = new ExamBLL(p.User);
+            DateTime now = DateTime.Now;
+            p.Exam = bll.CreateBasicInfo(new Exams
+            {
+                ExamName = "统考" + tag, PaperType = Enum_PaperType.随机卷, PaperSolution = scheme, ArrangeMentMode = Enum_ArrangeMentMode.大考场编排,
+                ExamTime = 60, ExamStartTime = now.AddMinutes(-10), ExamEndTime = now.AddHours(2), MinTime = 0, LatestEnterTime = 60
+            }, false);
+            int org;
+            new ComGroupBLL().Create(new ComGroup<ComOrganization> { Name = "教育局" + tag, Code = "O" + tag, AreaCode = "110101", GovernAreaCode = "110100", Group_Flag = Enum_GroupFlags.Organization, Detail = new ComOrganization { ShortName = "局" } }, out org);
+            int school = new SchoolBLL().CreateSchool("110101", "S" + tag, "学校" + tag, org);
+            new ClassRoomBLL().Create(new ClassRoom { SchoolID = school, RoomName = "机房", Location = "楼", ComputerCount = n });
+            int grade, cls;
+            new GradeBLL(0).Create(new Grade { GradeName = "高三", SchoolID = school }, out grade);
+            new CClassBLL().Create(new Classe { ClassName = "班" + tag, GradeID = grade, SchoolID = school }, out cls);
+            var rows = new List<ExamStudent>();
+            for (int i = 0; i < n; i++)
+            {
+                int user;
+                string num = "N" + U();
+                new StudentUserBLL().Create(new StudentUser { RealName = "考生" + i, PersonNumber = num, UserName = "s" + U(), Password = "1" }, out user);
+                rows.Add(new ExamStudent { ExamID = p.Exam, UserID = user, SchoolID = school, ClassID = cls, RealName = "考生" + i, StudentNum = num, TestCardNum = "T" + U(), ExamPassWord = U() });
+            }
+            new ExamStudentBLL().CreateByForce(rows);
+            p.Students = rows.Select(r => r.UserID.Value).ToList();
+            int centre;
+            new ExamCenterBLL().CreateExamCenter(new ExamCenter { ExamId = p.Exam, SchoolId = school, Code = "C" + tag }, out centre);
+            bll.AddExamCenterBind(p.Exam, new BigCenter { ID = centre, ExamSchools = new List<BigSchool> { new BigSchool { SchoolID = school, StudentsCount = n } } });
+            var arranging = bll.AutoArrangeStudents(p.Exam);
+            Until(() => arranging.IsCompleted, "arranged");
+            Assert.Null(arranging.Errors);
+            bll.PublishExam(p.Exam);
+            Until(() => new ExamBLL().RetrieveExamById(p.Exam).ExamState == Enum_ExamState.Published, "published");
+            p.Room = new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(centre).Single().Id.Value;
+            p.RoomAdmin = new PackageBLL().RetrievePackageByExamIdAndExamRoomID(p.Exam, p.Room).UserID.Value;
+            return p;
+        }
+
+        [Fact]
+        public void I1_I4_PackageRoundTrip()
+        {
+            var p = Publish();
+            string dir = TempDir();
+            var packages = new PackageBLL();
+            new PackageMgr(dir).ExportExamPackage(p.Exam, new List<int> { p.Room }, 1);
+            Until(() => packages.RetrievePackageByExamIdAndExamRoomID(p.Exam, p.Room).GenerateState == Enum_DataPackageState.Generated, "package made");
+            var made = packages.RetrievePackageByExamIdAndExamRoomID(p.Exam, p.Room);
+            Assert.True(File.Exists(Path.Combine(dir, p.Exam.ToString(), made.ExamPackageName + ".beldario")));
+        }
+
+        [Fact]
+        public void I5_DeleteRemovesThePackageFileAndResetsItsState()
+        {
+            int exam, room = NewRoom(NewUser(), DateTime.Now, out exam);
+            string dir = TempDir(), name = "包" + U();
+            int id = new PackageBLL().Create(new Package { ExamID = exam, ExamRoomID = room, ExamPackageName = name, GenerateState = Enum_DataPackageState.Generated });
+            string file = Path.Combine(dir, exam.ToString(), name + ".beldario");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, new byte[] { 1 });
+
+            Assert.Equal(Enum_Result.Success, new PackageMgr(dir).Delete(id));
+
+            Assert.False(File.Exists(file));
+            Assert.Equal("", Row(exam, room).ExamPackageName);
+            Assert.Equal(Enum_DataPackageState.NoPackage, Row(exam, room).GenerateState);
+        }
+
+        [Fact]
+        public void I5_StatesSetByRoomAndStuckTransfersRefreshed()
+        {
+            int user = NewUser();
+            int e1, r1 = NewRoom(user, DateTime.Now, out e1), e2, r2 = NewRoom(user, DateTime.Now, out e2);
+            var bll = new PackageBLL();
+            int p1 = bll.Create(new Package { ExamID = e1, ExamRoomID = r1, UploadState = Enum_TransState.Uploading, DownloadState = Enum_TransState.Paused });
+            int p2 = bll.Create(new Package { ExamID = e2, ExamRoomID = r2, UploadState = Enum_TransState.Import_Completed, DownloadState = Enum_TransState.TransferCompleted });
+            var mgr = new PackageMgr(TempDir());
+            mgr.SetState(new List<int> { r1, r2 }, Enum_DataPackageState.GeneratingUnEncrypt, true);
+            mgr.SetState(p2, Enum_DataPackageState.Generated, true);
+            mgr.SetState(p2, Enum_DataPackageState.Importing, false);
+
+            mgr.RefreshFailedGenerateInfo();
+
+            var a = Row(e1, r1);
+            var b = Row(e2, r2);
+            Assert.Equal(new object[] { Enum_DataPackageState.Error, Enum_TransState.BeginUpload, Enum_TransState.BeginDownload }, new object[] { a.GenerateState, a.UploadState, a.DownloadState });
+            Assert.Equal(new object[] { Enum_DataPackageState.Generated, Enum_DataPackageState.Importing, Enum_TransState.Import_Completed, Enum_TransState.TransferCompleted }, new object[] { b.GenerateState, b.ImportState, b.UploadState, b.DownloadState });
+        }
+
+        [Fact]
+        public void I7_ARoomOpensOnceAndReopensOnTheSameMachineUnlessChanged()
+        {
+            int user = NewUser();
+            int exam, room = NewRoom(user, DateTime.Now.AddMinutes(20), out exam);
+            new PackageBLL().Create(new Package { ExamID = exam, ExamRoomID = room, UserID = user });
+            var bll = new PackageBLL();
+
+            bll.CheckCanOpenExam(room, user, "M1");
+            Assert.True(bll.EnsureOpenExam(room, user, "M1"));
+
+            Assert.True(Row(exam, room).IsOpen);
+            Assert.Contains("不能重复开启", Assert.Throws<ApplicationException>(() => bll.CheckCanOpenExam(room, user, "M1")).Message);
+            var mgr = new PackageMgr(TempDir());
+            mgr.ReopenExamRoom(room, false);
+            Assert.Contains("不能更换服务器", Assert.Throws<ApplicationException>(() => bll.CheckCanOpenExam(room, user, "M2")).Message);
+            bll.CheckCanOpenExam(room, user, "M1");
+            mgr.ReopenExamRoom(room, true);
+            bll.CheckCanOpenExam(room, user, "M2");
+        }
+
+        [Fact]
+        public void I7_OpeningIsRefusedForAnotherUserAndEarlierThanHalfAnHourBeforeTheStart()
+        {
+            int user = NewUser();
+            int exam, room = NewRoom(user, DateTime.Now.AddMinutes(40), out exam);
+            new PackageBLL().Create(new Package { ExamID = exam, ExamRoomID = room, UserID = user });
+            var bll = new PackageBLL();
+            Assert.Contains("未找到", Assert.Throws<ApplicationException>(() => bll.CheckCanOpenExam(room, NewUser(), "M1")).Message);
+            Assert.Contains("半小时", Assert.Throws<ApplicationException>(() => bll.CheckCanOpenExam(room, user, "M1")).Message);
+        }
+    }
+}
