@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -35,7 +36,7 @@ namespace Tests
 
         static void Until(Func<bool> done, string what)
         {
-            for (int i = 0; i < 600 && !done(); i++)
+            for (int i = 0; i < 150 && !done(); i++)
                 Thread.Sleep(100);
             Assert.True(done(), what);
         }
@@ -77,18 +78,17 @@ namespace Tests
         {
             var p = new Published();
             new TeacherUserBLL().Create(new TeacherUser { UserName = "i" + U(), RealName = "考务", Type = Enum_UserType.Teacher, Password = "x", PersonNumber = "P" + U() }, out p.User);
-            var typeBll = new ProblemTypeBLL(p.User);
-            lock (typeof(ProblemTypeBLL))
-                if (typeBll.RetrieveById(1) == null)
-                    typeBll.AddProblemType(new ProblemType { Id = 1, Name = "单选题", InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective }, false);
             string tag = U();
+            var type = new ProblemType { Name = "单选" + tag, InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective };
+            new ProblemTypeBLL().AddProblemType(type);
+            int kp, scheme;
+            new KPBLL().Create(new KP { KPName = "知识点" + tag, KPCode = tag, ParentKPID = 0 }, out kp);
             for (int i = 0; i < 2; i++)
-                new ProblemBLL(p.User).Create(new Problem { ProbTypeID = 1, ProContentText = "1+" + i + "=? A." + (1 + i) + " B.0 (" + tag + ")", Answer = "A", Difficulty = 0.5 }, Enum_State.Audited);
-            int scheme;
+                new ProblemBLL(p.User).Create(new Problem { ProbTypeID = type.Id, KPIDs = kp.ToString(), ProContentText = "1+" + i + "=? A." + (1 + i) + " B.0 (" + tag + ")", Answer = "A", FiledCount = 1, Difficulty = 0.5, Score = 50 }, Enum_State.Audited);
             new PaperParamBLL(p.User).Create(new PaperParam<PaperParam_Quick>
             {
-                Name = "方案" + tag,
-                PaperParamConfigObj = new PaperParam_Quick { ProblemTypeAndValue = new List<ProblemTypeAndValue> { new ProblemTypeAndValue { ProblemTypeID = 1, ProblemsCount = 2, Value = 50 } } }
+                Name = "方案" + tag, ParamType = Enum_PaperParamType.Quick, PaperScore = 100,
+                PaperParamConfigObj = new PaperParam_Quick { KPs = new List<int> { kp }, DifficultyProportion = new DifficultyProportion { General = 100 }, ProblemTypeAndValue = new List<ProblemTypeAndValue> { new ProblemTypeAndValue { ProblemTypeID = type.Id.Value, ProblemsCount = 2, Value = 50 } } }
             }, out scheme);
 
             var bll = new ExamBLL(p.User);
@@ -121,6 +121,8 @@ namespace Tests
             var arranging = bll.AutoArrangeStudents(p.Exam);
             Until(() => arranging.IsCompleted, "arranged");
             Assert.Null(arranging.Errors);
+            bll.SetPackageDownloadTime(p.Exam, now.AddHours(-1), now.AddHours(1));
+            bll.SetPackageUploadTime(p.Exam, now.AddHours(-1), now.AddHours(1));
             bll.PublishExam(p.Exam);
             Until(() => new ExamBLL().RetrieveExamById(p.Exam).ExamState == Enum_ExamState.Published, "published");
             p.Room = new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(centre).Single().Id.Value;
@@ -135,9 +137,58 @@ namespace Tests
             string dir = TempDir();
             var packages = new PackageBLL();
             new PackageMgr(dir).ExportExamPackage(p.Exam, new List<int> { p.Room }, 1);
-            Until(() => packages.RetrievePackageByExamIdAndExamRoomID(p.Exam, p.Room).GenerateState == Enum_DataPackageState.Generated, "package made");
-            var made = packages.RetrievePackageByExamIdAndExamRoomID(p.Exam, p.Room);
+            Until(() => Row(p.Exam, p.Room).GenerateState == Enum_DataPackageState.Generated, "package made");
+            var made = Row(p.Exam, p.Room);
             Assert.True(File.Exists(Path.Combine(dir, p.Exam.ToString(), made.ExamPackageName + ".beldario")));
+
+            var mode = SystemInfo.SchoolMode;
+            string resultFile, resultHash;
+            try
+            {
+                // At the centre: load the package, sit, hand in, make the result package.
+                new PackageMgr(dir).ImportExamPackage(p.Exam, made.ExamPackageName + ".beldario", made.ExamPackageHashCode);
+                Assert.Equal(ConfigurationManager.ConnectionStrings["CenterModeDB"].ConnectionString, ConnectionClass.ConnectionString);
+                Assert.Equal(SystemInfo.SchoolExamMode.CenterTestMode, SystemInfo.SchoolMode);
+                new CenterExamLogBLL(p.RoomAdmin).WriteExamLog(p.Exam, Enum_CenterExamLogType.开启考试, "开启考试");
+                int session = new ExamSessionBLL().RetrieveExamSessionsByExamId(p.Exam).Single().Id.Value;
+                foreach (int student in p.Students)
+                {
+                    Assert.Equal(Enum_Result.Success, new ExamSessionBLL(student).StudentEnterExamSession(session, "10.0.0.1"));
+                    var sheets = new AnswerSheetBLL(student);
+                    var sheet = sheets.RetrieveByExamSessionId(session);
+                    sheets.Submit(sheet.Id.Value, 1, new[] { "A" });
+                    sheets.Submit(sheet.Id.Value, 2, new[] { "B" });
+                    sheets.HandIn(sheet.Id.Value);
+                }
+                new ExamSessionBLL().ExamTimeDelay(session, -200);
+                new PackageMgr(dir).ExportExamResultPakcageFile(p.Exam);
+                Until(() => packages.RetrievePackageByExamIdAndExamRoomID(p.Exam).GenerateState == Enum_DataPackageState.Generated, "result package made");
+                resultHash = packages.RetrievePackageByExamIdAndExamRoomID(p.Exam).ExamResultPackageHashCode;
+                resultFile = Path.Combine(dir, p.Exam.ToString(), p.Exam + "_result.beldario");
+                Assert.True(File.Exists(resultFile));
+            }
+            finally
+            {
+                SystemBiz.SetUsingDB(true);
+                SystemInfo.SchoolMode = mode;
+            }
+            // Back at the province: upload the result package and import it.
+            string name;
+            long size;
+            Assert.Equal("ok", packages.CheckUserCanUpLoadPackage(p.Exam, p.Room, p.RoomAdmin, resultHash, dir, out name, out size));
+            File.Copy(resultFile, Path.Combine(dir, p.Exam.ToString(), name + ".beldario"));
+            Assert.True(new PackageMgr(dir).ImportExamResultPackage(Path.Combine(dir, p.Exam.ToString(), name + ".beldario"), made.Id.Value));
+
+            foreach (int student in p.Students)
+            {
+                var sheet = new AnswerSheetBLL().RetrieveByExamIdAndUserId(p.Exam, student);
+                Assert.True(sheet.IsManulSubmit);
+                DataList<AnswerSheetDetail> details;
+                new AnswerSheetBLL(student).RetrieveCurrentStudentPaperProblems(sheet.Id.Value, out details);
+                Assert.Equal(new[] { "A", "B" }, details.data.rows.OrderBy(d => d.InnerIndex).Select(d => d.StudentObjectAnswer));
+            }
+            Assert.Equal(Enum_DataPackageState.Imported, Row(p.Exam, p.Room).ImportState);
+            Assert.Contains(new CenterExamLogDAL().FindBy(new Filter_CenterExamLog { ExamRoomId = p.Room }.ConvertToQuery()), l => l.OperationInfo == "开启考试");
         }
 
         [Fact]
