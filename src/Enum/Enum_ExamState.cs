@@ -28,8 +28,8 @@ namespace BELDARIO.Exam.Enum
         创建成功,
         创建失败,
         CreateErr = 创建失败,
-        Created,
-        NotCreatedYet,
+        Created = 未开始,
+        NotCreatedYet = 创建失败 + 2,
         // 大考: 考点、绑定变动或编排失败后回到的状态，正是编排所要求的创建中 (CheckCanArrange)
         创建中 = NotCreatedYet,
         Creating = 创建中,
