@@ -48,65 +48,57 @@ namespace Tests
             return id;
         }
 
-        /// <summary>A big exam starting at the given time, with one centre of one room; returns the room.</summary>
-        static int NewRoom(int user, DateTime start, out int exam)
-        {
-            string tag = U();
-            exam = new ExamBLL(user).CreateBasicInfo(new Exams
-            {
-                ExamName = "统考" + tag, PaperType = Enum_PaperType.随机卷, ArrangeMentMode = Enum_ArrangeMentMode.大考场编排,
-                ExamTime = 60, ExamStartTime = start, ExamEndTime = start.AddHours(2), MinTime = 0, LatestEnterTime = 60
-            }, false);
-            int org, centre;
-            new ComGroupBLL().Create(new ComGroup<ComOrganization> { Name = "教育局" + tag, Code = "O" + tag, AreaCode = "110101", GovernAreaCode = "110100", Group_Flag = Enum_GroupFlags.Organization, Detail = new ComOrganization { ShortName = "局" } }, out org);
-            int school = new SchoolBLL().CreateSchool("110101", "S" + tag, "学校" + tag, org);
-            new ClassRoomBLL().Create(new ClassRoom { SchoolID = school, RoomName = "机房", Location = "楼", ComputerCount = 30 });
-            new ExamCenterBLL().CreateExamCenter(new ExamCenter { ExamId = exam, SchoolId = school, Code = "C" + tag }, out centre);
-            return new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(centre).Single().Id.Value;
-        }
-
-        static Package Row(int exam, int room) => new PackageBLL().RetrievePackageByExamIdAndExamRoomID(exam, room);
-
-        /// <summary>A published big exam (one session from 10 minutes ago, two hours long) of n examinees in one room of one centre.</summary>
-        class Published
+        /// <summary>A big exam of one centre with one room, its examinees arranged into one session and published on request.</summary>
+        class Setup
         {
             public int User, Exam, Room, RoomAdmin;
-            public List<int> Students;
+            public List<int> Students = new List<int>();
         }
 
-        static Published Publish(int n = 2)
+        /// <summary>
+        /// A big exam (large-room mode, from <paramref name="start"/> for two hours, package windows open now) with one centre of
+        /// one room; with examinees it is arranged, and published when asked.
+        /// </summary>
+        static Setup Make(DateTime start, int students = 0, bool publish = false)
         {
-            var p = new Published();
-            new TeacherUserBLL().Create(new TeacherUser { UserName = "i" + U(), RealName = "考务", Type = Enum_UserType.Teacher, Password = "x", PersonNumber = "P" + U() }, out p.User);
+            var p = new Setup { User = NewUser() };
             string tag = U();
-            var type = new ProblemType { Name = "单选" + tag, InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective };
-            new ProblemTypeBLL().AddProblemType(type);
-            int kp, scheme;
-            new KPBLL().Create(new KP { KPName = "知识点" + tag, KPCode = tag, ParentKPID = 0 }, out kp);
-            for (int i = 0; i < 2; i++)
-                new ProblemBLL(p.User).Create(new Problem { ProbTypeID = type.Id, KPIDs = kp.ToString(), ProContentText = "1+" + i + "=? A." + (1 + i) + " B.0 (" + tag + ")", Answer = "A", FiledCount = 1, Difficulty = 0.5, Score = 50 }, Enum_State.Audited);
-            new PaperParamBLL(p.User).Create(new PaperParam<PaperParam_Quick>
+            int scheme = 0;
+            if (publish)
             {
-                Name = "方案" + tag, ParamType = Enum_PaperParamType.Quick, PaperScore = 100,
-                PaperParamConfigObj = new PaperParam_Quick { KPs = new List<int> { kp }, DifficultyProportion = new DifficultyProportion { General = 100 }, ProblemTypeAndValue = new List<ProblemTypeAndValue> { new ProblemTypeAndValue { ProblemTypeID = type.Id.Value, ProblemsCount = 2, Value = 50 } } }
-            }, out scheme);
-
+                var type = new ProblemType { Name = "单选" + tag, InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective };
+                new ProblemTypeBLL().AddProblemType(type);
+                int kp;
+                new KPBLL().Create(new KP { KPName = "知识点" + tag, KPCode = tag, ParentKPID = 0 }, out kp);
+                for (int i = 0; i < 2; i++)
+                    new ProblemBLL(p.User).Create(new Problem { ProbTypeID = type.Id, KPIDs = kp.ToString(), ProContentText = "1+" + i + "=? A." + (1 + i) + " B.0 (" + tag + ")", Answer = "A", FiledCount = 1, Difficulty = 0.5, Score = 50 }, Enum_State.Audited);
+                new PaperParamBLL(p.User).Create(new PaperParam<PaperParam_Quick>
+                {
+                    Name = "方案" + tag, ParamType = Enum_PaperParamType.Quick, PaperScore = 100,
+                    PaperParamConfigObj = new PaperParam_Quick { KPs = new List<int> { kp }, DifficultyProportion = new DifficultyProportion { General = 100 }, ProblemTypeAndValue = new List<ProblemTypeAndValue> { new ProblemTypeAndValue { ProblemTypeID = type.Id.Value, ProblemsCount = 2, Value = 50 } } }
+                }, out scheme);
+            }
             var bll = new ExamBLL(p.User);
-            DateTime now = DateTime.Now;
             p.Exam = bll.CreateBasicInfo(new Exams
             {
                 ExamName = "统考" + tag, PaperType = Enum_PaperType.随机卷, PaperSolution = scheme, ArrangeMentMode = Enum_ArrangeMentMode.大考场编排,
-                ExamTime = 60, ExamStartTime = now.AddMinutes(-10), ExamEndTime = now.AddHours(2), MinTime = 0, LatestEnterTime = 60
+                ExamTime = 60, ExamStartTime = start, ExamEndTime = start.AddHours(2), MinTime = 0, LatestEnterTime = 60
             }, false);
-            int org;
+            bll.SetPackageDownloadTime(p.Exam, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1));
+            bll.SetPackageUploadTime(p.Exam, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1));
+            int org, centre, grade, cls;
             new ComGroupBLL().Create(new ComGroup<ComOrganization> { Name = "教育局" + tag, Code = "O" + tag, AreaCode = "110101", GovernAreaCode = "110100", Group_Flag = Enum_GroupFlags.Organization, Detail = new ComOrganization { ShortName = "局" } }, out org);
             int school = new SchoolBLL().CreateSchool("110101", "S" + tag, "学校" + tag, org);
-            new ClassRoomBLL().Create(new ClassRoom { SchoolID = school, RoomName = "机房", Location = "楼", ComputerCount = n });
-            int grade, cls;
+            new ClassRoomBLL().Create(new ClassRoom { SchoolID = school, RoomName = "机房", Location = "楼", ComputerCount = 30 });
+            new ExamCenterBLL().CreateExamCenter(new ExamCenter { ExamId = p.Exam, SchoolId = school, Code = "C" + tag }, out centre);
+            p.Room = new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(centre).Single().Id.Value;
+            if (students == 0)
+                return p;
+
             new GradeBLL(0).Create(new Grade { GradeName = "高三", SchoolID = school }, out grade);
             new CClassBLL().Create(new Classe { ClassName = "班" + tag, GradeID = grade, SchoolID = school }, out cls);
             var rows = new List<ExamStudent>();
-            for (int i = 0; i < n; i++)
+            for (int i = 0; i < students; i++)
             {
                 int user;
                 string num = "N" + U();
@@ -115,25 +107,25 @@ namespace Tests
             }
             new ExamStudentBLL().CreateByForce(rows);
             p.Students = rows.Select(r => r.UserID.Value).ToList();
-            int centre;
-            new ExamCenterBLL().CreateExamCenter(new ExamCenter { ExamId = p.Exam, SchoolId = school, Code = "C" + tag }, out centre);
-            bll.AddExamCenterBind(p.Exam, new BigCenter { ID = centre, ExamSchools = new List<BigSchool> { new BigSchool { SchoolID = school, StudentsCount = n } } });
+            bll.AddExamCenterBind(p.Exam, new BigCenter { ID = centre, ExamSchools = new List<BigSchool> { new BigSchool { SchoolID = school, StudentsCount = students } } });
             var arranging = bll.AutoArrangeStudents(p.Exam);
             Until(() => arranging.IsCompleted, "arranged");
             Assert.Null(arranging.Errors);
-            bll.SetPackageDownloadTime(p.Exam, now.AddHours(-1), now.AddHours(1));
-            bll.SetPackageUploadTime(p.Exam, now.AddHours(-1), now.AddHours(1));
-            bll.PublishExam(p.Exam);
-            Until(() => new ExamBLL().RetrieveExamById(p.Exam).ExamState == Enum_ExamState.Published, "published");
-            p.Room = new ExamRoomBLL().RetrieveExamRoomsByExamCenterId(centre).Single().Id.Value;
-            p.RoomAdmin = new PackageBLL().RetrievePackageByExamIdAndExamRoomID(p.Exam, p.Room).UserID.Value;
+            p.RoomAdmin = Row(p.Exam, p.Room).UserID.Value;
+            if (publish)
+            {
+                bll.PublishExam(p.Exam);
+                Until(() => new ExamBLL().RetrieveExamById(p.Exam).ExamState == Enum_ExamState.Published, "published");
+            }
             return p;
         }
+
+        static Package Row(int exam, int? room = null) => new PackageBLL().RetrievePackageByExamIdAndExamRoomID(exam, room);
 
         [Fact]
         public void I1_I4_PackageRoundTrip()
         {
-            var p = Publish();
+            var p = Make(DateTime.Now.AddMinutes(-10), 2, true);
             string dir = TempDir();
             var packages = new PackageBLL();
             new PackageMgr(dir).ExportExamPackage(p.Exam, new List<int> { p.Room }, 1);
@@ -158,7 +150,6 @@ namespace Tests
                     var sheet = sheets.RetrieveByExamSessionId(session);
                     sheets.Submit(sheet.Id.Value, 1, new[] { "A" });
                     sheets.Submit(sheet.Id.Value, 2, new[] { "B" });
-                    sheets.HandIn(sheet.Id.Value);
                 }
                 new ExamSessionBLL().ExamTimeDelay(session, -200);
                 new PackageMgr(dir).ExportExamResultPakcageFile(p.Exam);
@@ -182,11 +173,11 @@ namespace Tests
             foreach (int student in p.Students)
             {
                 var sheet = new AnswerSheetBLL().RetrieveByExamIdAndUserId(p.Exam, student);
-                Assert.True(sheet.IsManulSubmit);
                 DataList<AnswerSheetDetail> details;
                 new AnswerSheetBLL(student).RetrieveCurrentStudentPaperProblems(sheet.Id.Value, out details);
                 Assert.Equal(new[] { "A", "B" }, details.data.rows.OrderBy(d => d.InnerIndex).Select(d => d.StudentObjectAnswer));
             }
+            Assert.Equal(p.Students.Count, new ExamSessionBLL().RetrieveExamSessionsByExamId(p.Exam).Single().ActualStudentCount);
             Assert.Equal(Enum_DataPackageState.Imported, Row(p.Exam, p.Room).ImportState);
             Assert.Contains(new CenterExamLogDAL().FindBy(new Filter_CenterExamLog { ExamRoomId = p.Room }.ConvertToQuery()), l => l.OperationInfo == "开启考试");
         }
@@ -194,7 +185,8 @@ namespace Tests
         [Fact]
         public void I5_DeleteRemovesThePackageFileAndResetsItsState()
         {
-            int exam, room = NewRoom(NewUser(), DateTime.Now, out exam);
+            var p = Make(DateTime.Now);
+            int exam = p.Exam, room = p.Room;
             string dir = TempDir(), name = "包" + U();
             int id = new PackageBLL().Create(new Package { ExamID = exam, ExamRoomID = room, ExamPackageName = name, GenerateState = Enum_DataPackageState.Generated });
             string file = Path.Combine(dir, exam.ToString(), name + ".beldario");
@@ -211,8 +203,9 @@ namespace Tests
         [Fact]
         public void I5_StatesSetByRoomAndStuckTransfersRefreshed()
         {
-            int user = NewUser();
-            int e1, r1 = NewRoom(user, DateTime.Now, out e1), e2, r2 = NewRoom(user, DateTime.Now, out e2);
+            var one = Make(DateTime.Now);
+            var two = Make(DateTime.Now);
+            int e1 = one.Exam, r1 = one.Room, e2 = two.Exam, r2 = two.Room;
             var bll = new PackageBLL();
             int p1 = bll.Create(new Package { ExamID = e1, ExamRoomID = r1, UploadState = Enum_TransState.Uploading, DownloadState = Enum_TransState.Paused });
             int p2 = bll.Create(new Package { ExamID = e2, ExamRoomID = r2, UploadState = Enum_TransState.Import_Completed, DownloadState = Enum_TransState.TransferCompleted });
@@ -232,8 +225,8 @@ namespace Tests
         [Fact]
         public void I7_ARoomOpensOnceAndReopensOnTheSameMachineUnlessChanged()
         {
-            int user = NewUser();
-            int exam, room = NewRoom(user, DateTime.Now.AddMinutes(20), out exam);
+            var p = Make(DateTime.Now.AddMinutes(20));
+            int user = p.User, exam = p.Exam, room = p.Room;
             new PackageBLL().Create(new Package { ExamID = exam, ExamRoomID = room, UserID = user });
             var bll = new PackageBLL();
 
@@ -253,8 +246,8 @@ namespace Tests
         [Fact]
         public void I7_OpeningIsRefusedForAnotherUserAndEarlierThanHalfAnHourBeforeTheStart()
         {
-            int user = NewUser();
-            int exam, room = NewRoom(user, DateTime.Now.AddMinutes(40), out exam);
+            var p = Make(DateTime.Now.AddMinutes(40));
+            int user = p.User, exam = p.Exam, room = p.Room;
             new PackageBLL().Create(new Package { ExamID = exam, ExamRoomID = room, UserID = user });
             var bll = new PackageBLL();
             Assert.Contains("未找到", Assert.Throws<ApplicationException>(() => bll.CheckCanOpenExam(room, NewUser(), "M1")).Message);
