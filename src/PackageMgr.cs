@@ -121,11 +121,11 @@ namespace BELDARIO.Exam.BLL
             {
                 throw new RepeatedCallException("正在生成数据包，不能重复生成");
             }
+            CheckCanExportExamPackage(examId);
             exportting = true;
             maxExportThead = maxExportTheadNumber;
 
 
-            CheckCanExportExamPackage(examId);
             ExamIdAndRoomIDs p = new ExamIdAndRoomIDs() { Examid = examId, Roomids = roomIds };
             Thread thread = new Thread(new ParameterizedThreadStart(ExportExamPackageHandle));
             thread.Start(p);            
@@ -361,6 +361,10 @@ namespace BELDARIO.Exam.BLL
             teachersIDs = new List<int>();
             examSessionIDs = new List<int>();
             examID = examId;
+            if (ProblemCache == null)
+            {
+                ProblemCache = new Hashtable();
+            }
             ExamPackage examPackage = new ExamPackage();
             ExamCenter examCenter;
             ExamRoom examRoom;

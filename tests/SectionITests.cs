@@ -36,9 +36,13 @@ namespace Tests
 
         static void Until(Func<bool> done, string what)
         {
-            for (int i = 0; i < 150 && !done(); i++)
+            bool ok = done();
+            for (int i = 0; i < 150 && !ok; i++)
+            {
                 Thread.Sleep(100);
-            Assert.True(done(), what);
+                ok = done();
+            }
+            Assert.True(ok, what);
         }
 
         static int NewUser()
@@ -64,7 +68,7 @@ namespace Tests
             var p = new Setup { User = NewUser() };
             string tag = U();
             int scheme = 0;
-            if (publish)
+            if (students > 0)
             {
                 var type = new ProblemType { Name = "单选" + tag, InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective };
                 new ProblemTypeBLL().AddProblemType(type);
@@ -120,6 +124,18 @@ namespace Tests
             return p;
         }
 
+        /// <summary>Exports the room's package once no other export runs (one runs at a time in the process) and waits for it.</summary>
+        static Package Export(string dir, Setup p)
+        {
+            Until(() =>
+            {
+                try { new PackageMgr(dir).ExportExamPackage(p.Exam, new List<int> { p.Room }, 1); return true; }
+                catch (RepeatedCallException) { Thread.Sleep(400); return false; }
+            }, "export started");
+            Until(() => Row(p.Exam, p.Room).GenerateState == Enum_DataPackageState.Generated, "package made");
+            return Row(p.Exam, p.Room);
+        }
+
         static Package Row(int exam, int? room = null) => new PackageBLL().RetrievePackageByExamIdAndExamRoomID(exam, room);
 
         [Fact]
@@ -128,17 +144,17 @@ namespace Tests
             var p = Make(DateTime.Now.AddMinutes(-10), 2, true);
             string dir = TempDir();
             var packages = new PackageBLL();
-            new PackageMgr(dir).ExportExamPackage(p.Exam, new List<int> { p.Room }, 1);
-            Until(() => Row(p.Exam, p.Room).GenerateState == Enum_DataPackageState.Generated, "package made");
-            var made = Row(p.Exam, p.Room);
-            Assert.True(File.Exists(Path.Combine(dir, p.Exam.ToString(), made.ExamPackageName + ".beldario")));
+            var made = Export(dir, p);
+            string file, hash;
+            Assert.Equal("ok", packages.CheckUserCanDownLoadPackage(p.Exam, p.Room, p.RoomAdmin, dir, out file, out hash));
+            Assert.Equal(made.ExamPackageHashCode, hash);
 
             var mode = SystemInfo.SchoolMode;
             string resultFile, resultHash;
             try
             {
                 // At the centre: load the package, sit, hand in, make the result package.
-                new PackageMgr(dir).ImportExamPackage(p.Exam, made.ExamPackageName + ".beldario", made.ExamPackageHashCode);
+                new PackageMgr(dir).ImportExamPackage(p.Exam, file + ".beldario", hash);
                 Assert.Equal(ConfigurationManager.ConnectionStrings["CenterModeDB"].ConnectionString, ConnectionClass.ConnectionString);
                 Assert.Equal(SystemInfo.SchoolExamMode.CenterTestMode, SystemInfo.SchoolMode);
                 new CenterExamLogBLL(p.RoomAdmin).WriteExamLog(p.Exam, Enum_CenterExamLogType.开启考试, "开启考试");
@@ -180,6 +196,99 @@ namespace Tests
             Assert.Equal(p.Students.Count, new ExamSessionBLL().RetrieveExamSessionsByExamId(p.Exam).Single().ActualStudentCount);
             Assert.Equal(Enum_DataPackageState.Imported, Row(p.Exam, p.Room).ImportState);
             Assert.Contains(new CenterExamLogDAL().FindBy(new Filter_CenterExamLog { ExamRoomId = p.Room }.ConvertToQuery()), l => l.OperationInfo == "开启考试");
+        }
+
+        [Fact]
+        public void I1_I3_I4_RefusedBeforePublishingOrBeforeTheSessionsEnd()
+        {
+            var p = Make(DateTime.Now.AddMinutes(-10), 1);
+            var mgr = new PackageMgr(TempDir());
+            // A refused export leaves no export running: the next call is refused for the same reason.
+            Exception refused = null;
+            Until(() => !((refused = Record.Exception(() => mgr.ExportExamPackage(p.Exam, new List<int> { p.Room }, 1))) is RepeatedCallException), "no other export");
+            Assert.Equal("考试必须先发布才能生成考务数据包", refused.Message);
+            Assert.Equal(refused.Message, Record.Exception(() => mgr.ExportExamPackage(p.Exam, new List<int> { p.Room }, 1)).Message);
+            Assert.Throws<ApplicationException>(() => mgr.ImportExamResultPackage(p.Exam, p.Room));
+            Assert.StartsWith("不能导出！所有考试结束5分后", Assert.Throws<ApplicationException>(() => mgr.ExportExamResultPakcageFile(p.Exam)).Message);
+            Assert.Equal(0, PackageMgr.GetGenerateProgress(p.Exam));
+        }
+
+        [Fact]
+        public void I1_APackageHoldsTheRoomsSessionsProblemsWithoutAnswersAndTheKeys()
+        {
+            var p = Make(DateTime.Now.AddMinutes(-10), 2, true);
+            byte[] iv;
+            string password, priKey, pubKey;
+            var package = new PackageMgr(TempDir()).GetExamPackage(p.Exam, p.Room, out iv, out password, out priKey, out pubKey);
+
+            Assert.Equal(BELDARIO.Exam.BLL.Security.MD5.Encrypt(password), package.ExamInfo.Exam.ExamPassword);
+            Assert.Equal(Enum_ExamState.Began, package.ExamInfo.Exam.ExamState);
+            var sheets = package.ExamInfo.ExamSessions.Single().AnswerSheetInfos;
+            Assert.Equal(p.Students.OrderBy(x => x), sheets.Select(a => a.AnswerSheet.UserID.Value).OrderBy(x => x));
+            Assert.Equal(sheets.SelectMany(a => a.AnswerSheetDetail).Select(d => d.ProbID).Distinct().OrderBy(x => x), package.ProblemsInfo.Select(x => x.Id).OrderBy(x => x));
+            Assert.All(package.ProblemsInfo, x => Assert.Null(x.Answer));
+            Assert.Equal(p.Room, package.Package.ExamRoomID);
+            Assert.Equal(pubKey, package.Package.RemotePubKey);
+            Assert.Equal(p.RoomAdmin, package.Admins.Single(a => a.AdminType == Enum_AdminType.ExamRoomAdmin).UserID);
+            Assert.All(package.TeachersInfo, t => Assert.Equal(32, t.Password.Length));
+        }
+
+        [Fact]
+        public void I2_ReloadingTheSameRoomKeepsTheCentreLogAndAFailedLoadGoesBackToTheLocalDatabase()
+        {
+            var p = Make(DateTime.Now.AddMinutes(-10), 1, true);
+            string dir = TempDir();
+            var made = Export(dir, p);
+            string local = ConnectionClass.ConnectionString;
+            var mode = SystemInfo.SchoolMode;
+            // A package that unpacks but does not load.
+            byte[] broken = SevenZip.SevenZipCompressor.CompressBytes(new ExamPackage().Serialize());
+            File.WriteAllBytes(Path.Combine(dir, p.Exam.ToString(), "broken.beldario"), broken);
+            try
+            {
+                var mgr = new PackageMgr(dir);
+                Assert.Equal("文件被损坏，请重新下载", Assert.Throws<ApplicationException>(() => mgr.ImportExamPackage(p.Exam, made.ExamPackageName + ".beldario", "x")).Message);
+                Assert.Equal(local, ConnectionClass.ConnectionString);
+
+                mgr.ImportExamPackage(p.Exam, made.ExamPackageName + ".beldario", made.ExamPackageHashCode);
+                new CenterExamLogBLL(p.RoomAdmin).WriteExamLog(p.Exam, Enum_CenterExamLogType.开启考试, "开启考试");
+                mgr.ImportExamPackage(p.Exam, made.ExamPackageName + ".beldario", made.ExamPackageHashCode);
+                Assert.Single(new CenterExamLogBLL().RetrieveStudentCenterExamLog(p.Exam, p.RoomAdmin));
+                Assert.Single(new ExamSessionBLL().RetrieveExamSessionsByExamId(p.Exam));
+
+                Assert.ThrowsAny<Exception>(() => mgr.ImportExamPackage(p.Exam, "broken.beldario", BELDARIO.Exam.BLL.Security.MD5.Encrypt(broken)));
+                Assert.Equal(local, ConnectionClass.ConnectionString);
+                Assert.Equal(SystemInfo.SchoolExamMode.CenterVisitMode, SystemInfo.SchoolMode);
+                Assert.Equal("true", SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.IsDBUsingKey, false));
+            }
+            finally
+            {
+                SystemBiz.SetUsingDB(true);
+                SystemInfo.SchoolMode = mode;
+            }
+        }
+
+        [Fact]
+        public void I3_I4_AResultPackageMadeForTheExamIsImportedForEachPendingRoomAndEndsTheExam()
+        {
+            var p = Make(DateTime.Now.AddMinutes(-10), 1, true);
+            string dir = TempDir();
+            var mgr = new PackageMgr(dir);
+            new ExamSessionBLL().ExamTimeDelay(new ExamSessionBLL().RetrieveExamSessionsByExamId(p.Exam).Single().Id.Value, -200);
+            mgr.ExportExamResultPakcageFile(p.Exam);
+            Until(() => Row(p.Exam).GenerateState == Enum_DataPackageState.Generated, "result package made");
+            var row = Row(p.Exam);
+            Assert.Equal(p.Exam + "_result", row.ExamResultPackageName);
+            Assert.Equal(BELDARIO.Exam.BLL.Security.MD5.EncryptFile(Path.Combine(dir, p.Exam.ToString(), row.ExamResultPackageName + ".beldario")), row.ExamResultPackageHashCode);
+
+            // A package already marked imported is passed over.
+            mgr.ImportExamResultPackage(p.Exam, p.Room);
+            Thread.Sleep(1000);
+            Assert.Equal(Enum_DataPackageState.Imported, Row(p.Exam).ImportState);
+            mgr.SetState(row.Id.Value, Enum_DataPackageState.NotImport, false);
+            mgr.ImportExamResultPackage(p.Exam, p.Room);
+            Until(() => Row(p.Exam).ImportState == Enum_DataPackageState.Imported, "result imported");
+            Until(() => new ExamBLL().RetrieveExamById(p.Exam).ExamEndTime < DateTime.Now.AddMinutes(1), "exam ended");
         }
 
         [Fact]
