@@ -148,6 +148,7 @@ namespace Tests
             string file, hash;
             Assert.Equal("ok", packages.CheckUserCanDownLoadPackage(p.Exam, p.Room, p.RoomAdmin, dir, out file, out hash));
             Assert.Equal(made.ExamPackageHashCode, hash);
+            Assert.Equal(hash, packages.RetrieveHashCode(file, true));
 
             var mode = SystemInfo.SchoolMode;
             string resultFile, resultHash;
@@ -329,6 +330,65 @@ namespace Tests
             var b = Row(e2, r2);
             Assert.Equal(new object[] { Enum_DataPackageState.Error, Enum_TransState.BeginUpload, Enum_TransState.BeginDownload }, new object[] { a.GenerateState, a.UploadState, a.DownloadState });
             Assert.Equal(new object[] { Enum_DataPackageState.Generated, Enum_DataPackageState.Importing, Enum_TransState.Import_Completed, Enum_TransState.TransferCompleted }, new object[] { b.GenerateState, b.ImportState, b.UploadState, b.DownloadState });
+        }
+
+        [Fact]
+        public void I6_OnlyTheRoomAdminTransfersAndOnlyInsideTheWindows()
+        {
+            var p = Make(DateTime.Now.AddMinutes(-10), 1);
+            var bll = new PackageBLL();
+            string dir = TempDir(), file, hash, name;
+            long size;
+            int other = NewUser();
+            Assert.Equal("没有权限", bll.CheckUserCanDownLoadPackage(p.Exam, p.Room, other, dir, out file, out hash));
+            Assert.Equal("没有权限", bll.CheckUserCanUpLoadPackage(p.Exam, p.Room, other, "h", dir, out name, out size));
+            bll.MarkTransfer(p.Exam, p.Room, other, true, Enum_TransState.TransferCompleted);
+            Assert.Null(Row(p.Exam, p.Room).DownLoadTime);
+            // The room admin may ask, but no package file has been made yet.
+            Assert.Equal("中心未能找到所请求下载的数据包，请稍候再试", bll.CheckUserCanDownLoadPackage(p.Exam, p.Room, p.RoomAdmin, dir, out file, out hash));
+            Assert.Equal(Enum_TransState.Transfering, Row(p.Exam, p.Room).DownloadState);
+
+            var exams = new ExamBLL(p.User);
+            exams.SetPackageDownloadTime(p.Exam, DateTime.Now.AddHours(-2), DateTime.Now.AddHours(-1));
+            exams.SetPackageUploadTime(p.Exam, DateTime.Now.AddHours(1), DateTime.Now.AddHours(2));
+            Assert.Equal("当前不在允许下载的时间范围内", bll.CheckUserCanDownLoadPackage(p.Exam, p.Room, p.RoomAdmin, dir, out file, out hash));
+            Assert.Equal("当前不在允许上传的时间范围内", bll.CheckUserCanUpLoadPackage(p.Exam, p.Room, p.RoomAdmin, "h", dir, out name, out size));
+        }
+
+        [Fact]
+        public void I6_UploadResumesAKnownPartFileAndTheRegistryCountsTransfers()
+        {
+            var p = Make(DateTime.Now.AddMinutes(-10), 1);
+            var bll = new PackageBLL();
+            string dir = TempDir(), first, second;
+            long size;
+            Assert.Equal("ok", bll.CheckUserCanUpLoadPackage(p.Exam, p.Room, p.RoomAdmin, "h1", dir, out first, out size));
+            Assert.Equal(32, first.Length);
+            Assert.Equal(Enum_TransState.Uploading, Row(p.Exam, p.Room).UploadState);
+            Directory.CreateDirectory(Path.Combine(dir, p.Exam.ToString()));
+            File.WriteAllBytes(Path.Combine(dir, p.Exam.ToString(), first + ".beldario"), new byte[3]);
+            Assert.Equal("ok", bll.CheckUserCanUpLoadPackage(p.Exam, p.Room, p.RoomAdmin, "h1", dir, out second, out size));
+            Assert.Equal(new object[] { first, 3L }, new object[] { second, size });
+            // Another package (a new hash) starts again under a new name.
+            bll.CheckUserCanUpLoadPackage(p.Exam, p.Room, p.RoomAdmin, "h2", dir, out second, out size);
+            Assert.NotEqual(first, second);
+            Assert.Equal(0, size);
+            Assert.Equal("h2", bll.RetrieveHashCode(second, false));
+            Assert.Equal("", bll.RetrieveHashCode(first, false));
+
+            bll.MarkTransfer(p.Exam, p.Room, p.RoomAdmin, true, Enum_TransState.TransferCompleted);
+            bll.MarkTransfer(p.Exam, p.Room, p.RoomAdmin, false, Enum_TransState.Import_Completed);
+            var row = Row(p.Exam, p.Room);
+            Assert.NotNull(row.DownLoadTime);
+            Assert.NotNull(row.UpLoadTime);
+            Assert.Equal(new[] { 0, 0, 0 }, new[] { bll.RetrieveGeneratedCount(p.Exam), bll.RetrieveDownloadedCount(p.Exam), bll.RetrieveUploadedCount(p.Exam) });
+            new PackageMgr(dir).SetState(row.Id.Value, Enum_DataPackageState.Generated, true);
+            Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { bll.RetrieveGeneratedCount(p.Exam), bll.RetrieveDownloadedCount(p.Exam), bll.RetrieveUploadedCount(p.Exam), bll.RetrieveImportedCount(p.Exam) });
+            Assert.Equal(Enum_TransState.Import_Completed, bll.CheckUploadResultPackage(p.Exam));
+            // A generated result package counts only while its file is there.
+            Assert.Equal(Enum_DataPackageState.NotImport, bll.CheckResultPackage(p.Exam, dir));
+            File.WriteAllBytes(Path.Combine(dir, p.Exam.ToString(), second + ".beldario"), new byte[1]);
+            Assert.Equal(Enum_DataPackageState.Generated, bll.CheckResultPackage(p.Exam, dir));
         }
 
         [Fact]
