@@ -70,16 +70,18 @@ namespace Tests
             int scheme = 0;
             if (students > 0)
             {
-                var type = new ProblemType { Name = "单选" + tag, InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective };
-                new ProblemTypeBLL().AddProblemType(type);
+                var types = new ProblemTypeBLL();
+                lock (typeof(ProblemTypeBLL))
+                    if (types.RetrieveById(0) == null)
+                        types.AddProblemType(new ProblemType { Id = 0, Name = "单选题", InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective }, false);
                 int kp;
                 new KPBLL().Create(new KP { KPName = "知识点" + tag, KPCode = tag, ParentKPID = 0 }, out kp);
                 for (int i = 0; i < 2; i++)
-                    new ProblemBLL(p.User).Create(new Problem { ProbTypeID = type.Id, KPIDs = kp.ToString(), ProContentText = "1+" + i + "=? A." + (1 + i) + " B.0 (" + tag + ")", Answer = "A", FiledCount = 1, Difficulty = 0.5, Score = 50 }, Enum_State.Audited);
+                    new ProblemBLL(p.User).Create(new Problem { ProbTypeID = 0, KPIDs = kp.ToString(), ProContentText = "1+" + i + "=? A." + (1 + i) + " B.0 (" + tag + ")", Answer = "A", FiledCount = 1, Difficulty = 0.5, Score = 50 }, Enum_State.Audited);
                 new PaperParamBLL(p.User).Create(new PaperParam<PaperParam_Quick>
                 {
                     Name = "方案" + tag, ParamType = Enum_PaperParamType.Quick, PaperScore = 100,
-                    PaperParamConfigObj = new PaperParam_Quick { KPs = new List<int> { kp }, DifficultyProportion = new DifficultyProportion { General = 100 }, ProblemTypeAndValue = new List<ProblemTypeAndValue> { new ProblemTypeAndValue { ProblemTypeID = type.Id.Value, ProblemsCount = 2, Value = 50 } } }
+                    PaperParamConfigObj = new PaperParam_Quick { KPs = new List<int> { kp }, DifficultyProportion = new DifficultyProportion { General = 100 }, ProblemTypeAndValue = new List<ProblemTypeAndValue> { new ProblemTypeAndValue { ProblemTypeID = 0, ProblemsCount = 2, Value = 50 } } }
                 }, out scheme);
             }
             var bll = new ExamBLL(p.User);
@@ -136,6 +138,15 @@ namespace Tests
             return Row(p.Exam, p.Room);
         }
 
+        /// <summary>Leaves the centre database as its schema made it (school mode) and goes back to the local one in the given mode.</summary>
+        static void BackToLocal(SystemInfo.SchoolExamMode mode)
+        {
+            SystemBiz.SetUsingDB(false, false);
+            SystemInfo.SchoolMode = SystemInfo.SchoolExamMode.SchoolMode;
+            SystemBiz.SetUsingDB(true);
+            SystemInfo.SchoolMode = mode;
+        }
+
         static Package Row(int exam, int? room = null) => new PackageBLL().RetrievePackageByExamIdAndExamRoomID(exam, room);
 
         [Fact]
@@ -177,8 +188,7 @@ namespace Tests
             }
             finally
             {
-                SystemBiz.SetUsingDB(true);
-                SystemInfo.SchoolMode = mode;
+                BackToLocal(mode);
             }
             // Back at the province: upload the result package and import it.
             string name;
@@ -264,8 +274,7 @@ namespace Tests
             }
             finally
             {
-                SystemBiz.SetUsingDB(true);
-                SystemInfo.SchoolMode = mode;
+                BackToLocal(mode);
             }
         }
 
