@@ -1035,6 +1035,8 @@ CREATE TABLE schoolexamscoreinfo (
 -- ScoreStaticsDAL -> ScoreStatisticsResult
 CREATE TABLE scorestatisticsresult (
     id serial PRIMARY KEY,
+    examid integer, -- ScoreStaticsDAL.ExecKpStatistics writes, ScoreStaticsBLL.GetKpRate reads by exam
+    groupid integer, -- and by school or class (null: the whole exam)
     kpcompletionscoringavg double precision,
     kpeasyscoringavg double precision,
     kpgeneralscoringavg double precision,
