@@ -786,13 +786,15 @@ CREATE TABLE paperdetails (
     innerindex integer,
     isobject integer,
     objectprobanswer text,
+    paperid integer,
     problemid integer,
     problemscore double precision,
     probtypeid integer
 );
 
--- PaperParamDAL -> PaperParamBasic
-CREATE TABLE paperparambasic (
+-- PaperParamDAL -> PaperParamBasic: the schemes are kept in PaperParam, read and written through the view
+-- PaperParamBasic (below), which adds the author's name the scheme list sorts by (PaperParamBLL.GetSortOrder).
+CREATE TABLE paperparam (
     id serial PRIMARY KEY,
     authorid integer,
     createdtime timestamp,
@@ -1034,6 +1036,8 @@ CREATE TABLE schoolexamscoreinfo (
 -- ScoreStaticsDAL -> ScoreStatisticsResult
 CREATE TABLE scorestatisticsresult (
     id serial PRIMARY KEY,
+    examid integer, -- ScoreStaticsDAL.ExecKpStatistics writes, ScoreStaticsBLL.GetKpRate reads by exam
+    groupid integer, -- and by school or class (null: the whole exam)
     kpcompletionscoringavg double precision,
     kpeasyscoringavg double precision,
     kpgeneralscoringavg double precision,
@@ -1239,6 +1243,11 @@ FROM problem p
 LEFT JOIN prob_kp k ON k.id = p.id
 LEFT JOIN problemtype t ON t.id = p.probtypeid
 WHERE p.state = 0;
+
+-- View PaperParamBasic (PaperParamDAL): the schemes of PaperParam with their author's real name (AuthorName).
+CREATE VIEW paperparambasic AS
+SELECT p.*, (SELECT u.realname FROM userinfo u WHERE u.id = p.authorid) AS authorname
+FROM paperparam p;
 
 -- View Role (UserBLL role checks and names): the roles kept in RoleInfos.
 CREATE VIEW role AS

@@ -429,7 +429,7 @@ namespace BELDARIO.Exam.BLL
             {
                 // Copies of the zips are also kept under the root path, per exam name, next to an
                 // Excel list of what was mailed.
-                string packageFileDirectory = ResolveExportPath(GlobleVariable.RootPath + "packageMailAttachment", exam.ExamName);
+                string packageFileDirectory = ResolveExportPath(GlobleVariable.RootPath + "/packageMailAttachment", exam.ExamName);
 
                 if (!Directory.Exists(packageFileDirectory))
                 {
