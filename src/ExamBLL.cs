@@ -60,9 +60,7 @@ namespace BELDARIO.Exam.BLL
             var result = RetrieveStudentExamInfoByExamCenterID(examId, rowsPerPage, pageNum, examCenterID);
             exRoomsets = new DataList<ExRoomset>();
             exRoomsets.data.rows = result.data.rows.ConvertAll(item=>(ExRoomset)item);
-            // count here is the size of the returned page, not the total number of matching
-            // candidates.
-            exRoomsets.count = exRoomsets.data.rows.Count;
+            exRoomsets.count = result.count;
             return Enum_Result.Success;
         }
 

@@ -125,7 +125,7 @@ namespace Tests
             Assert.Equal(new[] { 2, 7 }, new[] { page2.data.rows.Count, page2.count });
             DataAdapter.DataList<ExRoomset> listed;
             Assert.Equal(Enum_Result.Success, bll.RetrieveStudentInfoByExamCenterID(x.exam, x.centre, 5, 2, out listed));
-            Assert.Equal(2, listed.count);
+            Assert.Equal(new[] { 2, 7 }, new[] { listed.data.rows.Count, listed.count });
             Assert.Equal(new[] { cheat.UserID.Value }, bll.RetrieveStudentExamInfoByExamCenterID(x.exam, 10, 1, x.centre, onlyCheat: true).data.rows.Select(r => r.id));
             Assert.Equal("舞弊", bll.RetrieveStudentExamInfoByExamCenterID(x.exam, 10, 1, x.centre, onlyCheat: true).data.rows[0].Remarks);
             Assert.Single(bll.RetrieveStudentExamInfoByExamCenterID(x.exam, 10, 1, x.centre, "考生3").data.rows);
