@@ -697,6 +697,12 @@ namespace Tests
             bll.RetrieveExamCenterInfoByUserID(x.exam, roomAdmin.UserID.Value, out console);
             Assert.Equal(new ExamCenterBLL().RetrieveExamCenterByID(x.centre).Name, console.examCenterName);
             Assert.False(console.isAdmin);
+
+            // Once published the exam is listed to its room admin.
+            bll.SetState(x.exam, Enum_ExamState.Published);
+            DataList<Exams> visible;
+            Assert.Equal(Enum_Result.success, Bll(roomAdmin.UserID.Value).RetrieveUserVisibleExamInfo(roomAdmin.UserID.Value, 10, 1, out visible));
+            Assert.Equal(new[] { x.exam }, visible.data.rows.Select(e => e.Id.Value));
         }
 
         [Fact]

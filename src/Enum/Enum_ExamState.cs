@@ -60,12 +60,13 @@ namespace BELDARIO.Exam.Enum
         closed,
         closed_monitoring,
         CenterExamUsing,
-        WaitingBegin2,
-        Ongoing2,
-        Ended2,
         SummaryCompleted,
         ArrangeTerminated,
         ExamTerminated,
-        FormalTestTerminated
+        FormalTestTerminated,
+        // a big exam published, running and ended (ExamBLL.UpdateExamState) is before, in and after its sessions at the centre console
+        WaitingBegin2 = 已发布,
+        Ongoing2 = 进行中,
+        Ended2 = 已截止
     }
 }
