@@ -178,6 +178,7 @@ namespace Tests
                     var sheet = sheets.RetrieveByExamSessionId(session);
                     sheets.Submit(sheet.Id.Value, 1, new[] { "A" });
                     sheets.Submit(sheet.Id.Value, 2, new[] { "B" });
+                    sheets.HandIn(sheet.Id.Value);
                 }
                 new ExamSessionBLL().ExamTimeDelay(session, -200);
                 new PackageMgr(dir).ExportExamResultPakcageFile(p.Exam);
@@ -203,6 +204,8 @@ namespace Tests
                 DataList<AnswerSheetDetail> details;
                 new AnswerSheetBLL(student).RetrieveCurrentStudentPaperProblems(sheet.Id.Value, out details);
                 Assert.Equal(new[] { "A", "B" }, details.data.rows.OrderBy(d => d.InnerIndex).Select(d => d.StudentObjectAnswer));
+                Assert.Equal(Enum_ExamState.ExamOver, sheet.ExamState);
+                Assert.True(sheet.IsManulSubmit);
             }
             Assert.Equal(p.Students.Count, new ExamSessionBLL().RetrieveExamSessionsByExamId(p.Exam).Single().ActualStudentCount);
             Assert.Equal(Enum_DataPackageState.Imported, Row(p.Exam, p.Room).ImportState);
