@@ -375,9 +375,9 @@ namespace BELDARIO.Exam.BLL
                 if (answerSheetDetail.StudentObjectAnswer != null)
                 {
                     bool IsSingleAnswer = answerSheetDetail.InputType == Enum_InputType.Radio || answerSheetDetail.InputType == Enum_InputType.Judge || answerSheetDetail.InputType == Enum_InputType.TfnChoice;
-                    // Single-answer input types need an exact match after trimming only the
-                    // student's answer. The reference answer is not trimmed.
-                    if (IsSingleAnswer && answerSheetDetail.StudentObjectAnswer.Trim() == answerSheetDetail.ObjectProbAnswer)
+                    // Single-answer and multiple-choice input types need an exact match after
+                    // trimming only the student's answer. The reference answer is not trimmed.
+                    if ((IsSingleAnswer || answerSheetDetail.InputType == Enum_InputType.Mrq) && answerSheetDetail.StudentObjectAnswer.Trim() == answerSheetDetail.ObjectProbAnswer)
                     {
                         _Score = answerSheetDetail.ProblemScore.Value;
                     }

@@ -169,7 +169,7 @@ namespace Tests
             return x;
         }
 
-        static Exams ExamRow(int exam) => new ExamBLL().RetrieveExamById(exam);
+        internal static Exams ExamRow(int exam) => new ExamBLL().RetrieveExamById(exam);
 
         #region H1 basic setup
 
@@ -596,7 +596,7 @@ namespace Tests
         #region H8 publish and test cards
 
         /// <summary>Serves a small test-card page at CurrentUrl (127.0.0.1:8089) and records the queries asked.</summary>
-        sealed class CardPage : IDisposable
+        internal sealed class CardPage : IDisposable
         {
             readonly HttpListener listener = new HttpListener();
             public readonly List<string> Queries = new List<string>();
@@ -697,6 +697,12 @@ namespace Tests
             bll.RetrieveExamCenterInfoByUserID(x.exam, roomAdmin.UserID.Value, out console);
             Assert.Equal(new ExamCenterBLL().RetrieveExamCenterByID(x.centre).Name, console.examCenterName);
             Assert.False(console.isAdmin);
+
+            // Once published the exam is listed to its room admin.
+            bll.SetState(x.exam, Enum_ExamState.Published);
+            DataList<Exams> visible;
+            Assert.Equal(Enum_Result.success, Bll(roomAdmin.UserID.Value).RetrieveUserVisibleExamInfo(roomAdmin.UserID.Value, 10, 1, out visible));
+            Assert.Equal(new[] { x.exam }, visible.data.rows.Select(e => e.Id.Value));
         }
 
         [Fact]
