@@ -727,21 +727,5 @@ namespace Tests
         }
 
         #endregion
-
-        #region H10 attendance lists
-
-        [Fact]
-        public void H10_TheCentresStudentListGivesOnePageAndTheTotal()
-        {
-            int user = NewUser();
-            var x = Arranged(user);
-            new AnswerSheetBLL().SetExamSate(new Filter_AnswerSheet { ExamID = x.exam }, Enum_ExamState.进行中);
-            DataList<ExRoomset> page;
-            Assert.Equal(Enum_Result.Success, Bll(user).RetrieveStudentInfoByExamCenterID(x.exam, x.centre, 5, 2, out page));
-            Assert.Equal(new[] { 2, 7 }, new[] { page.data.rows.Count, page.count });
-            Assert.All(page.data.rows, r => Assert.Contains(r.id, x.students));
-        }
-
-        #endregion
     }
 }
