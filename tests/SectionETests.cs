@@ -203,7 +203,7 @@ namespace Tests
         // ---------- E6 import from Word ----------
 
         /// <summary>A web folder with the import tool file the import checks for, and a .docx in the markup ProblemImport reads.</summary>
-        private static string WordFile(string dir, params string[] paragraphs)
+        internal static string WordFile(string dir, params string[] paragraphs)
         {
             Directory.CreateDirectory(Path.Combine(dir, "bin", "dlls"));
             Directory.CreateDirectory(Path.Combine(dir, "temp"));

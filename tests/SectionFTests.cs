@@ -422,22 +422,6 @@ namespace Tests
 
         // ---------- F8 import a paper from Word ----------
 
-        /// <summary>A web folder with the import tool file the import checks for, and a .docx in the markup ProblemImport reads.</summary>
-        private static string WordFile(string dir, params string[] paragraphs)
-        {
-            Directory.CreateDirectory(Path.Combine(dir, "bin", "dlls"));
-            Directory.CreateDirectory(Path.Combine(dir, "temp"));
-            File.WriteAllBytes(dir + "bin\\dlls\\PGZYluckjALL.dll", new byte[0]);
-            string file = Path.Combine(dir, "试卷" + U() + ".docx");
-            using (var doc = Novacode.DocX.Create(file))
-            {
-                foreach (string p in paragraphs)
-                    doc.InsertParagraph(p);
-                doc.SaveAs(file);
-            }
-            return file;
-        }
-
         private static ImportInfo WaitImport(int user)
         {
             for (int i = 0; i < 300; i++)
@@ -461,7 +445,7 @@ namespace Tests
                 ProbType(name: "简述题");
             int user = Teacher();
             string dir = ImportDir();
-            new ProblemBLL(user).ImportProblems(dir, WordFile(dir, "作者:张老师", "审核人:李老师",
+            new ProblemBLL(user).ImportProblems(dir, SectionETests.WordFile(dir, "作者:张老师", "审核人:李老师",
                 "#1.", "##要点一#简述#0.5#" + code + "#{题分:2}##", "第一题" + code,
                 "#2.", "##要点二#简述#0.8#" + code + "#{题分:3}##", "第二题" + code), "127.0.0.1", true);
             var info = WaitImport(user);
@@ -495,7 +479,7 @@ namespace Tests
             int user = Teacher();
             string dir = ImportDir();
             var bll = new PaperBLL(user);
-            new ProblemBLL(user).ImportProblems(dir, WordFile(dir, "#1.", "##要点#简述#0.5#" + code + "#{题分:2}##", "甲" + code), "127.0.0.1", true);
+            new ProblemBLL(user).ImportProblems(dir, SectionETests.WordFile(dir, "#1.", "##要点#简述#0.5#" + code + "#{题分:2}##", "甲" + code), "127.0.0.1", true);
             WaitImport(user);
             bll.RetrieveImportedPapers(out Paper staged, out DataList<Problem> problems, out ImportInfo info);
             string name = "待审卷" + code;
@@ -503,7 +487,7 @@ namespace Tests
             bll.RetrieveUnAuditFixedPaper(new Filter_Paper { PaperName = name }, 10, 1, out DataList<Paper> waiting);
             Assert.Equal("王老师", waiting.data.rows.Single().Author);
 
-            new ProblemBLL(user).ImportProblems(dir, WordFile(dir, "#1.", "##要点#简述#0.5#" + code + "#{题分:2}##", "乙" + code), "127.0.0.1", true);
+            new ProblemBLL(user).ImportProblems(dir, SectionETests.WordFile(dir, "#1.", "##要点#简述#0.5#" + code + "#{题分:2}##", "乙" + code), "127.0.0.1", true);
             info = WaitImport(user);
             bll.RetrieveImportedPapers(out staged, out problems, out info);
             bll.CancelImportedPapers(info.Id.Value);
