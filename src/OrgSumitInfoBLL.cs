@@ -49,11 +49,9 @@ namespace BELDARIO.Exam.BLL
 
         public void OrgSubmit(int examId, int orgId, Enum_SubmitState submitState)
         {
-            // Only a passed submission blocks resubmitting; a refused or pending record is updated
-            // in place, and null means nothing was submitted yet.
             OrgSubmitInfo info = Retrieve(examId, orgId);
             //验证
-            if (info != null && info.SubmitState == Enum_SubmitState.pass)
+            if (info != null && (info.SubmitState == Enum_SubmitState.pass || info.CenterAudit == Enum_SubmitState.pass))
             {
                 throw new ApplicationException("报名信息已经提交成功，不能重复提交");
             }
@@ -78,12 +76,10 @@ namespace BELDARIO.Exam.BLL
         public void ReBack(int examId, int orgId)
         {
             OrgSubmitInfo info = Retrieve(examId, orgId);
-            if (info == null)
+            if (info == null || info.CenterAudit == Enum_SubmitState.pass)
             {
                 throw new ApplicationException("报名信息未提交或者已经通过中心审核，无法撤回");
             }
-            // Any existing record is deleted whatever its state, so the next OrgSubmit creates a
-            // fresh one.
             dal.Remove(info.Id.Value);
         }
 

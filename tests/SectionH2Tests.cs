@@ -483,6 +483,9 @@ namespace Tests
                 for (int i = 0; i < 100 && submits.Retrieve(r.exam, r.office).CenterAudit != Enum_SubmitState.pass; i++)
                     Thread.Sleep(100);
             });
+            // A passed submission is neither submitted again nor withdrawn.
+            Assert.Throws<ApplicationException>(() => submits.OrgSubmit(r.exam, r.office, Enum_SubmitState.submit));
+            Assert.Throws<ApplicationException>(() => submits.ReBack(r.exam, r.office));
             Assert.Equal(Enum_SubmitState.pass, submits.Retrieve(r.exam, r.office).CenterAudit);
             Assert.Equal(2, new ExamStudentBLL().RetrieveStudentsByExamID(r.exam).Count);
             Assert.Equal(new[] { info.Id.Value }, submits.Retrieve(r.exam, centerAudit: Enum_SubmitState.pass).Select(x => x.Id.Value));
