@@ -279,7 +279,6 @@ namespace BELDARIO.Exam.BLL
         /// <param name="sessionTimes"></param>
         public void CreateBigExam_SessionTime(List<SessionTime> sessionTimes)
         {
-            CheckSessionTimeProperties(sessionTimes);//验证场次时间属性是否合法
             SessionTimeDAL sessionTimeDal = new SQLServerDAL.SessionTimeDAL();
             var changed = false;
             sessionTimes.ForEach(sessionTime =>
@@ -291,10 +290,14 @@ namespace BELDARIO.Exam.BLL
                 }
                 if (exam != null)
                 {
-                    sessionTime.EndTime = sessionTime.StartTime.Value.AddMinutes(exam.ExamTime.Value);
-                    sessionTimeDal.Add(sessionTime, true);
-                    changed = true;
+                    sessionTime.EndTime = sessionTime.StartTime?.AddMinutes(exam.ExamTime.Value);
                 }
+            });
+            CheckSessionTimeProperties(sessionTimes);//验证场次时间属性是否合法
+            sessionTimes.ForEach(sessionTime =>
+            {
+                sessionTimeDal.Add(sessionTime, true);
+                changed = true;
             });
             if (changed)
             {

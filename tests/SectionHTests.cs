@@ -210,7 +210,7 @@ namespace Tests
             var bll = Bll(user);
             DateTime day = DateTime.Today.AddDays(1);
             bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(8) }, true);
-            bll.CreateBigExam_SessionTime(new List<SessionTime> { new SessionTime { ExamID = exam, StartTime = day.AddHours(10), EndTime = day.AddHours(11) } });
+            bll.CreateBigExam_SessionTime(new List<SessionTime> { new SessionTime { ExamID = exam, StartTime = day.AddHours(10) } });
 
             DataList<SessionTime> times;
             Assert.Equal(Enum_Result.success, bll.RetrieveSessionTime(exam, out times));
@@ -237,6 +237,7 @@ namespace Tests
             Assert.Equal("设置的时间有重合", Assert.Throws<PropertyException>(() => bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(8.5) }, true)).Message);
             // Back to back is no overlap.
             bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(9) }, true);
+            Assert.Equal("设置的时间有重合", Assert.Throws<PropertyException>(() => bll.CreateBigExam_SessionTime(new List<SessionTime> { new SessionTime { ExamID = exam, StartTime = day.AddHours(9.5) } })).Message);
             Assert.StartsWith("场次时间开始时间必须大于考试开始时间", Assert.Throws<PropertyException>(() => bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(7) }, true)).Message);
             Assert.StartsWith("场次时间结束时间必须小于考试结束时间", Assert.Throws<PropertyException>(() => bll.CreateBigExam_SessionTime(new SessionTime { ExamID = exam, StartTime = day.AddHours(17.5) }, true)).Message);
             Assert.Equal(2, new SessionTimeBLL().RetrieveSessionTimeCount(exam));
