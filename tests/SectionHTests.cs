@@ -120,14 +120,21 @@ namespace Tests
             new BigCenter { ID = centre, ExamSchools = schools.Select(x => new BigSchool { SchoolID = x.school, StudentsCount = x.count }).ToList() };
 
 
-        /// <summary>A quick paper scheme of 100 points, as the exam's paper solution.</summary>
+        /// <summary>A quick paper scheme of 100 points (two middling 单选题 of a knowledge point of its own), as the exam's paper solution.</summary>
         internal static int NewScheme(int user)
         {
-            int id;
+            int id, kp;
+            var types = new ProblemTypeBLL();
+            lock (typeof(ProblemTypeBLL))
+                if (types.RetrieveById(0) == null)
+                    types.AddProblemType(new ProblemType { Id = 0, Name = "单选题", InputType = Enum_InputType.Radio, DefaultJudgeType = Enum_JudgeType.Objective }, false);
+            new KPBLL().Create(new KP { KPName = "知识点" + U(), KPCode = U(), ParentKPID = 0 }, out kp);
+            for (int i = 0; i < 2; i++)
+                new ProblemBLL(user).Create(new Problem { ProbTypeID = 0, KPIDs = kp.ToString(), ProContentText = i + "+1=? A.0 B." + (i + 1) + " (" + kp + ")", Answer = "B", Difficulty = 0.5 }, Enum_State.Audited);
             new PaperParamBLL(user).Create(new PaperParam<PaperParam_Quick>
             {
                 Name = "方案" + U(),
-                PaperParamConfigObj = new PaperParam_Quick { ProblemTypeAndValue = new List<ProblemTypeAndValue> { new ProblemTypeAndValue { ProblemTypeID = 1, ProblemsCount = 2, Value = 50 } } }
+                PaperParamConfigObj = new PaperParam_Quick { KPs = new List<int> { kp }, DifficultyProportion = new DifficultyProportion { Easy = 0, General = 100, Hard = 0 }, ProblemTypeAndValue = new List<ProblemTypeAndValue> { new ProblemTypeAndValue { ProblemTypeID = 0, ProblemsCount = 2, Value = 50 } } }
             }, out id);
             return id;
         }
@@ -641,6 +648,8 @@ namespace Tests
                 for (int i = 0; i < 1200 && !nums.All(n => File.Exists(Path.Combine(CardDir(x.exam), n + ".pdf"))); i++)
                     Thread.Sleep(100);
                 Assert.All(nums, n => Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(CardDir(x.exam), n + ".pdf")).Substring(0, 4)));
+                Assert.Equal(Enum_ExamState.Published, ExamRow(x.exam).ExamState);
+                Assert.Equal(nums.Select(n => 2), new AnswerSheetDAL().FindBy(new Filter_AnswerSheet { ExamID = x.exam }.ConvertToQuery()).Select(a => new AnswerSheetDetailDAL().Count(new Filter_AnswerSheetDetail { AnswerSheetId = a.Id }.ConvertToQuery())));
                 var one = new ExamStudentBLL().RetrieveStudentsByExamID(x.exam).First();
                 string q;
                 lock (page.Queries) q = page.Queries.Single(s => s.Contains("testcardNumber=" + one.TestCardNum));
