@@ -357,10 +357,7 @@ namespace BELDARIO.Exam.BLL
             }
 
             bool result = false;
-            // A province code such as 120000 is cut to "12" and a city code such as 120100 to
-            // "1201". The input row itself matches its own prefix, so this is true whenever the
-            // code exists in the region cache.
-            result = AllArea.Exists(item => item.Code.StartsWith(_code));
+            result = AllArea.Exists(item => item.Code.StartsWith(_code) && item.Code != code);
             return result;
         }
         public static List<BaseCode> GetSon(string code)

@@ -78,6 +78,7 @@ namespace Tests
             Assert.Equal(new[] { Dongcheng, Xicheng }, BaseCodeBLL.GetArea(110100).Select(a => a.Code).OrderBy(c => c));
             Assert.Equal("东城区", BaseCodeBLL.GetAreaItem(Dongcheng).Name);
             Assert.True(BaseCodeBLL.HasSon(BeijingCity));
+            Assert.False(BaseCodeBLL.HasSon(Dongcheng));
             Assert.Equal(new[] { Beijing, BeijingCity, Dongcheng, Xicheng }, BaseCodeBLL.GetSon(Beijing).Select(a => a.Code).OrderBy(c => c));
             Assert.Equal("初一", BaseCodeBLL.GetCodeName(Enum_CodeType.NJ, "7"));
             List<BaseCode> grades;
