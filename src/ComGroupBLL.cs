@@ -397,7 +397,8 @@ namespace BELDARIO.Exam.BLL
 
             if (OnlyDirectlyUnder)
             {
-                f_group.Path = Path;
+                f_group.Id = null;
+                f_group.Path = Path_LfMh;
             }
             else
             {

@@ -138,8 +138,11 @@ namespace Tests
             Assert.Equal(">0>" + org + ">", bll.Retrieve(school).Path);
 
             DataList<ComGroup> under;
-            Assert.Equal(Enum_Result.Success, bll.Retrieve(new Filter_ComGroup { Id = org }, int.MaxValue, 1, out under, ComGroupBLL.Enum_GetDescendantWay.ParentID, false, false));
-            Assert.Equal(new[] { school }, under.data.rows.Select(g => g.Id.Value));
+            foreach (bool direct in new[] { false, true })
+            {
+                Assert.Equal(Enum_Result.Success, bll.Retrieve(new Filter_ComGroup { Id = org }, int.MaxValue, 1, out under, ComGroupBLL.Enum_GetDescendantWay.ParentID, direct, false));
+                Assert.Equal(new[] { school }, under.data.rows.Select(g => g.Id.Value));
+            }
             var tree = ComGroupBLL.GetTreeviewData().Select(g => g.Id.Value).ToList();
             Assert.True(tree.IndexOf(org) >= 0 && tree.IndexOf(org) < tree.IndexOf(school));
             DataList<ComGroup> inArea;
