@@ -759,6 +759,15 @@ namespace BELDARIO.Exam.BLL
         /// <returns></returns> 
         public Enum_Result SetManagerOfGroup(int UserId, int[] GroupIds)
         {
+            foreach (var item in GroupIds ?? new int[0])
+            {
+                if (AllComGroups.FirstOrDefault(t => t.Id == item) == null)
+                {
+                    throw new PropertyException("Id为" + item + "的机构不存在");
+
+                }
+            }
+
             /// 未检查指定的用户ID是否存在
             Filter_ComBaseRole filter_ComBaseRole = new Filter_ComBaseRole();
             filter_ComBaseRole.User_id = UserId;
@@ -774,14 +783,6 @@ namespace BELDARIO.Exam.BLL
 
             if (GroupIds != null)
             {
-                foreach (var item in GroupIds)
-                {
-                    if (AllComGroups.FirstOrDefault(t => t.Id == item) == null)
-                    {
-                        throw new PropertyException("Id为" + item + "的机构不存在");
-
-                    }
-                }
                 foreach (int item in GetAllChildren(GroupIds.ToList()))
                 {
                     ComBaseRole comBaseRole = new ComBaseRole()

@@ -245,6 +245,7 @@ namespace Tests
             Assert.Equal(new[] { second }, bll.GetManagingGroupOfUserID(user));
             Assert.Equal(Enum_Result.inputerror, bll.SetManagerForGroup(second, new int[0]));
             Assert.Throws<PropertyException>(() => bll.SetManagerOfGroup(user, new[] { -1 }));
+            Assert.Equal(new[] { second }, bll.GetManagingGroupOfUserID(user));
             // No groups at all: the user manages nothing, and a list with permission check is empty.
             bll.SetManagerOfGroup(user, null);
             Assert.Empty(bll.GetManagingGroupOfUserID(user));
