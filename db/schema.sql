@@ -987,9 +987,9 @@ CREATE TABLE roleoperationbindinfos (
     roleid integer
 );
 
--- SchoolDAL -> School
+-- SchoolDAL -> School (ids from comgroup's sequence: ComGroupBLL.Create stores a school under its group's id)
 CREATE TABLE school (
-    id serial PRIMARY KEY,
+    id integer PRIMARY KEY DEFAULT nextval('comgroup_id_seq'),
     address text,
     code text,
     compenentauthoritiescode text,
@@ -1010,7 +1010,7 @@ INSERT INTO comgroup (id, name, code, group_flag, parent_id, path, areacode, sta
     (1, '本校', 'S0001', 0, 0, '>0>', '110101', 0);
 INSERT INTO school (id, groupid, name, code, regioncode, compenentauthoritiescode, holdtypecode) VALUES
     (1, 1, '本校', 'S0001', '110101', '0', '0');
-DO $$ BEGIN PERFORM setval(pg_get_serial_sequence('comgroup', 'id'), 1); PERFORM setval(pg_get_serial_sequence('school', 'id'), 1); END $$;
+DO $$ BEGIN PERFORM setval(pg_get_serial_sequence('comgroup', 'id'), 1); END $$;
 
 -- SchoolAttachToExamcenterDAL -> SchoolAttachToExamcenter
 CREATE TABLE schoolattachtoexamcenter (

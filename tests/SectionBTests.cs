@@ -379,11 +379,15 @@ namespace Tests
         {
             string name = "学校" + U();
             var bll = new SchoolBLL();
+            int org = NewOrg("局" + U());
+            NewSchool(org);
             Assert.Equal(Enum_Result.Success, bll.Update(new School { Id = 0, Name = name, RegionCode = Dongcheng, Code = "S" + U() }));
             Assert.Single(bll.Retrieve(new Filter_School { Name = name }));
             // A second one of the same name and area is not created.
             Assert.Equal(Enum_Result.Failure, bll.Update(new School { Id = 0, Name = name, RegionCode = Dongcheng }));
             Assert.Single(bll.Retrieve(new Filter_School { Name = name }));
+            // A school made through its group after it takes another id.
+            NewSchool(org);
         }
 
         #endregion
