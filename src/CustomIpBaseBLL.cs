@@ -152,10 +152,14 @@ namespace BELDARIO.Exam.BLL
         /// <returns>返回结果</returns>
         public Enum_Result UpdateAll(string[] ips)
         {
-            // The existing rows are removed before the new list is inserted, and this delete runs
-            // outside the scope opened by Create. An empty array ends with no rows.
-            customIpBaseDAL.RemoveAll();
-            return this.Create(ips);
+            // An empty array ends with no rows.
+            using (TransactionScope ts = new TransactionScope())
+            {
+                customIpBaseDAL.RemoveAll();
+                Enum_Result result = this.Create(ips);
+                ts.Complete();
+                return result;
+            }
         }
         #endregion
 

@@ -733,7 +733,7 @@ namespace Tests
         }
 
         [Fact]
-        public void B12_BadAddressesAreRefusedAndABadListStoresNothing()
+        public void B12_BadAddressesAreRefusedAndABadListChangesNothing()
         {
             var bll = new CustomIpBaseBLL();
             try
@@ -741,10 +741,11 @@ namespace Tests
                 int id;
                 Assert.Throws<PropertyException>(() => bll.Create("300.1.1.1", out id));
                 Assert.Throws<PropertyException>(() => bll.Create("1.1.1.1-1.1.1.9-1.1.1.20", out id));
+                bll.UpdateAll(new[] { "10.0.0.8" });
                 Assert.Throws<PropertyException>(() => bll.UpdateAll(new[] { "10.1.1.1", "10.1.1.x" }));
                 string[] ips;
                 bll.RetrieveAll(out ips);
-                Assert.Empty(ips);
+                Assert.Equal(new[] { "10.0.0.8" }, ips);
                 Assert.Throws<ApplicationException>(() => bll.Update(new CustomIpBase { Ip = "10.1.1.1" }));
             }
             finally
