@@ -78,6 +78,7 @@ namespace Tests
             Assert.Equal(new[] { Dongcheng, Xicheng }, BaseCodeBLL.GetArea(110100).Select(a => a.Code).OrderBy(c => c));
             Assert.Equal("东城区", BaseCodeBLL.GetAreaItem(Dongcheng).Name);
             Assert.True(BaseCodeBLL.HasSon(BeijingCity));
+            Assert.False(BaseCodeBLL.HasSon(Dongcheng));
             Assert.Equal(new[] { Beijing, BeijingCity, Dongcheng, Xicheng }, BaseCodeBLL.GetSon(Beijing).Select(a => a.Code).OrderBy(c => c));
             Assert.Equal("初一", BaseCodeBLL.GetCodeName(Enum_CodeType.NJ, "7"));
             List<BaseCode> grades;
@@ -137,8 +138,11 @@ namespace Tests
             Assert.Equal(">0>" + org + ">", bll.Retrieve(school).Path);
 
             DataList<ComGroup> under;
-            Assert.Equal(Enum_Result.Success, bll.Retrieve(new Filter_ComGroup { Id = org }, int.MaxValue, 1, out under, ComGroupBLL.Enum_GetDescendantWay.ParentID, false, false));
-            Assert.Equal(new[] { school }, under.data.rows.Select(g => g.Id.Value));
+            foreach (bool direct in new[] { false, true })
+            {
+                Assert.Equal(Enum_Result.Success, bll.Retrieve(new Filter_ComGroup { Id = org }, int.MaxValue, 1, out under, ComGroupBLL.Enum_GetDescendantWay.ParentID, direct, false));
+                Assert.Equal(new[] { school }, under.data.rows.Select(g => g.Id.Value));
+            }
             var tree = ComGroupBLL.GetTreeviewData().Select(g => g.Id.Value).ToList();
             Assert.True(tree.IndexOf(org) >= 0 && tree.IndexOf(org) < tree.IndexOf(school));
             DataList<ComGroup> inArea;
@@ -241,6 +245,7 @@ namespace Tests
             Assert.Equal(new[] { second }, bll.GetManagingGroupOfUserID(user));
             Assert.Equal(Enum_Result.inputerror, bll.SetManagerForGroup(second, new int[0]));
             Assert.Throws<PropertyException>(() => bll.SetManagerOfGroup(user, new[] { -1 }));
+            Assert.Equal(new[] { second }, bll.GetManagingGroupOfUserID(user));
             // No groups at all: the user manages nothing, and a list with permission check is empty.
             bll.SetManagerOfGroup(user, null);
             Assert.Empty(bll.GetManagingGroupOfUserID(user));
@@ -374,11 +379,15 @@ namespace Tests
         {
             string name = "学校" + U();
             var bll = new SchoolBLL();
+            int org = NewOrg("局" + U());
+            NewSchool(org);
             Assert.Equal(Enum_Result.Success, bll.Update(new School { Id = 0, Name = name, RegionCode = Dongcheng, Code = "S" + U() }));
             Assert.Single(bll.Retrieve(new Filter_School { Name = name }));
             // A second one of the same name and area is not created.
             Assert.Equal(Enum_Result.Failure, bll.Update(new School { Id = 0, Name = name, RegionCode = Dongcheng }));
             Assert.Single(bll.Retrieve(new Filter_School { Name = name }));
+            // A school made through its group after it takes another id.
+            NewSchool(org);
         }
 
         #endregion
@@ -724,7 +733,7 @@ namespace Tests
         }
 
         [Fact]
-        public void B12_BadAddressesAreRefusedAndABadListStoresNothing()
+        public void B12_BadAddressesAreRefusedAndABadListChangesNothing()
         {
             var bll = new CustomIpBaseBLL();
             try
@@ -732,10 +741,11 @@ namespace Tests
                 int id;
                 Assert.Throws<PropertyException>(() => bll.Create("300.1.1.1", out id));
                 Assert.Throws<PropertyException>(() => bll.Create("1.1.1.1-1.1.1.9-1.1.1.20", out id));
+                bll.UpdateAll(new[] { "10.0.0.8" });
                 Assert.Throws<PropertyException>(() => bll.UpdateAll(new[] { "10.1.1.1", "10.1.1.x" }));
                 string[] ips;
                 bll.RetrieveAll(out ips);
-                Assert.Empty(ips);
+                Assert.Equal(new[] { "10.0.0.8" }, ips);
                 Assert.Throws<ApplicationException>(() => bll.Update(new CustomIpBase { Ip = "10.1.1.1" }));
             }
             finally
