@@ -389,7 +389,7 @@ namespace BELDARIO.Exam.BLL
 			using (TransactionScope scope = new TransactionScope())
 			{
 				// Students with no current class get only the base-table flag update.
-				if (thisStu.ClassID != null)
+				if (thisStu != null && thisStu.ClassID != null)
 				{
 					try{
 						// A class of -1 marks a student deleted from a class and skips the year

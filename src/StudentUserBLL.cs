@@ -2137,6 +2137,7 @@ namespace BELDARIO.Exam.BLL
                 // path stores the student number there instead.
                 studentUser.PersonNumber = student.TestCardNum;
                 studentUser.ClassID = student.ClassID;
+                studentUser.ClassID_Cur = student.ClassID;
                 studentUser.GradeID = student.GradeID;
                 studentUser.Type = Enum_UserType.Student;
                 studentUser.Group_ID = student.SchoolID;

@@ -169,6 +169,7 @@ namespace BELDARIO.Exam.BLL
                 if (!codesInSystem.ContainsValue(item.SchoolCode))
                 {
                     resultState.Errors.Add(string.Format("第{0}行学校编码错误", teachers.IndexOf(item) + 1));
+                    item.DeletedOnImporting = true;
                     continue;
                 }
 

@@ -495,7 +495,7 @@ namespace Tests
             var imported = new TeacherUserBLL().RetrieveTeacherByGroupID(school);
             Assert.Equal(new[] { a, b }.OrderBy(x => x), imported.Select(x => x.UserName).OrderBy(x => x));
             Assert.Equal("李四", imported.Single(x => x.UserName == b).RealName);
-            Assert.False(new UserBLL().UserNameIsExisted(twice));
+            Assert.False(new UserBLL().UserNameIsExisted(twice) || new UserBLL().UserNameIsExisted(badCode));
 
             UserInfo user;
             Assert.Equal(Enum_Result.Success, Login(a, "123456", "198.51.100.41", out user));

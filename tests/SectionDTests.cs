@@ -181,6 +181,8 @@ namespace Tests
             binds.DeleteStudentFromClass(classB, id);
             Assert.Equal(0, binds.CountStudentByClassID(classB));
             Assert.Equal(-1, FindStudent(number).ClassID_Cur);
+            binds.ChangeStudentStatus(id, (Enum_ChangeFlag)1); // a library student in no exam
+            Assert.Equal((Enum_ChangeFlag)1, FindStudent(number).ChangeFlag);
         }
 
         [Fact]
@@ -202,7 +204,8 @@ namespace Tests
             StudentUser first = FindStudent("T" + n1);
             Assert.Equal("张三", first.RealName);
             Assert.Equal(n1, first.UserName);
-            Assert.Equal(first.ClassID, FindStudent("T" + n2).ClassID);
+            Assert.Equal(2, new StudentUserAndClassBindinfoBLL().CountStudentByClassID(first.ClassID.Value));
+            Assert.Equal(2, new StudentUserBLL().GetStudentsFromClassId(first.ClassID.Value).Count);
         }
 
         [Fact]
