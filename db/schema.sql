@@ -1319,6 +1319,17 @@ FROM (SELECT answersheetid,
 WHERE a.id = d.answersheetid AND a.examid = p_examid;
 $$;
 
+-- An answer sheet takes its examinee's ID card (IDCardNumber) from the exam's roster (ExamStudent.StudentNum) when it is
+-- made: SetScore and ExamBLL.ExportExamScore find the practical scores (SubScore) by it.
+CREATE FUNCTION answersheet_idcard() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    NEW.idcardnumber := COALESCE(NEW.idcardnumber,
+        (SELECT e.studentnum FROM examstudent e WHERE e.examid = NEW.examid AND e.userid = NEW.userid ORDER BY e.id LIMIT 1));
+    RETURN NEW;
+END $$;
+CREATE TRIGGER answersheet_idcard BEFORE INSERT ON answersheet FOR EACH ROW EXECUTE FUNCTION answersheet_idcard();
+
 -- Procedure SetScore(examid) (AnswerSheetDAL.SP.SetScore, AnswerSheetBLL.CopyScore): copies each examinee's latest
 -- practical score (SubScore, by ID card) into the exam's answer sheets as subjective score and practical pass flag.
 CREATE PROCEDURE setscore(p_examid integer)

@@ -105,7 +105,7 @@ namespace Tests
                 int sheetId = new AnswerSheetDAL().Add(new AnswerSheet
                 {
                     ExamID = s.ExamId, ExamSessionID = s.SessionId, UserID = userId, PaperId = s.PaperId, SchoolId = s.SchoolId,
-                    ClassId = s.ClassId, StudentName = name, IDCardNumber = "ID" + name, PaperScore = 20,
+                    ClassId = s.ClassId, StudentName = name, PaperScore = 20,
                     ExamState = absent ? Enum_ExamState.未开始 : Enum_ExamState.已结束, IsManulSubmit = !absent,
                     ExamStartTime = absent ? (DateTime?)null : DateTime.Now.AddHours(-2), ExamEndTime = absent ? (DateTime?)null : DateTime.Now.AddHours(-1),
                     LastContact = absent ? (DateTime?)null : DateTime.Now.AddHours(-1)
@@ -204,15 +204,15 @@ namespace Tests
         [Fact]
         public void K1_CopyScoreTakesEachCandidatesLatestPracticalScore()
         {
-            var s = NewSitting(new double[] { 5, 0, 7 }, new double[] { 5, 5, 10 });
-            string card = Sheet(s.Sheets[0]).IDCardNumber;
+            var s = SatExam();
+            string card = "甲" + s.Tag; // the roster's student number
             var dal = new SubScoreDAL();
             dal.Add(new SubScore { IdCardNumber = card, Score = 80, PassScore = 60, Passed = true, DateTime = DateTime.Now.AddDays(-1) });
             dal.Add(new SubScore { IdCardNumber = card, Score = 40, PassScore = 60, Passed = false, DateTime = DateTime.Now });
             new AnswerSheetBLL(AdminId).CopyScore(s.ExamId);
             Assert.Equal(40, Sheet(s.Sheets[0]).SubjectiveScore);
             Assert.False(Sheet(s.Sheets[0]).SubPassed);
-            Assert.Null(Sheet(s.Sheets[1]).SubPassed); // no practical score: the sheet stays as it was
+            Assert.Null(new AnswerSheetBLL(AdminId).RetrieveByExamIdAndUserId(s.ExamId, s.Students[1]).SubPassed); // no practical score: the sheet stays as it was
         }
 
         // ---------- K2 browse scores and answers ----------
@@ -300,7 +300,7 @@ namespace Tests
         {
             var s = NewSitting(new double[] { 5, 0, 7 }, new double[] { 0, 0, 10 });
             new AnswerSheetBLL(AdminId).CalculateTotalScore(s.ExamId);
-            new SubScoreDAL().Add(new SubScore { IdCardNumber = Sheet(s.Sheets[0]).IDCardNumber, Score = 75, PassScore = 60, Passed = true, DateTime = DateTime.Now });
+            new SubScoreDAL().Add(new SubScore { IdCardNumber = "ID考生" + s.Tag + "-0", Score = 75, PassScore = 60, Passed = true, DateTime = DateTime.Now });
             string name = new ExamBLL(AdminId).ExportExamScore(s.ExamId, null, s.SchoolId);
             IWorkbook book;
             using (var f = File.OpenRead(Path.Combine(GlobleVariable.TempPath, name)))
