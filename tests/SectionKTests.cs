@@ -548,7 +548,7 @@ namespace Tests
         [Fact]
         public void K9_StatisticsAreWrittenToWord()
         {
-            var s = NewSitting(new double[] { 5, 0, 7 }, new double[] { 5, 5, 10 }, new double[] { 0, 5, 9 });
+            var s = NewSitting(new double[] { 5, 0, 7 }, new double[] { 5, 5, 10 }, new double[] { 5, 0, 9 });
             // the totals as a 100-point paper has them: 45, 65 and 95
             double[] theory = { 40, 50, 90 };
             for (int i = 0; i < 3; i++)
@@ -561,12 +561,16 @@ namespace Tests
             // three candidates, two passed, one excellent
             Assert.Equal(new[] { "3", "2", "0.67", "1", "0.33" }, cells.Skip(5).Take(5));
             Assert.Equal(new[] { "人数", "0", "1", "0", "1", "0", "0", "1" }, cells.Skip(18).Take(8));
+            Assert.Equal(6.67, double.Parse(cells[41]), 2); // 单选: the question averages 5 and 1.67 added
 
             file = Path.Combine(NewDir(), "学校.docx");
             ExportScoreStatics_School.Export(s.ExamId, file);
             cells = Cells(file);
             Assert.Equal(new[] { "3", "2", "0.67", "1", "0.33" }, cells.Skip(5).Take(5));
             Assert.Equal(new[] { "人数", "0", "1", "0", "1", "0", "0", "1" }, cells.Skip(18).Take(8));
+            Assert.Equal(new[] { "6.7", "8.7", "15.3" }, cells.Skip(77).Take(3));
+            using (var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(file, false))
+                Assert.Contains("最高的是1题，得分率为100.0%", doc.MainDocumentPart.Document.Body.InnerText);
         }
     }
 }

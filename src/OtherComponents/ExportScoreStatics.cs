@@ -154,9 +154,9 @@ namespace BELDARIO.Exam.BLL.OtherComponents
                     ProblemType problemType = bll.RetrieveById(problemTypeId);
                     table.Rows[0].Cells[j2].InsertParagraph(problemType.Name);
                     double s1 = paperDetails.Where(item => (item.ProbTypeID == problemTypeId)).Sum(item => (double)item.ProblemScore.GetValueOrDefault());
-                    // Averages the per-problem Score of this paper's problems whose ProblemId
-                    // belongs to this section. Average throws if no loaded problem matches.
-                    double s2 = examProblems.Where(item => (item.PaperId == paperId) && (paperDetails.Where(item2 => (item2.ProbTypeID == problemTypeId)).Select(item2 => (int)item2.ProblemId).Contains((int)item.ProblemId))).Average(item => (double)item.Score.GetValueOrDefault());
+                    // Sums the per-problem average Score of this paper's problems whose ProblemId
+                    // belongs to this section.
+                    double s2 = examProblems.Where(item => (item.PaperId == paperId) && (paperDetails.Where(item2 => (item2.ProbTypeID == problemTypeId)).Select(item2 => (int)item2.ProblemId).Contains((int)item.ProblemId))).Sum(item => (double)item.Score.GetValueOrDefault());
                     // Difficulty is the average divided by the allotted score, rounded to one
                     // decimal. For example, 13 / 20 = 0.65, shown as 0.7. An s1 of 0 gives
                     // Infinity or NaN.

@@ -345,7 +345,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             {
                 table2.Rows[0].Cells[colIndex].Paragraphs[0].InsertText(problemType.Name);
                 fullScore = paper.ProbsCollection.Where(item => item.ProbTypeID == problemType.Id).Sum(item => item.ProblemScore.GetValueOrDefault());
-                score = answerSheetDetails.Where(item => item.ProblemTypeID == problemType.Id).Average(item => item.Score.GetValueOrDefault());
+                score = answerSheetDetails.Where(item => item.ProblemTypeID == problemType.Id).GroupBy(item => item.InnerIndex).Sum(g => g.Average(item => item.Score.GetValueOrDefault()));
                 scoreSum += score;
                 table2.Rows[1].Cells[colIndex].Paragraphs[0].InsertText(fullScore.ToString("F1"));
                 table2.Rows[2].Cells[colIndex].Paragraphs[0].InsertText(score.ToString("F1"));
@@ -488,7 +488,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
                 doc.InsertParagraph("(" + count + ")" + problemType.Name);
                 currProblemTypes = paper.ProbsCollection.Where(item => item.ProbTypeID == problemType.Id);
                 fullScore = currProblemTypes.Sum(item => item.ProblemScore.GetValueOrDefault());
-                score = answerSheetDetails.Where(item => item.ProblemTypeID == problemType.Id).Average(item => item.Score.GetValueOrDefault());
+                score = answerSheetDetails.Where(item => item.ProblemTypeID == problemType.Id).GroupBy(item => item.InnerIndex).Sum(g => g.Average(item => item.Score.GetValueOrDefault()));
                 // Difficulty coefficient here is the average score divided by the type's full
                 // marks. For example, an average of 12 on a 20-point type gives 0.600.
                 ratedDiff = fullScore > 0 ? (score / fullScore) : 0;
@@ -531,11 +531,11 @@ namespace BELDARIO.Exam.BLL.OtherComponents
                 }
 
 
-                // t1 has the lowest score rate and t2 the highest; they fill the first and second
+                // t1 has the highest score rate and t2 the lowest; they fill the first and second
                 // halves of content32 in that order. First throws if the type has no questions in
                 // problemRates.
-                var t1 = currentProblemRates.OrderBy(item => item.ScoreRate).First();
-                var t2 = currentProblemRates.OrderByDescending(item => item.ScoreRate).First();
+                var t1 = currentProblemRates.OrderByDescending(item => item.ScoreRate).First();
+                var t2 = currentProblemRates.OrderBy(item => item.ScoreRate).First();
                 // Rates are stored as fractions, so they are multiplied by 100 to print as
                 // percentages. For example, 0.534 prints as "53.4".
                 var text3 = string.Format(content32, t1.InnerIndex, (t1.ScoreRate * 100).ToString("F1"), t2.InnerIndex, (t2.ScoreRate * 100).ToString("F1"));
