@@ -837,9 +837,12 @@ namespace BELDARIO.Exam.BLL
                         asUpdate.ExamState = Enum_ExamState.Ongoing;
                         asUpdate.ExamEndTime = asEntity.ExamStartTime.Value.AddMinutes(tpEntity.ExamTime.Value).AddMinutes(asEntity.TimeDelay ?? 0);
                         answerSheetDAL.Save(asUpdate);
-                        var stuEntity = studentUserBLL.RetrieveByID((int)asEntity.UserID, (int)asEntity.ExamID);
-                        var examSessionLogBll = new CenterExamLogBLL(CurrentUserId);
-                        examSessionLogBll.WriteExamSessionLog((int)asEntity.ExamSessionID, Enum_CenterExamLogType.StudentHandIn, "学生【" + stuEntity.TestCardNum + "】恢复考试状态", (int)asEntity.UserID);
+                        if (SystemInfo.SchoolMode==SystemInfo.SchoolExamMode.CenterTestMode)
+                        {
+                            var stuEntity = studentUserBLL.RetrieveByID((int)asEntity.UserID, (int)asEntity.ExamID);
+                            var examSessionLogBll = new CenterExamLogBLL(CurrentUserId);
+                            examSessionLogBll.WriteExamSessionLog((int)asEntity.ExamSessionID, Enum_CenterExamLogType.StudentHandIn, "学生【" + stuEntity.TestCardNum + "】恢复考试状态", (int)asEntity.UserID);
+                        }
                     }
                 }
                 return;

@@ -542,9 +542,6 @@ namespace Tests
             var sheet = Enter(s.StudentIds[0], examId);
             var waiting = new AnswerSheetBLL().RetrieveByExamIdAndUserId(examId, s.StudentIds[1]);
             var bll = new AnswerSheetBLL(s.AdminId);
-            string priKey, pubKey;
-            BELDARIO.Exam.BLL.Security.RSA.GenerateKey(out priKey, out pubKey);
-            new PackageBLL().Create(new Package { ExamID = examId, RemotePubKey = pubKey });
 
             bll.SetSate(sheet.Id.Value, Enum_StudentState.IsCheat);
             Assert.Equal(Enum_StudentState.IsCheat, bll.RetrieveByAnswerSheetID(sheet.Id.Value).StudentState);
