@@ -1181,6 +1181,40 @@ CREATE TABLE wordproblem (
     uploadfileex text
 );
 
+-- An exam's own rows go with it when the exam row is deleted (restore loads the tables with the keys deferred). The roster
+-- (examstudent) has no key: the centre's package import writes it before the exam (PackageMgr.ImportExamPackage).
+ALTER TABLE ambiguousdetails ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE answersheet ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE answersheetdetail ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE bigexamadmin ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE centerexamlog ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE examcenter ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE examfee ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE examidentityuserbindinfos ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE examkp ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE exampaper ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE examproblems ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE examregisterconfig ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE examroom ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE examsession ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE judgedetails ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE judgegroup ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE judgegroupandkpbindinfos ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE judgegroupanduserbindinfos ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE judgerallocate ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE judgerandasdbindinfo ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE orgstudentsaudit ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE orgsubmitinfo ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE package ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE register ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE registerbackup ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE registerexamcenterbind ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE schoolattachtoexamcenter ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE schoolexamscoreinfo ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE scorestatisticsresult ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE sessiontime ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+ALTER TABLE unipaper ADD FOREIGN KEY (examid) REFERENCES examinfo ON DELETE CASCADE DEFERRABLE;
+
 -- Views: entities the data layer reads but never writes, joined from the tables above (one view each).
 
 -- View AnswerSheetWithUserInfo (ScoreStaticsBLL statistics): the students' answer sheets of an exam, by exam, class and school (GroupID).

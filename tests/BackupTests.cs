@@ -72,6 +72,8 @@ namespace Tests
         {
             var logs = new UserLogBLL();
             int id = NewLog();
+            // an answer sheet goes back before its exam (tables go in by name)
+            new AnswerSheetDAL().Add(new AnswerSheet { ExamID = new ExamDAL().Add(new Exams()) });
             var backup = Backup();
             logs.Delete(new[] { id });
             Assert.Null(logs.RetrieveLogById(id));

@@ -23,6 +23,11 @@ namespace Tests
     {
         private static readonly Random Rnd = new Random();
 
+        private static int NewExam()
+        {
+            return new ExamDAL().Add(new Exams { JudgeState = Enum_ExamJudgeState.JudgeStarted });
+        }
+
         private static string Unique()
         {
             return Guid.NewGuid().ToString("N").Substring(0, 10);
@@ -99,7 +104,7 @@ namespace Tests
         [Fact]
         public void ViewsAnswerTheFiltersTheirCallersUse()
         {
-            int examId = Rnd.Next(100000, 900000);
+            int examId = NewExam();
             int userId = new StudentUserDAL().Add(new StudentUser { UserName = "s" + Unique(), RealName = "学生", Type = Enum_UserType.Student, PersonNumber = "n1", Gender = Enum_Sex.Male });
             int classId = new ClasseDAL().Add(new Classe { ClassName = "1班", SchoolID = 1, GradeCode = 7 });
             new StudentUserAndClassBindinfoDAL().Add(new StudentUserAndClassBindinfo { UserID = userId, ClassID = classId, ChangeFlag = Enum_ChangeFlag.Normal });
@@ -111,7 +116,6 @@ namespace Tests
             Assert.Equal(7, sheet.ObjScore + sheet.SubScore);
             Assert.Equal(10, sheet.PaperScore);
 
-            new ExamDAL().Add(new Exams { Id = examId, ExamName = "e" + examId, JudgeState = Enum_ExamJudgeState.JudgeStarted }, false);
             var detail = new AnswerSheetDetailWithSheetAndExamInfoDAL().FindBy(new Filter_AnswerSheetDetailWithSheetAndExamInfo
             {
                 ExamIDs = new List<int> { examId }, IsObject = false, HasSubmit = true, ExamState_GE = Enum_ExamState.IsFinish,
@@ -140,7 +144,7 @@ namespace Tests
         [Fact]
         public void CalculateTotalScoreSumsTheDetailsAndKeepsAKindWithoutDetails()
         {
-            int examId = Rnd.Next(100000, 900000);
+            int examId = NewExam();
             var sheets = new AnswerSheetDAL();
             var details = new AnswerSheetDetailDAL();
             int both = sheets.Add(new AnswerSheet { ExamID = examId, ObjectiveScore = 0, SubjectiveScore = 0 });
@@ -159,14 +163,14 @@ namespace Tests
         [Fact]
         public void CopyScoreTakesTheLatestPracticalScoreOfEachIdCard()
         {
-            int examId = Rnd.Next(100000, 900000);
+            int examId = NewExam();
             string card = "id" + Unique();
             var subs = new SubScoreDAL();
             subs.Add(new SubScore { IdCardNumber = card, Score = 50, Passed = false, DateTime = DateTime.Now.AddDays(-1) });
             subs.Add(new SubScore { IdCardNumber = card, Score = 80, Passed = true, DateTime = DateTime.Now });
             var sheets = new AnswerSheetDAL();
             int sheet = sheets.Add(new AnswerSheet { ExamID = examId, IDCardNumber = card, SubjectiveScore = 0, SubPassed = false });
-            int other = sheets.Add(new AnswerSheet { ExamID = examId + 1, IDCardNumber = card, SubjectiveScore = 0 });
+            int other = sheets.Add(new AnswerSheet { ExamID = NewExam(), IDCardNumber = card, SubjectiveScore = 0 });
 
             new AnswerSheetBLL().CopyScore(examId);
 

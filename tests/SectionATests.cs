@@ -327,7 +327,7 @@ namespace Tests
         [Fact]
         public void A6_TheStartedLoopTakesSilentStudentsOfflineAndClosesEndedSheets()
         {
-            int examId = new Random().Next(1000000, int.MaxValue);
+            int examId = new ExamDAL().Add(new Exams());
             int silent = AddSheet(examId, true, 60, Enum_ExamState.Ongoing, 1);
             var bll = new AnswerSheetBLL();
 
@@ -346,7 +346,7 @@ namespace Tests
         [Fact]
         public void A6_RecentContactDelayedTimeAndOtherStatesAreLeftAlone()
         {
-            int examId = new Random().Next(1000000, int.MaxValue);
+            int examId = new ExamDAL().Add(new Exams());
             int recent = AddSheet(examId, true, 5, Enum_ExamState.Ongoing, -30);
             int virtualUser = AddSheet(examId, true, 60, Enum_ExamState.Ongoing, -30, userId: -1);
             int delayed = AddSheet(examId, false, 60, Enum_ExamState.Ongoing, 1, delayTimes: 1);

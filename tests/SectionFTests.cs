@@ -398,7 +398,7 @@ namespace Tests
             Assert.Equal(new int?[] { kp1, kp1 }, papers[0].Select(q => q.KPId));
             Assert.Equal(5, papers[1][0].Score);
 
-            int exam = new Random().Next(1000000, int.MaxValue);
+            int exam = new BELDARIO.Exam.SQLServerDAL.ExamDAL().Add(new Exams());
             new ExamPaperBLL().UpdateExamPaper(exam, new[] { p1, p2 });
             Assert.Equal(new[] { p1, p2 }, new ExamPaperBLL().RetrieveExamPapersByExamId(exam).Select(e => e.PaperId.Value).OrderBy(x => x));
             var kps = new ExamProblemsBLL().UpdateExamProblems(exam, new[] { p1, p2 });

@@ -234,6 +234,7 @@ namespace Tests
             int unused = CreateExam(s);
             bll.Delete(unused);
             Assert.Null(bll.Retrieve(unused));
+            Assert.Empty(new ExamSessionBLL(s.StudentIds[0]).GetCurrentStudetsExamSessionIDs());
 
             var t = MakeClassAndPaper(1);
             int used = OpenedExam(t);
@@ -246,6 +247,7 @@ namespace Tests
             bll.Update(new Exams(used) { ExamEndTime = DateTime.Now.AddDays(-2) });
             bll.DeleteOldExams(DateTime.Now.AddDays(-1));
             Assert.Null(bll.Retrieve(used));
+            Assert.Empty(new ExamSessionBLL(t.StudentIds[0]).GetCurrentStudetsExamSessionIDs());
         }
 
         // ---- G2 browse --------------------------------------------------------------------------

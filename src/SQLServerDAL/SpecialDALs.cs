@@ -609,6 +609,7 @@ WHERE p.examid = @exam AND p.problemid = v.probid;";
         {
             InTransaction(conn =>
             {
+                Execute(conn, "SET CONSTRAINTS ALL DEFERRED");
                 Execute(conn, "TRUNCATE " + string.Join(", ", tables.Keys.Select(Quote)));
                 foreach (var kv in tables)
                     using (var writer = conn.BeginTextImport("COPY " + Quote(kv.Key) + " FROM STDIN"))
