@@ -234,6 +234,7 @@ namespace Tests
             int unused = CreateExam(s);
             bll.Delete(unused);
             Assert.Null(bll.Retrieve(unused));
+            Assert.Empty(new ExamSessionBLL(s.StudentIds[0]).GetCurrentStudetsExamSessionIDs());
 
             var t = MakeClassAndPaper(1);
             int used = OpenedExam(t);
@@ -246,6 +247,7 @@ namespace Tests
             bll.Update(new Exams(used) { ExamEndTime = DateTime.Now.AddDays(-2) });
             bll.DeleteOldExams(DateTime.Now.AddDays(-1));
             Assert.Null(bll.Retrieve(used));
+            Assert.Empty(new ExamSessionBLL(t.StudentIds[0]).GetCurrentStudetsExamSessionIDs());
         }
 
         // ---- G2 browse --------------------------------------------------------------------------
@@ -542,9 +544,6 @@ namespace Tests
             var sheet = Enter(s.StudentIds[0], examId);
             var waiting = new AnswerSheetBLL().RetrieveByExamIdAndUserId(examId, s.StudentIds[1]);
             var bll = new AnswerSheetBLL(s.AdminId);
-            string priKey, pubKey;
-            BELDARIO.Exam.BLL.Security.RSA.GenerateKey(out priKey, out pubKey);
-            new PackageBLL().Create(new Package { ExamID = examId, RemotePubKey = pubKey });
 
             bll.SetSate(sheet.Id.Value, Enum_StudentState.IsCheat);
             Assert.Equal(Enum_StudentState.IsCheat, bll.RetrieveByAnswerSheetID(sheet.Id.Value).StudentState);
