@@ -615,18 +615,19 @@ WHERE p.examid = @exam AND p.problemid = v.probid;";
                     using (var writer = conn.BeginTextImport("COPY " + Quote(kv.Key) + " FROM STDIN"))
                         foreach (string row in kv.Value)
                             writer.Write(row + "\n");
-                var withId = new List<string>();
-                using (var cmd = new NpgsqlCommand("SELECT table_name FROM information_schema.columns WHERE table_schema = current_schema() " +
-                    "AND column_name = 'id' AND column_default LIKE 'nextval(%' AND table_name = ANY(@t)", conn))
+                var withId = new List<KeyValuePair<string, string>>();
+                using (var cmd = new NpgsqlCommand("SELECT table_name, substring(column_default from '^nextval\\(''(.*)''::regclass\\)$') FROM information_schema.columns " +
+                    "WHERE table_schema = current_schema() AND column_name = 'id' AND column_default LIKE 'nextval(%' AND table_name = ANY(@t)", conn))
                 {
                     cmd.Parameters.AddWithValue("t", tables.Keys.ToArray());
                     using (var reader = cmd.ExecuteReader())
                         while (reader.Read())
-                            withId.Add(reader.GetString(0));
+                            withId.Add(new KeyValuePair<string, string>(reader.GetString(0), reader.GetString(1)));
                 }
-                foreach (string table in withId)
-                    Execute(conn, "SELECT setval(s, GREATEST((SELECT MAX(\"id\") FROM " + Quote(table) + "), pg_sequence_last_value(s), 1)) " +
-                        "FROM (SELECT pg_get_serial_sequence(@t, 'id')::regclass AS s) AS q", new NpgsqlParameter("t", Quote(table)));
+                // 序列可由多表共用（school 与 comgroup），故取列默认值中的序列，并只让它前进
+                foreach (var table in withId)
+                    Execute(conn, "SELECT setval(s, GREATEST((SELECT MAX(\"id\") FROM " + Quote(table.Key) + "), pg_sequence_last_value(s), 1)) " +
+                        "FROM (SELECT @s::regclass AS s) AS q", new NpgsqlParameter("s", table.Value));
             });
         }
 
