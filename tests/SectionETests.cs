@@ -202,12 +202,13 @@ namespace Tests
 
         // ---------- E6 import from Word ----------
 
-        /// <summary>A web folder with the import tool file the import checks for, and a .docx in the markup ProblemImport reads.</summary>
+        /// <summary>The site root the start hands the business layer, as the web directory of an import.</summary>
+        internal static string Root => GlobleVariable.RootPath + Path.DirectorySeparatorChar;
+
+        /// <summary>A .docx in the markup ProblemImport reads.</summary>
         internal static string WordFile(string dir, params string[] paragraphs)
         {
-            Directory.CreateDirectory(Path.Combine(dir, "bin", "dlls"));
-            Directory.CreateDirectory(Path.Combine(dir, "temp"));
-            File.WriteAllBytes(dir + "bin\\dlls\\PGZYluckjALL.dll", new byte[0]);
+            Directory.CreateDirectory(dir);
             string file = Path.Combine(dir, "试题" + U() + ".docx");
             using (var doc = Novacode.DocX.Create(file))
             {
@@ -243,7 +244,7 @@ namespace Tests
             string dir = ImportDir();
             var bll = new ProblemBLL(user);
 
-            bll.ImportProblems(dir, WordFile(dir, "作者:张老师", "审核人:李老师", "#1.", "##要点一$$要点二#简述#0.5#" + code + "#{题分:5}##", text), "127.0.0.1", false);
+            bll.ImportProblems(Root, WordFile(dir, "作者:张老师", "审核人:李老师", "#1.", "##要点一$$要点二#简述#0.5#" + code + "#{题分:5}##", text), "127.0.0.1", false);
             var info = WaitImport(user);
             Assert.True(info.Result == Enum_ImportResult.Processing, info.Info);
             var staged = bll.RetrieveImportedProblems(dir).Problems.Single();
@@ -258,7 +259,7 @@ namespace Tests
             Assert.Equal(Enum_ImportResult.Ended, ImportInfoBLL.RetrieveImportInfo(info.Id.Value).Result);
             Assert.Empty(ImportProblemsBLL.RetrieveUnconfirmedProblemIds(info));
 
-            bll.ImportProblems(dir, WordFile(dir, "#1.", "##M#简述#中#" + code + "##", text + "二"), "127.0.0.1", false);
+            bll.ImportProblems(Root, WordFile(dir, "#1.", "##M#简述#中#" + code + "##", text + "二"), "127.0.0.1", false);
             info = WaitImport(user);
             int second = ImportProblemsBLL.RetrieveUnconfirmedProblemIds(info).Single();
             bll.CancelImportProblems(info.Id.Value);

@@ -445,7 +445,7 @@ namespace Tests
                 ProbType(name: "简述题");
             int user = Teacher();
             string dir = ImportDir();
-            new ProblemBLL(user).ImportProblems(dir, SectionETests.WordFile(dir, "作者:张老师", "审核人:李老师",
+            new ProblemBLL(user).ImportProblems(SectionETests.Root, SectionETests.WordFile(dir, "作者:张老师", "审核人:李老师",
                 "#1.", "##要点一#简述#0.5#" + code + "#{题分:2}##", "第一题" + code,
                 "#2.", "##要点二#简述#0.8#" + code + "#{题分:3}##", "第二题" + code), "127.0.0.1", true);
             var info = WaitImport(user);
@@ -479,7 +479,7 @@ namespace Tests
             int user = Teacher();
             string dir = ImportDir();
             var bll = new PaperBLL(user);
-            new ProblemBLL(user).ImportProblems(dir, SectionETests.WordFile(dir, "#1.", "##要点#简述#0.5#" + code + "#{题分:2}##", "甲" + code), "127.0.0.1", true);
+            new ProblemBLL(user).ImportProblems(SectionETests.Root, SectionETests.WordFile(dir, "#1.", "##要点#简述#0.5#" + code + "#{题分:2}##", "甲" + code), "127.0.0.1", true);
             WaitImport(user);
             bll.RetrieveImportedPapers(out Paper staged, out DataList<Problem> problems, out ImportInfo info);
             string name = "待审卷" + code;
@@ -487,7 +487,7 @@ namespace Tests
             bll.RetrieveUnAuditFixedPaper(new Filter_Paper { PaperName = name }, 10, 1, out DataList<Paper> waiting);
             Assert.Equal("王老师", waiting.data.rows.Single().Author);
 
-            new ProblemBLL(user).ImportProblems(dir, SectionETests.WordFile(dir, "#1.", "##要点#简述#0.5#" + code + "#{题分:2}##", "乙" + code), "127.0.0.1", true);
+            new ProblemBLL(user).ImportProblems(SectionETests.Root, SectionETests.WordFile(dir, "#1.", "##要点#简述#0.5#" + code + "#{题分:2}##", "乙" + code), "127.0.0.1", true);
             info = WaitImport(user);
             bll.RetrieveImportedPapers(out staged, out problems, out info);
             bll.CancelImportedPapers(info.Id.Value);
