@@ -47,6 +47,7 @@ namespace BELDARIO.Exam.BLL
             double? totalScore;
             WordProblem wordProblem;
             WordImportBLL importer = new WordImportBLL();
+            importer.Delete(importer.RetrieveAllProblems(currentUserId));
             getBasicInfo(documentFileName, out author, out auditor, out totalScore);
             int paragraphsCount = getTotalParagraphsCount(documentFileName);
             wordFileDirectory = new FileInfo(documentFileName).DirectoryName;

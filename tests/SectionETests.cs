@@ -205,6 +205,9 @@ namespace Tests
         /// <summary>The site root the start hands the business layer, as the web directory of an import.</summary>
         internal static string Root => GlobleVariable.RootPath + Path.DirectorySeparatorChar;
 
+        /// <summary>Three problems, the third without its end marker: the import reads two, then fails.</summary>
+        internal static string[] Broken(string code) => new[] { "#1.", "##要点#简述#0.5#" + code + "##", "甲" + code, "#2.", "##要点#简述#0.5#" + code + "##", "乙" + code, "#3.", "##要点#简述#0.5#" + code };
+
         /// <summary>A .docx in the markup ProblemImport reads.</summary>
         internal static string WordFile(string dir, params string[] paragraphs)
         {
@@ -243,6 +246,10 @@ namespace Tests
             int user = Teacher();
             string dir = ImportDir();
             var bll = new ProblemBLL(user);
+            bll.ImportProblems(Root, WordFile(dir, Broken(code)), "127.0.0.1", false);
+            var failed = WaitImport(user);
+            Assert.Contains("缺少结束标记", failed.Info);
+            ImportInfoBLL.Close(failed.Id.Value);
 
             bll.ImportProblems(Root, WordFile(dir, "作者:张老师", "审核人:李老师", "#1.", "##要点一$$要点二#简述#0.5#" + code + "#{题分:5}##", text), "127.0.0.1", false);
             var info = WaitImport(user);

@@ -445,6 +445,8 @@ namespace Tests
                 ProbType(name: "简述题");
             int user = Teacher();
             string dir = ImportDir();
+            new ProblemBLL(user).ImportProblems(SectionETests.Root, SectionETests.WordFile(dir, SectionETests.Broken(code)), "127.0.0.1", true);
+            ImportInfoBLL.Close(WaitImport(user).Id.Value);
             new ProblemBLL(user).ImportProblems(SectionETests.Root, SectionETests.WordFile(dir, "作者:张老师", "审核人:李老师",
                 "#1.", "##要点一#简述#0.5#" + code + "#{题分:2}##", "第一题" + code,
                 "#2.", "##要点二#简述#0.8#" + code + "#{题分:3}##", "第二题" + code), "127.0.0.1", true);
