@@ -72,6 +72,9 @@ namespace Tests
             bll.Retrieve(new Filter_Problem { KpId = kp }, 10, 1, out DataList<Problem> found);
             Assert.Equal(new[] { id }, found.data.rows.Select(p => p.Id.Value));
             Assert.Equal(1, found.count);
+            new PersonalProblemLibBLL(bll.CurrentUserId).AddProblemToLib(id, Enum_PersonalProblemLibCategory.试题栏);
+            bll.Retrieve(new Filter_Problem { KpId = kp }, 10, 1, out found, isShareLib: false, category: Enum_PersonalProblemLibCategory.试题栏);
+            Assert.Equal(new[] { id }, found.data.rows.Select(p => p.Id.Value));
 
             var edit = NewProblem(type, kp, "新题面" + code, 0.8);
             edit.Id = id;

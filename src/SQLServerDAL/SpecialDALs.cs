@@ -265,47 +265,26 @@ WHERE a.examid = @exam", conn))
         }
 
         /// <summary>
-        /// 分页读取试题。inPersonalLib 为 true 时，试题表中没有的列的条件（Filter_PersonalProblemLib 的 Category、UserId）
+        /// 分页读取试题。inPersonalLib 为 true 时，Filter_PersonalProblemLib 的条件 Category、UserId
         /// 作用于个人题库表 PersonalProblemLib：只取其中 ProblemId 符合这些条件的试题。每道试题只出现一次。
         /// </summary>
         public List<Problem> FindBy(Query query, int startRow, int rows, ref int total, bool singleKPperObject, bool inPersonalLib)
         {
             if (inPersonalLib)
             {
-                var own = query.AndCriterias.Where(c => c.Operator == CriterionOperator.Sql || Columns.ContainsKey(c.Field.ToLowerInvariant())).ToList();
-                var lib = query.AndCriterias.Except(own).ToList();
-                if (lib.Count > 0)
+                var lib = new Query();
+                lib.AddAndCriterion(query.AndCriterias.Where(c => new[] { "category", "userid" }.Contains(c.Field?.ToLowerInvariant())));
+                if (lib.AndCriterias.Count > 0)
                 {
                     var q = new Query(query.IsRandom, query.OrderByIdAsc) { QueryOperator = query.QueryOperator };
-                    q.AddAndCriterion(own);
-                    q.AddAndCriterion(new Criterion(null, CriterionOperator.Sql)
-                    {
-                        Sql = "\"id\" IN (SELECT \"problemid\" FROM \"personalproblemlib\" WHERE " + string.Join(" AND ", lib.Select(LibCondition)) + ")"
-                    });
+                    q.AddAndCriterion(query.AndCriterias.Except(lib.AndCriterias));
+                    q.AddAndCriterion(new Criterion("Id", CriterionOperator.In, new PersonalProblemLibDAL().FindBy(lib).Select(l => l.ProblemId).ToList()));
                     q.AddOrCriterion(query.OrCriterias);
                     query.OrderByClauses.ForEach(q.AddOrderByClause);
                     query = q;
                 }
             }
             return FindBy(query, startRow, rows, ref total);
-        }
-
-        private static string LibCondition(Criterion c)
-        {
-            string col = "\"" + c.Field.ToLowerInvariant() + "\"";
-            if (c.Operator == CriterionOperator.Equal && c.Value != null && !(c.Value is IEnumerable))
-                return col + " = " + Integer(c.Value);
-            if (c.Operator == CriterionOperator.In && c.Value is IEnumerable && !(c.Value is string))
-            {
-                var values = ((IEnumerable)c.Value).Cast<object>().Select(Integer).ToList();
-                return values.Count == 0 ? "1 = 0" : col + " IN (" + string.Join(", ", values) + ")";
-            }
-            throw new NotSupportedException("个人题库条件 " + c.Field + " " + c.Operator);
-        }
-
-        private static string Integer(object value)
-        {
-            return value is bool ? ((bool)value ? "1" : "0") : Convert.ToInt64(value).ToString();
         }
 
         /// <summary>
