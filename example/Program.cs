@@ -33,6 +33,7 @@ namespace Example
             SystemBiz.InitDBConn();
             new Thread(BELDARIO.Exam.BLL.Monitor.RefreshOnline) { IsBackground = true }.Start();
             new Thread(DistributePaper.Distributing) { IsBackground = true }.Start();
+            ProblemBLL.ClearCachedProblemFiles();
             started = true;
         }
 

@@ -1660,8 +1660,9 @@ namespace BELDARIO.Exam.BLL
         /// </summary>
         public static void ClearCachedProblemFiles()
         {
-            // Call this once at startup. Each call adds a thread that runs forever.
+            // Call this once at startup. Each call adds a background thread that runs until the process ends.
             Thread t = new Thread(new ThreadStart(ClearCacheThread));
+            t.IsBackground = true;
             t.Start();
         }
         private static void ClearCacheThread()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model;
@@ -185,8 +186,18 @@ namespace Tests
         // ---------- E5 cached problem files ----------
 
         [Fact]
-        public void E5_CachedProblemFilesArePurgedWhenUnused()
+        public void E5_TheStartStartsThePurgeOnceAndCachedFilesArePurgedWhenUnused()
         {
+            // The example program as it is run: its start starts the purge once, and the program still ends after its walk.
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine("example", "bin")), "Example.exe");
+            var run = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "--trace=M:BELDARIO.Exam.BLL.ProblemBLL:ClearCachedProblemFiles \"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            var output = run.StandardOutput.ReadToEndAsync();
+            bool ended = run.WaitForExit(90000);
+            if (!ended)
+                run.Kill();
+            Assert.True(ended);
+            Assert.Single(Regex.Matches(output.Result, "ENTER: BELDARIO.Exam.BLL.ProblemBLL:ClearCachedProblemFiles"));
+
             string code = U();
             var bll = new ProblemBLL(Teacher());
             int id = bll.Create(NewProblem(ProbType(), Kp(code), "缓存" + code), Enum_State.Audited);
