@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model;
@@ -72,6 +73,9 @@ namespace Tests
             bll.Retrieve(new Filter_Problem { KpId = kp }, 10, 1, out DataList<Problem> found);
             Assert.Equal(new[] { id }, found.data.rows.Select(p => p.Id.Value));
             Assert.Equal(1, found.count);
+            new PersonalProblemLibBLL(bll.CurrentUserId).AddProblemToLib(id, Enum_PersonalProblemLibCategory.试题栏);
+            bll.Retrieve(new Filter_Problem { KpId = kp }, 10, 1, out found, isShareLib: false, category: Enum_PersonalProblemLibCategory.试题栏);
+            Assert.Equal(new[] { id }, found.data.rows.Select(p => p.Id.Value));
 
             var edit = NewProblem(type, kp, "新题面" + code, 0.8);
             edit.Id = id;
@@ -182,8 +186,18 @@ namespace Tests
         // ---------- E5 cached problem files ----------
 
         [Fact]
-        public void E5_CachedProblemFilesArePurgedWhenUnused()
+        public void E5_TheStartStartsThePurgeOnceAndCachedFilesArePurgedWhenUnused()
         {
+            // The example program as it is run: its start starts the purge once, and the program still ends after its walk.
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine("example", "bin")), "Example.exe");
+            var run = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "--trace=M:BELDARIO.Exam.BLL.ProblemBLL:ClearCachedProblemFiles \"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            var output = run.StandardOutput.ReadToEndAsync();
+            bool ended = run.WaitForExit(90000);
+            if (!ended)
+                run.Kill();
+            Assert.True(ended);
+            Assert.Single(Regex.Matches(output.Result, "ENTER: BELDARIO.Exam.BLL.ProblemBLL:ClearCachedProblemFiles"));
+
             string code = U();
             var bll = new ProblemBLL(Teacher());
             int id = bll.Create(NewProblem(ProbType(), Kp(code), "缓存" + code), Enum_State.Audited);
@@ -202,12 +216,16 @@ namespace Tests
 
         // ---------- E6 import from Word ----------
 
-        /// <summary>A web folder with the import tool file the import checks for, and a .docx in the markup ProblemImport reads.</summary>
+        /// <summary>The site root the start hands the business layer, as the web directory of an import.</summary>
+        internal static string Root => GlobleVariable.RootPath + Path.DirectorySeparatorChar;
+
+        /// <summary>Three problems, the third without its end marker: the import reads two, then fails.</summary>
+        internal static string[] Broken(string code) => new[] { "#1.", "##要点#简述#0.5#" + code + "##", "甲" + code, "#2.", "##要点#简述#0.5#" + code + "##", "乙" + code, "#3.", "##要点#简述#0.5#" + code };
+
+        /// <summary>A .docx in the markup ProblemImport reads.</summary>
         internal static string WordFile(string dir, params string[] paragraphs)
         {
-            Directory.CreateDirectory(Path.Combine(dir, "bin", "dlls"));
-            Directory.CreateDirectory(Path.Combine(dir, "temp"));
-            File.WriteAllBytes(dir + "bin\\dlls\\PGZYluckjALL.dll", new byte[0]);
+            Directory.CreateDirectory(dir);
             string file = Path.Combine(dir, "试题" + U() + ".docx");
             using (var doc = Novacode.DocX.Create(file))
             {
@@ -242,8 +260,12 @@ namespace Tests
             int user = Teacher();
             string dir = ImportDir();
             var bll = new ProblemBLL(user);
+            bll.ImportProblems(Root, WordFile(dir, Broken(code)), "127.0.0.1", false);
+            var failed = WaitImport(user);
+            Assert.Contains("缺少结束标记", failed.Info);
+            ImportInfoBLL.Close(failed.Id.Value);
 
-            bll.ImportProblems(dir, WordFile(dir, "作者:张老师", "审核人:李老师", "#1.", "##要点一$$要点二#简述#0.5#" + code + "#{题分:5}##", text), "127.0.0.1", false);
+            bll.ImportProblems(Root, WordFile(dir, "作者:张老师", "审核人:李老师", "#1.", "##要点一$$要点二#简述#0.5#" + code + "#{题分:5}##", text), "127.0.0.1", false);
             var info = WaitImport(user);
             Assert.True(info.Result == Enum_ImportResult.Processing, info.Info);
             var staged = bll.RetrieveImportedProblems(dir).Problems.Single();
@@ -258,7 +280,7 @@ namespace Tests
             Assert.Equal(Enum_ImportResult.Ended, ImportInfoBLL.RetrieveImportInfo(info.Id.Value).Result);
             Assert.Empty(ImportProblemsBLL.RetrieveUnconfirmedProblemIds(info));
 
-            bll.ImportProblems(dir, WordFile(dir, "#1.", "##M#简述#中#" + code + "##", text + "二"), "127.0.0.1", false);
+            bll.ImportProblems(Root, WordFile(dir, "#1.", "##M#简述#中#" + code + "##", text + "二"), "127.0.0.1", false);
             info = WaitImport(user);
             int second = ImportProblemsBLL.RetrieveUnconfirmedProblemIds(info).Single();
             bll.CancelImportProblems(info.Id.Value);
