@@ -49,14 +49,8 @@ namespace BELDARIO.Exam.BLL
         {
             get
             {
-                // In the school version the stored SchoolMode value is read back as
-                // CenterVisitMode, so this getter never returns SchoolMode.
                 if (Version == VersionType.School)
                 {
-                    if (_schoolExamMode == SchoolExamMode.SchoolMode)
-                    {
-                        _schoolExamMode = SchoolExamMode.CenterVisitMode;
-                    }
                     return _schoolExamMode;
                 }
                 else

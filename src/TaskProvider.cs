@@ -343,13 +343,11 @@ namespace BELDARIO.Exam.BLL
             {
                 if (useLocal)
                 {
-                    // Every local destination other than visit, including school and test, ends up
-                    // recorded as visit mode (1).
-                    SystemInfo.SchoolMode = SystemInfo.SchoolExamMode.CenterVisitMode;
+                    SystemInfo.SchoolMode = (SystemInfo.SchoolExamMode)destiMode;
                     SetUsingDB(true, true);
                     // SetUsingDB may have moved to the local database, so the mode and address are
                     // written again there.
-                    SystemSettingsBLL.SetValue( SystemSettingsBLL.Enum_Key.SystemModeKey, 1.ToString());//刚才改的模式无论如何都要恢复以便校正
+                    SystemSettingsBLL.SetValue( SystemSettingsBLL.Enum_Key.SystemModeKey, destiMode.ToString());//刚才改的模式无论如何都要恢复以便校正
                     if (!string.IsNullOrEmpty(centerAddress))
                     {
                         SystemSettingsBLL.SetValue(SystemSettingsBLL.Enum_Key.CenterIPKey, centerAddress);

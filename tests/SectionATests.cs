@@ -50,7 +50,7 @@ namespace Tests
             Assert.True(Directory.Exists(ConfigurationManager.AppSettings["DBBackPath"]));
             Assert.True(Directory.Exists(Path.Combine(GlobleVariable.RootPath, "packages/exam")));
             Assert.True(Directory.Exists(GlobleVariable.TempPath));
-            Assert.Equal(SystemInfo.SchoolExamMode.CenterVisitMode, SystemInfo.SchoolMode);
+            Assert.Equal(SystemInfo.SchoolExamMode.SchoolMode, SystemInfo.SchoolMode);
             Assert.Equal("http://" + SystemSettingsBLL.GetVolatileValue(Key.CenterIPKey, false) + ":" + SystemSettingsBLL.GetVolatileValue(Key.CenterPortKey, false) + "/centerservice.asmx",
                 SystemInfo.CenterServerIPAddress);
         }
@@ -139,10 +139,14 @@ namespace Tests
                 // Leaving test mode for school mode goes back to the local database and asks for a new login.
                 Assert.True(SystemBiz.ChangeMode(SystemInfo.SchoolExamMode.SchoolMode));
                 Assert.Equal(Local, ConnectionClass.ConnectionString);
-                Assert.Equal("1", SystemSettingsBLL.GetVolatileValue(Key.SystemModeKey, false));
+                Assert.Equal("0", SystemSettingsBLL.GetVolatileValue(Key.SystemModeKey, false));
                 Assert.Equal("true", SystemSettingsBLL.GetVolatileValue(Key.IsDBUsingKey, false));
-                SystemBiz.SetUsingDB(false, false);
-                Assert.Equal("false", SystemSettingsBLL.GetVolatileValue(Key.IsDBUsingKey, false));
+
+                // From school mode the last centre exam mode comes back: test mode on the centre database.
+                SystemBiz.RestoreLastCenterExamMode();
+                Assert.Equal(SystemInfo.SchoolExamMode.CenterTestMode, SystemInfo.SchoolMode);
+                Assert.Equal(Center, ConnectionClass.ConnectionString);
+                Assert.Equal("2", SystemSettingsBLL.GetVolatileValue(Key.SystemModeKey, false));
             }
             finally
             {
@@ -158,7 +162,7 @@ namespace Tests
         [Fact]
         public void A2_ModeCallsRefuseOnTheCentreVersionAndRestoreRefusesOutsideSchoolMode()
         {
-            Assert.Throws<MethodCallException>(() => SystemBiz.RestoreLastCenterExamMode());
+            StartFixture.Visiting(() => Assert.Throws<MethodCallException>(() => SystemBiz.RestoreLastCenterExamMode()));
             SystemInfo.SetVersion(SystemInfo.VersionType.Center);
             try
             {

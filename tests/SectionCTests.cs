@@ -627,8 +627,8 @@ namespace Tests
             bll.Save(user, new List<int> { role });
             Assert.Equal(new[] { role }, UserRoleRangeBindInfosBLL.GetRoleIDs(user));
 
-            // The school version gives every staff member every permission.
-            Assert.Equal(new string('1', 29), new UserRoleRangeBindInfosBLL(user).GetPermisionCode());
+            // A school visiting the centre gives every staff member every permission.
+            StartFixture.Visiting(() => Assert.Equal(new string('1', 29), new UserRoleRangeBindInfosBLL(user).GetPermisionCode()));
             AsCentre(() =>
             {
                 Assert.Equal("0000101", bll.GetPermisionCode(user));
@@ -744,7 +744,6 @@ namespace Tests
                 Assert.True(bll.HasJudgeOfPermision(admin));
                 Assert.False(bll.HasJudgeOfPermision(plain));
             });
-            Assert.True(bll.HasJudgeOfPermision(plain));
         }
 
         #endregion

@@ -339,7 +339,7 @@ namespace Tests
             Assert.Single(bll.RetrieveStudentsByExamIDAndSchoolID(examId, schoolId, 2, 1, out total));
             Assert.Equal(2, total);
             Assert.Equal("乙", bll.Retrieve(examId, 102).RealName);
-            Assert.Equal("丙", bll.RetrieveStudentByExamIdAndTestCardName(examId, c.TestCardNum).RealName);
+            Assert.Equal("丙", bll.RetrieveStudentByExamIdAndTestCardName(examId, c.StudentNum).RealName); // school mode: the student number
 
             bll.DeleteExamStudents(examId, new[] { 101 });
             Assert.Equal(2, new ExamBLL().Retrieve(examId).StudentCount);

@@ -281,9 +281,9 @@ namespace Tests
         public void G2_RetrieveBriefGivesAStudentThePageAndTheTotal()
         {
             var s = MakeClassAndPaper(1);
-            var first = NewExam(s, Enum_ExamMode.学校考试);
+            var first = NewExam(s);
             CreateExam(s, first);
-            var second = NewExam(s, Enum_ExamMode.学校考试);
+            var second = NewExam(s);
             second.ExamName += "二";
             CreateExam(s, second);
             DataList<Exams> page;

@@ -341,11 +341,13 @@ namespace Tests
             var listener = new SectionATests.SmtpListener(2);
             // Test cards are for published exams only.
             Bll(user).SetState(x.exam, Enum_ExamState.Released);
+            // A centre's big exam: in school mode the number a card is asked for by would be a student number (D9).
             using (new CardPage())
-            {
-                Bll(user).SendStudentExamInfos(x.exam, System.Configuration.ConfigurationManager.AppSettings["CurrentUrl"]);
-                listener.Wait(120);
-            }
+                StartFixture.Visiting(() =>
+                {
+                    Bll(user).SendStudentExamInfos(x.exam, System.Configuration.ConfigurationManager.AppSettings["CurrentUrl"]);
+                    listener.Wait(120);
+                });
             Assert.All(listener.Messages, m => Assert.StartsWith("%PDF", Encoding.ASCII.GetString(Convert.FromBase64String(Attachment(m))).Substring(0, 4)));
             Assert.Equal(students.Select(r => r.Email).OrderBy(e => e), listener.Messages.Select(m => System.Text.RegularExpressions.Regex.Match(m, "^To: .*<(.*)>", System.Text.RegularExpressions.RegexOptions.Multiline).Groups[1].Value).OrderBy(e => e));
         }

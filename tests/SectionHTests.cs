@@ -698,10 +698,10 @@ namespace Tests
             Assert.Equal(new ExamCenterBLL().RetrieveExamCenterByID(x.centre).Name, console.examCenterName);
             Assert.False(console.isAdmin);
 
-            // Once published the exam is listed to its room admin.
+            // Once published the exam is listed to its room admin (a school visiting the centre).
             bll.SetState(x.exam, Enum_ExamState.Published);
-            DataList<Exams> visible;
-            Assert.Equal(Enum_Result.success, Bll(roomAdmin.UserID.Value).RetrieveUserVisibleExamInfo(roomAdmin.UserID.Value, 10, 1, out visible));
+            DataList<Exams> visible = null;
+            StartFixture.Visiting(() => Assert.Equal(Enum_Result.success, Bll(roomAdmin.UserID.Value).RetrieveUserVisibleExamInfo(roomAdmin.UserID.Value, 10, 1, out visible)));
             Assert.Equal(new[] { x.exam }, visible.data.rows.Select(e => e.Id.Value));
         }
 

@@ -403,16 +403,26 @@ namespace Tests
             Assert.False(new JudgeExamBLL(Teacher(s.Tag)).CurrentuserHasShouldJudgeExam(out ids));
             Assert.Equal(s.ExamId, bll.Retrieve(s.ExamId).Id);
 
-            // A big exam is listed to mark to its centre's administrator once it has ended.
+            // In school mode the class exam is listed to mark to its administrator once it has ended.
+            DataList<Exams> toMark;
+            bll.Retrieve(new Filter_Exam { Id = s.ExamId }, 10, 1, ExamBLL.SortOrder.OrderByCreatedTimeDesc, out toMark);
+            Assert.Empty(toMark.data.rows);
+            new ExamBLL(s.AdminId).CloseExam(s.ExamId);
+            bll.Retrieve(new Filter_Exam { Id = s.ExamId }, 10, 1, ExamBLL.SortOrder.OrderByCreatedTimeDesc, out toMark);
+            Assert.Equal(new[] { s.ExamId }, toMark.data.rows.Select(e => e.Id.Value));
+
+            // A school visiting the centre lists a big exam to mark to its centre's administrator once it has ended.
             int user = SectionHTests.NewUser();
             var big = SectionHTests.Arranged(user, n1: 1, n2: 1);
             int centreAdmin = new BigExamAdminBLL().RetrieveAdminsByExamId(big.exam, Enum_AdminType.CenterAdmin).Single().UserID.Value;
-            DataList<Exams> toMark;
-            new JudgeExamBLL(centreAdmin).Retrieve(new Filter_Exam(), 10, 1, ExamBLL.SortOrder.OrderByCreatedTimeDesc, out toMark);
-            Assert.Empty(toMark.data.rows);
-            SectionHTests.Bll(user).UpdateBasicInfo(new Exams { Id = big.exam, ArrangeMentMode = Enum_ArrangeMentMode.自由编排, ExamStartTime = DateTime.Now.AddDays(-1), ExamEndTime = DateTime.Now.AddDays(-1).AddHours(2) }, true);
-            new JudgeExamBLL(centreAdmin).Retrieve(new Filter_Exam(), 10, 1, ExamBLL.SortOrder.OrderByCreatedTimeDesc, out toMark);
-            Assert.Equal(new[] { big.exam }, toMark.data.rows.Select(e => e.Id.Value));
+            StartFixture.Visiting(() =>
+            {
+                new JudgeExamBLL(centreAdmin).Retrieve(new Filter_Exam(), 10, 1, ExamBLL.SortOrder.OrderByCreatedTimeDesc, out toMark);
+                Assert.Empty(toMark.data.rows);
+                SectionHTests.Bll(user).UpdateBasicInfo(new Exams { Id = big.exam, ArrangeMentMode = Enum_ArrangeMentMode.自由编排, ExamStartTime = DateTime.Now.AddDays(-1), ExamEndTime = DateTime.Now.AddDays(-1).AddHours(2) }, true);
+                new JudgeExamBLL(centreAdmin).Retrieve(new Filter_Exam(), 10, 1, ExamBLL.SortOrder.OrderByCreatedTimeDesc, out toMark);
+                Assert.Equal(new[] { big.exam }, toMark.data.rows.Select(e => e.Id.Value));
+            });
         }
 
         // ---- J5 simple-mode setup ---------------------------------------------------------------

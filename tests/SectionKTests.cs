@@ -82,7 +82,8 @@ namespace Tests
             {
                 ExamName = "考试" + s.Tag, ExamMode = Enum_ExamMode.考试, PaperType = Enum_PaperType.统一卷, PassScore = 5,
                 ExamStartTime = DateTime.Now.AddHours(-2), ExamEndTime = DateTime.Now.AddHours(-1), ExamTime = 60,
-                ExamState = Enum_ExamState.已结束, JudgeState = Enum_ExamJudgeState.已完成
+                ExamState = Enum_ExamState.已结束, JudgeState = Enum_ExamJudgeState.已完成, State = Enum_State.有效,
+                PaperSolution = new UniPaperSolutionDAL().Add(new UniPaper { PapersCollection = s.PaperId.ToString() })
             });
             s.SessionId = new ExamSessionDAL().Add(new ExamSession
             {
@@ -223,6 +224,9 @@ namespace Tests
             var s = NewSitting(new double[] { 5, 0, 7 }, new double[] { 5, 5, 10 }, new double[] { 0, 0, 2 });
             new AnswerSheetBLL(AdminId).CalculateTotalScore(s.ExamId);
             var bll = new ScoreBLL(AdminId);
+            DataList<Exams> exams;
+            bll.Retrieve(new Filter_Exam { Id = s.ExamId }, 10, 1, ExamBLL.SortOrder.OrderByCreatedTimeDesc, out exams);
+            Assert.Equal(new[] { s.ExamId }, exams.data.rows.Select(e => e.Id.Value)); // ended and marked: its scores can be browsed
             DataList<AnswerSheet> sheets;
             bll.Retrieve(new Filter_AnswerSheet { ExamID = s.ExamId }, 10, 1, ScoreBLL.Enum_Sort.Rank_Desc, out sheets);
             Assert.Equal(new[] { s.Sheets[2], s.Sheets[0], s.Sheets[1] }, sheets.data.rows.Select(a => a.Id.Value));
@@ -360,7 +364,7 @@ namespace Tests
 
             new ScoreBLL(AdminId).ImportTheoryScore(s.ExamId, Workbook(new XSSFWorkbook(), "theory.xlsx",
                 new object[] { "序号", "姓名", "考号", "单位", "实操成绩", "", "结果" },
-                new object[] { "1", "考生", "T考生" + s.Tag + "-1", "单位", 88.0, "", "合格" }));
+                new object[] { "1", "考生", "ID考生" + s.Tag + "-1", "单位", 88.0, "", "合格" })); // school mode: 考号 is the student number
             Assert.Equal(88, Sheet(s.Sheets[1]).SubjectiveScore);
             Assert.True(Sheet(s.Sheets[1]).SubPassed);
             Assert.Null(Sheet(s.Sheets[0]).SubPassed);

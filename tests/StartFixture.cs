@@ -1,3 +1,5 @@
+using System;
+using BELDARIO.Exam.BLL;
 using Xunit;
 
 namespace Tests
@@ -10,6 +12,20 @@ namespace Tests
         public StartFixture()
         {
             Example.Program.Start();
+        }
+
+        /// <summary>Runs the action with the school visiting the centre (CenterVisitMode), then back in school mode.</summary>
+        public static void Visiting(Action action)
+        {
+            SystemInfo.SchoolMode = SystemInfo.SchoolExamMode.CenterVisitMode;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                SystemInfo.SchoolMode = SystemInfo.SchoolExamMode.SchoolMode;
+            }
         }
     }
 
