@@ -398,15 +398,8 @@ namespace Tests
         // ---- A8 machine fingerprint -------------------------------------------------------
 
         [Fact]
-        public void A8_MachineCodeReadsWmiOrMonoSaysItCannot()
+        public void A8_MachineCodeIsTheSameTwiceOnOneMachine()
         {
-            if (Type.GetType("Mono.Runtime") != null)
-            {
-                // Mono's System.Management has no WMI: the values cannot be read (README, Known limits).
-                Assert.Throws<NotImplementedException>(() => MachineCode.GetMachineCode());
-                Assert.Throws<NotImplementedException>(() => MachineCode.GetMoAddress());
-                return;
-            }
             string code = MachineCode.GetMachineCode();
             Assert.Matches("^[0-9a-f]{32}$", code);
             Assert.Equal(code, MachineCode.GetMachineCode());

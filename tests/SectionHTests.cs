@@ -713,13 +713,10 @@ namespace Tests
             var bll = Bll(user);
             Assert.Equal("考试未被锁定", Assert.Throws<ApplicationException>(() => bll.OpenBigExam(x.exam, "pw")).Message);
             bll.SetState(x.exam, Enum_ExamState.正在编排);
-            if (Type.GetType("Mono.Runtime") != null)
-            {
-                // The packages take the machine code, which Mono cannot read (A8): nothing changes.
-                Assert.Throws<NotImplementedException>(() => bll.OpenBigExam(x.exam, "pw"));
-                Assert.Equal(Enum_ExamState.正在编排, ExamRow(x.exam).ExamState);
-                return;
-            }
+            // the packages carry the key their export gave them (I1); the opening is logged with it
+            string key;
+            BELDARIO.Exam.BLL.Security.RSA.GenerateKey(out _, out key);
+            new PackageDAL().Save(new Package { RemotePubKey = key }, new Filter_Package { ExamID = x.exam }.ConvertToQuery());
             bll.OpenBigExam(x.exam, "pw");
             Assert.Equal(Enum_ExamState.未开始, ExamRow(x.exam).ExamState);
             Assert.Equal("pw", ExamRow(x.exam).ExamPassword);
