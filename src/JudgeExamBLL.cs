@@ -1402,10 +1402,9 @@ namespace BELDARIO.Exam.BLL
 				var tt = new Filter_JudgerAllocate { ExamId = ExamID, JudgerType = Enum_JudgerType.NormalGroup };
 				var r = judgerAllocateDAL.FindBy(tt.ConvertToQuery());
 
-                // On the Center version each subjective answer is counted twice, for the first and
-                // second rounds, before the quota is split.
-                if (SystemInfo.Version == SystemInfo.VersionType.Center)
-                    AllTask = AllTask * 2;
+                // Each subjective answer is counted twice, for the first and second rounds, before
+                // the quota is split.
+                AllTask = AllTask * 2;
 
 				// Quota split, for example: 10 tasks over 3 markers gives everyTask = 3 and
 				// remainder 1, so the first marker gets 4 and the others get 3. The total always

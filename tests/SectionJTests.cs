@@ -433,9 +433,9 @@ namespace Tests
             Assert.False(bll.Allocated(s.ExamId));
             bll.AutoAllocate(s.ExamId);
             Assert.True(bll.Allocated(s.ExamId));
-            Assert.Equal(2, bll.GetUnAllocatedSize(s.ExamId));
-            bll.IncreaseSize(s.ExamId, a, 2);
-            bll.DecreaseSize(s.ExamId, b, 1);
+            Assert.Equal(0, bll.GetUnAllocatedSize(s.ExamId));
+            bll.DecreaseSize(s.ExamId, b, 2);
+            bll.IncreaseSize(s.ExamId, a, 1);
             bll.AddJudger(s.ExamId, c, 1);
             List<JudgerAllocate> allocates;
             int total;
