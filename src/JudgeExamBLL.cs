@@ -717,7 +717,7 @@ namespace BELDARIO.Exam.BLL
 					{
 						var myTasks = ProfessionalTaskData.GlobalTask.Where(x => x.ExamID == ExamID);
 
-						if (myTasks.Count() == 0)
+						if (myTasks.Count() == 0 && Done != 0)
 							return Enum_Result.NotHaveEnoughTask;
 
 						var myCompletedTasks = ProfessionalTaskData.RecordStatus.Where(x => x.ExamID == ExamID);
@@ -837,10 +837,11 @@ namespace BELDARIO.Exam.BLL
 								}
 							}
 						}
-						else
+						else if (myTasks.Count() > 0)
 						{
 							JudgeTimes = Enum_JudgeTimes.First;
 							GetAnswerSheetDetailId(ProbID_tasks.First(), Rows, JudgeTimes, out AnswerSheetDetailIDs);//其实就是题型组第一个
+							ProbID = ProbID_tasks.First().Key;
 						}
 					}
 					else if (finder.JudgerType == Enum_JudgerType.ExpertGroup)

@@ -523,16 +523,21 @@ namespace Tests
         [Fact]
         public void J7_TaskListsReloadedByTheHostHandOutEachAnswerOnceAndKeepOneExpertQueue()
         {
+            // the host loaded its lists after an earlier hand-in, before this one; the hand-out reloads the task list, then the host
+            Sit(new[] { "Q:x:10" }, new[] { "甲" });
+            JudgeExamBLL.Init_GlobalTask();
+            JudgeExamBLL.Init_RecordStatus();
             var s = Sit(new[] { "Q:x:10" }, new[] { "甲" }, new[] { "乙" });
             var m = SimpleMarkers(s, 2, 2, expert: true);
-            JudgeExamBLL.Init_GlobalTask();
-            JudgeExamBLL.Init_GlobalTask();
             Enum_JudgeTimes times;
             List<int> ids;
             int probId;
-            new JudgeExamBLL(m[0]).GetWillJudgeAnswerSheetDetailID(s.ExamId, 10, out times, out ids, out probId);
-            Assert.Equal(Enum_JudgeTimes.First, times);
-            Assert.Equal(new[] { s.Details[0][0], s.Details[1][0] }, ids.OrderBy(x => x));
+            for (int i = 0; i < 2; i++, JudgeExamBLL.Init_GlobalTask())
+            {
+                Assert.Equal(Enum_Result.Succeed, new JudgeExamBLL(m[0]).GetWillJudgeAnswerSheetDetailID(s.ExamId, 10, out times, out ids, out probId));
+                Assert.Equal(new object[] { Enum_JudgeTimes.First, s.ProblemIds[0] }, new object[] { times, probId });
+                Assert.Equal(new[] { s.Details[0][0], s.Details[1][0] }, ids.OrderBy(x => x));
+            }
 
             // a far-apart double marking queues the answer for the experts; the host then reloads the expert list
             foreach (var marker in m.Take(2))
