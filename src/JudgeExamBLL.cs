@@ -717,7 +717,7 @@ namespace BELDARIO.Exam.BLL
 					{
 						var myTasks = ProfessionalTaskData.GlobalTask.Where(x => x.ExamID == ExamID);
 
-						if (myTasks.Count() == 0)
+						if (myTasks.Count() == 0 && Done != 0)
 							return Enum_Result.NotHaveEnoughTask;
 
 						var myCompletedTasks = ProfessionalTaskData.RecordStatus.Where(x => x.ExamID == ExamID);
@@ -837,10 +837,11 @@ namespace BELDARIO.Exam.BLL
 								}
 							}
 						}
-						else
+						else if (myTasks.Count() > 0)
 						{
 							JudgeTimes = Enum_JudgeTimes.First;
 							GetAnswerSheetDetailId(ProbID_tasks.First(), Rows, JudgeTimes, out AnswerSheetDetailIDs);//其实就是题型组第一个
+							ProbID = ProbID_tasks.First().Key;
 						}
 					}
 					else if (finder.JudgerType == Enum_JudgerType.ExpertGroup)
@@ -1402,10 +1403,9 @@ namespace BELDARIO.Exam.BLL
 				var tt = new Filter_JudgerAllocate { ExamId = ExamID, JudgerType = Enum_JudgerType.NormalGroup };
 				var r = judgerAllocateDAL.FindBy(tt.ConvertToQuery());
 
-                // On the Center version each subjective answer is counted twice, for the first and
-                // second rounds, before the quota is split.
-                if (SystemInfo.Version == SystemInfo.VersionType.Center)
-                    AllTask = AllTask * 2;
+                // Each subjective answer is counted twice, for the first and second rounds, before
+                // the quota is split.
+                AllTask = AllTask * 2;
 
 				// Quota split, for example: 10 tasks over 3 markers gives everyTask = 3 and
 				// remainder 1, so the first marker gets 4 and the others get 3. The total always
