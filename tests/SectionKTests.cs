@@ -574,7 +574,10 @@ namespace Tests
             Assert.Equal(new[] { "人数", "0", "1", "0", "1", "0", "0", "1" }, cells.Skip(18).Take(8));
             Assert.Equal(new[] { "6.7", "8.7", "15.3" }, cells.Skip(77).Take(3));
             using (var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(file, false))
+            {
                 Assert.Contains("最高的是1题，得分率为100.0%", doc.MainDocumentPart.Document.Body.InnerText);
+                Assert.Contains("(2)", doc.MainDocumentPart.Document.Body.InnerText); // the second section's heading
+            }
         }
     }
 }

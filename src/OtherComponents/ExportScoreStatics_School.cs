@@ -485,7 +485,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
 
             foreach (var problemType in problemTypes)
             {
-                doc.InsertParagraph("(" + count + ")" + problemType.Name);
+                doc.InsertParagraph("(" + count++ + ")" + problemType.Name);
                 currProblemTypes = paper.ProbsCollection.Where(item => item.ProbTypeID == problemType.Id);
                 fullScore = currProblemTypes.Sum(item => item.ProblemScore.GetValueOrDefault());
                 score = answerSheetDetails.Where(item => item.ProblemTypeID == problemType.Id).GroupBy(item => item.InnerIndex).Sum(g => g.Average(item => item.Score.GetValueOrDefault()));
