@@ -221,7 +221,8 @@ namespace BELDARIO.Exam.BLL
                 if (exam.Id != null)
                 {
                     examId = exam.Id.Value;
-                    examDAL.Save(exam);
+                    if (examDAL.Save(exam) == 0)
+                        examDAL.Add(exam, false);
                 }
                 else
                 {

@@ -221,6 +221,26 @@ namespace Tests
             Assert.Equal(Enum_ExamState.Created, rebuilt.ExamState);
             Assert.Equal(s.ClassId + "," + otherClass, new ExamSessionBLL().RetrieveExamSessionsByExamId(newId).Single().ExamClassList);
 
+            // an exam nobody has entered is rebuilt under its own id with the new sessions
+            var unused = NewExam(s);
+            unused.ExamName += "未用";
+            unused.ExamStartTime = DateTime.Now.AddHours(2);
+            unused.ExamEndTime = DateTime.Now.AddHours(4);
+            int unusedId = CreateExam(s, unused);
+            edit = bll.Retrieve(unusedId);
+            edit.ActualStudentCount = 0;
+            edit.ExamName = "已改考试" + s.Tag;
+            edit.ExamTime = 50;
+            edit.UniPaper = new UniPaper { PapersCollection = s.PaperId.ToString(), IsRandomOrder = false, PapersCount = 1 };
+            Assert.Equal(Enum_Result.Succeed, bll.Update(edit, new[] { s.ClassId },
+                new ExamSession { Name = "新场次", StartTime = edit.ExamStartTime, EndTime = edit.ExamEndTime, State = Enum_ExamSessionState.Available, ExamClassList = s.ClassId.ToString() }));
+            var updated = WaitCreated(bll, new Exams(unusedId));
+            Assert.Equal(Enum_ExamState.Created, updated.ExamState);
+            Assert.Equal("已改考试" + s.Tag, updated.ExamName);
+            Assert.Equal(50, updated.ExamTime);
+            Assert.Equal("新场次", new ExamSessionBLL().RetrieveExamSessionsByExamId(unusedId).Single().Name);
+            Assert.Equal(s.StudentIds, new AnswerSheetBLL(s.AdminId).RetrieveByExamId(unusedId).Select(x => x.UserID.Value));
+
             var started = CreateExam(MakeClassAndPaper(1));
             var startedExam = bll.Retrieve(started);
             Assert.Contains("已经开始", Assert.Throws<PropertyException>(() => bll.UpdateExam(startedExam, new List<int> { s.ClassId }, out newId)).Message);
