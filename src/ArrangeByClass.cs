@@ -40,6 +40,7 @@ namespace BELDARIO.Exam.BLL
                     // The share is proportional to the room's computers and rounded up. For 10
                     // students and rooms of 30 and 20, this gives ceil(6)=6 and then 4.
                     count = (int)Math.Ceiling(students.Count * 1.0 * ((er.ComputerCount.Value * 1.0) / examCenter.ExamRooms.Sum(item => item.ComputerCount.Value)));//算出应该分配的学生数
+                    count = Math.Min(count, students.Count - index);
                     //判断是否是最后一个考场
                     if (i==examCenter.ExamRooms.Count)
                     {
