@@ -74,15 +74,19 @@ namespace BELDARIO.Exam.BLL
                     // Each class is split across the rooms in proportion to computer count,
                     // rounded up, so a room's total is the sum of the per-class shares.
                     int computerCountInCurrentSessionTime = (int)Math.Ceiling(students_subject.Count * 1.0 * ((count * 1.0) / totalCount));//算出应该分配的学生数
-                    // Because i never reaches examRooms.Count inside this loop, the remainder
-                    // branch never runs and each room keeps its rounded-up share.
-                    if (i == examRooms.Count)
+                    // A share never exceeds the students left in the class, and the last room
+                    // takes the remainder.
+                    computerCountInCurrentSessionTime = Math.Min(computerCountInCurrentSessionTime, students_subject.Count - index);
+                    if (i == examRooms.Count - 1)
                     {
                         computerCountInCurrentSessionTime = students_subject.Count - index;
                     }
 
-                    List<ExamStudent> subStudents = students_subject.GetSubList(index, index + computerCountInCurrentSessionTime - 1);
-                    arrangedStudentsInExam.ArrangedStudentsInExamRoom[i].Students.AddRange(subStudents);
+                    if (computerCountInCurrentSessionTime > 0)
+                    {
+                        List<ExamStudent> subStudents = students_subject.GetSubList(index, index + computerCountInCurrentSessionTime - 1);
+                        arrangedStudentsInExam.ArrangedStudentsInExamRoom[i].Students.AddRange(subStudents);
+                    }
                     index += computerCountInCurrentSessionTime;
                 }
 
