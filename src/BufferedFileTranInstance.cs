@@ -18,7 +18,7 @@ namespace BELDARIO.Exam.BLL
         }
 
         //缓存用户的会话内容
-        private static Hashtable idContainer = new Hashtable();
+        private static Hashtable idContainer = Hashtable.Synchronized(new Hashtable());
 
         private long bytesReceived;
         private long _lastStopOffset = 0;
@@ -154,7 +154,7 @@ namespace BELDARIO.Exam.BLL
             FileStream stream = null;
             try
             {
-                stream = new FileStream(tempFilename, FileMode.Open);
+                stream = new FileStream(tempFilename, FileMode.Open, FileAccess.Read, FileShare.Read);
 
 
                 // An offset at or past the end returns null. Callers use this as the end-of-file
