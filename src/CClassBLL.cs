@@ -401,7 +401,7 @@ namespace BELDARIO.Exam.BLL
 
             //2. 查询出班级的集合
             List<Classe> classlist = null;
-            this.Retrieve(filterClass, out classlist, Enum_AcademicYearRange.All, NeedGradeName);
+            this.Retrieve(filterClass, out classlist, Enum_AcademicYearRange.Expired, NeedGradeName);
 
             //3. 为集合中的每个班级的GradeID属性赋值
             new GradeBLL().GetGradeID(ref classlist);
@@ -890,8 +890,9 @@ namespace BELDARIO.Exam.BLL
         /// <returns></returns>
         public bool ClassIdIsExisted(int id)
         {
-            // Assumes FindBy returns an object with a ClassName for this id.
-            if (classeDAL.FindBy(id).ClassName.Length > 0)
+            // A missing class counts as not existing.
+            Classe found = classeDAL.FindBy(id);
+            if (found != null && found.ClassName.Length > 0)
             {
                 return true;
             }
