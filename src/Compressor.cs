@@ -54,7 +54,10 @@ namespace BELDARIO.Exam.BLL
                 }
 
                 // Entries overwrite files of the same name in the target folder.
-                new SevenZipExtractor(filePath).ExtractArchive(extractDirectory);
+                using (SevenZipExtractor extractor = new SevenZipExtractor(filePath))
+                {
+                    extractor.ExtractArchive(extractDirectory);
+                }
             }
             catch (Exception ex)
             {

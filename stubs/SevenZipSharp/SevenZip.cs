@@ -90,7 +90,7 @@ namespace SevenZip
         }
     }
 
-    public class SevenZipExtractor
+    public class SevenZipExtractor : IDisposable
     {
         private readonly string archiveFullName;
 
@@ -124,6 +124,11 @@ namespace SevenZip
                     }
                 }
             }
+        }
+
+        /// <summary>The archive is opened only while extracting, so nothing stays open.</summary>
+        public void Dispose()
+        {
         }
 
         public static byte[] ExtractBytes(byte[] data)
