@@ -253,7 +253,11 @@ namespace BELDARIO.Exam.BLL
                     lastBackupTime = DateTime.Now;
                     // The schedule advances from the planned time rather than from now, so the
                     // one-minute polling delay does not build up over runs.
-                    nextBackupTime = nextBackupTime.Value.AddHours(backupInterval.Value.TotalHours);
+                    do
+                    {
+                        nextBackupTime = nextBackupTime.Value.AddHours(backupInterval.Value.TotalHours);
+                    }
+                    while (nextBackupTime <= DateTime.Now && backupInterval.Value > TimeSpan.Zero);
                 }
                 Thread.Sleep(sleepTime);
             }
