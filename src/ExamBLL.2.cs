@@ -134,7 +134,7 @@ namespace BELDARIO.Exam.BLL
 
             //2.获取所有考点的试卷包
             ComGroupBLL comBll = new ComGroupBLL();
-            examCenters.ForEach(examCenter =>
+            examCenters.Skip(rowsPerpage * (pageNum - 1)).Take(rowsPerpage).ToList().ForEach(examCenter =>
             {
 
                 DataList<ExamSession> examSessions;
@@ -156,7 +156,7 @@ namespace BELDARIO.Exam.BLL
                 examPackageList.Add(packing);
             });
             packageList.data.rows = examPackageList;
-            packageList.count = examPackageList.Count;
+            packageList.count = examCenters.Count();
 
             return Enum_Result.success;
         }
