@@ -52,7 +52,8 @@ namespace BELDARIO.Exam.BLL
                 var examState = exam.ExamState;
                 DateTime earliestTime, lastTime;
                 int studentsCount;
-                GetCenterExamInfoInLocal(exam.Id.Value, examRoomIds, out earliestTime, out lastTime, out studentsCount, ref examState);
+                var examRoomIdsOfExam = admins.Where(admin => admin.ExamID == exam.Id).Select(admin => admin.ExamRoomID.Value).ToList();
+                GetCenterExamInfoInLocal(exam.Id.Value, examRoomIdsOfExam, out earliestTime, out lastTime, out studentsCount, ref examState);
                 exam.ExamStartTime = earliestTime;
                 exam.ExamEndTime = lastTime;
                 exam.StudentCount = studentsCount;
@@ -71,6 +72,13 @@ namespace BELDARIO.Exam.BLL
         {
             var sessionTimeBll = new ExamSessionBLL();
             var sessionList = sessionTimeBll.RetrieveExamSessionByExamRoomIDs(examRoomIds).ToList();
+            if (sessionList.Count == 0)
+            {
+                earliestTime = default(DateTime);
+                lastTime = default(DateTime);
+                studentsCount = 0;
+                return;
+            }
 
             earliestTime = sessionList.Min(item => item.StartTime.Value);
             lastTime = sessionList.Max(item => item.EndTime.Value);
@@ -256,8 +264,9 @@ namespace BELDARIO.Exam.BLL
             byte[] descriptionFile = null;
             if (!string.IsNullOrEmpty(fileName))
             {
-                var path = GlobleVariable.TempPath + @"/" + fileName;
-                if (File.Exists(path))
+                var path = Path.GetFullPath(GlobleVariable.TempPath + @"/" + fileName);
+                var tempRoot = Path.GetFullPath(GlobleVariable.TempPath).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+                if (path.StartsWith(tempRoot, StringComparison.OrdinalIgnoreCase) && File.Exists(path))
                 {
                     using (FileStream fs = new FileStream(path, FileMode.Open))
                     {
