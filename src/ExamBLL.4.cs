@@ -138,7 +138,7 @@ namespace BELDARIO.Exam.BLL
                 }
                 else
                 {
-                    return 0;//考试未设置考点，所有学校的学生未绑考点
+                    return examStudentCount;//考试未设置考点，所有学校的学生未绑考点
                 }
                 SchoolAttachToExamcenterDAL schoolAttachToExamcenterDal = new SchoolAttachToExamcenterDAL();
 
