@@ -419,7 +419,7 @@ namespace BELDARIO.Exam.BLL
             string smtpUserpassword = SystemSettingsBLL.GetStaticValue(SystemSettingsBLL.Enum_Key.SmtpPassword);
 
             //发件邮箱
-            string _mail = smtpUsername + smtpHost.Replace("smtp.", "@");
+            string _mail = smtpUsername.Contains("@") ? smtpUsername : (smtpUsername + smtpHost.Replace("smtp.", "@"));
 
             Mail mailBll = new Mail(_mail, addresser, smtpHost, smtpUsername, smtpUserpassword);
 
