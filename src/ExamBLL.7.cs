@@ -440,7 +440,7 @@ namespace BELDARIO.Exam.BLL
                     row.CreateCell(cellIndex++).SetCellValue(GetComment(asheet.answerSheet));
                 }
             }
-            using (FileStream excel = System.IO.File.OpenWrite(sFullPath))
+            using (FileStream excel = System.IO.File.Create(sFullPath))
             {
                 hssfworkbook.Write(excel);
             }
