@@ -139,17 +139,13 @@ namespace BELDARIO.Exam.BLL
             var asynResult = arrangeParams.Result;
             var totalStudents = 0;
             var examSessionCount = 0;
-            var exam = examDAL.FindBy(examId);
-
-
-            var bigExam = GetBigExamFromExam(exam);
-            bigExam.ExamCenters = GetExamCenters(examId);
-            bigExam.ExamSessionsTime = GetBigExamSessionTime(examId);
-
-
             var answerSheets = new List<AnswerSheet>();
             try
             {
+                var exam = examDAL.FindBy(examId);
+                var bigExam = GetBigExamFromExam(exam);
+                bigExam.ExamCenters = GetExamCenters(examId);
+                bigExam.ExamSessionsTime = GetBigExamSessionTime(examId);
                 SetState(examId, Enum_ExamState.OnArrange);
                 // Data from any earlier arrangement is cleared first, so running the arrangement
                 // again does not duplicate admins, sessions or packages.
