@@ -79,7 +79,7 @@ namespace BELDARIO.Exam.BLL
             }
             AnswerSheet answerSheet = new AnswerSheet();
             // The null test covers a class lookup that yields nothing. The school id on the last
-            // line below has no such test, so a missing class fails there.
+            // line below has the same test, so a missing class leaves it unset.
             answerSheet.SchoolName = classEntity == null ? "" : classEntity.SchoolName;
             answerSheet.ExamID = examId;
             answerSheet.ExamSessionID = examSessionId;
@@ -105,7 +105,10 @@ namespace BELDARIO.Exam.BLL
             }
 
             answerSheet.PaperJudgeState = Enum_PaperJudgeState.unstarting;
-            answerSheet.SchoolId = classEntity.SchoolID;
+            if (classEntity != null)
+            {
+                answerSheet.SchoolId = classEntity.SchoolID;
+            }
             return answerSheet;
         }
         /// <summary>
