@@ -56,9 +56,10 @@ namespace BELDARIO.Exam.BLL
                     // inclusive, hence the <= bound.
                     for (int rowId = 1; rowId <= sheet.LastRowNum; rowId++)
                     {
-                        // A physically empty row inside the range comes back as null, and the cell
-                        // reads below then throw.
+                        // A physically empty row inside the range comes back as null and is
+                        // skipped.
                         var row = sheet.GetRow(rowId);
+                        if (row == null) continue;
                         var org = row.GetCell(1).StringCellValue;
                         var company = row.GetCell(3).StringCellValue;
                         // == 1则payed == true，否则为false
