@@ -352,7 +352,7 @@ namespace BELDARIO.Exam.BLL
             bool IsManager_5 = IsOneOfExamsManager(ExamIDs, UserID, Enum_ExamIdentityType.管理指定考试的管理员);
 
             //或者是创建考试的老师，或者是管理员
-            bool IsExamCreator = examBLL.IHaveCreateSomeExam();
+            bool IsExamCreator = new ExamBLL(UserID).IHaveCreateSomeExam();
             bool IsAdmin = userRoleRangeBindInfosBLL.CheckSpecialPermisionOfUser(UserID,
                     Enum_Operations.管理指定考试, false);
 
