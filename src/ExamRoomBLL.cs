@@ -309,9 +309,9 @@ namespace BELDARIO.Exam.BLL
 
                             int index_col = startColumn + step * groupIndex;
                             int roomNumber = 1;//第几个考场
-                            // Cells.Count counts the cells the row defines, so trailing empty
-                            // columns end the loop.
-                            while ((row.Cells.Count - 1) >= index_col)
+                            // LastCellNum is one past the last cell the row defines, so trailing
+                            // empty columns end the loop.
+                            while ((row.LastCellNum - 1) >= index_col)
                             {
                                 if (row.GetCell(index_col) != null)
                                 {
