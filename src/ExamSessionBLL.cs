@@ -425,14 +425,17 @@ namespace BELDARIO.Exam.BLL
         internal void AddCompleteStudentCount(int examSessionId)
         {
             // Adds one to CompleteCount based on the value just read. This read-then-save runs
-            // outside lockObj.
-            var examSession = examSessionDal.FindBy(examSessionId);
-            var examSessionUpdate = new ExamSession(examSessionId)
+            // inside lockObj.
+            lock (lockObj)
             {
-                CompleteCount = examSession.CompleteCount + 1
-            };
+                var examSession = examSessionDal.FindBy(examSessionId);
+                var examSessionUpdate = new ExamSession(examSessionId)
+                {
+                    CompleteCount = examSession.CompleteCount + 1
+                };
 
-            examSessionDal.Save(examSessionUpdate);
+                examSessionDal.Save(examSessionUpdate);
+            }
         }
 
 
