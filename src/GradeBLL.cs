@@ -50,6 +50,10 @@ namespace BELDARIO.Exam.BLL
                 default: break;
             }
 
+            if (grades == null || grades.Count == 0)
+            {
+                grades = BLL.BaseCodeBLL.Retrieve(Enum.Enum_CodeType.INT_Grade);
+            }
             // The check uses the name as passed in, not the mapped name, so "一年级" passes only if
             // it is itself in the preset list.
             if (grades.Where(x => x.Name == oldName).Count() == 0)
@@ -323,7 +327,7 @@ namespace BELDARIO.Exam.BLL
                     }
 
                     //该学校的指定年级是否已经创建
-                    if (IsExisted(grade.GradeName, oldGrade.SchoolID.Value, out GradeID))
+                    if (IsExisted(grade.GradeName, oldGrade.SchoolID.Value, out GradeID) && GradeID != grade.Id.Value)
                     {
                         throw new Framework.Model.PropertyException("该学校的指定年级已经创建，不能重复创建或修改成已经存在的年级");
                     }
@@ -341,7 +345,7 @@ namespace BELDARIO.Exam.BLL
                     }
 
                     //该学校的指定年级是否已经创建
-                    if (IsExisted(oldGrade.GradeName, grade.SchoolID.Value, out GradeID))
+                    if (IsExisted(oldGrade.GradeName, grade.SchoolID.Value, out GradeID) && GradeID != grade.Id.Value)
                     {
                         throw new Framework.Model.PropertyException("该学校的指定年级已经创建，不能重复创建或修改成已经存在的年级");
                     }
