@@ -552,6 +552,7 @@ namespace BELDARIO.Exam.BLL
             using (TransactionScope tran = new TransactionScope())
             {
                 DeleteBoundKPInfo(JGroupID);
+                DeleteBoundUserInfo(JGroupID);
 
                 judgeGroupDAL.Remove(JGroupID);
 
@@ -607,16 +608,16 @@ namespace BELDARIO.Exam.BLL
             if (name != null && name.Length >= 2)
             {
 
-                // Only the second character is used to look up the enum name, so a name like 第一组
-                // maps to 1. Names with two-character numerals only match on their first numeral
-                // character, and an unmatched name gives 0.
-                string second = name.Substring(1, 1);
+                // The text after the first character is matched against the enum names, taking the
+                // longest match, so 第一组 maps to 1 and 第十一组 maps to 11. An unmatched name gives 0.
+                string rest = name.Substring(1);
+                int matchedLength = 0;
                 for (int index = 0; index < enumNames.Count(); index++)
                 {
-                    if (enumNames[index] == second)
+                    if (enumNames[index].Length > matchedLength && rest.StartsWith(enumNames[index], StringComparison.Ordinal))
                     {
                         r = enumValues[index];
-                        break;
+                        matchedLength = enumNames[index].Length;
                     }
                 }
             }
@@ -1485,13 +1486,15 @@ namespace BELDARIO.Exam.BLL
             int recordcount = 0;
             IList<Exams> exams = examDAL.FindBy(filter.ConvertToQuery(), RowsPerPage * (PageNo - 1) + 1, RowsPerPage, out recordcount, true);
 
+            List<int> examIDList = examIDs.ToList();
             AmbiguousDetailBLL ambiBLL = new AmbiguousDetailBLL();
             for (int index = 0; index < exams.Count; index++)
             {
-                // The group id is matched to each exam by position. This pairing assumes the paged
-                // exam list lines up with the leader's group list.
-                exams[index].DetailNeedJudgeCount = ambiBLL.CountJudgedButHasAmbiguousForGroups(exams.ElementAt(index).Id.Value, JGroupUDs.ElementAt(index));
-                exams[index].DetailJudgedCount = ambiBLL.CountJudgedForGroupLeaders(exams.ElementAt(index).Id.Value, JGroupUDs.ElementAt(index));
+                // The group id is looked up by the exam's position in the leader's exam list,
+                // which lines up with the leader's group list.
+                int jgroupID = JGroupUDs.ElementAt(examIDList.IndexOf(exams[index].Id.Value));
+                exams[index].DetailNeedJudgeCount = ambiBLL.CountJudgedButHasAmbiguousForGroups(exams.ElementAt(index).Id.Value, jgroupID);
+                exams[index].DetailJudgedCount = ambiBLL.CountJudgedForGroupLeaders(exams.ElementAt(index).Id.Value, jgroupID);
                 exams[index].DetailWaitJudgeCount = exams[index].DetailNeedJudgeCount - exams[index].DetailJudgedCount;
             }
             return exams;
@@ -2084,6 +2087,13 @@ namespace BELDARIO.Exam.BLL
 
             };
             IList<JudgerAndASDBindInfo> results = judgerAndASDBindInfoDAL.FindBy(filter.ConvertToQuery());
+            var binds = this.Retrieve(new Filter_JudgeGroupAndUserBindinfos { ExamID = ExamID, UserID = UserID }, new string[] { "JudgeGroupID" });
+            if (binds.Count > 0)
+            {
+                List<int> groupKpIDs = GetKpIDsByJGroupID(binds.First().JudgeGroupID.Value).ToList();
+                HashSet<int> groupASDIDs = groupKpIDs.Count > 0 ? new HashSet<int>(GetASDIDsByKpIDs(ExamID, groupKpIDs)) : new HashSet<int>();
+                results = results.Where(x => groupASDIDs.Contains(x.ASDID.Value)).ToList();
+            }
             int t = 0;
             // Throws unless the unallocated pool has at least Size rows. The count actually
             // returned can still be smaller, because of the one-pass-per-teacher rule.
