@@ -298,7 +298,7 @@ namespace BELDARIO.Exam.BLL
             }
 
             // 验证 同一级不能有相同的知识点名称
-            if (CheckExist(kp.KPName, kp.ParentKPID.Value))
+            if (CheckExist(kp.KPName, kp.ParentKPID ?? 0))
             {
                 throw new ApplicationException("同一级中已存在名称为“" + kp.KPName + "”的知识点");
             }
