@@ -113,9 +113,9 @@ namespace BELDARIO.Exam.BLL
             var orgSubmitInfo = orgSumitInfoBLL.Retrieve(examId, school.Parent_ID.Value);
             if (orgSubmitInfo != null)
             {
-                // Withdrawal is allowed only while the parent's centre audit is Auditing or no
-                // submission record exists.
-                if ( orgSubmitInfo.CenterAudit != Enum_SubmitState.Auditing)
+                // Withdrawal is allowed only while the parent's centre audit is UnSubmit or Auditing,
+                // or no submission record exists.
+                if ( orgSubmitInfo.CenterAudit != Enum_SubmitState.UnSubmit && orgSubmitInfo.CenterAudit != Enum_SubmitState.Auditing)
                 {
                     throw new ApplicationException("人行已经审核完成，不能撤回");
                 }
@@ -339,9 +339,8 @@ namespace BELDARIO.Exam.BLL
                 row2.CreateCell(j++).SetCellValue(bindBLL.Retrieve(examId, item.SchoolId.Value).Sum(by=>by.StudentsCount??0));
             }
 
-            // OpenWrite does not truncate, so a shorter workbook written over an existing larger
-            // file of the same name keeps the old trailing bytes.
-            using (var fs = File.OpenWrite(tmpFilePath))
+            // Create truncates any existing file of the same name before the workbook is written.
+            using (var fs = File.Create(tmpFilePath))
             {
                 book.Write(fs);
             }
