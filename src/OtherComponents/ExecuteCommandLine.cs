@@ -38,6 +38,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
                 {
                     if (process.Start())//开始进程  
                     {
+                        var outputTask = process.StandardOutput.ReadToEndAsync();//读取进程的输出  
                         // Zero means wait without a limit. Any other value goes to WaitForExit,
                         // which takes milliseconds.
                         if (seconds == 0)
@@ -48,9 +49,9 @@ namespace BELDARIO.Exam.BLL.OtherComponents
                         {
                             process.WaitForExit(seconds); //等待进程结束，等待时间为指定的毫秒  
                         }
-                        // Output is read only after the wait. After a timed-out wait, ReadToEnd
+                        // Output is read while waiting. After a timed-out wait, the result
                         // still blocks until the process closes its output.
-                        output = process.StandardOutput.ReadToEnd();//读取进程的输出  
+                        output = outputTask.Result;//读取进程的输出  
                     }
                 }
                 catch
