@@ -248,9 +248,9 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             for (int j = 0; j < students.Count; j++)
             {
                 ImportStudent_Center0827 theStu = students[j];
-                // If no school matched at all, the check is skipped and SchoolID keeps its value
-                // from parsing.
-                if (schools.Count > 0)
+                // In the school version, if no school matched at all, the check is skipped and
+                // SchoolID keeps its value from parsing.
+                if (schools.Count > 0 || SystemInfo.Version == SystemInfo.VersionType.Center)
                 {
                     if (schools.Values.Contains(theStu.SchoolCode))
                     {
