@@ -85,7 +85,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
                     continue;
                 }
                 // Skips the header row, recognised by the text of its first cell.
-                if (row.GetCell(0).StringCellValue == "人行代码")
+                if (row.GetCell(0).ToString() == "人行代码")
                 {
                     continue;
                 }
