@@ -31,9 +31,9 @@ namespace BELDARIO.Exam.BLL.OtherComponents
                 throw new ApplicationException("只能下载已发布状态考试准考证");
             }
 
-            url += "examName=" + exam.ExamName;
+            url += "examName=" + Uri.EscapeDataString(exam.ExamName ?? "");
             url += "&testcardNumber=" + testcardNumber;
-            url += "&name=" + examStudent.RealName;
+            url += "&name=" + Uri.EscapeDataString(examStudent.RealName ?? "");
             url += "&idcardNumber=" + examStudent.StudentNum;
             url += "&sex=" + Enum.EnumDescription.ToDescription(examStudent.Gender.Value);
             var examCenter = new ExamCenterBLL();
@@ -45,14 +45,14 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             ComGroup<School> school;
             grpBLL.Retrieve<School>(schoolID, out school);
             var company = grpBLL.Retrieve(examStudent.SchoolID.Value);
-            url += "&company=" + company.Name;
+            url += "&company=" + Uri.EscapeDataString(company.Name ?? "");
 
             var examSessionBLL = new ExamSessionBLL();
             var session = examSessionBLL.Retrieve(examStudent.ExamSessionID.Value);
 
             url += "&examTime=" + session.StartTime.Value.ToString("yyyy年M月d日HH:mm") + " ~ " + session.EndTime.Value.ToString("yyyy年M月d日HH:mm");
 
-            url += "&examRoom=" + session.RoomName;
+            url += "&examRoom=" + Uri.EscapeDataString(session.RoomName ?? "");
 
 
 
@@ -61,8 +61,8 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             var examCenterBLL = new ExamCenterBLL();
             var examRoomBLL = new ExamRoomBLL();
             var examRoom = examRoomBLL.RetrieveExamRoomById(session.ExamRoomId.Value);
-            url += "&examCenter=" + examCenterBLL.RetrieveExamCenterByID(examRoom.ExamCenterId.Value).Name;
-            url += "&address=" + school.Detail.Address;
+            url += "&examCenter=" + Uri.EscapeDataString(examCenterBLL.RetrieveExamCenterByID(examRoom.ExamCenterId.Value).Name ?? "");
+            url += "&address=" + Uri.EscapeDataString(school.Detail.Address ?? "");
 
             var answerSheetBLL = new AnswerSheetBLL();
             var answerSheet = answerSheetBLL.RetrieveByExamSessionId(session.Id.Value, (int)Exam.Enum.EnumDistributedMode.FixationDistribute);
@@ -74,7 +74,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
 
 
             // Line breaks become <br /> so the note keeps its lines on the card.
-            url += "&note=" + exam.ExamNote.Replace("\n", "<br />");
+            url += "&note=" + Uri.EscapeDataString(exam.ExamNote.Replace("\n", "<br />"));
 
             // "N" formats the Guid as 32 hex digits without hyphens.
             var filename = directory + "/" + Guid.NewGuid().ToString("N") + ".pdf";
@@ -98,9 +98,9 @@ namespace BELDARIO.Exam.BLL.OtherComponents
                 throw new ApplicationException("只能下载已发布状态考试准考证");
             }
 
-            url += "examName=" + exam.ExamName;
+            url += "examName=" + Uri.EscapeDataString(exam.ExamName ?? "");
             url += "&testcardNumber=" + examStudent.TestCardNum;
-            url += "&name=" + examStudent.RealName;
+            url += "&name=" + Uri.EscapeDataString(examStudent.RealName ?? "");
             url += "&idcardNumber=" + examStudent.StudentNum;
             url += "&sex=" + Enum.EnumDescription.ToDescription(examStudent.Gender.Value);
             var examCenter = new ExamCenterBLL();
@@ -110,22 +110,22 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             ComGroup<School> school;
             grpBLL.Retrieve<School>(schoolID, out school);
             var company = grpBLL.Retrieve(examStudent.SchoolID.Value);
-            url += "&company=" + company.Name;
+            url += "&company=" + Uri.EscapeDataString(company.Name ?? "");
 
             var examSessionBLL = new ExamSessionBLL();
             var session = examSessionBLL.Retrieve(examStudent.ExamSessionID.Value);
 
             url += "&examTime=" + session.StartTime.Value.ToString("yyyy年M月d日HH:mm") + " ~ " + session.EndTime.Value.ToString("yyyy年M月d日HH:mm");
 
-            url += "&examRoom=" + session.RoomName;
+            url += "&examRoom=" + Uri.EscapeDataString(session.RoomName ?? "");
 
             url += "&examId=" + exam.Id;
 
             var examCenterBLL = new ExamCenterBLL();
             var examRoomBLL = new ExamRoomBLL();
             var examRoom = examRoomBLL.RetrieveExamRoomById(session.ExamRoomId.Value);
-            url += "&examCenter=" + examCenterBLL.RetrieveExamCenterByID(examRoom.ExamCenterId.Value).Name;
-            url += "&address=" + school.Detail.Address;
+            url += "&examCenter=" + Uri.EscapeDataString(examCenterBLL.RetrieveExamCenterByID(examRoom.ExamCenterId.Value).Name ?? "");
+            url += "&address=" + Uri.EscapeDataString(school.Detail.Address ?? "");
 
             var answerSheetBLL = new AnswerSheetBLL();
             var answerSheet = answerSheetBLL.RetrieveByExamSessionId(session.Id.Value, (int)Exam.Enum.EnumDistributedMode.FixationDistribute);
@@ -133,7 +133,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             url += "&seatNo=" + (studentSheet.Id.Value - answerSheet.Id.Value + 1);
 
 
-            url += "&note=" + exam.ExamNote.Replace("\n", "<br />");
+            url += "&note=" + Uri.EscapeDataString(exam.ExamNote.Replace("\n", "<br />"));
 
 
             // Nothing is returned; callers find the file at directory + "/" + StudentNum + ".pdf".
