@@ -733,10 +733,13 @@ namespace BELDARIO.Exam.BLL
                 { // 组卷优先知识点
                     string key = indexOfOriPackage + "," + KP_Value.KPID; // 题型+知识点即可区分背包中的题目
                     // 如果尚未缓存，从背包中筛选题目
-                    if (problemsPackage_KP[key] == null)
+                    lock (problemsPackage_KP)
                     {
-                        problemsPackage_KP[key] = problemsPackage[indexOfOriPackage].FindAll(
-                            prob => prob.KPId == KP_Value.KPID);
+                        if (problemsPackage_KP[key] == null)
+                        {
+                            problemsPackage_KP[key] = problemsPackage[indexOfOriPackage].FindAll(
+                                prob => prob.KPId == KP_Value.KPID);
+                        }
                     }
                     fallBackProblems = problemsPackage_KP[key] as List<PaperProblem>;
                 }
@@ -744,10 +747,13 @@ namespace BELDARIO.Exam.BLL
                 {// 组卷优先难度
                     string key = indexOfOriPackage + "," + diff.Min + "," + diff.Max; // 题型+难度即可区分背包中的题目
                     // 如果尚未缓存，从背包中筛选题目
-                    if (problemsPackage_Diff[key] == null)
+                    lock (problemsPackage_Diff)
                     {
-                        problemsPackage_Diff[key] = problemsPackage[indexOfOriPackage].FindAll(
-                            prob => prob.Difficulty >= Convert.ToDouble(diff.Min) && Convert.ToDouble(prob.Difficulty) <= Convert.ToDouble(diff.Max));
+                        if (problemsPackage_Diff[key] == null)
+                        {
+                            problemsPackage_Diff[key] = problemsPackage[indexOfOriPackage].FindAll(
+                                prob => prob.Difficulty >= Convert.ToDouble(diff.Min) && Convert.ToDouble(prob.Difficulty) <= Convert.ToDouble(diff.Max));
+                        }
                     }
                     fallBackProblems = problemsPackage_Diff[key] as List<PaperProblem>;
                 }
@@ -800,7 +806,13 @@ namespace BELDARIO.Exam.BLL
                 {
                     break;
                 }
+                int lastErrorScore = errorScore;
                 errorScore = GetKpErrorScore(paper, kpProportions, out kp_value_error);
+                // 如果没有改善，就退出循环
+                if (errorScore >= lastErrorScore)
+                {
+                    break;
+                }
             }
             return errorScore;
         }
@@ -996,7 +1008,13 @@ namespace BELDARIO.Exam.BLL
                 {
                     break;
                 }
+                int lastErrorScore = errorScore;
                 errorScore = GetDiffErrorSocre(paper, diffProportion, out diff_value_error);
+                // 如果没有改善，就退出循环
+                if (errorScore >= lastErrorScore)
+                {
+                    break;
+                }
             }
             return errorScore;
         }
