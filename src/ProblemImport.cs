@@ -411,7 +411,7 @@ namespace BELDARIO.Exam.BLL
                         }
                         else if (isStart && checkIsRichContent(text))
                         {
-                            isRichContent = true;
+                            isRichContent = getRichContentNameInFile(text) == richContentName;
                         }
                         else if (isStart && isRichContent)
                         {
@@ -492,8 +492,9 @@ namespace BELDARIO.Exam.BLL
                 throw new ProblemImportException("附件名称缺少结束标志");
             }
             string workRelativeName = text.Substring(3, text.Length - 6);   //附件名称
-            string absoluteFileName = wordFileDirectory + "\\" + workRelativeName;    //绝对路径
-            if (!File.Exists(absoluteFileName))
+            string absoluteFileName = Path.GetFullPath(Path.Combine(wordFileDirectory, workRelativeName));    //绝对路径
+            string baseDirectory = Path.GetFullPath(wordFileDirectory).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            if (!absoluteFileName.StartsWith(baseDirectory, StringComparison.OrdinalIgnoreCase) || !File.Exists(absoluteFileName))
             {
                 throw new ProblemImportException("未找到附件【" + workRelativeName + "】");
             }
