@@ -29,7 +29,7 @@ namespace BELDARIO.Exam.BLL
             this.dataSource = items.Find(item => item.Replace(" ", "").StartsWith("datasource") || item.StartsWith("host")).Split('=')[1];
             this.database   = items.Find(item => item.Replace(" ", "").StartsWith("initialcatalog") || item.StartsWith("database")).Split('=')[1];
             this.username = items.Find(item => item.Replace(" ", "").StartsWith("userid") || item.StartsWith("username")).Split('=')[1];
-            this.password = items.Find(item => item.Replace(" ", "").StartsWith("password")).Split('=')[1];
+            this.password = new List<String>(connectionString.Split(';')).Find(item => item.ToLower().Replace(" ", "").StartsWith("password")).Split('=')[1];
             this.author = currentUserName;
         }
 
