@@ -11,7 +11,7 @@ namespace BELDARIO.Exam.BLL
     {
         private static Dictionary<int, Enum_InputType> problemTypeDIC = null;
 
-        private static ConcurrentDictionary<int, Enum_InputType> problemTypeDIC_ConCurrent = null;
+        private static volatile ConcurrentDictionary<int, Enum_InputType> problemTypeDIC_ConCurrent = null;
 
         /// <summary>
         /// Loaded from the database once, when the class is first touched. If the query throws,
@@ -53,12 +53,16 @@ namespace BELDARIO.Exam.BLL
                 {
                     lock (obj)
                     {
-                        problemTypeDIC_ConCurrent = new ConcurrentDictionary<int, Enum_InputType>();
-                        foreach (var item in probTypes)
+                        if (problemTypeDIC_ConCurrent == null)
                         {
-                            // TryAdd keeps the first input type for a repeated Id and silently
-                            // skips later ones, unlike the plain dictionary.
-                            problemTypeDIC_ConCurrent.TryAdd(item.Id.Value, item.InputType.Value);
+                            var dic = new ConcurrentDictionary<int, Enum_InputType>();
+                            foreach (var item in probTypes)
+                            {
+                                // TryAdd keeps the first input type for a repeated Id and silently
+                                // skips later ones, unlike the plain dictionary.
+                                dic.TryAdd(item.Id.Value, item.InputType.Value);
+                            }
+                            problemTypeDIC_ConCurrent = dic;
                         }
                     }
                 }
