@@ -37,7 +37,7 @@ namespace BELDARIO.Exam.BLL.Security
         public static string EncryptFile(string fileName)
         {
             string md5=string.Empty;
-            using (FileStream ms = new FileStream(fileName, FileMode.Open))
+            using (FileStream ms = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 md5= BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(ms)).Replace("-", "").ToLower();   
             }
@@ -127,7 +127,7 @@ namespace BELDARIO.Exam.BLL.Security
         public static string Encrypt(string plainText, string DESKey, params byte[] DESIV)
         {
             byte[] encryptResult = Encrypt(System.Text.Encoding.UTF8.GetBytes(plainText), DESKey, DESIV);
-            return System.Text.Encoding.UTF8.GetString(encryptResult);
+            return Convert.ToBase64String(encryptResult);
         }
         /// <summary>
         /// DES加密
@@ -163,7 +163,7 @@ namespace BELDARIO.Exam.BLL.Security
         public static string Decrypt(string cipherText, string DESKey, params byte[] DESIV)
         {
             byte[] bDesKey = System.Text.Encoding.ASCII.GetBytes(MD5.Encrypt(DESKey).Substring(0, 8));//取MD5密钥加密加密后的前8个字符
-            byte[] toDecrypt = System.Text.Encoding.UTF8.GetBytes(cipherText);
+            byte[] toDecrypt = Convert.FromBase64String(cipherText);
             return System.Text.Encoding.UTF8.GetString(Decrypt(toDecrypt, DESKey, DESIV)).TrimEnd(new char[] { '\0' });
         }
 
@@ -185,7 +185,12 @@ namespace BELDARIO.Exam.BLL.Security
             MemoryStream ms = new MemoryStream(cipherData);
             CryptoStream cs = new CryptoStream(ms, dcsp.CreateDecryptor(bDesKey, DESIV), CryptoStreamMode.Read);
             byte[] result = new byte[cipherData.Length];
-            cs.Read(result, 0, result.Length);
+            int total = 0, read;
+            while ((read = cs.Read(result, total, result.Length - total)) > 0)
+            {
+                total += read;
+            }
+            Array.Resize(ref result, total);
             ms.Close();
             cs.Close();
             return result;
@@ -342,7 +347,7 @@ namespace BELDARIO.Exam.BLL.Security
 
             ICryptoTransform cTransform = aes.CreateDecryptor();
             byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
-            return Encoding.UTF8.GetString(resultArray);
+            return Encoding.UTF8.GetString(resultArray).TrimEnd('\0');
         }
     }
     
