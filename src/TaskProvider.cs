@@ -365,10 +365,13 @@ namespace BELDARIO.Exam.BLL
             }
 
 
-            // Built only from the arguments, not from stored values, and only after the connection
-            // switch above.
+            // Built from the arguments, with a missing address taken from the stored value, and only
+            // after the connection switch above.
             if (!String.IsNullOrEmpty(centerAddress) || !String.IsNullOrEmpty(port))//放到后面来，避免上面ConnectionClass的连接字符串不对
-            	SystemInfo.SetCenterServerIPAddress("http://" + centerAddress + ":" + port + "/centerservice.asmx");
+            {
+                var host = String.IsNullOrEmpty(centerAddress) ? SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.CenterIPKey, true).ToString() : centerAddress;
+            	SystemInfo.SetCenterServerIPAddress("http://" + host + ":" + port + "/centerservice.asmx");
+            }
 
             return relogin;
         }
