@@ -105,9 +105,8 @@ namespace BELDARIO.Exam.BLL
                     return;
                 }
 
-                // OpenOrCreate does not truncate, so rewriting a longer file with shorter content
-                // leaves the old tail bytes in place.
-                writer = new BinaryWriter(new FileStream(fileName, FileMode.OpenOrCreate));
+                // Create truncates an existing file, so no old tail bytes remain after a rewrite.
+                writer = new BinaryWriter(new FileStream(fileName, FileMode.Create));
                 writer.Write(buff, index, count);
             }
             catch
@@ -353,8 +352,8 @@ namespace BELDARIO.Exam.BLL
 
 
         /// <summary>
-        /// Names longer than 60 bytes are not cut off and would shift every later offset, since the
-        /// reader always assumes a 64-byte record.
+        /// Names longer than 60 bytes are cut to 60 bytes, since the reader always assumes a
+        /// 64-byte record.
         /// </summary>
         public byte[] ToBinary(string text, string    textFileName, FileInfo[] files)
         {
@@ -366,7 +365,7 @@ namespace BELDARIO.Exam.BLL
 
             //处理html文件
             fileinfo = new FileNameAndLength();
-            fileinfo.Name = Encoding.Default.GetBytes(textFileName.PadRight(60, '\0'));
+            fileinfo.Name = GetNameBytes(textFileName);
             fileinfo.Length = SetLength(textArray.Length);
             Reverse(fileinfo.Length);
             list.AddRange(fileinfo.Name);
@@ -380,7 +379,7 @@ namespace BELDARIO.Exam.BLL
                 {
                     // Attachment names use "/", while the reader's folder comes from the HTML name
                     // with "\\"; both resolve into the same "<name>.files" folder.
-                    fileinfo.Name = Encoding.Default.GetBytes((textFileName.Split('.')[0] + ".files/" + f.Name).PadRight(60, '\0'));
+                    fileinfo.Name = GetNameBytes(textFileName.Split('.')[0] + ".files/" + f.Name);
                     // The cast to int limits each file to int.MaxValue bytes.
                     fileinfo.Length = SetLength((int)f.Length);
                     Reverse(fileinfo.Length);
@@ -405,7 +404,7 @@ namespace BELDARIO.Exam.BLL
 
             //处理html文件
             fileinfo = new FileNameAndLength();
-            fileinfo.Name = Encoding.Default.GetBytes(textFileName.PadRight(60, '\0'));
+            fileinfo.Name = GetNameBytes(textFileName);
             fileinfo.Length = SetLength(textArray.Length);
             Reverse(fileinfo.Length);
             list.AddRange(fileinfo.Name);
@@ -417,7 +416,7 @@ namespace BELDARIO.Exam.BLL
             {
                 foreach (FileInfo f in files)
                 {
-                    fileinfo.Name = Encoding.Default.GetBytes((textFileName.Split('.')[0] + ".files/" + f.Name).PadRight(60, '\0'));
+                    fileinfo.Name = GetNameBytes(textFileName.Split('.')[0] + ".files/" + f.Name);
                     fileinfo.Length = SetLength((int)f.Length);
                     Reverse(fileinfo.Length);
                     list.AddRange(fileinfo.Name);
@@ -426,6 +425,14 @@ namespace BELDARIO.Exam.BLL
                 }
             }
             return list.ToArray();
+        }
+
+        private byte[] GetNameBytes(string name)
+        {
+            byte[] nameBytes = new byte[60];
+            byte[] raw = Encoding.Default.GetBytes(name);
+            Array.Copy(raw, nameBytes, Math.Min(raw.Length, 60));
+            return nameBytes;
         }
 
         public byte[] GetFileBytes(string filePath)
