@@ -215,9 +215,13 @@ namespace BELDARIO.Exam.BLL
             #region 如果是平台版或者是考点版且为考点考务，拥有全部权限
             if ((SystemInfo.Version == SystemInfo.VersionType.School && SystemInfo.SchoolMode != SystemInfo.SchoolExamMode.SchoolMode) || (SystemInfo.Version == SystemInfo.VersionType.Center && user.Type.Value == Enum_UserType.ExamSite))
             {
-                for (int i = 0; i < 29; i++)
+                for (int i = 0; i < AllOperationCount; i++)
                 {
                     permisionCodes += HasPermisionChar;
+                }
+                if (NeedJudgePermison)//是否需要拼接判卷员是否拥有评卷权限
+                {
+                    permisionCodes += new ExamIdentityUserBindInfosBLL().HasJudgeOfPermision(UserID) ? HasPermisionChar : NoPermisionChar;
                 }
             } 
             #endregion

@@ -627,8 +627,10 @@ namespace Tests
             bll.Save(user, new List<int> { role });
             Assert.Equal(new[] { role }, UserRoleRangeBindInfosBLL.GetRoleIDs(user));
 
-            // A school visiting the centre gives every staff member every permission.
-            StartFixture.Visiting(() => Assert.Equal(new string('1', 29), new UserRoleRangeBindInfosBLL(user).GetPermisionCode()));
+            // A school visiting the centre gives every staff member every permission: one character per operation
+            // (db/schema.sql has 7), then the marking flag when it is asked for.
+            StartFixture.Visiting(() => Assert.Equal(new string('1', 7), new UserRoleRangeBindInfosBLL(user).GetPermisionCode()));
+            StartFixture.Visiting(() => Assert.Equal(new string('1', 8), new UserRoleRangeBindInfosBLL(user).GetPermisionCode(user, 0, true)));
             AsCentre(() =>
             {
                 Assert.Equal("0000101", bll.GetPermisionCode(user));
