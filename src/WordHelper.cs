@@ -38,7 +38,15 @@ namespace BELDARIO.Exam.BLL
         public WordHelper(String fileName)
         {
             open();
-            openDocument(fileName);
+            try
+            {
+                openDocument(fileName);
+            }
+            catch
+            {
+                close();
+                throw;
+            }
 
         }
 
