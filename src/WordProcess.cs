@@ -543,7 +543,7 @@ namespace BELDARIO.Exam.BLL
             wordDoc.ActiveWindow.ActivePane.View.SeekView = Word.WdSeekView.wdSeekMainDocument;
             // Entering the header view from the main document puts the selection in the current
             // page's header. Its Shapes collection receives the text box.
-            wordDoc.ActiveWindow.ActivePane.View.SeekView = Word.WdSeekView.wdSeekPrimaryHeader;
+            wordDoc.ActiveWindow.ActivePane.View.SeekView = Word.WdSeekView.wdSeekCurrentPageHeader;
             
             Word.Shapes shapes = wordApp.Selection.HeaderFooter.Shapes;
 

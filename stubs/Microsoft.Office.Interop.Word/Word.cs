@@ -13,7 +13,7 @@ using W = DocumentFormat.OpenXml.Wordprocessing;
 namespace Microsoft.Office.Interop.Word
 {
     public enum WdParagraphAlignment { wdAlignParagraphLeft, wdAlignParagraphCenter, wdAlignParagraphDistribute }
-    public enum WdSeekView { wdSeekMainDocument, wdSeekPrimaryHeader, wdSeekPrimaryFooter }
+    public enum WdSeekView { wdSeekMainDocument, wdSeekPrimaryHeader, wdSeekPrimaryFooter, wdSeekCurrentPageHeader }
     public enum WdSaveOptions { wdDoNotSaveChanges }
     public enum WdSaveFormat { wdFormatDocument, wdFormatDocumentDefault }
     public enum WdColor { wdColorAutomatic }
