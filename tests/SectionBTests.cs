@@ -439,6 +439,8 @@ namespace Tests
             Assert.Equal(id, found);
 
             Assert.Equal(Enum_Result.Success, bll.Update(new Grade { Id = id, GradeName = "初二" }));
+            // The grade's own name and school do not count as a grade already created.
+            Assert.Equal(Enum_Result.Success, bll.Update(new Grade { Id = id, GradeName = "初二", SchoolID = school }));
             DataList<Grade> page;
             Assert.Equal(Enum_Result.Success, bll.Retrive(new Filter_Grade { SchoolID = school }, 10, 1, out page));
             Assert.Equal(new[] { "初二" }, page.data.rows.Select(g => g.GradeName));

@@ -309,6 +309,11 @@ namespace Tests
             bll.RetrieveDetail(child, out c);
             Assert.Equal("根知识点,改" + code + ",子" + code, c.FullPathWithName);
 
+            // Without a parent the point is created at the top level.
+            Assert.Equal(Enum_Result.Success, bll.Create(new KP { KPName = "顶" + code, KPCode = code + "-t" }, out int top));
+            bll.RetrieveDetail(top, out KP t);
+            Assert.Equal(0, t.ParentKPID);
+
             bll.Delete(root);
             Assert.Null(bll.RetrieveKPByKPCode(code + "-1"));
             bll.RetrieveDetail(child, out c);

@@ -426,8 +426,10 @@ namespace Tests
             int a = NewSchool(10, 10), b = NewSchool();
             AddStudents(exam, a, 3);
             AddStudents(exam, b, 2);
-            int centre = NewCenter(exam, a);
             var bll = Bll(user);
+            // Before the exam has a centre every examinee is unbound.
+            Assert.Equal(5, bll.RetrieveSchoolUnBindStudentsCount(exam));
+            int centre = NewCenter(exam, a);
             Assert.Equal(5, bll.RetrieveSchoolUnBindStudentsCount(exam));
 
             Assert.Equal(Enum_Result.success, bll.AddExamCenterBind(exam, Bind(centre, (a, 3), (b, 2))));
@@ -547,6 +549,16 @@ namespace Tests
             // One class: split over both rooms in one slot.
             Assert.Equal(2, sessions.Count);
             Assert.Single(sessions.Select(s => s.StartTime).Distinct());
+        }
+
+        [Fact]
+        public void H7_ClassModeLeavesNoRoomWithANegativeCount()
+        {
+            int user = NewUser();
+            // Two examinees over four rooms of one: the rounded-up shares use up the class before the last room.
+            var x = Arranged(user, Enum_ArrangeMentMode.按班级编排, new[] { 1, 1, 1, 1 }, 1, 1);
+            var sessions = CheckSeats(x.exam, x.centre, x.students);
+            Assert.Equal(new[] { 0, 0, 1, 1 }, sessions.Select(s => s.StudentCount.Value).OrderBy(n => n));
         }
 
         [Fact]
@@ -687,6 +699,10 @@ namespace Tests
             SystemInfo.SetVersion(SystemInfo.VersionType.Center);
             try
             {
+                DataList<ExamPackageList> secondPage;
+                Assert.Equal(Enum_Result.success, bll.RetrieveExamPackInfoWithExamCenters(x.exam, 1, 2, out secondPage));
+                Assert.Empty(secondPage.data.rows);
+                Assert.Equal(1, secondPage.count);
                 Assert.Equal(Enum_Result.success, bll.RetrieveExamPackInfoWithExamCenters(x.exam, 10, 1, out perCentre));
                 Assert.Equal(Enum_Result.success, bll.RetrieveExamPackInfoWithRooms(x.exam, 10, 1, out perRoom, TempDir(), null, school));
             }

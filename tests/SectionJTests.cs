@@ -574,6 +574,8 @@ namespace Tests
             Assert.Equal(new[] { 2, 2 }, group.UserInfos.Select(u => u.Total));
             Assert.Equal(new[] { s.KpIds[1] }, bll.GetUnAllocatedKP(s.ExamId).Select(k => k.ID));
             Assert.Equal("第二组", bll.GetDefaultJGroupNameOnCreate(s.ExamId));
+            // Groups are ordered by the whole numeral of their names.
+            Assert.Equal(new[] { 3, 11, 20 }, new[] { "第三组", "第十一组", "第二十组" }.Select(JudgeManageBLL.GetEnumValueByName));
             Assert.Throws<ApplicationException>(() => bll.Create(new JudgeGroup { ExamID = s.ExamId, Name = "第一组", GroupLeaderUserID = t[2], KpIDs = new List<int> { s.KpIds[1] }, UserIDs = new List<int> { t[0] } }));
 
             var bindings = bll.Retrieve(groupId).Select(x => x.Id).OrderBy(x => x).ToList();
@@ -592,6 +594,7 @@ namespace Tests
             Assert.False(bll.HasSettedProficient(s.ExamId));
             bll.Delete(groupId);
             Assert.Empty(bll.Retrieve(new Filter_JudgeGroup { ExamID = s.ExamId }));
+            Assert.Empty(bll.Retrieve(groupId));
         }
 
         // ---- J9 group-mode marking ---------------------------------------------------------------
