@@ -94,10 +94,10 @@ namespace BELDARIO.Exam.BLL
         {
             public int Compare(string n1, string n2)
             {
-                int intOfn2character2 = GetEnumValueByName(n2);
-                int intOfn1character2 = GetEnumValueByName(n1);
+                int valueOfN2 = GetEnumValueByName(n2);
+                int valueOfN1 = GetEnumValueByName(n1);
                 // Names with no match give 0 and sort first.
-                return intOfn1character2 - intOfn2character2;
+                return valueOfN1 - valueOfN2;
             }
         }
 
@@ -579,7 +579,7 @@ namespace BELDARIO.Exam.BLL
         public string GetDefaultJGroupNameOnCreate(int ExamID)
         {
             IList<JudgeGroup> judgeGroups = this.Retrieve(new Filter_JudgeGroup { ExamID = ExamID });
-            IEnumerable<int> indexes = GetSecondCharToEnumValue(judgeGroups.Select(x => x.Name));
+            IEnumerable<int> indexes = GetEnumValuesByNames(judgeGroups.Select(x => x.Name));
             indexes = indexes.OrderBy(x => x);
             // Takes the lowest enum value from 1 upward that no existing group uses; names come
             // out like 第一组.
@@ -587,16 +587,16 @@ namespace BELDARIO.Exam.BLL
             return GetJGroupName(NotContains.First());
         }
 
-        private IEnumerable<int> GetSecondCharToEnumValue(IEnumerable<string> names)
+        private IEnumerable<int> GetEnumValuesByNames(IEnumerable<string> names)
         {
             List<int> indexes = new List<int>();
-            int intOfn2character2 = 0;
+            int value = 0;
             foreach (string n in names)
             {
-                intOfn2character2 = GetEnumValueByName(n);
-                if (intOfn2character2 != 0)
+                value = GetEnumValueByName(n);
+                if (value != 0)
                 {
-                    indexes.Add(intOfn2character2);
+                    indexes.Add(value);
                 }
             }
             return indexes;
