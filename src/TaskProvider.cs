@@ -369,7 +369,7 @@ namespace BELDARIO.Exam.BLL
             // after the connection switch above.
             if (!String.IsNullOrEmpty(centerAddress) || !String.IsNullOrEmpty(port))//放到后面来，避免上面ConnectionClass的连接字符串不对
             {
-                var host = String.IsNullOrEmpty(centerAddress) ? SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.CenterIPKey, true).ToString() : centerAddress;
+                var host = String.IsNullOrEmpty(centerAddress) ? SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.CenterIPKey, true) : centerAddress;
             	SystemInfo.SetCenterServerIPAddress("http://" + host + ":" + port + "/centerservice.asmx");
             }
 
