@@ -404,7 +404,7 @@ GROUP BY g.groupid, g.kpid, k.hard, k.general";
         }
     }
 
-    public class ScoreAnalysisDAL
+    public class ScoreAnalysisDAL : BaseDAL<SchoolExamScoreInfo>
     {
         /// <summary>
         /// 对一次机考做成绩分析，计入已参加考试的答卷（ExamState 大于 ZXMakeup），答卷成绩为客观题与主观题得分之和：
@@ -414,10 +414,8 @@ GROUP BY g.groupid, g.kpid, k.hard, k.general";
         /// </summary>
         public void StartAnaylysis(int examId)
         {
-            using (var conn = new NpgsqlConnection(ConnectionClass.ConnectionString))
+            InTransaction(conn =>
             {
-                conn.Open();
-                using (var tran = conn.BeginTransaction())
                 using (var cmd = conn.CreateCommand())
                 {
                     cmd.CommandText = @"
@@ -451,9 +449,8 @@ WHERE p.examid = @exam AND p.problemid = v.probid;";
                     cmd.Parameters.AddWithValue("exam", examId);
                     cmd.Parameters.AddWithValue("absent", (int)Enum.Enum_ExamState.ZXMakeup);
                     cmd.ExecuteNonQuery();
-                    tran.Commit();
                 }
-            }
+            });
         }
     }
 
