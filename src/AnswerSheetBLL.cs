@@ -594,7 +594,7 @@ namespace BELDARIO.Exam.BLL
                 asUpdate.LastContact = DateTime.Now;
                 asUpdate.IsOnline = true;//设置在线状态
                 asUpdate.IPAddress = IPAddress;
-                asUpdate.ExamState = Enum_ExamState.Ongoing;
+                if (answerSheer.ExamState != Enum_ExamState.ExamOver) asUpdate.ExamState = Enum_ExamState.Ongoing;
                 answerSheetDAL.Save(asUpdate);
                 var startTime = answerSheer.ExamEndTime ?? DateTime.Now;
                 var endTimeSSpan = startTime.AddMinutes(answerSheer.TimeDelay ?? 0) - DateTime.Now;
@@ -1385,9 +1385,14 @@ namespace BELDARIO.Exam.BLL
             if (answerSheet != null && answerSheet.UserID.HasValue && answerSheet.UserID != -1)
             {
                 var userId = answerSheet.UserID.Value;
-                if (personNumberCache.ContainsKey(userId))
+                StudentInfo studentInfo;
+                bool cached;
+                lock (cacheLock)
                 {
-                    var studentInfo = personNumberCache[userId];
+                    cached = personNumberCache.TryGetValue(userId, out studentInfo);
+                }
+                if (cached)
+                {
                     answerSheet.PersonNumber = studentInfo.TestCardNumber;
                     answerSheet.Sex = studentInfo.Sex;
                 }

@@ -13,6 +13,11 @@ namespace BELDARIO.Exam.BLL
         public int AutoArrange(ExamCenter examCenter, Exams exam, IList<ExamBLLBase.PaperScoreAndId> paperScoreAndIds, List<BigExamSessionsTime> examSessionTime, ref List<AnswerSheet> answerSheets, ref int examSessionCount, AsyncResult asyncResult)
         {
             var studentList = GetStudentsFromBigExamCenter(exam.Id.Value, examCenter);
+            // Every student sits in the one session of a room, so all must fit the centre's computers.
+            if (studentList.Count() > examCenter.ExamRooms.Sum(item => item.ComputerCount.Value))
+            {
+                throw new ComputersNotEnoughException($" {examCenter.Name}机位数不够，至少需要{studentList.Count()}个机位");
+            }
             // The students are grouped per room first, then one session per room is created with
             // session index 0.
             var arrangedStudents = ArrangeStudentsToEachExamRoom(studentList, examCenter.ExamRooms);
@@ -52,7 +57,7 @@ namespace BELDARIO.Exam.BLL
         private ArrangedStudentsInExam ArrangeStudentsToEachExamRoom(IEnumerable<ExamStudent> students, IList<ExamRoom> examRooms)
         {
             ArrangedStudentsInExam arrangedStudentsInExam = new ArrangedStudentsInExam();
-            int totalCount = examRooms.Sum(item => item.ComputerCount.Value);
+            int[] freeComputers = examRooms.Select(item => item.ComputerCount.Value).ToArray();
             int count, index;
             int examRoomCount = examRooms.Count;
             var studentGroups = students.GroupBy(item => item.ClassID.Value);
@@ -70,10 +75,11 @@ namespace BELDARIO.Exam.BLL
                         arrangedStudentsInExam.ArrangedStudentsInExamRoom.Add(new ArrangedStudentsInExamRoom() { ExamRoom = examRooms[i] });
                     }
                     var ArrangedStuInExamRoom = arrangedStudentsInExam.ArrangedStudentsInExamRoom[i];
-                    count = examRooms[i].ComputerCount.Value;
-                    // Each class is split across the rooms in proportion to computer count,
-                    // rounded up, so a room's total is the sum of the per-class shares.
-                    int computerCountInCurrentSessionTime = (int)Math.Ceiling(students_subject.Count * 1.0 * ((count * 1.0) / totalCount));//算出应该分配的学生数
+                    count = freeComputers[i];
+                    // The students of the class still to place are split over this and the later
+                    // rooms in proportion to their free computers, rounded up, so no room gets more
+                    // students than it has computers.
+                    int computerCountInCurrentSessionTime = (int)Math.Ceiling((students_subject.Count - index) * 1.0 * ((count * 1.0) / Math.Max(1, freeComputers.Skip(i).Sum())));//算出应该分配的学生数
                     // A share never exceeds the students left in the class, and the last room
                     // takes the remainder.
                     computerCountInCurrentSessionTime = Math.Min(computerCountInCurrentSessionTime, students_subject.Count - index);
@@ -88,6 +94,7 @@ namespace BELDARIO.Exam.BLL
                         arrangedStudentsInExam.ArrangedStudentsInExamRoom[i].Students.AddRange(subStudents);
                     }
                     index += computerCountInCurrentSessionTime;
+                    freeComputers[i] -= computerCountInCurrentSessionTime;
                 }
 
                 flag = true;

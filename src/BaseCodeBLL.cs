@@ -256,7 +256,8 @@ namespace BELDARIO.Exam.BLL
 
             Filter_BaseCode Filter_BaseCode = new Filter_BaseCode();
             // The database version of the static GetArea follows the same province, city and
-            // county rules. A code that ends in neither "0000" nor "00" leaves the filter empty.
+            // county rules over the region rows. A code that ends in neither "0000" nor "00" gets
+            // an empty list.
             if (code == "")
             {
                 Filter_BaseCode = new Filter_BaseCode();
@@ -275,6 +276,11 @@ namespace BELDARIO.Exam.BLL
                 Filter_BaseCode.Code_LtMch = code.Substring(0, 4);
                 Filter_BaseCode.Code_RtNotMch = "00";
             }
+            else
+            {
+                return Enum_Result.成功;
+            }
+            Filter_BaseCode.Code_Type = GetCodeType(Enum_CodeType.XZQH);
             var list = baseCodeDAL.FindBy(Filter_BaseCode.ConvertToQuery());
             // Only a null list is reported as no result; an empty list still returns 成功 with a
             // count of 0.

@@ -389,6 +389,10 @@ namespace BELDARIO.Exam.BLL
                     Path = comGroup.Path;
                     Path_LfMh = Path + f_group.Id + ">";
                 }
+                else
+                {
+                    return;
+                }
             }
             else
             {

@@ -51,9 +51,12 @@ namespace BELDARIO.Exam.BLL
         public static void ApplyForDistributingPaper(int examSessionId, int studentId) 
         {
             // A pending request for the same session and student is queued only once.
-            if (!CheckExsit(examSessionId, studentId)) 
+            lock (paperApplyQueue)
             {
-                paperApplyQueue.Enqueue(new PaperApply() { ExamSessionId = examSessionId, StudentId = studentId });
+                if (!CheckExsit(examSessionId, studentId))
+                {
+                    paperApplyQueue.Enqueue(new PaperApply() { ExamSessionId = examSessionId, StudentId = studentId });
+                }
             }
         }
 
@@ -75,7 +78,11 @@ namespace BELDARIO.Exam.BLL
 
                 // The request is removed before processing; if Distribute throws, the request is
                 // not requeued.
-                PaperApply paperApply = paperApplyQueue.Dequeue();
+                PaperApply paperApply;
+                lock (paperApplyQueue)
+                {
+                    paperApply = paperApplyQueue.Dequeue();
+                }
                 try
                 {
                     Distribute(paperApply);

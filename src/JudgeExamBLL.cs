@@ -30,8 +30,8 @@ namespace BELDARIO.Exam.BLL
 
 		#endregion Dal层变量
 
-		private static AnswerSheetDetailsBLL answerSheetDetailBLL;
-		private static AnswerSheetBLL answerSheetBLL;
+		private AnswerSheetDetailsBLL answerSheetDetailBLL;
+		private AnswerSheetBLL answerSheetBLL;
 		/// <summary>
 		/// There are three rounds in total: first, second and expert.
 		/// </summary>
@@ -39,7 +39,7 @@ namespace BELDARIO.Exam.BLL
 
 		#region 默认构造函数
 
-		public JudgeExamBLL():base()
+		public JudgeExamBLL():this(0)
 		{}
 
 		public JudgeExamBLL(int CurrentUserID):base(CurrentUserID)

@@ -115,7 +115,10 @@ namespace BELDARIO.Exam.BLL
             // once with both states set to refuse.
             if (pass)
             {
-                SubmitToExamSystemQueue.Enqueue(id);
+                lock (locker)
+                {
+                    SubmitToExamSystemQueue.Enqueue(id);
+                }
                 Start();
             }
             else
@@ -151,9 +154,12 @@ namespace BELDARIO.Exam.BLL
         {
             if (pass)
             {
-                foreach (var id in ids)
+                lock (locker)
                 {
-                    SubmitToExamSystemQueue.Enqueue(id);
+                    foreach (var id in ids)
+                    {
+                        SubmitToExamSystemQueue.Enqueue(id);
+                    }
                 }
                 Start();
             }
@@ -190,7 +196,11 @@ namespace BELDARIO.Exam.BLL
                 // so its record keeps its earlier central audit.
                 try
                 {
-                    int id = SubmitToExamSystemQueue.Dequeue();
+                    int id;
+                    lock (locker)
+                    {
+                        id = SubmitToExamSystemQueue.Dequeue();
+                    }
                     info.Id = id;
                     OrgSubmitInfo submitInfo = dal.FindBy(id);
                     CurrentOrgSubmitId = id;

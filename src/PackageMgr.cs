@@ -64,11 +64,12 @@ namespace BELDARIO.Exam.BLL
         private const string detailPackageFileExtend = ".detail";
 
         private static Compressor.Progress progress;
-        private List<int> problemIDs;
-        private List<int> studentsIDs;
-        private List<int> teachersIDs;
-        private List<int> examSessionIDs;
-        private int examID;
+        // Each room's package is gathered on its own thread, so these lists belong to the thread.
+        [ThreadStatic] private static List<int> problemIDs;
+        [ThreadStatic] private static List<int> studentsIDs;
+        [ThreadStatic] private static List<int> teachersIDs;
+        [ThreadStatic] private static List<int> examSessionIDs;
+        [ThreadStatic] private static int examID;
         private static Hashtable ProblemCache = null;
         private static Dictionary<int, PackageGenerateInfo> packageGenerateInfos = new Dictionary<int, PackageGenerateInfo>();
 
@@ -184,7 +185,7 @@ namespace BELDARIO.Exam.BLL
                     {
                         if (exportingTheadsCount < maxExportThead && index < roomIds.Count)
                         {
-                            exportingTheadsCount++;
+                            Interlocked.Increment(ref exportingTheadsCount);
                             Thread thread = new Thread(tStart);
                             thread.Start(new ExamIdAndRoomID { ExamRoomId = roomIds[index++], Examid = examId});
                         }
@@ -269,7 +270,7 @@ namespace BELDARIO.Exam.BLL
             }
             finally
             {
-                exportingTheadsCount--;
+                Interlocked.Decrement(ref exportingTheadsCount);
                 examPackage = null;
                 GC.Collect();
             }
@@ -882,7 +883,10 @@ namespace BELDARIO.Exam.BLL
             foreach (Problem item in problems)
             {
                 result.Add(item);
-                ProblemCache[item.Id.Value] = item;
+                lock (ProblemCache)
+                {
+                    ProblemCache[item.Id.Value] = item;
+                }
             }
 
             return result;

@@ -580,14 +580,13 @@ namespace BELDARIO.Exam.BLL
             // array. An explicit count with no ids divides by zero at the modulo.
             List<PaperProblem>[] papers = new List<PaperProblem>[papersCount.Value];
             Filter_PaperDetail probFilter = new Filter_PaperDetail();
-            bool isFirstPaper = true;
-            List<ProblemTypeCount> probTypeCount = new List<ProblemTypeCount>();
             Prob_KPBLL prob_kpBll = new Prob_KPBLL();
             Hashtable paperCache = new Hashtable();
             int paperId;
             for (int i = 0; i < papersCount; i++)
             {
                 papers[i] = new List<PaperProblem>();
+                List<ProblemTypeCount> probTypeCount = new List<ProblemTypeCount>();
                 // Source papers are reused round-robin when more papers are requested than ids
                 // given. With 2 ids and 5 papers, the sources are ids[0], ids[1], ids[0], ids[1],
                 // ids[0].
@@ -612,20 +611,17 @@ namespace BELDARIO.Exam.BLL
                 paperDetails.ForEach(delegate(PaperDetails item)
                 {
                     //统计试题类别
-                    if (isFirstPaper)
+                    if (probTypeCount.Exists(prob => prob.ProblemTypeID == item.ProbTypeID))
                     {
-                        if (probTypeCount.Exists(prob => prob.ProblemTypeID == item.ProbTypeID))
+                        probTypeCount.First(prob => prob.ProblemTypeID == item.ProbTypeID).ProblemsCount++;
+                    }
+                    else
+                    {
+                        probTypeCount.Add(new ProblemTypeCount
                         {
-                            probTypeCount.First(prob => prob.ProblemTypeID == item.ProbTypeID).ProblemsCount++;
-                        }
-                        else
-                        {
-                            probTypeCount.Add(new ProblemTypeCount
-                            {
-                                ProblemTypeID = item.ProbTypeID.Value,
-                                ProblemsCount = 1
-                            });
-                        }
+                            ProblemTypeID = item.ProbTypeID.Value,
+                            ProblemsCount = 1
+                        });
                     }
                     //添加问题
                     papers[i].Add(new PaperProblem
@@ -639,7 +635,6 @@ namespace BELDARIO.Exam.BLL
                         KPId = prob_kpBll.RetrieveByProblemId(item.ProblemId.Value).ToList()[0].KPId
                     });
                 });
-                isFirstPaper = false;
                 if (isRandomOrder)
                     PaperRandomOrder(papers[i], probTypeCount);
             }

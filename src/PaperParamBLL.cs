@@ -79,27 +79,32 @@ namespace BELDARIO.Exam.BLL
 
             // Delete runs before Create so the old row is disabled or gone, and the unchanged name
             // no longer collides in CheckPaperParamNameExist, which only looks at enabled rows.
-            Delete(oriParam.Id.Value);
-            #region 重新保存试卷方案
-            // Any type other than Professional or Normal is rebuilt as Quick; Create then
-            // recomputes ParamType and PaperScore from the generic argument.
-            if (newParam.ParamType == Enum_PaperParamType.Professional)
+            // Both run in one transaction, so a Create that throws leaves the old scheme in place.
+            using (System.Transactions.TransactionScope scope = new System.Transactions.TransactionScope())
             {
-                PaperParam<PaperParam_Professional> paperParam = new PaperParam<PaperParam_Professional>(newParam);
-                this.Create(paperParam, out newId);
-            }
-            else if (newParam.ParamType == Enum_PaperParamType.Normal)
-            {
-                PaperParam<PaperParam_Normal> paperParam = new PaperParam<PaperParam_Normal>(newParam);
-                this.Create(paperParam, out newId);
-            }
-            else
-            {
-                PaperParam<PaperParam_Quick> paperParam = new PaperParam<PaperParam_Quick>(newParam);
-                this.Create(paperParam, out newId);
-            }
+                Delete(oriParam.Id.Value);
+                #region 重新保存试卷方案
+                // Any type other than Professional or Normal is rebuilt as Quick; Create then
+                // recomputes ParamType and PaperScore from the generic argument.
+                if (newParam.ParamType == Enum_PaperParamType.Professional)
+                {
+                    PaperParam<PaperParam_Professional> paperParam = new PaperParam<PaperParam_Professional>(newParam);
+                    this.Create(paperParam, out newId);
+                }
+                else if (newParam.ParamType == Enum_PaperParamType.Normal)
+                {
+                    PaperParam<PaperParam_Normal> paperParam = new PaperParam<PaperParam_Normal>(newParam);
+                    this.Create(paperParam, out newId);
+                }
+                else
+                {
+                    PaperParam<PaperParam_Quick> paperParam = new PaperParam<PaperParam_Quick>(newParam);
+                    this.Create(paperParam, out newId);
+                }
 
-            #endregion
+                #endregion
+                scope.Complete();
+            }
         }
 
         /// <summary>

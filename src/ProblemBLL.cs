@@ -99,7 +99,10 @@ namespace BELDARIO.Exam.BLL
                 WordFileName = wordFileName,
                 IsPaper = isPaper
             };
-            ProcessWaitingQueue.Enqueue(queueItem);
+            lock (ProcessWaitingQueue)
+            {
+                ProcessWaitingQueue.Enqueue(queueItem);
+            }
             // A single worker drains the static queue. A new thread starts only when this
             // instance's thread is absent or finished. importProblemThread is per instance while
             // the queue is static, so separate ProblemBLL instances can run more than one worker
@@ -127,15 +130,19 @@ namespace BELDARIO.Exam.BLL
             while (ProcessWaitingQueue.Count > 0)
             {
                 exMessage = "";
-                // The queue is a plain Queue read and written from different threads without a
-                // lock.
-                ImportQueueStruct queueItem = ProcessWaitingQueue.Dequeue();
+                // Another instance's worker may have taken the last item since the check above.
+                ImportQueueStruct queueItem;
+                lock (ProcessWaitingQueue)
+                {
+                    if (ProcessWaitingQueue.Count == 0) break;
+                    queueItem = ProcessWaitingQueue.Dequeue();
+                }
                 try
                 {
                     ImportInfoBLL.WriteImportProgressInfo(queueItem.ImportInfoId, 0, "已上传");
 
-                    // CurrentUserId used inside ImportProblems_Problems belongs to the instance
-                    // that started the thread, not to queueItem.CurrentUserId.
+                    // The item is imported as the user who queued it.
+                    CurrentUserId = queueItem.CurrentUserId;
                     ImportProblems_Problems(queueItem.ImportInfoId, webDir + "temp", queueItem.ClientIp, queueItem.WordFileName, queueItem.IsPaper);
                 }
                 catch (System.Runtime.InteropServices.COMException ex)

@@ -416,7 +416,7 @@ namespace BELDARIO.Exam.BLL
         public Enum_Result Update(TeacherUser teacherUser)
         {
             Enum_Result result = Enum_Result.操作失败;
-                if (teacherUser.Id > 0 || teacherUser.UserName != null)
+                if (teacherUser.Id > 0)
                 {
                     if (teacherUser.UserName == null || UserNameIsExisted(teacherUser.UserName, teacherUser.Id) == false)
                     {

@@ -90,6 +90,7 @@ namespace Tests
         [InlineData("")]
         [InlineData(Beijing)]
         [InlineData(BeijingCity)]
+        [InlineData(Dongcheng)]
         public void B1_AreaQueryOnTheDatabaseMatchesTheCachedOne(string code)
         {
             DataList<BaseCode> fromDb;
@@ -204,6 +205,9 @@ namespace Tests
             var kept = new ComGroupBLL().Retrieve(org);
             Assert.Equal(name + "(快照)", kept.Name);
             Assert.Equal(Enum_State.snapshot, kept.Status);
+            Assert.NotNull(new ComGroupBLL().Retrieve(child));
+            // Deleting an id that is not there removes nothing.
+            Assert.Equal(Enum_Result.Success, new ComGroupBLL().Delete(-1));
             Assert.NotNull(new ComGroupBLL().Retrieve(child));
         }
 

@@ -403,6 +403,11 @@ namespace Tests
             bll.Retrieve(t.Id.Value, out stored);
             Assert.Equal(renamed, stored.UserName);
             Assert.Equal("改名", stored.RealName);
+
+            // An update with id 0 creates the teacher.
+            string added = Unique("tt");
+            Assert.Equal(Enum_Result.成功并生成新的ID, bll.Update(new TeacherUser { Id = 0, UserName = added, PersonNumber = Unique("N"), Type = Enum_UserType.教师用户 }));
+            Assert.True(bll.UserNameIsExisted(added));
         }
 
         [Fact]

@@ -227,7 +227,8 @@ namespace Tests
             bll.RetrieveBrief(new Filter_PaperParam { Name = name }, 10, 1, PaperParamBLL.SortOrder.CreatedTimeDesc, out DataList<PaperParamBasic> list);
             Assert.Equal(new[] { id }, list.data.rows.Select(p => p.Id.Value));
             Assert.Throws<Framework.Model.PropertyException>(() => bll.Create(NormalScheme(name, type, kp, 1, 0, 0), out int _));
-            new PaperParamBLL(Teacher("A" + U())).Create(NormalScheme("方案" + U(), type, kp, 1, 0, 0), out int byA);
+            string nameA = "方案" + U();
+            new PaperParamBLL(Teacher("A" + U())).Create(NormalScheme(nameA, type, kp, 1, 0, 0), out int byA);
             new PaperParamBLL(Teacher("B" + U())).Create(NormalScheme("方案" + U(), type, kp, 1, 0, 0), out int byB);
             bll.RetrieveBrief(new Filter_PaperParam(), 1000, 1, PaperParamBLL.SortOrder.AuthorDesc, out list);
             var ids = list.data.rows.Select(p => p.Id.Value).ToList();
@@ -243,6 +244,13 @@ namespace Tests
             Assert.NotEqual(id, renewed);
             bll.RetrieveBrief(id, out PaperParamBasic old);
             Assert.Null(old);
+            bll.RetrieveBrief(renewed, out brief);
+            Assert.Equal(5, brief.PaperScore);
+            // a new solution whose name is taken is refused and the scheme stays
+            var clash = NormalScheme(nameA, type, kp, 2, 0, 0);
+            clash.Id = renewed;
+            clash.ParamType = Enum_PaperParamType.Normal;
+            Assert.Throws<Framework.Model.PropertyException>(() => bll.Update(clash, out int _));
             bll.RetrieveBrief(renewed, out brief);
             Assert.Equal(5, brief.PaperScore);
 
@@ -418,6 +426,11 @@ namespace Tests
             int[] typeOrder = x < y ? new[] { x, x, x, y, y } : new[] { y, y, x, x, x };
             Assert.All(papers, p => Assert.Equal(typeOrder, p.Select(q => q.ProblemTypeId.Value)));
             Assert.All(papers, p => Assert.Equal(xs.Concat(ys).OrderBy(i => i), p.Select(q => q.ProblemID.Value).OrderBy(i => i)));
+            // each source paper is shuffled by its own type counts
+            int two = Compose(user, "卷" + U(), ys[0], xs[0]);
+            var mixed = new PaperBLL().GetPapers(new[] { id, two }, true, 4);
+            Assert.Equal(typeOrder, mixed[2].Select(q => q.ProblemTypeId.Value));
+            Assert.Equal(new[] { x, y }.OrderBy(t => t), mixed[3].Select(q => q.ProblemTypeId.Value));
         }
 
         // ---------- F8 import a paper from Word ----------

@@ -482,6 +482,8 @@ namespace Tests
             Assert.Equal(Enum_ExamState.Ongoing, state);
             Assert.InRange(remaining, 1, 3600);
             bll.HandIn(sheet.Id.Value);
+            // a heartbeat that comes after the hand-in leaves the sheet handed in
+            bll.KeepState(sheet.Id.Value, out state, out studentState, out remaining, Ip);
 
             var stored = new AnswerSheetBLL(s.AdminId).RetrieveByAnswerSheetID(sheet.Id.Value);
             Assert.Equal(Enum_ExamState.ExamOver, stored.ExamState);

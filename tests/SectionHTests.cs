@@ -598,10 +598,29 @@ namespace Tests
         }
 
         [Fact]
-        public void H7_AClassLargerThanTheCentreFailsAndLeavesNothingArranged()
+        public void H7_LargeRoomModeFillsNoRoomPastItsComputersWhateverTheClasses()
         {
             int user = NewUser();
-            var x = Ready(user, Enum_ArrangeMentMode.按班级编排, new[] { 2, 2 }, 4, 1);
+            var x = Ready(user, Enum_ArrangeMentMode.大考场编排, new[] { 2, 2 }, 3, 1);
+            // Each examinee in a class of its own: every class's share rounds up to one seat in the first room.
+            int grade, cls;
+            new GradeBLL(0).IsExisted("高三", 1, out grade);
+            foreach (var r in new ExamStudentBLL().RetrieveStudentsByExamID(x.exam))
+            {
+                new CClassBLL().Create(new Classe { ClassName = "统考班" + U(), GradeID = grade }, out cls);
+                new ExamStudentDAL().Save(new ExamStudent { Id = r.Id, ClassID = cls });
+            }
+            Wait(Bll(user).AutoArrangeStudents(x.exam));
+            CheckSeats(x.exam, x.centre, x.students);
+        }
+
+        [Theory]
+        [InlineData(Enum_ArrangeMentMode.按班级编排)]
+        [InlineData(Enum_ArrangeMentMode.大考场编排)]
+        public void H7_AClassLargerThanTheCentreFailsAndLeavesNothingArranged(Enum_ArrangeMentMode mode)
+        {
+            int user = NewUser();
+            var x = Ready(user, mode, new[] { 2, 2 }, 4, 1);
             var result = Bll(user).AutoArrangeStudents(x.exam);
             for (int i = 0; i < 600 && !result.IsCompleted; i++)
                 Thread.Sleep(100);

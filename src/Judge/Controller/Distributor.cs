@@ -433,45 +433,48 @@ namespace BELDARIO.Exam.BLL.Judge.Controller
         /// <param name="JudgeTimes">评卷次数</param>
         public static void Update(int ExamID, int AnswerDetailID, JudgeTimes_enum JudgeTimes)
         {
-            // An unknown exam or answer ID is ignored without error. This method does not take the
-            // lock that Retrieve uses.
-            if (_repository.Keys.Contains<int>(ExamID))
+            // An unknown exam or answer ID is ignored without error. It takes the same lock as
+            // Retrieve, so a save never changes the list while a hand-out reads it.
+            lock (_repository)
             {
-                List<Task> _dataSources = _repository[ExamID];
-                if (JudgeTimes == JudgeTimes_enum.First)
+                if (_repository.Keys.Contains<int>(ExamID))
                 {
-                    Task _task = _dataSources.Find(x => x.ID == AnswerDetailID);
-                    if (_task != null)
+                    List<Task> _dataSources = _repository[ExamID];
+                    if (JudgeTimes == JudgeTimes_enum.First)
                     {
-                        _task.First_JudgeState = Enum_AnswerDetailJudgeState.Judged;
-                        if (_task.Second_JudgeState == Enum_AnswerDetailJudgeState.Judged)
+                        Task _task = _dataSources.Find(x => x.ID == AnswerDetailID);
+                        if (_task != null)
                         {
-                            // A task leaves the repository only once both markings are Judged.
-                            // From then on, neither Retrieve overload sees it.
-                            _dataSources.Remove(_task);
+                            _task.First_JudgeState = Enum_AnswerDetailJudgeState.Judged;
+                            if (_task.Second_JudgeState == Enum_AnswerDetailJudgeState.Judged)
+                            {
+                                // A task leaves the repository only once both markings are Judged.
+                                // From then on, neither Retrieve overload sees it.
+                                _dataSources.Remove(_task);
+                            }
                         }
-                    }
 
-                }
-                else if (JudgeTimes == JudgeTimes_enum.Second)
-                {
-                    Task _task = _dataSources.Find(x => x.ID == AnswerDetailID);
-                    if (_task != null)
+                    }
+                    else if (JudgeTimes == JudgeTimes_enum.Second)
                     {
-                        _task.Second_JudgeState = Enum_AnswerDetailJudgeState.Judged;
-                        if (_task.First_JudgeState == Enum_AnswerDetailJudgeState.Judged)
+                        Task _task = _dataSources.Find(x => x.ID == AnswerDetailID);
+                        if (_task != null)
                         {
-                            _dataSources.Remove(_task);
+                            _task.Second_JudgeState = Enum_AnswerDetailJudgeState.Judged;
+                            if (_task.First_JudgeState == Enum_AnswerDetailJudgeState.Judged)
+                            {
+                                _dataSources.Remove(_task);
+                            }
                         }
                     }
-                }
-                // This calls the counting overload, so the log shows how many tasks still have at
-                // least one unassigned marking.
-                System.Diagnostics.Debug.Print(string.Format("保存完评分数据后,{0}剩余资源数{1}", ExamID, Distributor.Retrieve(ExamID)));
-                if (OnJudged != null)
-                {
-                    JudgedEventArgs e = new JudgedEventArgs();
-                    OnJudged(ExamID, e);
+                    // This calls the counting overload, so the log shows how many tasks still have at
+                    // least one unassigned marking.
+                    System.Diagnostics.Debug.Print(string.Format("保存完评分数据后,{0}剩余资源数{1}", ExamID, Distributor.Retrieve(ExamID)));
+                    if (OnJudged != null)
+                    {
+                        JudgedEventArgs e = new JudgedEventArgs();
+                        OnJudged(ExamID, e);
+                    }
                 }
             }
         }
@@ -486,12 +489,15 @@ namespace BELDARIO.Exam.BLL.Judge.Controller
             // -1 means the exam is not in the repository. This keeps it apart from 0, which means
             // the exam is known but nothing is waiting.
             int leftNumber = -1;
-            if (_repository.Keys.Contains<int>(ExamID))
+            lock (_repository)
             {
-                // Tasks count while either marking is still unassigned. A task whose two markings
-                // are both in progress or done is not counted, even though it is still held in the
-                // list.
-                leftNumber = _repository[ExamID].Where(x => x.First_JudgeState == Enum_AnswerDetailJudgeState.Prepare || x.Second_JudgeState == Enum_AnswerDetailJudgeState.Prepare).Count();
+                if (_repository.Keys.Contains<int>(ExamID))
+                {
+                    // Tasks count while either marking is still unassigned. A task whose two markings
+                    // are both in progress or done is not counted, even though it is still held in the
+                    // list.
+                    leftNumber = _repository[ExamID].Where(x => x.First_JudgeState == Enum_AnswerDetailJudgeState.Prepare || x.Second_JudgeState == Enum_AnswerDetailJudgeState.Prepare).Count();
+                }
             }
             return leftNumber;
         }
