@@ -835,7 +835,8 @@ namespace BELDARIO.Exam.BLL
                         var asUpdate = new AnswerSheet();
                         asUpdate.Id = asEntity.Id;
                         asUpdate.ExamState = Enum_ExamState.Ongoing;
-                        asUpdate.ExamEndTime = asEntity.ExamStartTime.Value.AddMinutes(tpEntity.ExamTime.Value).AddMinutes(asEntity.TimeDelay ?? 0);
+                        // The delay stays in TimeDelay; the time checks add it to this end time.
+                        asUpdate.ExamEndTime = asEntity.ExamStartTime.Value.AddMinutes(tpEntity.ExamTime.Value);
                         answerSheetDAL.Save(asUpdate);
                         if (SystemInfo.SchoolMode==SystemInfo.SchoolExamMode.CenterTestMode)
                         {

@@ -1056,6 +1056,8 @@ namespace BELDARIO.Exam.BLL
 
                     //更新题目的统计
                     UpdateProblemRightOrWrongCount(ASD, Score);
+                    //更新试卷分数
+                    AnswerSheet an = new AnswerSheet(); an.Id = answerSheet.Id; an.SubjectiveScore = GetSubjectScoreIntheSheet(answerSheet.Id.Value); answerSheetDAL.Save(an);
                 }
 
                 TXN.Complete();

@@ -601,60 +601,65 @@ namespace BELDARIO.Exam.BLL
                 group.Detail = default(T);
             }
 
-            comGroupDAL.Save(group);
-
-            //同步更新详细信息
-            if (typeof(T) == typeof(School))
+            // The group row and its detail are saved together, so a detail refused below leaves the
+            // group as it was.
+            using (System.Transactions.TransactionScope ts = new System.Transactions.TransactionScope())
             {
-                School school = new School();
-                if (detail != null)
-                {
-                    school = (School)(object)detail;
-                }
-                school.Id = group.Id;
-                if (school.HoldTypeCode == "-1")
-                {
-                    school.HoldTypeCode = "0";
-                }
-                if (school.Name == null && group.Name != null)
-                {
-                    school.Name = group.Name;
-                }
-                else if (school.Name != null && group.Name != null && school.Name != group.Name)
-                {
-                    throw new PropertyException("如果两个意义相同的属性同时指定名称，则名称必须相同");
-                }
-                if (!school.Code.IsNullOrEmpty())
-                {
-                    schoolBLL.CheckSchoolCodeOnUpdate(school.Id.Value, school.Code);
-                }
-                schoolDAL.Save(school);
-            }
+                comGroupDAL.Save(group);
 
-            if (typeof(T) == typeof(ComOrganization))
-            {
-                ComOrganization organization = new ComOrganization();
-                if (detail != null)
+                //同步更新详细信息
+                if (typeof(T) == typeof(School))
                 {
-                    organization = (ComOrganization)(object)detail;
+                    School school = new School();
+                    if (detail != null)
+                    {
+                        school = (School)(object)detail;
+                    }
+                    school.Id = group.Id;
+                    if (school.HoldTypeCode == "-1")
+                    {
+                        school.HoldTypeCode = "0";
+                    }
+                    if (school.Name == null && group.Name != null)
+                    {
+                        school.Name = group.Name;
+                    }
+                    else if (school.Name != null && group.Name != null && school.Name != group.Name)
+                    {
+                        throw new PropertyException("如果两个意义相同的属性同时指定名称，则名称必须相同");
+                    }
+                    if (!school.Code.IsNullOrEmpty())
+                    {
+                        schoolBLL.CheckSchoolCodeOnUpdate(school.Id.Value, school.Code);
+                    }
+                    schoolDAL.Save(school);
                 }
-                organization.Id = group.Id;
-                if (organization.HoldTypeCode == "-1")
-                {
-                    organization.HoldTypeCode = "0";
-                }
-                if (organization.Name == null && group.Name != null)
-                {
-                    organization.Name = group.Name;
-                }
-                else if (organization.Name != null && group.Name != null && organization.Name != group.Name)
-                {
-                    throw new PropertyException("如果两个意义相同的属性同时指定名称，则名称必须相同");
-                }
-                comOrganizationDAL.Save(organization);
-            }
 
-            ClearAllComGroupsCache();
+                if (typeof(T) == typeof(ComOrganization))
+                {
+                    ComOrganization organization = new ComOrganization();
+                    if (detail != null)
+                    {
+                        organization = (ComOrganization)(object)detail;
+                    }
+                    organization.Id = group.Id;
+                    if (organization.HoldTypeCode == "-1")
+                    {
+                        organization.HoldTypeCode = "0";
+                    }
+                    if (organization.Name == null && group.Name != null)
+                    {
+                        organization.Name = group.Name;
+                    }
+                    else if (organization.Name != null && group.Name != null && organization.Name != group.Name)
+                    {
+                        throw new PropertyException("如果两个意义相同的属性同时指定名称，则名称必须相同");
+                    }
+                    comOrganizationDAL.Save(organization);
+                }
+                ts.Complete();
+                ClearAllComGroupsCache();
+            }
 
             return Enum_Result.success;
         }

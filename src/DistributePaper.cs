@@ -87,9 +87,9 @@ namespace BELDARIO.Exam.BLL
                 {
                     Distribute(paperApply);
                 }
-                catch (SqlException) 
+                catch (SqlException e) 
                 {
-
+                    WriteSystemLog(e.Message);
                 }
                 catch (Exception e)
                 {
@@ -161,7 +161,10 @@ namespace BELDARIO.Exam.BLL
                               
                 // The request goes to the back of the queue so a later pass can assign one of the
                 // new papers.
-                paperApplyQueue.Enqueue(paperApply);
+                lock (paperApplyQueue)
+                {
+                    paperApplyQueue.Enqueue(paperApply);
+                }
             }          
         } 
     }

@@ -473,12 +473,19 @@ namespace BELDARIO.Exam.BLL
             }
             catch (Exception err)
             {
-                // If the exam row was never added, examId is still 0 here.
-                Model.Entity.Exams ye = new Model.Entity.Exams(examId);
-                ye.ExamState = Enum_ExamState.CreateErr;
-                ye.ErrorLogId = this.WriteLog(Enum_AllOperaion.ExamManagement_CreateBatch,
-                    "创建练习【" + exam.ExamName + "】出错：" + err.Message);
-                examDAL.Save(ye);
+                // If the exam row was never added, examId is still 0 here. As for exams, a failure
+                // while recording the error must not throw from the background thread.
+                try
+                {
+                    Model.Entity.Exams ye = new Model.Entity.Exams(examId);
+                    ye.ExamState = Enum_ExamState.CreateErr;
+                    ye.ErrorLogId = this.WriteLog(Enum_AllOperaion.ExamManagement_CreateBatch,
+                        "创建练习【" + exam.ExamName + "】出错：" + err.Message);
+                    examDAL.Save(ye);
+                }
+                catch
+                {
+                }
             }
         }
 

@@ -437,14 +437,25 @@ namespace BELDARIO.Exam.BLL
                 var examSessionNameCollection = new System.Collections.Hashtable();
                 StudentUserBLL studentUserBll = new StudentUserBLL(CurrentUserId);
 
-                // The four name tables are created empty and never filled here, so point, room,
-                // round and school come out null for every row.
+                // The four name tables are filled once per id from the examinees' centre, room,
+                // session and school.
+                foreach (var student in students)
+                {
+                    if (!examCenterNameCollection.ContainsKey(student.ExamCenterId))
+                        examCenterNameCollection.Add(student.ExamCenterId, examCenterBll.RetrieveExamCenterByID(student.ExamCenterId.Value).Name);
+                    if (!examRoomNameCollection.ContainsKey(student.ExamRoomID))
+                        examRoomNameCollection.Add(student.ExamRoomID, examRoomBll.RetrieveExamRoomById(student.ExamRoomID.Value).RoomName);
+                    if (!examSessionNameCollection.ContainsKey(student.ExamSessionID))
+                        examSessionNameCollection.Add(student.ExamSessionID, examSessionBll.RetrieveExamSession(student.ExamSessionID.Value).Name);
+                    if (!schoolNameCollection.ContainsKey(student.SchoolID))
+                        schoolNameCollection.Add(student.SchoolID, schoolBll.Retrieve(student.SchoolID.Value).Name);
+                }
                 exRoomsets.data.rows = students.ConvertAll(new Converter<Model.Entity.ExamStudent, ExRoomset>(student=>{
 
                     return new ExRoomset(){
                         id = student.UserID.Value,
                         point = examCenterNameCollection[student.ExamCenterId] as string,
-                        room = examRoomNameCollection[student.RoomID] as string,
+                        room = examRoomNameCollection[student.ExamRoomID] as string,
                         round = examSessionNameCollection[student.ExamSessionID] as string,
                         school = schoolNameCollection[student.SchoolID] as string,
                         name = student.RealName,

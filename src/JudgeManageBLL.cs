@@ -1605,6 +1605,7 @@ namespace BELDARIO.Exam.BLL
                     var f_AD = new Filter_AmbiguousDetails
                     {
                         ExamID = ExamID,
+                        JudgeGroupID = JGroupID,
                         ProcessPhase = Enum_ASDJudgePhase.一轮阅卷结束流程,
                         NoAmbiguousIsNull = true
                     };

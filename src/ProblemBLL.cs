@@ -709,12 +709,13 @@ namespace BELDARIO.Exam.BLL
                     else
                     {
                         // An unused original is overwritten in place and the staged copy is
-                        // removed. The GUID and audit fields are nulled first, so only editable
-                        // properties are saved.
+                        // removed. Whether the import names an auditor is read before the GUID
+                        // and audit fields are nulled, so only editable properties are saved.
                         updateProblem.Id = oldProblem.Id;
+                        bool audited = !string.IsNullOrEmpty(updateProblem.Auditor);
                         FilterInValidPropertiesWhenUpdate(updateProblem);
                         //保存更新前保存试题状态
-                        if (!string.IsNullOrEmpty(updateProblem.Auditor))
+                        if (audited)
                         {
                             updateProblem.State = Enum_State.Audited;
                             updateProblem.AuditTime = DateTime.Now;

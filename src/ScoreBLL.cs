@@ -203,7 +203,7 @@ namespace BELDARIO.Exam.BLL
                 excel.WriteStartCell(watch.Name, ExportExcel.CellType.String);
                 excel.WriteEndCell();
 
-                excel.WriteStartCell(del.Name, ExportExcel.CellType.String);
+                excel.WriteStartCell(delete.RoomName, ExportExcel.CellType.String);
                 excel.WriteEndCell();
 
                 excel.WriteStartCell(item.SchoolName, ExportExcel.CellType.String);

@@ -135,12 +135,12 @@ namespace BELDARIO.Exam.BLL
 				//如果是延续过来的班级（比如升年级，那么就不应该删除，因为升了年级的当前学年的班级会继续保持以前的班级）
 				if (SourceClass.AcademicStartYear == new AcademicYearBLL().CurrentAcademicStartYear)
 				{
-					// This deletes every bind row of the source class, including those of students
-					// skipped above for a non-Normal flag or for already being in another
-					// current-year class.
+					// Only the bind rows of the students moved above are deleted; students skipped
+					// for a non-Normal flag or for another current-year class keep theirs.
 					studentUserAndClassBindinfoDAL.Remove((new Filter.Filter_StudentUserAndClassBindinfo
 					{
-						ClassID = SourceClassID
+						ClassID = SourceClassID,
+						UserIDs = newBindRecords.Select(x => x.UserID.Value).ToList()
 					}).ConvertToQuery());
 				}
 
@@ -252,8 +252,9 @@ namespace BELDARIO.Exam.BLL
 
 			var stuids = new List<int>(){StudentUserID};
 			// Runs before the transaction, so a student in another current-year class aborts the
-			// call before any write.
+			// call before any write; one already in this class is left as he is.
 			CheckStudentIsInCurrentAcademicYearClass(CurrentClassID, ref stuids);
+			if (stuids.Count == 0) { return; }
 
 
 			using (TransactionScope scope = new TransactionScope())

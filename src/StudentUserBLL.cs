@@ -2040,7 +2040,6 @@ namespace BELDARIO.Exam.BLL
                     asyncresult.Errors.Add(ex.Message);
                     asyncresult.Result = Enum_Result.OtherFaults;
                     asyncresult.IsCompleted = true;
-                    throw;
                 }
                 finally
                 {

@@ -290,7 +290,8 @@ namespace BELDARIO.Exam.BLL
 
             if (TryGetValue(row.GetCell(1), out stemp))
             {
-                item.Password = stemp;
+                // Stored MD5-hashed, as the default below is and as the login reads it.
+                item.Password = stemp.IsNullOrEmpty() ? null : MD5.Encrypt(stemp);
             }
             //默认的密码
             if (item.Password.IsNullOrEmpty())

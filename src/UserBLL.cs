@@ -439,7 +439,7 @@ namespace BELDARIO.Exam.BLL
         {
             id = 0;
             if (user.Id == 0)
-                Create(user, out id);
+                return Create(user, out id);
             //从用户Id来判断用户是否已经存在，也许可以检测人员编号是否存在
             if (user.UserName != null && UserNameIsExisted(user.UserName, user.Id) == true)
                 return Enum_Result.UserNameIsExisted;

@@ -152,6 +152,9 @@ namespace Tests
 
             Assert.Equal(Enum_Result.Success, bll.Update(new ComGroup<ComOrganization> { Id = org, Name = orgName + "新" }));
             Assert.Equal(orgName + "新", bll.Retrieve(org).Name);
+            // a detail refused by its check leaves the group row as it was
+            Assert.Throws<PropertyException>(() => bll.Update(new ComGroup<ComOrganization> { Id = org, Name = "他名", Detail = new ComOrganization { Name = "另名" } }));
+            Assert.Equal(orgName + "新", new ComGroupDAL().FindBy(org).Name);
             ComOrganization detail;
             var orgs = new ComOrganizationBLL();
             orgs.GetOrganization(org, out detail);

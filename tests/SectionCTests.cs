@@ -500,6 +500,7 @@ namespace Tests
             var imported = new TeacherUserBLL().RetrieveTeacherByGroupID(school);
             Assert.Equal(new[] { a, b }.OrderBy(x => x), imported.Select(x => x.UserName).OrderBy(x => x));
             Assert.Equal("李四", imported.Single(x => x.UserName == b).RealName);
+            Assert.Equal(MD5.Encrypt("pwB"), imported.Single(x => x.UserName == b).Password);
             Assert.False(new UserBLL().UserNameIsExisted(twice) || new UserBLL().UserNameIsExisted(badCode));
 
             UserInfo user;

@@ -169,14 +169,20 @@ namespace Tests
             var binds = new StudentUserAndClassBindinfoBLL();
 
             binds.FetchStudentFromStudentInfoLib(classA, id);
+            binds.FetchStudentFromStudentInfoLib(classA, id); // already there: no second row
             var history = binds.RetrieveContainHistoryStudent(new Filter_StudentUserAndClassBindinfo_View { ClassID = classA }, 1, 10);
             Assert.Equal(id, Assert.Single(history.data.rows).UserID);
 
+            // a student also bound to another class of this year stays behind, with his row in the class
+            string otherNumber;
+            int other = NewStudent(schoolId, null, out otherNumber);
+            binds.FetchStudentFromStudentInfoLib(classA, other);
+            new StudentUserAndClassBindinfoDAL().Add(new StudentUserAndClassBindinfo { UserID = other, ClassID = NewClass(schoolId), ChangeFlag = Enum_ChangeFlag.Normal });
             int moved;
             binds.FetchStudentFromClass(classB, classA, out moved);
             Assert.Equal(1, moved);
             Assert.Equal(classB, FindStudent(number).ClassID_Cur);
-            Assert.Equal(0, binds.RetrieveContainHistoryStudent(new Filter_StudentUserAndClassBindinfo_View { ClassID = classA }, 1, 10).count);
+            Assert.Equal(other, Assert.Single(binds.RetrieveContainHistoryStudent(new Filter_StudentUserAndClassBindinfo_View { ClassID = classA }, 1, 10).data.rows).UserID);
 
             binds.DeleteStudentFromClass(classB, id);
             Assert.Equal(0, binds.CountStudentByClassID(classB));

@@ -280,6 +280,13 @@ namespace Tests
             Assert.Equal(Enum_ImportResult.Ended, ImportInfoBLL.RetrieveImportInfo(info.Id.Value).Result);
             Assert.Empty(ImportProblemsBLL.RetrieveUnconfirmedProblemIds(info));
 
+            // a re-import under the problem's number updates it in place and keeps it audited
+            bll.ImportProblems(Root, WordFile(dir, "审核人:李老师", "#1.", "##要点三#简述#0.5#" + code + "#{题分:5,题号:" + saved.GUID + "}##", text + "改"), "127.0.0.1", false);
+            WaitImport(user);
+            bll.EnSureImportProblems();
+            bll.RetrieveDetail(staged.Id.Value, out Problem updated);
+            Assert.Equal(new object[] { text + "改", Enum_State.Audited }, new object[] { updated.ProContentText, updated.State });
+
             bll.ImportProblems(Root, WordFile(dir, "#1.", "##M#简述#中#" + code + "##", text + "二"), "127.0.0.1", false);
             info = WaitImport(user);
             int second = ImportProblemsBLL.RetrieveUnconfirmedProblemIds(info).Single();

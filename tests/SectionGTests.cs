@@ -584,7 +584,10 @@ namespace Tests
             // a sheet collected by force is reopened; one handed in by the student stays closed
             new AnswerSheetBLL(s.StudentIds[0]).HandIn(sheet.Id.Value, false);
             bll.ReOpenExam(sheet.Id.Value);
-            Assert.Equal(Enum_ExamState.Ongoing, bll.RetrieveByAnswerSheetID(sheet.Id.Value).ExamState);
+            var reopened = bll.RetrieveByAnswerSheetID(sheet.Id.Value);
+            Assert.Equal(Enum_ExamState.Ongoing, reopened.ExamState);
+            // the five minutes stay in TimeDelay and are not put into the end time a second time
+            Assert.Equal(reopened.ExamStartTime.Value.AddMinutes(new ExamBLL().Retrieve(examId).ExamTime.Value), reopened.ExamEndTime);
 
             bll.ChangeMachine(sheet.Id.Value);
             Assert.Equal("", bll.RetrieveByAnswerSheetID(sheet.Id.Value).IPAddress);

@@ -98,6 +98,13 @@ namespace Tests
             var student = new ExamStudentBLL().Retrieve(x.exam, one.id);
             Assert.Equal(new[] { student.TestCardNum, student.RealName, "延时5分钟" }, new[] { one.kaohao, one.name, one.Remarks });
 
+            // the list of one school names each examinee's centre, room, session and school
+            DataAdapter.DataList<ExRoomset> ofSchool;
+            Assert.Equal(Enum_Result.Success, bll.RetrieveStudentInfoByBigExamIDAndSchoolID(x.exam, student.SchoolID.Value, 10, 1, out ofSchool));
+            var mine = ofSchool.data.rows.Single(r => r.id == student.UserID);
+            Assert.Equal(new[] { centreName, new ExamRoomBLL().RetrieveExamRoomById(student.ExamRoomID.Value).RoomName, new ExamSessionBLL().RetrieveExamSession(student.ExamSessionID.Value).Name, new SchoolBLL().Retrieve(student.SchoolID.Value).Name },
+                new[] { mine.point, mine.room, mine.round, mine.school });
+
             string dir = TempDir();
             string file = bll.ExportStudentExamInfoByExamCenterID(x.exam, dir, x.centre);
             Assert.Equal(ExamRow(x.exam).ExamName + ".xls", file);

@@ -322,6 +322,7 @@ namespace Tests
             Assert.Equal(JudgeTimes_enum.Third, expert.Single().JudgeTimes);
             Mark(m[2], s.Details[0][1], 8, JudgeTimes_enum.Third);
             Assert.Equal(8, s.Detail(0, 1).Score);
+            Assert.Equal(14.5, s.Sheet(0).SubjectiveScore);
             new AnswerSheetBLL(s.AdminId).CalculateTotalScore(s.ExamId);
             Assert.Equal(14.5, s.Sheet(0).TotalScore);
         }
@@ -670,6 +671,21 @@ namespace Tests
             Assert.Equal(final, s.Detail(0, 0).Score);
             Assert.Equal(toExperts ? 1 : 0, new AmbiguousDetailBLL().CountTotalForProficient(s.ExamId));
             Assert.Null(leader.GetJudingASDByJGroupLeader(t[2], s.ExamId));
+        }
+
+        [Fact]
+        public void J10_ALeaderTakesOnlyTheDisputesOfHisOwnGroup()
+        {
+            var s = Sit(new[] { "Q:x:10", "Q:y:10" }, new[] { "甲", "乙" });
+            new AnswerSheetDetailsBLL(s.AdminId).Update(new Exams { Id = s.ExamId, ProficientIsArbiter = false });
+            int first, second;
+            var a = Group(s, out first, 0);
+            var b = Group(s, out second, 1);
+            GroupMark(s, a[0], 2);
+            GroupMark(s, a[1], 9);
+            GroupMark(s, b[0], 2);
+            GroupMark(s, b[1], 9);
+            Assert.Equal(s.Details[0][1], new JudgeManageBLL(b[2]).GetJudingASDByJGroupLeader(b[2], s.ExamId).ASDID);
         }
 
         [Fact]

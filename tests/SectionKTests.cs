@@ -294,6 +294,7 @@ namespace Tests
             Assert.Equal(Enum_Result.得到实体列表, new ScoreBLL(AdminId).ExportScores(s.ExamId, new Filter_AnswerSheet { ExamID = s.ExamId }, out sheets, NewDir(), out file));
             string text = File.ReadAllText(file);
             Assert.Contains("考点" + s.Tag, text);
+            Assert.Contains("考场" + s.Tag, text);
             Assert.Matches("(?s)ID考生" + s.Tag + "-1</Data>.*?>10</Data>.*?>1</Data>", text);
             Assert.Contains("缺考", text);
             Assert.Equal(new int?[] { 2, 1, 3 }, s.Sheets.Select(id => sheets.Single(a => a.UserID == Sheet(id).UserID).Ranking));

@@ -14,6 +14,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
     public class ExportScoreStatics
     {
         private static ExamProblemsBLL examProblemsBll = new ExamProblemsBLL();
+        [ThreadStatic]
         private static IEnumerable<ExamProblems> examProblems;
 
         /// <summary>
@@ -25,9 +26,8 @@ namespace BELDARIO.Exam.BLL.OtherComponents
         {
             using (DocX doc = DocX.Create(filePath))
             {
-                // Must run before getProblemScore, which reads the static examProblems field that
-                // this call fills. Because that field is shared, concurrent exports can overwrite
-                // each other's data.
+                // Must run before getProblemScore, which reads the examProblems field that this
+                // call fills. The field is per thread, so concurrent exports keep their own data.
                 init(examId);
                 getScoreRangeTable(examId, doc);
                 getProblemScore(examId, doc);

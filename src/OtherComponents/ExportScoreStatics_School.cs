@@ -17,6 +17,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             public int ProblemTypeId { get; set; }
         }
 
+        [ThreadStatic]
         static IEnumerable<ExamProblems> examProblems;
 
         /// <summary>
@@ -31,8 +32,8 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             // section leaves no saved report.
             using (DocX doc = DocX.Create(filePath, DocumentTypes.Document))
             {
-                // init overwrites the static examProblems field on every call, so two exports
-                // running at once share and replace each other's problem list.
+                // init fills the examProblems field of this thread, so two exports running at
+                // once keep their own problem lists.
                 init(examId);
                 getScoreRangeTable(examId, doc);
                 getProblemScore(examId, doc);
