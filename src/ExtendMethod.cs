@@ -257,14 +257,7 @@ namespace BELDARIO.Exam.BLL
                 return null;
             }
             filename = Path.GetFileName(filename.ChechValidOfPathName());
-            string res = Path.GetFileNameWithoutExtension(filename);
-            string doublecheck = Path.GetFileNameWithoutExtension(res);
-            //当获取不含后缀的文件名和连续获取两次不含后缀的文件名相同时（只有一个后缀），返回不含后缀的文件名
-            if (res == doublecheck)
-            {
-                return res;
-            }
-            return res;
+            return Path.GetFileNameWithoutExtension(filename);
         }
 
         /// <summary>
