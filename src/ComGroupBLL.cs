@@ -792,6 +792,7 @@ namespace BELDARIO.Exam.BLL
 
             if (GroupIds != null)
             {
+                AllDescendant = new List<int>();
                 foreach (int item in GetAllChildren(GroupIds.ToList()))
                 {
                     ComBaseRole comBaseRole = new ComBaseRole()

@@ -355,13 +355,17 @@ namespace BELDARIO.Exam.BLL
                 filter_studentUsers.PersonNumber = studentid;
                 DataList<StudentUser> studentUserInfo;
                 studentUserBLL.Retrieve(filter_studentUsers, 1, 1, out studentUserInfo);
+                if (studentUserInfo.data.rows.Count == 0)
+                {
+                    result = new DataList<Exams>();
+                    return Enum_Result.Succeed;
+                }
 
                 //查询出该学生所对应的考卷
                 Filter_AnswerSheet filter_answerSheet = new Filter_AnswerSheet();
                 // LastContact is cleared explicitly before the query.
                 filter_answerSheet.LastContact = null;//必须将该项置为空
-                // Single requires the person number to match exactly one student. Otherwise it
-                // throws.
+                // The page holds one row, so Single takes the one student found.
                 filter_answerSheet.UserID = studentUserInfo.data.rows.Single().Id.Value;
                 var answerSheets = answerSheetDAL.FindBy(filter_answerSheet.ConvertToQuery()).ToList();
                 var examIds = answerSheets.ConvertAll(e => e.ExamID.Value);
@@ -880,7 +884,7 @@ namespace BELDARIO.Exam.BLL
 				}
 				if (AnswerSheetDetailIDs.Count > 0)
 				{
-					ToJudging(CurrentUserId, AnswerSheetDetailIDs);
+					ToJudging(CurrentUserId, AnswerSheetDetailIDs, ExamID, ProbID);
 					var judgestate = MappingJudgeState_ING(JudgeTimes);
 					var trg_ids = AnswerSheetDetailIDs;
 					// The in-memory task states are updated to the in-progress state of the chosen
@@ -942,10 +946,10 @@ namespace BELDARIO.Exam.BLL
 						f.AnswerSheetDetailIDs = AnswerSheetDetailIDs;
 						var result = judgeDetailDAL.FindBy(f.ConvertToQuery());
 
-						// The count covers JudgeDetail rows for all picked IDs together. Exactly
-						// one row means the pick is treated as a second round, and none means a
-						// first round.
-						if (result.Count == 1)
+						// The count covers JudgeDetail rows for all picked IDs together. Any row
+						// means the pick is treated as a second round, and none means a first
+						// round; CheckJudgeDetail then drops the IDs that have both rounds.
+						if (result.Count > 0)
 						{
 							JudgeTimes = Enum_JudgeTimes.Second;
 							ToJudging(canJudgeTask_second, Enum_JudgeState.ModifyJudging, AnswerSheetDetailIDs);
@@ -1027,7 +1031,7 @@ namespace BELDARIO.Exam.BLL
 						if (taskSize - judgedCount < Rows)
 							Rows = taskSize - judgedCount;
 					}
-					else if (taskSize == judgedCount)
+					else if (taskSize <= judgedCount)
 						return Enum_Result.NotHaveEnoughTask;
 
 					result = Distributor.Retrieve(ExamID, CurrentUserId, Rows, true).ToList();
@@ -1039,14 +1043,17 @@ namespace BELDARIO.Exam.BLL
 						{
 							foreach (var detail in unJudgedDetails.data.rows)
 							{
+								// An answer whose first round this marker gave does not go back to him.
+								if (detail.JudgeState == Enum_JudgeState.JudgeCompletedFirst && judgeDetailDAL.Count(new Filter_JudgeDetail { AnswerSheetDetailID = detail.Id, Judger = CurrentUserId }.ConvertToQuery()) > 0)
+									continue;
 								var ad = new AnswerDetail();
 								ad.AnswerSheetID = detail.AnswerSheetID.Value;
 								ad.ExamID = ExamID;
 								ad.ID = detail.Id.Value;
-								// A blank state or a completed first round means the answer goes
-								// out for its first round. Any other state goes out as the second
-								// round.
-								ad.JudgeTimes = (detail.JudgeState == Enum_JudgeState.JudgeCompletedFirst || !detail.JudgeState.HasValue)
+								// A blank state or one before a completed first round means the
+								// answer goes out for its first round. Any other state goes out as
+								// the second round.
+								ad.JudgeTimes = (!detail.JudgeState.HasValue || detail.JudgeState < Enum_JudgeState.JudgeCompletedFirst)
 													? JudgeTimes_enum.First
 													: JudgeTimes_enum.Second;
 								ad.ProblemID = detail.ProbID.Value;
@@ -1159,14 +1166,16 @@ namespace BELDARIO.Exam.BLL
 		/// </summary>
 		/// <param name="currentUserId"></param>
 		/// <param name="AnswerSheetDetailIDs"></param>
-		void ToJudging(int currentUserId, List<int> AnswerSheetDetailIDs)
+		void ToJudging(int currentUserId, List<int> AnswerSheetDetailIDs, int examId, int probId)
 		{
 			foreach (var item in AnswerSheetDetailIDs)
 			{
 				RecordStatus rs = new RecordStatus
 							{
 								Judger = currentUserId,
-								DetailID = item
+								DetailID = item,
+								ExamID = examId,
+								ProbID = probId
 							};
 				ProfessionalTaskData.RecordStatus.Add(rs);
 			}
@@ -1519,7 +1528,7 @@ namespace BELDARIO.Exam.BLL
 					{
 						// Remaining work is the quota minus records already made, capped below at
 						// the exam's total outstanding count.
-						my_should_sheet_count = rr.TaskSize.Value - RetrieveMyJudgedCount(ExamID);
+						my_should_sheet_count = rr.TaskSize.GetValueOrDefault() - RetrieveMyJudgedCount(ExamID);
 					}
 				}
 

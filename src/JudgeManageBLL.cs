@@ -551,6 +551,13 @@ namespace BELDARIO.Exam.BLL
         {
             using (TransactionScope tran = new TransactionScope())
             {
+                //删除本组试题的任务
+                List<int> kpIDs = GetKpIDsByJGroupID(JGroupID).ToList();
+                if (kpIDs.Count > 0)
+                {
+                    int examID = judgeGroupDAL.FindBy(JGroupID).ExamID.Value;
+                    judgerAndASDBindInfoDAL.Remove(new Filter_JudgerAndASDBindInfo { ExamID = examID, ASDIDs = GetASDIDsByKpIDs(examID, kpIDs).ToList() }.ConvertToQuery());
+                }
                 DeleteBoundKPInfo(JGroupID);
                 DeleteBoundUserInfo(JGroupID);
 

@@ -1322,7 +1322,7 @@ namespace BELDARIO.Exam.BLL
             //100个学生一组的明细类包一般很大，大概10M+，压缩的时候要很久。
             //主要原因是作答源文件被缓存起来。和硬件也有一定关系
             int totalCount = GetTotalAnswersheetDetailsCount(examId);
-            int buffSize = GetExportDetailBuffSize(examId);
+            int buffSize = Math.Max(1, GetExportDetailBuffSize(examId));
             int startIndex = 1;//行索引从1算起
             byte[] detailResultPackageData;
             while (startIndex <= totalCount)
@@ -1337,7 +1337,7 @@ namespace BELDARIO.Exam.BLL
                 }
                 catch (OutOfMemoryException)
                 {
-                    if (buffSize > 0)
+                    if (buffSize > 1)
                     {
                         buffSize--;
                         continue;

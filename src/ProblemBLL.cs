@@ -24,7 +24,7 @@ namespace BELDARIO.Exam.BLL
         private const int clearInterVal = 60000 * 10;
         private static ProblemDAL probDal = new ProblemDAL();
         private static Prob_KPDAL probKpDal = new Prob_KPDAL();
-        private static Hashtable problemIDAndFileName = new Hashtable();//保存文件的文件名
+        private static Hashtable problemIDAndFileName = Hashtable.Synchronized(new Hashtable());//保存文件的文件名
         
         private static bool problemCountNeedRefresh = false;
         private static List<ProblemTypeCount> problemTypeCountList_ForPaperParam_Pro = new List<ProblemTypeCount>();
@@ -1803,15 +1803,15 @@ namespace BELDARIO.Exam.BLL
             }
             if (problem.ProbTypeID == 0)
             {
-                // A type 0 answer must be one letter, a to z. Answer must not be null.
-                if ((problem.Answer.Length != 1) || (problem.Answer.ToLower()[0] > 'z' || problem.Answer.ToLower()[0] < 'a'))
+                // A type 0 answer must be one letter, a to z; a missing answer is reported too.
+                if ((problem.Answer == null || problem.Answer.Length != 1) || (problem.Answer.ToLower()[0] > 'z' || problem.Answer.ToLower()[0] < 'a'))
                 {
                     result.InfoDetail.Add("错误 ：答案格式不正确，单选题答案只能为一个英文字母");
                 }
             }
             else if (problem.ProbTypeID == 1)
             {
-                string ansString = problem.Answer.ToLower().Replace("\x1F", "");
+                string ansString = (problem.Answer ?? "").ToLower().Replace("\x1F", "");
                 for (int i = 0; i < ansString.Length; i++)
                 {
                     if (ansString[i] > 'z' || ansString[i] < 'a')

@@ -351,8 +351,8 @@ namespace BELDARIO.Exam.BLL
             //考生照片所在文件夹
             var imageDir = GlobleVariable.RootPath + "/examStudentsPics/" + examId + "/";
             Directory.CreateDirectory(imageDir);
-            Filter_Register filter = new Filter_Register { ParentOrgId = orgId };
-            var haved = dal.FindBy(filter.ConvertToQuery(), new string[] { "Id", "IDCard" }).ToList();//查找此组织内已有的身份证号
+            Filter_Register filter = new Filter_Register { ParentOrgId = orgId, ExamId = examId };
+            var haved = dal.FindBy(filter.ConvertToQuery(), new string[] { "Id", "IDCard" }).ToList();//查找此组织内本考试已有的身份证号
 
             List<Model.Entity.Register> realSave = new List<Model.Entity.Register>();
             foreach (var item in registers)
@@ -404,8 +404,8 @@ namespace BELDARIO.Exam.BLL
             //考生照片所在文件夹
             var imageDir = GlobleVariable.RootPath + "/examStudentsPics/" + examId + "/";
             Directory.CreateDirectory(imageDir);
-            Filter_Register filter = new Filter_Register { ParentOrgId = company.Parent_ID };
-            var haved = dal.FindBy(filter.ConvertToQuery(), new string[] { "Id", "IDCard" }).ToList();//查找此组织内已有的身份证号
+            Filter_Register filter = new Filter_Register { ParentOrgId = company.Parent_ID, ExamId = examId };
+            var haved = dal.FindBy(filter.ConvertToQuery(), new string[] { "Id", "IDCard" }).ToList();//查找此组织内本考试已有的身份证号
 
             List<Model.Entity.Register> realSave = new List<Model.Entity.Register>();
             foreach (var item in registers)
@@ -510,13 +510,13 @@ namespace BELDARIO.Exam.BLL
 
             if (cell != null)
             {
-                r.QQ = cell.StringCellValue.Trim().Replace(" ", "").Replace("　", "");
+                r.QQ = cell.ToString().Trim().Replace(" ", "").Replace("　", "");
             }
 
             cell = row.GetCell(i++);
             if (cell != null)
             {
-                r.Phone = cell.StringCellValue.Trim().Replace(" ", "").Replace("　", "");
+                r.Phone = cell.ToString().Trim().Replace(" ", "").Replace("　", "");
             }
             r.FirstAudit = Enum.Enum_StudentAudit.Committed;
             r.SecondAudit = Enum.Enum_StudentAudit.Committed;

@@ -641,12 +641,13 @@ namespace BELDARIO.Exam.BLL
                                     OrgId = orgId,
                                     Name = name
                                 };
-                                // A row that fails to read or save is skipped silently and the
-                                // import goes on.
+                                // A row that fails to read or save stops the import with its row
+                                // number; the rows before it stay imported.
                                 dalSubScore.Add(item, true);
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                throw new ApplicationException("第" + rows + "行导入失败：" + ex.Message, ex);
                             }
                         }
                     }

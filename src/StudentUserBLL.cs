@@ -700,26 +700,22 @@ namespace BELDARIO.Exam.BLL
             for (int i = 0; i < students.Count; i++)
             {
                 var theStu = students[i];
-                if (schools.Count > 0)
+                if (schools.Values.Contains(theStu.SchoolCode))
                 {
-                    if (schools.Values.Contains(theStu.SchoolCode))
-                    {
-                        // Single is only reached after Values.Contains has confirmed the code
-                        // exists. It throws if two schools share the same code.
-                        students[i].SchoolID = schools.Where(x => x.Value == theStu.SchoolCode).Single().Key;
-                    }
-                    else
-                    {
-                        faults.Add("第" + (i + 1) + "行，没有在系统中找到对应编码的学校");
-                        // The row is removed so that no class, grade or user is created for an
-                        // unknown school.
-                        students.Remove(theStu);
-                        // Remove shifts the later items down by one, so the index steps back to
-                        // revisit the same position.
-                        i--;
-                    }
+                    // Single is only reached after Values.Contains has confirmed the code
+                    // exists. It throws if two schools share the same code.
+                    students[i].SchoolID = schools.Where(x => x.Value == theStu.SchoolCode).Single().Key;
                 }
-
+                else
+                {
+                    faults.Add("第" + (i + 1) + "行，没有在系统中找到对应编码的学校");
+                    // The row is removed so that no class, grade or user is created for an
+                    // unknown school.
+                    students.Remove(theStu);
+                    // Remove shifts the later items down by one, so the index steps back to
+                    // revisit the same position.
+                    i--;
+                }
             }
 
             // Both sequences are lazy views over students. They are re-evaluated each time they

@@ -108,44 +108,53 @@ namespace BELDARIO.Exam.BLL
 
             ThreadStart starter = delegate
             {
-                IWorkbook workBook = null;
-
-                if (extension == Enum_SpreadSheetExtension.XLS)
-                    workBook = new NPOI.HSSF.UserModel.HSSFWorkbook(stream, false);
-                else if (extension == Enum_SpreadSheetExtension.XLSX)
-                    workBook = new NPOI.XSSF.UserModel.XSSFWorkbook(stream);
-                else
-                    throw new ApplicationException("指定的格式暂不支持");
-
-                var rows = workBook.GetSheetAt(0).GetRowEnumerator();
-                int rowIndex = 0;
-                List<TeacherUser> teachers = new List<TeacherUser>();
-
-                while (rows.MoveNext())
+                try
                 {
-                    rowIndex++;
+                    IWorkbook workBook = null;
 
-                    IRow row = (IRow)rows.Current;
-                    TeacherUser item = ConvertToTeacherUser(row);
-                    if (item == null)
-                    {
-                        resultState.Errors.Add(string.Format("第{0}行数据无效", rowIndex));
-                        continue;
-                    }
+                    if (extension == Enum_SpreadSheetExtension.XLS)
+                        workBook = new NPOI.HSSF.UserModel.HSSFWorkbook(stream, false);
+                    else if (extension == Enum_SpreadSheetExtension.XLSX)
+                        workBook = new NPOI.XSSF.UserModel.XSSFWorkbook(stream);
                     else
+                        throw new ApplicationException("指定的格式暂不支持");
+
+                    var rows = workBook.GetSheetAt(0).GetRowEnumerator();
+                    int rowIndex = 0;
+                    List<TeacherUser> teachers = new List<TeacherUser>();
+
+                    while (rows.MoveNext())
                     {
-                        teachers.Add(item);
+                        rowIndex++;
 
-                        resultState.DonePercent = 1;
+                        IRow row = (IRow)rows.Current;
+                        TeacherUser item = ConvertToTeacherUser(row);
+                        if (item == null)
+                        {
+                            resultState.Errors.Add(string.Format("第{0}行数据无效", rowIndex));
+                            continue;
+                        }
+                        else
+                        {
+                            teachers.Add(item);
+
+                            resultState.DonePercent = 1;
+                        }
                     }
+
+                    ProcessSameUserNameInThisWorkBook(ref teachers, ref resultState);
+                    ProcessSameUserNameInSystem(ref teachers, ref resultState);
+                    ProcessSchoolCode(ref teachers, ref resultState);
+                    ImportTeacherUsers(teachers, ref resultState);
+
+                    resultState.IsCompleted = true;
                 }
-
-                ProcessSameUserNameInThisWorkBook(ref teachers, ref resultState);
-                ProcessSameUserNameInSystem(ref teachers, ref resultState);
-                ProcessSchoolCode(ref teachers, ref resultState);
-                ImportTeacherUsers(teachers, ref resultState);
-
-                resultState.IsCompleted = true;
+                catch (Exception ex)
+                {
+                    resultState.Errors.Add(ex.Message);
+                    resultState.Result = Enum_Result.OtherFaults;
+                    resultState.IsCompleted = true;
+                }
             };
 
             resultState.Result = Enum_Result.成功;

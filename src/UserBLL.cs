@@ -284,21 +284,14 @@ namespace BELDARIO.Exam.BLL
                 result = true;
             }
 
-            if (count == 2)
+            if (count == 2 && IPAddress.Parse(ip).AddressFamily == AddressFamily.InterNetwork)
             {
                 byte[] by_start_ip = Get4Byte(start_ip);
                 byte[] by_end_ip = Get4Byte(end_ip);
                 byte[] by_ip = Get4Byte(ip);
-                bool tempResult = true;
-                for (int i = 0; i < 4; i++)
-                {
-                    if (by_ip[i] > by_end_ip[i] || by_ip[i] < by_start_ip[i])
-                    {
-                        tempResult = false;
-                        break;
-                    }
-                }
-                result = tempResult;
+                //按整个地址比较，范围可以跨越网段
+                long value = by_ip.Aggregate(0L, (n, b) => n * 256 + b);
+                result = value >= by_start_ip.Aggregate(0L, (n, b) => n * 256 + b) && value <= by_end_ip.Aggregate(0L, (n, b) => n * 256 + b);
             }
 
             return result;
@@ -947,7 +940,7 @@ namespace BELDARIO.Exam.BLL
                     }
                     else
                     {
-                        bool has = new UserRoleRangeBindInfosBLL().CheckSpecialPermisionOfUser(rUser.Id.Value, Enum_Operations.SelfStudyModeAccess, false);
+                        bool has = rUser.Id.HasValue && new UserRoleRangeBindInfosBLL().CheckSpecialPermisionOfUser(rUser.Id.Value, Enum_Operations.SelfStudyModeAccess, false);
                         if (has)
                         {
                             SystemBiz.ChangeMode(SystemInfo.SchoolExamMode.SchoolMode, null, null);
@@ -973,7 +966,9 @@ namespace BELDARIO.Exam.BLL
                 this.Retrieve(filter, out users);
                 result.ForEach((x) =>
                 {
-                    var user = users.Single(u => u.Id == x.UserID);
+                    var user = users.SingleOrDefault(u => u.Id == x.UserID);
+                    if (user == null)
+                        return;
                     x.UserName = user.UserName;
                     x.RealName = user.RealName;
                 });

@@ -225,10 +225,14 @@ namespace Tests
             int sub = NewOrg("分局" + U(), org);
             int school = NewSchool(sub);
             int user = NewTeacher();
+            int other = NewOrg("局" + U()), otherUser = NewTeacher();
             var bll = new ComGroupBLL();
 
             Assert.Equal(Enum_Result.Success, bll.SetManagerOfGroup(user, new[] { org }));
             Assert.Equal(new[] { org, sub, school }.OrderBy(i => i), bll.GetManagingGroupOfUserID(user).OrderBy(i => i));
+            // The same instance then gives another user another group: only that group and what is under it.
+            bll.SetManagerOfGroup(otherUser, new[] { other });
+            Assert.Equal(new[] { other }, bll.GetManagingGroupOfUserID(otherUser));
             int[] managers;
             Assert.Equal(Enum_Result.Success, bll.GetAllManagerOfGroup(school, out managers));
             Assert.Equal(new[] { user }, managers);

@@ -134,6 +134,15 @@ namespace Tests
             new UserBLL().RetrieveAllOnlineStatus(out online);
             Assert.Equal(name, online.Single(x => x.UserID == id).UserName);
 
+            // A user deleted while online leaves the list of the others readable.
+            string gone = Unique("t");
+            int goneId = NewTeacher(gone, "secret");
+            Assert.Equal(Enum_Result.Success, Login(gone, "secret", "198.51.100.15", out user));
+            new UserBLL().DeleteUserLogical(goneId);
+            Assert.Equal(Enum_Result.Success, new UserBLL().RetrieveAllOnlineStatus(out online));
+            Assert.Equal(name, online.Single(x => x.UserID == id).UserName);
+            new UserBLL().DeleteStatuByUserID(goneId);
+
             Assert.Equal(Enum_Result.Success, new UserBLL().DeleteStatuByUserID(id));
             Assert.Equal(Enum_Result.NoFindRow, new UserBLL().DeleteStatuByUserID(id));
         }
@@ -180,6 +189,27 @@ namespace Tests
         }
 
         [Fact]
+        public void C1_AnOrganisationLogsInWithItsCodeButHasNoAccountToSwitchToSchoolMode()
+        {
+            string area = AreaCode(), code = Unique("O");
+            int org;
+            new ComGroupBLL().Create(new ComGroup<ComOrganization>
+            {
+                Detail = new ComOrganization(), Group_Flag = Enum_GroupFlags.Organization, Name = Unique("单位"), Code = code,
+                AreaCode = area, GovernAreaCode = area, Parent_ID = 0
+            }, out org);
+            // A new group's password is the default one, as the login page sends it: hashed.
+            string password = MD5.Encrypt("123456");
+            UserInfo user;
+            Assert.Equal(Enum_Result.PasswordError, Login(code, "wrong", "198.51.100.16", out user));
+            Assert.Equal(Enum_Result.Success, Login(code, password, "198.51.100.16", out user));
+            Assert.Equal(org, user.Group_ID);
+            string browser, outIp;
+            var refused = Assert.Throws<ApplicationException>(() => new UserBLL().Login(code, password, out user, "198.51.100.16", out browser, out outIp, switchToSchoolMode: true));
+            Assert.Equal("没有切换模式的权限", refused.Message);
+        }
+
+        [Fact]
         public void C1_IpOutsideTheAllowListIsRefusedUntilAdded()
         {
             string name = Unique("t");
@@ -189,9 +219,11 @@ namespace Tests
             {
                 UserInfo user;
                 Assert.Equal(Enum_Result.IpIllegal, Login(name, "secret", ip, out user));
+                Assert.Equal(Enum_Result.IpIllegal, Login(name, "secret", "2001:db8::77", out user));
 
+                // The range runs across the end of the third part of the address.
                 int ipId;
-                new CustomIpBaseBLL().Create("203.0.113.70-203.0.113.80", out ipId);
+                new CustomIpBaseBLL().Create("203.0.113.70-203.0.114.10", out ipId);
                 try
                 {
                     Assert.Equal(Enum_Result.Success, Login(name, "secret", ip, out user));
@@ -509,9 +541,16 @@ namespace Tests
         }
 
         [Fact]
-        public void C6_CsvIsRefused()
+        public void C6_CsvIsRefusedAndAnUnreadableWorkbookEndsTheImportWithItsError()
         {
             Assert.Throws<ApplicationException>(() => new TeacherUserBLL().ImportTeacherUsersAsync(new MemoryStream(), Enum_SpreadSheetExtension.CSV, System.Text.Encoding.UTF8));
+
+            var result = new TeacherUserBLL().ImportTeacherUsersAsync(new MemoryStream(new byte[] { 1, 2, 3 }), Enum_SpreadSheetExtension.XLSX, System.Text.Encoding.UTF8);
+            for (int i = 0; i < 100 && !result.IsCompleted; i++)
+                Thread.Sleep(100);
+            Assert.True(result.IsCompleted);
+            Assert.Equal(Enum_Result.OtherFaults, result.Result);
+            Assert.NotEmpty(result.Errors);
         }
 
         #endregion

@@ -265,6 +265,13 @@ namespace Tests
             Assert.All(roster, x => Assert.Equal("学校" + code, x.SchoolName));
             Assert.All(roster, x => Assert.Equal("初一1", x.ClassName));
             Assert.Equal(Enum_ExamState.NotStart, new ExamBLL().Retrieve(examId).ExamState);
+
+            // A batch whose school codes match no school is reported and left out.
+            int other = NewBigExam();
+            string lost = Workbook("lost.xls", new[] { "姓名" }, new[] { "ID" + U(), "丙", "男", "NOSUCH" + U(), "C" + U() });
+            AsCentre(() => result = Wait(new StudentUserBLL().ImportCenterStudentAsync(File.OpenRead(lost), Enum_SpreadSheetExtension.xls, Encoding.UTF8, other)));
+            Assert.Contains(result.Errors, x => x.Contains("没有在系统中找到对应编码的学校"));
+            Assert.Empty(Roster(other));
         }
 
         [Fact]

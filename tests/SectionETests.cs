@@ -294,6 +294,12 @@ namespace Tests
             bll.RetrieveDetail(second, out Problem gone);
             Assert.Null(gone);
             Assert.Equal(Enum_ImportResult.Cancel, ImportInfoBLL.RetrieveImportInfo(info.Id.Value).Result);
+
+            // a single-choice problem without its answer is listed with the fault
+            bll.ImportProblems(Root, WordFile(dir, "#1.", "##M#单选#中#" + code + "##", "选" + code), "127.0.0.1", false);
+            info = WaitImport(user);
+            Assert.Contains(bll.RetrieveImportedProblems(dir).Problems.Single().IntegrityInfo.InfoDetail, x => x.Contains("单选题答案只能为一个英文字母"));
+            bll.CancelImportProblems(info.Id.Value);
         }
 
         // ---------- E7 knowledge-point tree ----------

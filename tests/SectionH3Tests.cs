@@ -142,10 +142,16 @@ namespace Tests
             Photo(photos, a);
             Photo(photos, b);
             var bll = new RegisterBLL();
-            bll.ImportRegisters(exam, unit.Parent_ID.Value, Xlsx(Header, Row(a, "男", school), Row(b, "女", school)), photos);
+            // b's QQ and phone are number cells
+            var rowB = Row(b, "女", school);
+            rowB[5] = 12345678;
+            rowB[6] = 88886666;
+            bll.ImportRegisters(exam, unit.Parent_ID.Value, Xlsx(Header, Row(a, "男", school), rowB), photos);
 
             var rows = bll.Retrieve(unit.Code, exam, null).OrderBy(r => r.IDCard).ToList();
             Assert.Equal(new[] { a, b }, rows.Select(r => r.IDCard));
+            Assert.Equal(new[] { "12345", "12345678" }, rows.Select(r => r.QQ));
+            Assert.Equal("88886666", rows[1].Phone);
             Assert.All(rows, r => Assert.Equal("考生", r.Name));
             Assert.Equal(new[] { Enum_Sex.Male, Enum_Sex.Female }, rows.Select(r => r.Sex.Value).ToArray());
             Assert.True(File.Exists(Path.Combine(GlobleVariable.RootPath, "examStudentsPics", exam.ToString(), a + ".jpg")));
@@ -174,6 +180,10 @@ namespace Tests
             bll.ImportRegisters(exam, unit.Parent_ID.Value, file, photos);
             bll.ImportRegisters(exam, unit.Parent_ID.Value, file, photos);
             Assert.Single(bll.Retrieve(unit.Code, exam, null));
+            // The same candidates are registered for another exam of the unit.
+            int next = NewExam(NewUser());
+            bll.ImportRegisters(next, unit.Parent_ID.Value, file, photos);
+            Assert.Single(bll.Retrieve(unit.Code, next, null));
 
             // A unit's own sheet has no unit column: every row is the unit's; a is there already.
             var own = Xlsx(Header, new object[] { "考生", b, "男", "r@mail.example" }, new object[] { "考生", a, "男", "r@mail.example" });

@@ -305,6 +305,18 @@ namespace Tests
         }
 
         [Fact]
+        public void I3_TheAnswersAreWrittenWhenTheFirstSheetHoldsNone()
+        {
+            var p = Make(DateTime.Now.AddMinutes(-10), 2, true);
+            int first = new AnswerSheetDAL().FindBy(new Filter_AnswerSheet { ExamID = p.Exam }.ConvertToQuery()).Min(x => x.Id.Value);
+            new AnswerSheetDetailDAL().Remove(new Filter_AnswerSheetDetail { AnswerSheetId = first }.ConvertToQuery());
+            string dir = TempDir();
+            var export = System.Threading.Tasks.Task.Run(() => new PackageMgr(dir).ExportExamResultBasicPackage(p.Exam, dir));
+            Assert.True(export.Wait(TimeSpan.FromSeconds(60)), "export ended");
+            Assert.Equal(2, Directory.GetFiles(dir, "*.detail").Length);
+        }
+
+        [Fact]
         public void I5_DeleteRemovesThePackageFileAndResetsItsState()
         {
             var p = Make(DateTime.Now);

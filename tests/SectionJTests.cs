@@ -380,6 +380,11 @@ namespace Tests
             new AnswerSheetBLL(Teacher(s.Tag)).CountPerson(s.ExamId, AnswerSheetBLL.StaticsScope.Total, out other);
             Assert.Equal(new[] { 2, 1, 0 }, new[] { quota, taken, other });
             Assert.Throws<Framework.Model.PropertyException>(() => new AnswerSheetBLL(0).CountPerson(s.ExamId, AnswerSheetBLL.StaticsScope.Total, out other));
+
+            // A marker set without a quota has nothing to mark yet.
+            int unset = Teacher(s.Tag);
+            new JudgeExamBLL(s.AdminId).SetJudger(s.ExamId, new[] { unset }, Enum_JudgerType.NormalGroup);
+            Assert.Equal(0, new JudgeExamBLL(unset).RetrieveMyShouldJudgeCount(s.ExamId));
         }
 
         // ---- J4 exams to mark -----------------------------------------------------------------
@@ -411,6 +416,11 @@ namespace Tests
             new ExamBLL(s.AdminId).CloseExam(s.ExamId);
             bll.Retrieve(new Filter_Exam { Id = s.ExamId }, 10, 1, ExamBLL.SortOrder.OrderByCreatedTimeDesc, out toMark);
             Assert.Equal(new[] { s.ExamId }, toMark.data.rows.Select(e => e.Id.Value));
+            // Searched by a student's person number: his exams, and none for a number no student has.
+            bll.Retrieve(new Filter_Exam(), 10, 1, ExamBLL.SortOrder.OrderByCreatedTimeDesc, out toMark, "P0" + s.Tag);
+            Assert.Equal(new[] { s.ExamId }, toMark.data.rows.Select(e => e.Id.Value));
+            Assert.Equal(Enum_Result.Succeed, bll.Retrieve(new Filter_Exam(), 10, 1, ExamBLL.SortOrder.OrderByCreatedTimeDesc, out toMark, "无" + s.Tag));
+            Assert.Empty(toMark.data.rows);
 
             // A school visiting the centre lists a big exam to mark to its centre's administrator once it has ended.
             int user = SectionHTests.NewUser();
@@ -532,6 +542,25 @@ namespace Tests
         }
 
         [Fact]
+        public void J7_WithoutTheHostsRepositoryAnAnswerMarkedOnceGoesToAnotherMarkerWithinHisQuota()
+        {
+            var s = Sit(new[] { "Q:x:10" }, new[] { "甲" }, new[] { "乙" });
+            var m = SimpleMarkers(s, 3, 1);
+            foreach (var t in TakeTasks(s, m[0]))
+                Mark(m[0], t.ID, 5, t.JudgeTimes);
+            // the host's repository was loaded before this exam ended: the hand-out falls back to the unscored answers
+            Distributor.Init(new List<AnswerDetail> { new AnswerDetail { ExamID = -1 } }, new List<AnswerSheetDetailJudgeDetail>());
+
+            Assert.Empty(TakeTasks(s, m[0]));
+            var second = TakeTasks(s, m[1]);
+            Assert.Contains(second.Single().ID, new[] { s.Details[0][0], s.Details[1][0] });
+            Assert.Equal(JudgeTimes_enum.Second, second.Single().JudgeTimes);
+            // a quota cut below what the marker has done hands out nothing more
+            new JudgeExamBLL(s.AdminId).DecreaseSize(s.ExamId, m[0], 2);
+            Assert.Equal(Enum_Result.NotHaveEnoughTask, new JudgeExamBLL(m[0]).GetWillJudgeAnswerSheetDetailID(s.ExamId, 10, out second));
+        }
+
+        [Fact]
         public void J7_TaskListsReloadedByTheHostHandOutEachAnswerOnceAndKeepOneExpertQueue()
         {
             // the host loaded its lists after an earlier hand-in, before this one; the hand-out reloads the task list, then the host
@@ -549,6 +578,8 @@ namespace Tests
                 Assert.Equal(new object[] { Enum_JudgeTimes.First, s.ProblemIds[0] }, new object[] { times, probId });
                 Assert.Equal(new[] { s.Details[0][0], s.Details[1][0] }, ids.OrderBy(x => x));
             }
+            // the hand-out records what the marker holds under its exam and problem
+            Assert.Contains(ProfessionalTaskData.RecordStatus, r => r.Judger == m[0] && r.ExamID == s.ExamId && r.ProbID == s.ProblemIds[0]);
 
             // a far-apart double marking queues the answer for the experts; the host then reloads the expert list
             foreach (var marker in m.Take(2))
@@ -596,6 +627,8 @@ namespace Tests
             bll.Delete(groupId);
             Assert.Empty(bll.Retrieve(new Filter_JudgeGroup { ExamID = s.ExamId }));
             Assert.Empty(bll.Retrieve(groupId));
+            // the group's tasks go with it
+            Assert.Equal(0, bll.GetUnAllocatedTaskSize(s.ExamId));
         }
 
         // ---- J9 group-mode marking ---------------------------------------------------------------

@@ -362,6 +362,11 @@ namespace Tests
             var imported = new SubScoreBLL().RetrieveStudentByIDCards(new[] { card + "1", card + "2", card + "3" }).OrderBy(x => x.IdCardNumber).ToList();
             Assert.Equal(new bool?[] { true, false, false }, imported.Select(x => x.Passed));
             Assert.Equal(s.SchoolId, imported[0].OrgId);
+            // a score written as text stops the import at its row
+            Assert.StartsWith("第3行", Assert.Throws<ApplicationException>(() => new ScoreBLL(AdminId).ImportSubScore(s.SchoolId, Workbook(new HSSFWorkbook(), "bad.xls",
+                new object[] { "身份证号", "姓名", "实操成绩", "实操合格线" },
+                new object[] { card + "4", "丁", 70.0, 60.0 },
+                new object[] { card + "5", "戊", "七十", 60.0 }))).Message);
 
             new ScoreBLL(AdminId).ImportTheoryScore(s.ExamId, Workbook(new XSSFWorkbook(), "theory.xlsx",
                 new object[] { "序号", "姓名", "考号", "单位", "实操成绩", "", "结果" },
