@@ -290,8 +290,9 @@ namespace BELDARIO.Exam.BLL
                 byte[] by_end_ip = Get4Byte(end_ip);
                 byte[] by_ip = Get4Byte(ip);
                 //按整个地址比较，范围可以跨越网段
-                long value = by_ip.Aggregate(0L, (n, b) => n * 256 + b);
-                result = value >= by_start_ip.Aggregate(0L, (n, b) => n * 256 + b) && value <= by_end_ip.Aggregate(0L, (n, b) => n * 256 + b);
+                Func<byte[], long> toNumber = bytes => bytes.Aggregate(0L, (n, b) => n * 256 + b);
+                long value = toNumber(by_ip);
+                result = value >= toNumber(by_start_ip) && value <= toNumber(by_end_ip);
             }
 
             return result;
